@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no members and adds nothing to MonoBehaviour.
+/// </summary>
+public class GameCenterManager : MonoBehaviour 
+{
+}
