@@ -1,0 +1,190 @@
+// Stand-in for Unity's rendering, animation, audio and physics components: nothing drawn, state kept, camera maths real.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Texture : Object
+	{
+		public virtual int width { get; set; }
+		public virtual int height { get; set; }
+	}
+	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public class Texture2D : Texture
+	{
+		public Texture2D() { }
+		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
+	}
+	public class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+	public class Material : Object
+	{
+		readonly Dictionary<string, object> props = new Dictionary<string, object>();
+		public Material() { }
+		public Material(Shader shader) { this.shader = shader; }
+		public Material(Material source) { shader = source.shader; name = source.name; foreach (var kv in source.props) props[kv.Key] = kv.Value; }
+		public Shader shader { get; set; }
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { props["_MainTex"] = value; } }
+		public Color color { get { return props.TryGetValue("_Color", out object c) ? (Color)c : Color.white; } set { props["_Color"] = value; } }
+		public bool HasProperty(string name) { return name == "_MainTex" || name == "_Color" || props.ContainsKey(name); }
+		public Texture GetTexture(string name) { return props.TryGetValue(name, out object t) ? t as Texture : null; }
+		public void SetTexture(string name, Texture t) { props[name] = t; }
+		public void SetColor(string name, Color c) { props[name] = c; }
+		public void SetTextureScale(string name, Vector2 scale) { props[name + "_ST"] = scale; }
+	}
+	public class Sprite : Object
+	{
+		public Texture2D texture { get; set; }
+		public Rect textureRect { get; set; }
+		public Rect rect { get { return textureRect; } }
+	}
+	public class Mesh : Object
+	{
+		public Vector3[] vertices = new Vector3[0], normals = new Vector3[0];
+		public Vector4[] tangents = new Vector4[0];
+		public Vector2[] uv = new Vector2[0];
+		public int[] triangles = new int[0];
+		public Color[] colors = new Color[0];
+		public Color32[] colors32 = new Color32[0];
+		public Bounds bounds { get { if (vertices.Length == 0) return new Bounds(); var b = new Bounds(vertices[0], Vector3.zero); foreach (Vector3 v in vertices) b.Encapsulate(v); return b; } }
+		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; tangents = new Vector4[0]; uv = new Vector2[0]; triangles = new int[0]; colors = new Color[0]; colors32 = new Color32[0]; }
+		public void MarkDynamic() { }
+		public void Optimize() { }
+		public void RecalculateNormals() { normals = new Vector3[vertices.Length]; for (int i = 0; i < normals.Length; i++) normals[i] = Vector3.back; }
+	}
+	public class MeshFilter : Component
+	{
+		Mesh m;
+		public Mesh mesh { get { return m ?? (m = new Mesh()); } set { m = value; } }
+		public Mesh sharedMesh { get { return m; } set { m = value; } }
+	}
+	public class Font : Object
+	{
+		public void RequestCharactersInTexture(string characters) { }
+		public void RequestCharactersInTexture(string characters, int size) { }
+		public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
+	}
+	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+	public class Renderer : Component
+	{
+		Material mat;
+		public bool enabled = true;
+		public Material sharedMaterial { get { return mat; } set { mat = value; } }
+		public Material material { get { return mat ?? (mat = new Material()); } set { mat = value; } }
+		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
+		public int sortingOrder { get; set; }
+	}
+	public class MeshRenderer : Renderer { }
+	public class SpriteRenderer : Renderer
+	{
+		public Sprite sprite { get; set; }
+		public Color color = Color.white;
+	}
+	public class TextMesh : Component { public string text = ""; }
+	public class GUIElement : Behaviour { }
+	public class GUIText : GUIElement { public string text = ""; }
+
+	public class Collider : Component { public bool enabled = true; }
+	public class BoxCollider : Collider
+	{
+		public Vector3 center, size = Vector3.one;
+	}
+
+	public class ParticleSystem : Component
+	{
+		bool playing;
+		public bool isPlaying { get { return playing; } }
+		public int particleCount { get; private set; }
+		public void Play() { playing = true; }
+		public void Stop() { playing = false; particleCount = 0; }
+		public void Emit(int count) { particleCount += count; }
+	}
+
+	public class Camera : Behaviour
+	{
+		public float orthographicSize = 5f, depth;
+		public bool orthographic = true;
+		public int cullingMask = -1;
+		public Rect rect = new Rect(0, 0, 1, 1);
+		public Color backgroundColor;
+		public static Camera main
+		{
+			get { foreach (Object o in Engine.FindAll(typeof(Camera), false)) { var c = (Camera)o; if (c.enabled && c.go.tag == "MainCamera") return c; } return null; }
+		}
+		public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }
+		public float aspect { get { Rect p = pixelRect; return p.height > 0 ? p.width / p.height : 1f; } }
+		public Vector3 ViewportToWorldPoint(Vector3 v)
+		{
+			var local = new Vector3((v.x * 2 - 1) * orthographicSize * aspect, (v.y * 2 - 1) * orthographicSize, v.z);
+			return transform.position + transform.rotation * local;
+		}
+		public Vector3 WorldToViewportPoint(Vector3 w)
+		{
+			Vector3 l = Quaternion.Inverse(transform.rotation) * (w - transform.position);
+			return new Vector3(l.x / (orthographicSize * aspect) * 0.5f + 0.5f, l.y / orthographicSize * 0.5f + 0.5f, l.z);
+		}
+		public Vector3 ScreenToWorldPoint(Vector3 s) { Rect p = pixelRect; return ViewportToWorldPoint(new Vector3((s.x - p.x) / p.width, (s.y - p.y) / p.height, s.z)); }
+		public Vector3 WorldToScreenPoint(Vector3 w) { Rect p = pixelRect; Vector3 v = WorldToViewportPoint(w); return new Vector3(p.x + v.x * p.width, p.y + v.y * p.height, v.z); }
+	}
+
+	public class Motion : Object { }
+	public class AnimationClip : Motion { public float length; public float frameRate = 60f; }
+	public class TrackedReference { }
+	public class AnimationState : TrackedReference
+	{
+		public string name;
+		public AnimationClip clip;
+		public float speed = 1f, time, weight;
+		public bool enabled;
+		public float length { get { return clip != null ? clip.length : 0f; } }
+	}
+	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public class Animation : Behaviour, IEnumerable
+	{
+		readonly List<AnimationState> states = new List<AnimationState>();
+		public AnimationClip clip;
+		public bool playAutomatically = true;
+		public AnimationState this[string name]
+		{
+			get
+			{
+				AnimationState s = states.Find(x => x.name == name);
+				if (s == null) states.Add(s = new AnimationState { name = name, clip = new AnimationClip { name = name } });
+				return s;
+			}
+		}
+		public bool isPlaying { get { return states.Exists(s => s.enabled); } }
+		public bool IsPlaying(string name) { return this[name].enabled; }
+		public AnimationClip GetClip(string name) { AnimationState s = states.Find(x => x.name == name); return s != null ? s.clip : null; }
+		public void AddClip(AnimationClip c, string name) { this[name].clip = c; }
+		public bool Play() { return clip != null && Play(clip.name); }
+		public bool Play(PlayMode mode) { return Play(); }
+		public bool Play(string name) { return Play(name, PlayMode.StopSameLayer); }
+		public bool Play(string name, PlayMode mode) { foreach (AnimationState s in states) s.enabled = false; AnimationState st = this[name]; st.enabled = true; st.time = 0; return true; }
+		public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.time = 0; } }
+		public void Stop(string name) { AnimationState s = this[name]; s.enabled = false; s.time = 0; }
+		public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
+	}
+	public struct Keyframe { public float time, value; public Keyframe(float time, float value) { this.time = time; this.value = value; } }
+	public class AnimationCurve
+	{
+		public Keyframe[] keys;
+		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+		public float Evaluate(float t)
+		{
+			if (keys == null || keys.Length == 0) return 0f;
+			if (t <= keys[0].time) return keys[0].value;
+			for (int i = 1; i < keys.Length; i++)
+				if (t <= keys[i].time) { Keyframe a = keys[i - 1], b = keys[i]; return Mathf.Lerp(a.value, b.value, (t - a.time) / (b.time - a.time)); }
+			return keys[keys.Length - 1].value;
+		}
+	}
+
+	public class AudioClip : Object { public float length; }
+	public class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }
+}

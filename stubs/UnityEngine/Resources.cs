@@ -1,0 +1,59 @@
+// Stand-in for Unity's Resources and asset types: text files from Engine.resourcesFolder, else blank placeholders.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		byte[] data = new byte[0];
+		public TextAsset() { }
+		internal TextAsset(byte[] d) { data = d; }
+		public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
+		public byte[] bytes { get { return data; } }
+		public override string ToString() { return text; }
+	}
+	public class ResourceRequest : AsyncOperation { internal Object a; public Object asset { get { return a; } } }
+
+	public static class Resources
+	{
+		static readonly string[] exts = { "", ".txt", ".json", ".csv", ".bytes", ".xml" };
+		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+		public static Object Load(string path) { return Load(path, typeof(Object)); }
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+		public static Object Load(string path, Type type)
+		{
+			string key = type.FullName + ":" + path;
+			if (cache.TryGetValue(key, out Object o) && o) return o;
+			string name = path.Substring(path.LastIndexOf('/') + 1);
+			if (type == typeof(Object) || type == typeof(TextAsset))
+				foreach (string e in exts)
+				{
+					string f = Path.Combine(Engine.resourcesFolder, path + e);
+					if (File.Exists(f)) return cache[key] = new TextAsset(File.ReadAllBytes(f)) { name = name };
+				}
+			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+			{
+				var g = new GameObject(name, true) { placeholder = true };
+				o = type == typeof(Object) || type == typeof(GameObject) ? g : (Object)g.GetComponent(type);
+			}
+			else { o = (Object)Activator.CreateInstance(type, true); o.name = name; }
+			return cache[key] = o;
+		}
+		public static T[] LoadAll<T>(string path) where T : Object
+		{
+			var l = new List<T>();
+			string dir = Path.Combine(Engine.resourcesFolder, path);
+			if (Directory.Exists(dir))
+				foreach (string f in Directory.GetFiles(dir))
+					if (Load(path + "/" + Path.GetFileNameWithoutExtension(f), typeof(T)) is T t && t is TextAsset) l.Add(t);
+			return l.ToArray();
+		}
+		public static Object[] LoadAll(string path) { return LoadAll<Object>(path); }
+		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { a = Load(path, type), done = true }; }
+		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+		public static void UnloadAsset(Object asset) { foreach (var kv in new List<KeyValuePair<string, Object>>(cache)) if (ReferenceEquals(kv.Value, asset)) cache.Remove(kv.Key); }
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
+	}
+}

@@ -1,0 +1,112 @@
+// Stand-in for Unity's Transform: the parent/child tree with local and world position, rotation and scale.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Transform : Component, IEnumerable
+	{
+		internal Transform par;
+		internal readonly List<Transform> kids = new List<Transform>();
+		Vector3 lp, ls = Vector3.one;
+		Quaternion lr = Quaternion.identity;
+		internal Transform() { }
+
+		public Transform parent { get { return par; } set { SetParent(value, true); } }
+		public void SetParent(Transform p) { SetParent(p, true); }
+		public void SetParent(Transform p, bool worldPositionStays)
+		{
+			if (p == par) return;
+			for (Transform t = p; t != null; t = t.par) if (t == this) return;
+			Vector3 wp = position, wsc = lossyScale; Quaternion wr = rotation;
+			bool was = go.activeInHierarchy;
+			if (par != null) par.kids.Remove(this);
+			par = p;
+			if (p != null) { p.kids.Add(this); if (p.go.placeholder) go.placeholder = true; }
+			if (worldPositionStays)
+			{
+				position = wp; rotation = wr;
+				Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+				ls = new Vector3(ps.x != 0 ? wsc.x / ps.x : 0, ps.y != 0 ? wsc.y / ps.y : 0, ps.z != 0 ? wsc.z / ps.z : 0);
+			}
+			if (was != go.activeInHierarchy) Engine.Activation(go, !was);
+		}
+		public Transform root { get { Transform t = this; while (t.par != null) t = t.par; return t; } }
+		public int childCount { get { return kids.Count; } }
+		public Transform GetChild(int index) { return kids[index]; }
+		public IEnumerator GetEnumerator() { return kids.ToArray().GetEnumerator(); }
+		public void DetachChildren() { foreach (Transform t in kids.ToArray()) t.parent = null; }
+		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.par) if (t == p) return true; return false; }
+		public int GetSiblingIndex() { return par == null ? 0 : par.kids.IndexOf(this); }
+		internal List<Transform> AllBelow() { var l = new List<Transform> { this }; for (int i = 0; i < l.Count; i++) l.AddRange(l[i].kids); return l; }
+		public Transform Find(string path)
+		{
+			Transform t = this;
+			foreach (string part in path.Split('/'))
+			{
+				Transform next = null;
+				foreach (Transform k in t.kids) if (k.go.name == part) { next = k; break; }
+				if (next == null)
+				{
+					if (!go.placeholder) return null;
+					next = new GameObject(part, t.go.asset).tr; next.go.placeholder = true; next.par = t; t.kids.Add(next);
+				}
+				t = next;
+			}
+			return t;
+		}
+		public Transform FindChild(string name) { return Find(name); }
+
+		public Vector3 localPosition { get { return lp; } set { lp = value; } }
+		public Quaternion localRotation { get { return lr; } set { lr = value; } }
+		public Vector3 localScale { get { return ls; } set { ls = value; } }
+		public Vector3 localEulerAngles { get { return lr.eulerAngles; } set { lr = Quaternion.Euler(value); } }
+		public Vector3 position { get { return par == null ? lp : par.TransformPoint(lp); } set { lp = par == null ? value : par.InverseTransformPoint(value); } }
+		public Quaternion rotation { get { return par == null ? lr : par.rotation * lr; } set { lr = par == null ? value : Quaternion.Inverse(par.rotation) * value; } }
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+		public Vector3 lossyScale { get { return par == null ? ls : Vector3.Scale(par.lossyScale, ls); } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = LookRot(value, Vector3.up); } }
+		public Vector3 right { get { return rotation * Vector3.right; } }
+		public Vector3 up { get { return rotation * Vector3.up; } }
+
+		public Vector3 TransformPoint(Vector3 p) { Vector3 v = lp + lr * Vector3.Scale(ls, p); return par == null ? v : par.TransformPoint(v); }
+		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
+		public Vector3 InverseTransformPoint(Vector3 p)
+		{
+			Vector3 v = Quaternion.Inverse(lr) * ((par == null ? p : par.InverseTransformPoint(p)) - lp);
+			return new Vector3(ls.x != 0 ? v.x / ls.x : 0, ls.y != 0 ? v.y / ls.y : 0, ls.z != 0 ? v.z / ls.z : 0);
+		}
+		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
+		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+		public void Translate(Vector3 t) { Translate(t, Space.Self); }
+		public void Translate(Vector3 t, Space space) { position += space == Space.World ? t : TransformDirection(t); }
+		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
+		public void Translate(float x, float y, float z, Space space) { Translate(new Vector3(x, y, z), space); }
+		public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }
+		public void Rotate(Vector3 euler, Space space)
+		{
+			Quaternion q = Quaternion.Euler(euler);
+			if (space == Space.Self) lr = lr * q; else rotation = q * rotation;
+		}
+		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
+		public void Rotate(float x, float y, float z, Space space) { Rotate(new Vector3(x, y, z), space); }
+		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
+		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
+		public void LookAt(Vector3 worldPosition, Vector3 worldUp) { Vector3 d = worldPosition - position; if (d.sqrMagnitude > 0) rotation = LookRot(d, worldUp); }
+		static Quaternion LookRot(Vector3 f, Vector3 up)
+		{
+			f = f.normalized; Vector3 r = Vector3.Cross(up, f);
+			if (r.sqrMagnitude < 1e-12f) r = Vector3.Cross(Vector3.forward, f).sqrMagnitude > 1e-12f ? Vector3.Cross(Vector3.up, f) : Vector3.right;
+			if (r.sqrMagnitude < 1e-12f) r = Vector3.right;
+			r = r.normalized; Vector3 u = Vector3.Cross(f, r);
+			float m00 = r.x, m11 = u.y, m22 = f.z, tr = m00 + m11 + m22;
+			if (tr > 0) { float s = Mathf.Sqrt(tr + 1) * 2; return new Quaternion((u.z - f.y) / s, (f.x - r.z) / s, (r.y - u.x) / s, 0.25f * s); }
+			if (m00 > m11 && m00 > m22) { float s = Mathf.Sqrt(1 + m00 - m11 - m22) * 2; return new Quaternion(0.25f * s, (u.x + r.y) / s, (f.x + r.z) / s, (u.z - f.y) / s); }
+			if (m11 > m22) { float s = Mathf.Sqrt(1 + m11 - m00 - m22) * 2; return new Quaternion((u.x + r.y) / s, 0.25f * s, (f.y + u.z) / s, (f.x - r.z) / s); }
+			{ float s = Mathf.Sqrt(1 + m22 - m00 - m11) * 2; return new Quaternion((f.x + r.z) / s, (f.y + u.z) / s, 0.25f * s, (r.y - u.x) / s); }
+		}
+		internal void CopyLocal(Transform o) { lp = o.lp; lr = o.lr; ls = o.ls; }
+	}
+}
