@@ -84,9 +84,12 @@ namespace Boomlagoon.JSON
 		}
 	}
 
-	public class JSONObject
+	public class JSONObject : IEnumerable<KeyValuePair<string, JSONValue>>
 	{
 		readonly Dictionary<string, JSONValue> values = new Dictionary<string, JSONValue>();
+
+		public IEnumerator<KeyValuePair<string, JSONValue>> GetEnumerator() { return values.GetEnumerator(); }
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return values.GetEnumerator(); }
 
 		public JSONValue this[string key] { get { return values.TryGetValue(key, out var v) ? v : null; } }
 

@@ -20,9 +20,7 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static string persistentDataPath { get { return dataDir; } }
 		public static string dataPath { get { return AppContext.BaseDirectory; } }
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
 		public static bool genuine { get { return true; } }
 		public static string version { get { return "1.0"; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
@@ -32,26 +30,21 @@ namespace UnityEngine
 		public static int loadedLevel { get { return Engine.level; } }
 		public static string loadedLevelName { get { return Engine.levelName; } }
 		public static void LoadLevel(string name) { Engine.LoadLevel(name, null); }
-		public static void LoadLevel(int index) { LoadLevel(Engine.SceneName(index) ?? "#" + index); }
 		public static AsyncOperation LoadLevelAsync(string name) { var op = new AsyncOperation(); return Engine.LoadLevel(name, op) ? op : null; }
-		public static AsyncOperation LoadLevelAsync(int index) { return LoadLevelAsync(Engine.SceneName(index) ?? "#" + index); }
 		public static void Quit() { Engine.Quit(); }
 		public static void OpenURL(string url) { }
 		public static void RegisterLogCallback(LogCallback handler) { callbacks = handler; }
-		public static event LogCallback logMessageReceived { add { callbacks += value; } remove { callbacks -= value; } }
 	}
 
 	public static class Time
 	{
-		internal static float t, unscaled;
+		internal static float t, unscaled, fixedT;
 		internal static int frame;
-		public static float time { get { return t; } }
-		public static float timeSinceLevelLoad { get { return t; } }
-		public static float deltaTime { get { return Engine.timeStep * timeScale; } }
-		public static float unscaledDeltaTime { get { return Engine.timeStep; } }
-		public static float unscaledTime { get { return unscaled; } }
-		public static float realtimeSinceStartup { get { return unscaled; } }
+		internal static bool inFixed;
+		public static float time { get { return inFixed ? fixedT : t; } }
+		public static float deltaTime { get { return inFixed ? fixedDeltaTime : Engine.timeStep * timeScale; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float realtimeSinceStartup { get { return unscaled; } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get { return frame; } }
 	}
@@ -62,7 +55,6 @@ namespace UnityEngine
 		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
 	}
 	public static class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
 	public static class Screen
 	{
 		internal static int w = 1280, h = 720;
@@ -71,8 +63,6 @@ namespace UnityEngine
 		public static float dpi { get { return 160f; } }
 		public static Resolution currentResolution { get { return new Resolution { width = w, height = h, refreshRate = 60 }; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-		public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; }
 	}
 
 	public static class PlayerPrefs
@@ -123,28 +113,21 @@ namespace UnityEngine
 		}
 		static string S(object o) { return o == null ? "Null" : o.ToString(); }
 		public static void Log(object message) { Write(LogType.Log, S(message), null); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Write(LogType.Warning, S(message), null); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Write(LogType.Error, S(message), null); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception e) { Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static bool isDebugBuild { get { return false; } }
 	}
 
 	public static class Random
 	{
 		static System.Random rng = new System.Random(0);
 		public static int seed { set { rng = new System.Random(value); } }
-		public static void InitState(int s) { seed = s; }
 		public static float value { get { return rng.Next(0x1000001) / 16777216f; } }
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
 		public static float Range(float min, float max) { return min + value * (max - min); }
-		public static Vector2 insideUnitCircle { get { float a = Range(0f, Mathf.PI * 2), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
 	}
 }

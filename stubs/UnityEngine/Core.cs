@@ -8,27 +8,20 @@ namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 	public enum Space { World, Self }
-	public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string s) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string s) { } }
 
 	public class Object
 	{
 		internal bool dead;
 		string _name = "";
 		public virtual string name { get { return _name; } set { _name = value ?? ""; } }
-		public HideFlags hideFlags { get; set; }
-		internal Object Copy() { return (Object)MemberwiseClone(); }
-		public int GetInstanceID() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
+		internal virtual Object Copy() { return (Object)MemberwiseClone(); }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 		public override bool Equals(object o) { return o is Object ob ? this == ob : o == null && dead; }
-		public override int GetHashCode() { return GetInstanceID(); }
+		public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 		public static implicit operator bool(Object o) { return (object)o != null && !o.dead; }
 		public static bool operator ==(Object a, Object b)
 		{
@@ -85,8 +78,6 @@ namespace UnityEngine
 			bool was = activeInHierarchy; self = value;
 			if (was != activeInHierarchy) Engine.Activation(this, !was);
 		}
-		public void SetActiveRecursively(bool value) { foreach (Transform t in tr.AllBelow()) t.go.SetActive(value); }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)
@@ -162,7 +153,6 @@ namespace UnityEngine
 		}
 		public static GameObject FindWithTag(string tag) { foreach (GameObject g in Engine.objects) if (g.tag == tag && g.activeInHierarchy) return g; return null; }
 		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.objects.FindAll(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 	}
 
 	public class Component : Object
@@ -172,7 +162,6 @@ namespace UnityEngine
 		public Transform transform { get { return go.tr; } }
 		public override string name { get { return go.name; } set { go.name = value; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public bool CompareTag(string t) { return go.tag == t; }
 		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public Component GetComponent(string type) { return go.GetComponent(type); }
@@ -204,6 +193,5 @@ namespace UnityEngine
 			get { return on; }
 			set { if (on == value) return; on = value; if (this is MonoBehaviour m && go != null && go.activeInHierarchy && m.awoken) Engine.Toggle(m, value); }
 		}
-		public bool isActiveAndEnabled { get { return on && go.activeInHierarchy; } }
 	}
 }

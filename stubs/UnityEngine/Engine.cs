@@ -38,8 +38,11 @@ namespace UnityEngine
 			try
 			{
 				Starts();
-				Each("FixedUpdate");
-				Resume(1);
+				for (; Time.fixedT <= Time.t && Time.fixedDeltaTime > 0; Time.fixedT += Time.fixedDeltaTime)
+				{
+					Time.inFixed = true; Each("FixedUpdate"); Time.inFixed = false;
+					Resume(1);
+				}
 				Starts();
 				Each("Update");
 				Resume(0);
@@ -73,8 +76,8 @@ namespace UnityEngine
 		{
 			foreach (GameObject g in objects.ToArray()) if (g.tr.par == null) DestroyNow(g);
 			objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear();
-			deferred = null; quit = false; level = 0; levelName = "";
-			Time.t = Time.unscaled = 0; Time.frame = 0; Time.timeScale = 1f;
+			deferred = null; quit = false; level = 0; levelName = ""; Application.callbacks = null; Random.seed = 0;
+			Time.t = Time.unscaled = Time.fixedT = 0; Time.inFixed = false; Time.frame = 0; Time.timeScale = 1f;
 		}
 
 		public static void Quit() { quit = true; Broadcast("OnApplicationQuit", null); }
@@ -96,7 +99,6 @@ namespace UnityEngine
 			if (op == null && !inFrame) Load(name); else loads.Add(new KeyValuePair<string, AsyncOperation>(name, op));
 			return true;
 		}
-		internal static string SceneName(int index) { return index >= 0 && index < scenes.Count ? scenes[index].Key : null; }
 		static void Load(string name)
 		{
 			foreach (GameObject g in objects.ToArray()) if (g.tr.par == null && !g.keep) DestroyNow(g);
@@ -192,11 +194,11 @@ namespace UnityEngine
 		}
 
 		// Messages
-		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 		// argc: 0 = no parameter; 1 = one parameter, else none; -1 = none, else one.
 		internal static MethodInfo FindMethod(Type type, string name, int argc)
 		{
-			string key = type.FullName + ":" + name + ":" + argc;
+			var key = (type, name, argc);
 			if (methods.TryGetValue(key, out var found)) return found;
 			MethodInfo zero = null, one = null;
 			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)

@@ -24,13 +24,11 @@ namespace UnityEngine
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : prog; } }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool awoken, started, startQueued;
-		public bool useGUILayout { get; set; } = true;
 		public static void print(object message) { Debug.Log(message); }
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartRoutine(this, routine, null); }

@@ -7,16 +7,10 @@ namespace UnityEngine
 {
 	public class Texture : Object
 	{
-		public virtual int width { get; set; }
-		public virtual int height { get; set; }
+		public int width { get; set; }
+		public int height { get; set; }
 	}
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-	public class Texture2D : Texture
-	{
-		public Texture2D() { }
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-	}
+	public class Texture2D : Texture { }
 	public class Shader : Object
 	{
 		public static Shader Find(string name) { return new Shader { name = name }; }
@@ -27,12 +21,12 @@ namespace UnityEngine
 		public Material() { }
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; name = source.name; foreach (var kv in source.props) props[kv.Key] = kv.Value; }
+		internal override Object Copy() { return new Material(this); }
 		public Shader shader { get; set; }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { props["_MainTex"] = value; } }
 		public Color color { get { return props.TryGetValue("_Color", out object c) ? (Color)c : Color.white; } set { props["_Color"] = value; } }
 		public bool HasProperty(string name) { return name == "_MainTex" || name == "_Color" || props.ContainsKey(name); }
 		public Texture GetTexture(string name) { return props.TryGetValue(name, out object t) ? t as Texture : null; }
-		public void SetTexture(string name, Texture t) { props[name] = t; }
 		public void SetColor(string name, Color c) { props[name] = c; }
 		public void SetTextureScale(string name, Vector2 scale) { props[name + "_ST"] = scale; }
 	}
@@ -40,7 +34,6 @@ namespace UnityEngine
 	{
 		public Texture2D texture { get; set; }
 		public Rect textureRect { get; set; }
-		public Rect rect { get { return textureRect; } }
 	}
 	public class Mesh : Object
 	{
@@ -50,22 +43,19 @@ namespace UnityEngine
 		public int[] triangles = new int[0];
 		public Color[] colors = new Color[0];
 		public Color32[] colors32 = new Color32[0];
-		public Bounds bounds { get { if (vertices.Length == 0) return new Bounds(); var b = new Bounds(vertices[0], Vector3.zero); foreach (Vector3 v in vertices) b.Encapsulate(v); return b; } }
+		public Bounds bounds;
 		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; tangents = new Vector4[0]; uv = new Vector2[0]; triangles = new int[0]; colors = new Color[0]; colors32 = new Color32[0]; }
 		public void MarkDynamic() { }
 		public void Optimize() { }
-		public void RecalculateNormals() { normals = new Vector3[vertices.Length]; for (int i = 0; i < normals.Length; i++) normals[i] = Vector3.back; }
+		public void RecalculateNormals() { normals = new Vector3[vertices.Length]; for (int i = 0; i < normals.Length; i++) normals[i] = new Vector3(0, 0, -1); }
 	}
 	public class MeshFilter : Component
 	{
 		Mesh m;
 		public Mesh mesh { get { return m ?? (m = new Mesh()); } set { m = value; } }
-		public Mesh sharedMesh { get { return m; } set { m = value; } }
 	}
 	public class Font : Object
 	{
-		public void RequestCharactersInTexture(string characters) { }
-		public void RequestCharactersInTexture(string characters, int size) { }
 		public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
 	}
 	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
@@ -73,17 +63,16 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material mat;
+		bool own;
 		public bool enabled = true;
-		public Material sharedMaterial { get { return mat; } set { mat = value; } }
-		public Material material { get { return mat ?? (mat = new Material()); } set { mat = value; } }
+		public Material sharedMaterial { get { return mat; } set { mat = value; own = false; } }
+		public Material material { get { if (!own) { mat = mat != null ? new Material(mat) { name = mat.name + " (Instance)" } : new Material(); own = true; } return mat; } set { mat = value; own = true; } }
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-		public int sortingOrder { get; set; }
 	}
 	public class MeshRenderer : Renderer { }
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite { get; set; }
-		public Color color = Color.white;
 	}
 	public class TextMesh : Component { public string text = ""; }
 	public class GUIElement : Behaviour { }
@@ -97,21 +86,16 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		bool playing;
-		public bool isPlaying { get { return playing; } }
-		public int particleCount { get; private set; }
-		public void Play() { playing = true; }
-		public void Stop() { playing = false; particleCount = 0; }
-		public void Emit(int count) { particleCount += count; }
+		public void Play() { }
+		public void Stop() { }
+		public void Emit(int count) { }
 	}
 
 	public class Camera : Behaviour
 	{
 		public float orthographicSize = 5f, depth;
-		public bool orthographic = true;
 		public int cullingMask = -1;
 		public Rect rect = new Rect(0, 0, 1, 1);
-		public Color backgroundColor;
 		public static Camera main
 		{
 			get { foreach (Object o in Engine.FindAll(typeof(Camera), false)) { var c = (Camera)o; if (c.enabled && c.go.tag == "MainCamera") return c; } return null; }
@@ -133,13 +117,13 @@ namespace UnityEngine
 	}
 
 	public class Motion : Object { }
-	public class AnimationClip : Motion { public float length; public float frameRate = 60f; }
+	public class AnimationClip : Motion { public float length; }
 	public class TrackedReference { }
 	public class AnimationState : TrackedReference
 	{
 		public string name;
 		public AnimationClip clip;
-		public float speed = 1f, time, weight;
+		public float speed = 1f, time;
 		public bool enabled;
 		public float length { get { return clip != null ? clip.length : 0f; } }
 	}
@@ -148,7 +132,6 @@ namespace UnityEngine
 	{
 		readonly List<AnimationState> states = new List<AnimationState>();
 		public AnimationClip clip;
-		public bool playAutomatically = true;
 		public AnimationState this[string name]
 		{
 			get
@@ -159,11 +142,8 @@ namespace UnityEngine
 			}
 		}
 		public bool isPlaying { get { return states.Exists(s => s.enabled); } }
-		public bool IsPlaying(string name) { return this[name].enabled; }
 		public AnimationClip GetClip(string name) { AnimationState s = states.Find(x => x.name == name); return s != null ? s.clip : null; }
-		public void AddClip(AnimationClip c, string name) { this[name].clip = c; }
-		public bool Play() { return clip != null && Play(clip.name); }
-		public bool Play(PlayMode mode) { return Play(); }
+		public bool Play() { return Play(clip != null ? clip.name : ""); }
 		public bool Play(string name) { return Play(name, PlayMode.StopSameLayer); }
 		public bool Play(string name, PlayMode mode) { foreach (AnimationState s in states) s.enabled = false; AnimationState st = this[name]; st.enabled = true; st.time = 0; return true; }
 		public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.time = 0; } }
@@ -185,6 +165,5 @@ namespace UnityEngine
 		}
 	}
 
-	public class AudioClip : Object { public float length; }
 	public class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }
 }

@@ -24,22 +24,24 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type type)
 		{
-			string key = type.FullName + ":" + path;
-			if (cache.TryGetValue(key, out Object o) && o) return o;
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			if (type == typeof(Object) || type == typeof(TextAsset))
 				foreach (string e in exts)
 				{
 					string f = Path.Combine(Engine.resourcesFolder, path + e);
-					if (File.Exists(f)) return cache[key] = new TextAsset(File.ReadAllBytes(f)) { name = name };
+					if (File.Exists(f)) return Cached("t:" + path, () => new TextAsset(File.ReadAllBytes(f)) { name = name });
 				}
 			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
-				var g = new GameObject(name, true) { placeholder = true };
-				o = type == typeof(Object) || type == typeof(GameObject) ? g : (Object)g.GetComponent(type);
+				var g = (GameObject)Cached("g:" + path, () => new GameObject(name, true) { placeholder = true });
+				return type == typeof(Object) || type == typeof(GameObject) ? g : (Object)g.GetComponent(type);
 			}
-			else { o = (Object)Activator.CreateInstance(type, true); o.name = name; }
-			return cache[key] = o;
+			return Cached(type.FullName + ":" + path, () => { var o = (Object)Activator.CreateInstance(type, true); o.name = name; return o; });
+		}
+		static Object Cached(string key, Func<Object> make)
+		{
+			if (!cache.TryGetValue(key, out Object o) || !o) cache[key] = o = make();
+			return o;
 		}
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
@@ -50,7 +52,6 @@ namespace UnityEngine
 					if (Load(path + "/" + Path.GetFileNameWithoutExtension(f), typeof(T)) is T t && t is TextAsset) l.Add(t);
 			return l.ToArray();
 		}
-		public static Object[] LoadAll(string path) { return LoadAll<Object>(path); }
 		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { a = Load(path, type), done = true }; }
 		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 		public static void UnloadAsset(Object asset) { foreach (var kv in new List<KeyValuePair<string, Object>>(cache)) if (ReferenceEquals(kv.Value, asset)) cache.Remove(kv.Key); }

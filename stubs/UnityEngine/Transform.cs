@@ -23,7 +23,7 @@ namespace UnityEngine
 			bool was = go.activeInHierarchy;
 			if (par != null) par.kids.Remove(this);
 			par = p;
-			if (p != null) { p.kids.Add(this); if (p.go.placeholder) go.placeholder = true; }
+			if (p != null) p.kids.Add(this);
 			if (worldPositionStays)
 			{
 				position = wp; rotation = wr;
@@ -38,8 +38,8 @@ namespace UnityEngine
 		public IEnumerator GetEnumerator() { return kids.ToArray().GetEnumerator(); }
 		public void DetachChildren() { foreach (Transform t in kids.ToArray()) t.parent = null; }
 		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.par) if (t == p) return true; return false; }
-		public int GetSiblingIndex() { return par == null ? 0 : par.kids.IndexOf(this); }
-		internal List<Transform> AllBelow() { var l = new List<Transform> { this }; for (int i = 0; i < l.Count; i++) l.AddRange(l[i].kids); return l; }
+		internal List<Transform> AllBelow() { var l = new List<Transform>(); Add(l); return l; }
+		void Add(List<Transform> l) { l.Add(this); foreach (Transform k in kids) k.Add(l); }
 		public Transform Find(string path)
 		{
 			Transform t = this;
@@ -56,7 +56,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string name) { return Find(name); }
 
 		public Vector3 localPosition { get { return lp; } set { lp = value; } }
 		public Quaternion localRotation { get { return lr; } set { lr = value; } }
@@ -66,39 +65,29 @@ namespace UnityEngine
 		public Quaternion rotation { get { return par == null ? lr : par.rotation * lr; } set { lr = par == null ? value : Quaternion.Inverse(par.rotation) * value; } }
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return par == null ? ls : Vector3.Scale(par.lossyScale, ls); } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = LookRot(value, Vector3.up); } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		public Vector3 TransformPoint(Vector3 p) { Vector3 v = lp + lr * Vector3.Scale(ls, p); return par == null ? v : par.TransformPoint(v); }
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 v = Quaternion.Inverse(lr) * ((par == null ? p : par.InverseTransformPoint(p)) - lp);
 			return new Vector3(ls.x != 0 ? v.x / ls.x : 0, ls.y != 0 ? v.y / ls.y : 0, ls.z != 0 ? v.z / ls.z : 0);
 		}
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 		public void Translate(Vector3 t) { Translate(t, Space.Self); }
-		public void Translate(Vector3 t, Space space) { position += space == Space.World ? t : TransformDirection(t); }
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-		public void Translate(float x, float y, float z, Space space) { Translate(new Vector3(x, y, z), space); }
+		public void Translate(Vector3 t, Space space) { position += space == Space.World ? t : rotation * t; }
 		public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }
 		public void Rotate(Vector3 euler, Space space)
 		{
 			Quaternion q = Quaternion.Euler(euler);
 			if (space == Space.Self) lr = lr * q; else rotation = q * rotation;
 		}
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-		public void Rotate(float x, float y, float z, Space space) { Rotate(new Vector3(x, y, z), space); }
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp) { Vector3 d = worldPosition - position; if (d.sqrMagnitude > 0) rotation = LookRot(d, worldUp); }
+		public void LookAt(Transform target) { LookAt(target.position); }
+		public void LookAt(Vector3 worldPosition) { Vector3 d = worldPosition - position; if (d.sqrMagnitude > 0) rotation = LookRot(d, Vector3.up); }
 		static Quaternion LookRot(Vector3 f, Vector3 up)
 		{
 			f = f.normalized; Vector3 r = Vector3.Cross(up, f);
-			if (r.sqrMagnitude < 1e-12f) r = Vector3.Cross(Vector3.forward, f).sqrMagnitude > 1e-12f ? Vector3.Cross(Vector3.up, f) : Vector3.right;
 			if (r.sqrMagnitude < 1e-12f) r = Vector3.right;
 			r = r.normalized; Vector3 u = Vector3.Cross(f, r);
 			float m00 = r.x, m11 = u.y, m22 = f.z, tr = m00 + m11 + m22;
