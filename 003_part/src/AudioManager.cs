@@ -8,7 +8,7 @@ using DarkTonic.MasterAudio;
 /// Singleton front end over Master Audio for sound effects, music, battle tracks and cutscene
 /// themes.
 /// </summary>
-public class AudioManager : MonoBehaviour
+public partial class AudioManager : MonoBehaviour
 {
 	public static AudioManager _Instance;
 	

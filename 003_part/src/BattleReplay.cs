@@ -16,7 +16,7 @@ public class BattleReplay : MonoBehaviour
     private int iVar;
     private Transform battleUnit, castleClan;
     private Transform thisTransform;
-    private LumbaCharacter lumbaCharacter;
+    private DortefenCharacter lumbaCharacter;
     private FightScreen fightScreen;
     int numUnit;
     BattleUnit s;
@@ -98,7 +98,7 @@ public class BattleReplay : MonoBehaviour
         // listBattleUnits and does not advance numUnit.
         if (unitType != 13) {
             battleUnit = MyPoolManager.Spawn (SoldierReference.prefabNames [unitType], false, true,new Vector3());
-            lumbaCharacter = battleUnit.GetComponent<LumbaCharacter> ();
+            lumbaCharacter = battleUnit.GetComponent<DortefenCharacter> ();
             lumbaCharacter.Init ((int)unitType,unitLevel);
             switch (unitType) {
             case 5://falconer
@@ -155,7 +155,7 @@ public class BattleReplay : MonoBehaviour
             (s as BattleUnitScorpion).SetJumpProperties (jumpPos);
         }
     }
-    public void ManualAddSoldierToList(BattleUnit s,Vector3 unitOffset,LumbaCharacter characterControl,int unitType,int unitLevel,int unitIndex,int sDirection)
+    public void ManualAddSoldierToList(BattleUnit s,Vector3 unitOffset,DortefenCharacter characterControl,int unitType,int unitLevel,int unitIndex,int sDirection)
     {
         s.Init (unitOffset, unitType, unitLevel, characterControl, sDirection,false);
         // The index must already exist in listBattleUnits, or the assignment throws.

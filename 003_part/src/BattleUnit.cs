@@ -755,7 +755,7 @@ public class BattleUnit : UnitBaseObject
 	public override void ReachDestination()
 	{
 		pathCount = 0;
-		transform.localPosition += bgi;
+		transform.localPosition += depthOffset;
 		SetState(State.IDLE, spriteDirection);
 			
 		if (isStartAttack && Utils.VectorDistance(thisTransform.position, targetPos) <= minAttackDistance)

@@ -223,11 +223,11 @@ public class BuildingAnimation : TileObject
 		if (IsFirstBuild())
 		{
 			buildingPrefab.HideBuildingAsset();
-			underConstructionObj.SetLevel(numTilesOneSideOccupied, isSpriteRotation: false, type);
+			underConstructionObj.SetLevel(numTilesOneSideOccupied, isCampaign: false, type);
 		}
 		else
 		{
-			underConstructionObj.SetLevel(numTilesOneSideOccupied, isSpriteRotation: false, Type.NULL);
+			underConstructionObj.SetLevel(numTilesOneSideOccupied, isCampaign: false, Type.NULL);
 		}
 		underConstruction.parent = thisTransform;
 		underConstruction.position = GetCenterTilePos();
@@ -239,7 +239,7 @@ public class BuildingAnimation : TileObject
 			StopAnimation();
 			if (IsDefensiveBuilding())
 			{
-				buildingPrefab.ShowUnit(show: false);
+				buildingPrefab.ShowUnit(isShow: false);
 			}
 		}
 	}
@@ -258,7 +258,7 @@ public class BuildingAnimation : TileObject
 		{
 			if (IsDefensiveBuilding())
 			{
-				buildingPrefab.ShowUnit(show: true);
+				buildingPrefab.ShowUnit(isShow: true);
 			}
 			buildingPrefab.ShowBuildingAsset();
 			// Must follow clearing underConstruction, because PlayAnimation does nothing while it
@@ -287,7 +287,7 @@ public class BuildingAnimation : TileObject
 		destroyedBuilding = MyPoolManager.Spawn("DestroyedBuildings");
 		destroyedBuildingObj = destroyedBuilding.GetComponent<BuildingPrefab>();
 		destroyedBuildingObj.Init("DestroyedBuildings");
-		destroyedBuildingObj.SetLevel(level, isSpriteRotation: false, type);
+		destroyedBuildingObj.SetLevel(level, isCampaign: false, type);
 		Utils.SetParent(thisTransform, destroyedBuilding);
 		destroyedBuilding.position = GetCenterTilePos();
 		Utils.SetLocalPositionY(destroyedBuilding, ZDepthMap.Get(ZDepthMap.Type.GRASS));

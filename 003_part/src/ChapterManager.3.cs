@@ -270,7 +270,7 @@ public sealed partial class ChapterManager : MonoBehaviour
 			
 			target = CurrentTextPage.Find ("BottomPanel/Text/Label");
 			if (target != null) {
-				TweenAlpha.Begin (target.gameObject, 1, 0.5f).to = 0f;
+				global::TweenAlpha.Begin (target.gameObject, 1, 0.5f).to = 0f;
 				
 			}
 			
@@ -296,8 +296,8 @@ public sealed partial class ChapterManager : MonoBehaviour
 		}
 			
 		if (ComicProgressBar != null) {
-			TweenAlpha.Begin (ComicProgressBar.gameObject, 1, 0.5f).to = 0f;
-			TweenAlpha.Begin (ComicProgressBar.transform.parent.Find ("Background").gameObject, 1, 0.5f).to = 0f;
+			global::TweenAlpha.Begin (ComicProgressBar.gameObject, 1, 0.5f).to = 0f;
+			global::TweenAlpha.Begin (ComicProgressBar.transform.parent.Find ("Background").gameObject, 1, 0.5f).to = 0f;
 		}
 
 		if (btnSkip != null && btnSkip.activeSelf) {
@@ -308,7 +308,7 @@ public sealed partial class ChapterManager : MonoBehaviour
 				comp.enabled = false;
 			}
 			
-			TweenAlpha.Begin (btnSkip.gameObject, 1, 0.5f).to = 0f;
+			global::TweenAlpha.Begin (btnSkip.gameObject, 1, 0.5f).to = 0f;
 		}
 	}
 	

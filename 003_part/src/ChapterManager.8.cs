@@ -155,7 +155,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 						LeanTween.moveX(TextCamera.gameObject, CurrentTextPage.position.x, ComicTimes);
 						child = CurrentTextPage.Find("BottomPanel/Text/Label");
 						if (child != null) {
-							TweenAlpha tweenalpha = TweenAlpha.Begin(child.gameObject, 1f, .5f);
+							TweenAlpha tweenalpha = global::TweenAlpha.Begin(child.gameObject, 1f, .5f);
 							tweenalpha.to = 0;
 						}
 						child = CurrentTextPage.Find("BottomPanel/Head");
@@ -176,12 +176,12 @@ public sealed partial class ChapterManager : MonoBehaviour {
 						if (MainCamera != null && MainCamera.GetComponent<Camera>() != null) {
 							MainCamera.GetComponent<Camera>().enabled = true;
 						}
-						TweenAlpha.Begin(ComicProgressBar.gameObject, 1f, .5f).to = 0;
+						global::TweenAlpha.Begin(ComicProgressBar.gameObject, 1f, .5f).to = 0;
 						LeanTween.moveX(ComicProgressBar.transform.parent.Find("Background").gameObject, ComicProgressBar.transform.parent.Find("Background").position.x, ComicTimes);
 						if (MainCamera != null && MainCamera.GetComponent<Camera>() != null) {
 							MainCamera.GetComponent<Camera>().enabled = true;
 						}
-						TweenAlpha.Begin(ComicProgressBar.transform.parent.Find("Background").gameObject, 1f, .5f).to = 0;
+						global::TweenAlpha.Begin(ComicProgressBar.transform.parent.Find("Background").gameObject, 1f, .5f).to = 0;
 					}
 					
 					if (btnSkip != null) {
@@ -196,7 +196,7 @@ public sealed partial class ChapterManager : MonoBehaviour {
 						// The skip button is disabled in every chapter, but it only fades out when
 						// ComicIndex is not 1.
 						if (CurrentChapter.ComicIndex != 1) {
-							TweenAlpha.Begin(btnSkip, 1f, .5f).to = 0;
+							global::TweenAlpha.Begin(btnSkip, 1f, .5f).to = 0;
 						} // End of [if] statement
 
 					}

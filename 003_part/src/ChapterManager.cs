@@ -5,12 +5,9 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using Boomlagoon.JSON;
-using GameUtility;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using SmartLocalization;
 using DarkTonic.MasterAudio;
-using FortyThree.ChangeOrder;
 
 public sealed partial class ChapterManager : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Structure;
 
 /// <summary>
 /// Button base class. Follows one touch from press to release, swaps the upState and downState
@@ -92,7 +91,7 @@ public class ClickableObject : MonoBehaviour
 		ShowPressedState(false);
 	}
 	
-	public void SetTouchPosition()
+	public virtual void SetTouchPosition()
 	{
 		// Recomputed on every IsTouchingButton call, so the rectangle follows camera and object
 		// movement.
@@ -220,7 +219,7 @@ public class ClickableObject : MonoBehaviour
 	/// <summary>
 	/// The touch must have started inside the rectangle and still be inside it.
 	/// </summary>
-	protected virtual bool IsTouchingButton(UniTouch touch) {
+	public virtual bool IsTouchingButton(UniTouch touch) {
 		SetTouchPosition();
 		return (touch.StartedIn(x, y, width, height) && touch.IsIn(x, y, width, height));
 	}

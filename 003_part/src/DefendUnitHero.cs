@@ -74,7 +74,7 @@ public class DefendUnitHero : DefendUnit
 
     public override void SearchTarget()
     {
-        if (!isAttackUnit & !isSearching && !bgj)
+        if (!isAttackUnit & !isSearching && !isStopSearch)
         {
             if (isAttackMode)
             {

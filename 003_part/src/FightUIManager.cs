@@ -1626,7 +1626,7 @@ public class FightUIManager : MonoBehaviour {
         {
             //policy done
             Global.shouldUpdateTouch = false;
-            UICampaign.Instance.DoOpenAttackScreen(false, isNextMatch: true);
+            UICampaign.Instance.DoOpenAttackScreen(false, isNext: true);
 
             if (TouchController.Instance != null)
                 TouchController.Instance.Destroy();
@@ -1832,7 +1832,7 @@ public class FightUIManager : MonoBehaviour {
             FightScreen.SetReplayData(FightScreen.battleData.GetObject("bBuilding"), FightScreen.battleData.GetObject("bEvent"));
         }
 
-        Director.Instance.SetScreen((int)ScreenType.FIGHT_SCREEN);
+        Director.Instance.SetScreen((int)Director.ScreenType.FIGHT);
     }
 
     private IEnumerator DoBackToMain()

@@ -1,4 +1,3 @@
-using serious.gamecore.quabevio;
 using UnityEngine;
 using System;
 using System.Collections;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using Boomlagoon.JSON;
 
 public class Obstacle : TileObject {
@@ -648,7 +647,7 @@ public class Obstacle : TileObject {
 			buildingPrefab.ShowAllShadow();
 		}
 		
-		buildingPrefab.SetLevel(level, isAnimate: false, objectType: type, isDest: true);
+		buildingPrefab.SetLevel(level, false, type, true);
 		StopAnimateSelecting();
 	}
 }

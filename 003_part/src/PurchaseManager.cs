@@ -1,6 +1,5 @@
 using UnityEngine;
 using Boomlagoon.JSON;
-using com.ootii.Messages;
 using System.Collections.Generic;
 
 /// <summary>

@@ -68,6 +68,7 @@ public class ServerConfig
 			HttpServerIP = "prod.gameserver.example";
 			break;
 		}
+		HttpServerIP = System.Environment.GetEnvironmentVariable("GAME_SERVER_HTTP") ?? HttpServerIP;
 	}
 	
 	public string Version

@@ -1,4 +1,4 @@
-public class ServerError
+public partial class ServerError
 {
 	public const int NULL = 0;
 	

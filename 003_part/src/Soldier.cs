@@ -324,7 +324,7 @@ public class Soldier : SoldierBaseObject
 	public override void ReachDestination()
 	{
 		isReachDestination = true;
-		thisTransform.localPosition += bgi;
+		thisTransform.localPosition += depthOffset;
 		
 		if (!IsFlyUnit())
 		{

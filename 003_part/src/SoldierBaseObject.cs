@@ -205,7 +205,7 @@ public class SoldierBaseObject : UnitBaseObject {
 
         isSpawnUnit = false;
 
-        bgj = false;
+        isStopSearch = false;
         pathCount = 0;
 
         // The scale bounds used by ScaleUp and ScaleDown are captured from the current scale. A
@@ -612,7 +612,7 @@ public class SoldierBaseObject : UnitBaseObject {
             int objectIndex = ObjectManager.Instance.Add(obj, TileObject.State.PLACED, null, false);
             // The obstacle map uses floor-relative coordinates, so the floor tile offsets are
             // subtracted here.
-            TileMap.SetObstacles(gravePosTile.xPos - floor.GetXTileOffset(), gravePosTile.yPos - floor.GetYTileOffset(), objectIndex);
+            TileMap.SetObstacles(gravePosTile.xPos - floor.GetXTileOffset(), gravePosTile.yPos - floor.GetYTileOffset(), ObjectManager.Instance.GetTileObjects[objectIndex]);
         }
     }
 

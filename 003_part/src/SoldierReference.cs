@@ -1,4 +1,3 @@
-using BrariLin;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -71,6 +70,42 @@ public class SoldierReference
 		SPLASH,
 		AREA_SPLASH
 	}
+
+	// The same unit type numbers under the names the troop scripts use.
+	public enum Type
+	{
+		ARCHER = 1,
+		CLOWN = 4,
+		FALCON = 5,
+		AUTO_CANNON = 6,
+		POTION_DOCTOR = 7,
+		MINION = 10,
+		KING = 14,
+		QUEEN = 15,
+		FLYING_MOP = 21,
+		GOLEM = 22,
+		SKELETON = 24,
+		MIGHTY_MINION = 35,
+		EXILE = 36
+	}
+
+	public enum Types
+	{
+		CLAN_TROOP = 13,
+		KING = 14,
+		QUEEN = 15
+	}
+
+	// A troop's unitGroup: where it moves, or which troops it can hit.
+	public enum Unit
+	{
+		FLY,
+		GROUND,
+		BOTH
+	}
+
+	public const int UNIT_BANDIT = 0, UNIT_SAPPER = 4, UNIT_EXECUTOR = 5, UNIT_PEKKA = 9, UNIT_BUICK = 12, UNIT_HERO_ELITE = 14, UNIT_HERO_GOLEM = 15, UNIT_SCORPION = 24;
+	public const int SOLDIER_RIPPER = 6, SOLDIER_SARCOPHAGUS = 15, SOLDIER_TROLL = 21, SOLDIER_SKELETON = 24;
 
 	/// <summary>
 	/// The int fields behind the properties hold the value XORed with UnitTrainingManager.random.

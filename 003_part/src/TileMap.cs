@@ -220,7 +220,7 @@ public class TileMap
 		return buildingOffset[tileX * numRows + tileY];
 	}
 	
-	public static void AreaDamageBuildingFromUnit(UnityEngine.Vector3 originPos, float damage, int preferredTarget, float preferredDamage)
+	public static void AreaDamageBuildingFromUnit(UnityEngine.Vector3 originPos, float damage, int preferredTarget = -1, float preferredDamage = 0f)
 	{
 		Tile originTile = floor.WorldToTile(originPos.x, originPos.z);
 		AreaDamageBuilding(originTile.xPos - xOffset, originTile.yPos - yOffset, damage, preferredTarget, preferredDamage);
@@ -230,7 +230,7 @@ public class TileMap
 	/// The hit tile is damaged first. affectBuilding still holds that building during the origin's
 	/// 3x3 pass, so a hit tile next to the origin is not damaged twice.
 	/// </summary>
-	public static void AreaDamageBuilding(UnityEngine.Vector3 originPos, UnityEngine.Vector3 hitPos, float damage, int preferredTarget, float preferredDamage)
+	public static void AreaDamageBuilding(UnityEngine.Vector3 originPos, UnityEngine.Vector3 hitPos, float damage, int preferredTarget, float preferredDamage = 0f)
 	{
 		Tile hitTile = floor.WorldToTile(hitPos.x, hitPos.z);
 		DamageTile(hitTile.xPos - xOffset, hitTile.yPos - yOffset, damage, preferredTarget, preferredDamage);

@@ -28,7 +28,7 @@ public class TileNode {
 	
 	public int nodeIndex;
 	
-	public TileNode(int x, int y, int index) {
+	public TileNode(int x, int y, int index = 0) {
 		this.xPos = x;
 		this.yPos = y;
 		this.nodeIndex = index;

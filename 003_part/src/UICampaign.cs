@@ -27,7 +27,7 @@ public class UICampaign : MonoBehaviour
 
 	public static UICampaign Instance { get; private set; }
 
-	public void Init(GameObject obj)
+	public void Init(GameObject obj = null)
 	{
 		// LeanTween options shared by the panel slide-outs in ClosePopup and the left slide-in in
 		// Open.

@@ -577,7 +577,7 @@ public class UIInbox : Popup
                                 currentRevengeInfo.GetString("battleId"),
                                 false);
 
-        Director.Instance.SetScreen(Screen.ScreenType.FIGHT);
+        Director.Instance.SetScreen(Director.ScreenType.FIGHT);
         
         // The popups are closed after the screen switch, with no animation, so the inbox is
         // destroyed under the fade.
@@ -656,7 +656,7 @@ public class UIInbox : Popup
             FightScreen.SetReplayData(FightScreen.replayBuildingData, FightScreen.replayEventData);
         }
 
-        Director.Instance.SetScreen(Screen.ScreenType.FIGHT);
+        Director.Instance.SetScreen(Director.ScreenType.FIGHT);
     }
 
     void ShowTipbox(UIButtonMessage button)

@@ -3,9 +3,7 @@ using System.Collections;
 using Sfs2X.Entities.Data;
 using UnityEngine.SocialPlatforms;
 using System;
-using Framework;
 using Boomlagoon.JSON;
-using DataType;
 using UnityEngine.SocialPlatforms.GameCenter;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -2630,7 +2628,7 @@ public class UIManager : MonoBehaviour
         }
     }
 
-    public void GetWarMap(int warId)
+    public void GetWarMap(int warId = -1)
     {
         LoadingTransition.Instance.FadeOutNoImpulseCamera();
 

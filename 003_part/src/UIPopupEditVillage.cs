@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using BestHTTP;
 using VillageLayout;
 
 public class UIPopupEditVillage : MonoBehaviour {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Com.FenleDex.Unity;
 using UnityEngine;
 
 public class UIPopupInfo : Popup

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ServerUtils;
 using Boomlagoon.JSON;
 
 public class UISearchClanContent : MonoBehaviour

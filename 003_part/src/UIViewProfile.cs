@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Holoville.HOTween;
 using Sfs2X.Entities.Data;
 using Boomlagoon.JSON;
-using Com.Prime31;
-using BestHTTP;
 
 /// <summary>
 /// Profile popup for one player. Viewing yourself uses live local state; viewing anyone else uses

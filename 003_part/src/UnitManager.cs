@@ -12,7 +12,7 @@ public class UnitManager : MonoBehaviour
     
     protected Transform combatUnit;
     protected Transform thisTransform;
-    protected LumbaCharacter lumbaCharacter;
+    protected DortefenCharacter dortefenCharacter;
     
     protected Floor floor;
     
@@ -77,7 +77,7 @@ public class UnitManager : MonoBehaviour
         combatUnit.position = new Vector3(addPos.x + y, addPos.y + 0.1f, addPos.z + x);
                         
         s.PlaySound("Deploy");
-        s.Init(new Vector3(y, 0, x), unitType, unitLevel, lumbaCharacter);
+        s.Init(new Vector3(y, 0, x), unitType, unitLevel, dortefenCharacter);
                         
         combatUnit.parent = thisTransform;
         
@@ -97,7 +97,7 @@ public class UnitManager : MonoBehaviour
         numRealSoldier++;
     }
     
-    public void ManualAddSoldierToList(SoldierBaseObject s, LumbaCharacter characterControl, int unitType, int unitLevel, bool isFlyUnit)
+    public void ManualAddSoldierToList(SoldierBaseObject s, DortefenCharacter characterControl, int unitType, int unitLevel, bool isFlyUnit)
     {
         // Uses the same diamond spread as AddSoldierToList with radius 3.01. This path does not
         // move or parent the transform and does not touch numRealSoldier.
@@ -563,7 +563,7 @@ public class UnitManager : MonoBehaviour
         }
     }
     
-    public void AreaDamage(float hitPerShot, Vector3 attackPos, int damageRadius, int unitGroup, SoldierBaseObject targetObj, bool isAttackDefend, bool isUnitGetHit, bool isGolemExplode=false, bool isRiflemanAttack=false)
+    public void AreaDamage(float hitPerShot, Vector3 attackPos, int damageRadius, int unitGroup, SoldierBaseObject targetObj, bool isAttackDefend, bool isUnitGetHit = false, bool isGolemExplode=false, bool isRiflemanAttack=false)
     {
         Tile attackTile = floor.WorldToTile(attackPos.x, attackPos.z);
         Tile neighborTile;
@@ -678,7 +678,7 @@ public class UnitManager : MonoBehaviour
         }
     }
     
-    public void AreaDamageByDistance(float hitPerShot, Vector3 attackPos, float damageArea, int sizeLimit, int preferredTarget, float preferredBonus, bool isBombAttack, bool isAirAttack)
+    public void AreaDamageByDistance(float hitPerShot, Vector3 attackPos, float damageArea, int sizeLimit, int preferredTarget, float preferredBonus, bool isBombAttack, bool isAirAttack = false)
     {
         int totalSize = 0;
         

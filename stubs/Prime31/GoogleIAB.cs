@@ -10,7 +10,7 @@ public class GooglePurchase
 
 public class GoogleSkuInfo
 {
-	public string productId, priceCurrencyCode;
+	public string productId, price, priceCurrencyCode;
 	public long priceAmountMicros;
 }
 

@@ -14,5 +14,3 @@ namespace Prime31
 	}
 }
 
-// UIViewProfile.cs names this namespace in a using.
-namespace Com.Prime31 { }

@@ -22,6 +22,7 @@ namespace Sfs2X.Entities.Data {
 		void PutByteArray(string key, ByteArray val);
 		void PutIntArray(string key, int[] val);
 		void PutSFSArray(string key, ISFSArray val);
+		void PutSFSObject(string key, ISFSObject val);
 	}
 
 	public class SFSObject : ISFSObject {
@@ -45,12 +46,14 @@ namespace Sfs2X.Entities.Data {
 		public void PutByteArray(string key, ByteArray val) { data[key] = val; }
 		public void PutIntArray(string key, int[] val) { data[key] = val; }
 		public void PutSFSArray(string key, ISFSArray val) { data[key] = val; }
+		public void PutSFSObject(string key, ISFSObject val) { data[key] = val; }
 	}
 
 	public interface ISFSArray {
 		int Size();
 		bool IsNull(int index);
 		ByteArray GetByteArray(int index);
+		ISFSObject GetSFSObject(int index);
 	}
 
 	public class SFSArray : ISFSArray {
@@ -58,6 +61,7 @@ namespace Sfs2X.Entities.Data {
 		public int Size() { return data.Count; }
 		public bool IsNull(int index) { return data[index] == null; }
 		public ByteArray GetByteArray(int index) { return (ByteArray)data[index]; }
+		public ISFSObject GetSFSObject(int index) { return (ISFSObject)data[index]; }
 		public void AddByteArray(ByteArray val) { data.Add(val); }
 		public void AddNull() { data.Add(null); }
 	}

@@ -1,0 +1,7 @@
+// The archer tower: a plain DefensiveBuilding.
+public class ArcherTower : DefensiveBuilding {
+	public override void SetInfoBarType() {
+		infoBarTypes.Add(UIPopupInfo.BarType.DAMAGE_PER_SEC);
+		infoBarTypes.Add(UIPopupInfo.BarType.HIT_POINT);
+	}
+}

@@ -1,0 +1,3 @@
+// The elixir barrack: trains the troops of SoldierReference.barrackUnits.
+public class Barrack : BaseBarrack {
+}

@@ -1,0 +1,3 @@
+// The dark barrack: trains the troops of SoldierReference.darkBarrackUnits.
+public class DarkBarrack : BaseBarrack {
+}

@@ -1,0 +1,5 @@
+namespace Games.Web
+{
+	// The HTTP methods WebBrowser sends.
+	public enum HttpRequestMethod { Get }
+}

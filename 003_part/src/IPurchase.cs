@@ -1,0 +1,4 @@
+// Something that a resource purchase popup buys for (the building that asked for it).
+public interface IPurchase
+{
+}

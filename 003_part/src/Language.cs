@@ -1,0 +1,2 @@
+// The language codes that Localization.GetLanguageCode returns.
+public enum Language { ENGLISH, Arabic }

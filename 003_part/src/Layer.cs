@@ -1,0 +1,6 @@
+// The camera layers of the game's objects.
+public enum Layer
+{
+	Default = 0,
+	HiddenByCamera = 31
+}

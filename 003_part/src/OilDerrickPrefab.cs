@@ -1,0 +1,3 @@
+// The dark elixir drill (oil derrick) model; shows how full it is through ResourceBuildingPrefab.SetResource.
+public class OilDerrickPrefab : ResourceBuildingPrefab {
+}

@@ -1,0 +1,5 @@
+// Ids of the server's admin messages.
+public enum ServerAdminMessageType
+{
+	MAINTAIN_SERVER = 1
+}

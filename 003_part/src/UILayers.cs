@@ -1,0 +1,5 @@
+// The layers of the interface.
+public class UILayers
+{
+	public enum Layer { UI = 5 }
+}

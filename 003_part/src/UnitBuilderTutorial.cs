@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// The builder the tutorial shows at work.
+public class UnitBuilderTutorial : MonoBehaviour
+{
+}

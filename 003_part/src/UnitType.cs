@@ -1,0 +1,5 @@
+// Unit type numbers by hero name.
+public enum UnitType
+{
+	Queen = 15
+}

@@ -1,0 +1,37 @@
+// Part of the game server stand-in: one player's data as the server keeps it, and the starting village of a new player.
+using System.Text.Json.Nodes;
+
+namespace GameServer {
+	public class Account {
+		public readonly string Id;
+		public string Name = "", Locale = "", Email = "", ClanId = "", ShieldActiveTime = "null", Achievements = "", Currency = "", DeviceId = "", Platform = "", FacebookId = "";
+		public int ClanRole, Trophies, Level = 1, LeagueLevel, TotalBattles;
+		public string GameState;
+		public readonly byte[][] Layouts = new byte[6][];
+
+		public Account(string id) {
+			Id = id;
+			GameState = NewVillage(id);
+		}
+
+		// The keys that SFSConnector.GenerateSaveData writes; a building is TileObject's record (ty, uId, ti = [x, y, list type, level, upgrading, build time], d).
+		// HUD.hInfo: [level, experience, gold, water, dark water, gems, trophies] (UICampaign reads 2-4 as gold, water and dark water).
+		public static string NewVillage(string id) {
+			var bds = new JsonArray();
+			int n = 0;
+			void Add(TileObject.Type type, int x, int y) {
+				bds.Add(new JsonObject { ["ty"] = (int)type, ["uId"] = (++n).ToString(), ["ti"] = new JsonArray(x, y, (int)BuildingReference.ListType.RESOURCES, 1, false, "null"), ["d"] = false });
+			}
+			Add(TileObject.Type.TOWN_HALL, 38, 39);
+			Add(TileObject.Type.BUILDERS_HUT, 44, 39);
+			Add(TileObject.Type.GOLD_MINE, 34, 39);
+			Add(TileObject.Type.ELIXIR_COLLECTOR, 38, 35);
+			return new JsonObject {
+				["Objects"] = new JsonObject { ["bds"] = bds },
+				["HUD"] = new JsonObject { ["hInfo"] = new JsonArray(1, 0, 750, 750, 0, 250, 0) },
+				["Units"] = new JsonObject(), ["clanUnits"] = new JsonObject(), ["Campaigns"] = new JsonObject(),
+				["UserId"] = id
+			}.ToJsonString();
+		}
+	}
+}
