@@ -8,9 +8,11 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
+		GameServer.Server server = GameServer.Server.Start();
 		Setup(Path.Combine(Path.GetTempPath(), "village-game"));
 		Application.LoadLevel("Splash");
 		Engine.Run(frames);
+		server.Stop();
 	}
 
 	public static void Setup(string dataPath)
@@ -18,6 +20,7 @@ public static class Program
 		Engine.SetPersistentDataPath(dataPath);
 		Engine.SetScreen(1920, 1080);
 		Engine.RegisterScene("Splash", Splash);
+		Engine.RegisterScene("Game", Game);
 	}
 
 	// The first scene: SceneDirector with the logo it is given.
@@ -25,5 +28,15 @@ public static class Program
 	{
 		GameObject logo = new GameObject("Logo");
 		new GameObject("SceneDirector").AddComponent<SceneDirector>().logoGameObject = logo;
+	}
+
+	// The game: the screen director, the server connection and the managers that it finds in the scene.
+	static void Game()
+	{
+		new GameObject("Director").AddComponent<Director>();
+		new GameObject("SFSConnector").AddComponent<SFSConnector>();
+		new GameObject("AccountManager").AddComponent<AccountManager>();
+		new GameObject("SFSExtraCallbackHandler").AddComponent<SFSExtraCallbackHandler>();
+		new GameObject("CustomAlertManager").AddComponent<CustomAlertManager>();
 	}
 }

@@ -132,10 +132,10 @@ public class AccountManager : MonoBehaviour
 		return HasJoinedClan ();
 	}
 
-	// Role 0 member, 1 elder, 2 leader.
+	// An elder or above (JSONClanRole: anything but Member).
 	public static bool IsClanElder ()
 	{
-		return HasJoinedClan () && clanRole >= 1;
+		return HasJoinedClan () && (JSONClanRole)clanRole != JSONClanRole.Member;
 	}
 
 	public static void ResetClan ()

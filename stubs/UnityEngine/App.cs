@@ -108,7 +108,7 @@ namespace UnityEngine
 	{
 		static void Write(LogType type, string s, string trace)
 		{
-			System.Console.WriteLine((type == LogType.Log ? "" : type + ": ") + s);
+			System.Console.WriteLine((type == LogType.Log ? "" : type + ": ") + s + (type == LogType.Exception ? "\n" + trace : ""));
 			Application.callbacks?.Invoke(s, trace ?? "", type);
 		}
 		static string S(object o) { return o == null ? "Null" : o.ToString(); }
