@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Boomlagoon.JSON;
 
-public class TileObject : TouchableObject {
+public class TileObject : TouchableObject, IPurchase {
 	public enum Type {
 		NULL = -1,
 		CANNON,
