@@ -1,12 +1,10 @@
 using UnityEngine;
 
 // A button or badge that floats over a building or troop (confirm, cancel, a hero's crown, "Full").
-public class HUDButton : MonoBehaviour
+public class HUDButton : HUDElement
 {
 	public UIButtonMessage buttonMessage;
 	public UILabel label;
-	Vector3 viewPos;
-	bool isOutOfView;
 
 	// isHide starts it hidden; isTop lifts it to the HUD depth, over the buildings.
 	public void Init(bool isHide = false, bool isTop = false)
@@ -26,16 +24,6 @@ public class HUDButton : MonoBehaviour
 		label.text = text;
 	}
 
-	public void Show()
-	{
-		NGUITools.SetActive(gameObject, true);
-	}
-
-	public void Hide()
-	{
-		NGUITools.SetActive(gameObject, false);
-	}
-
 	public void ChangeColor(Color color)
 	{
 		foreach (UIWidget widget in GetComponentsInChildren<UIWidget>(true))
@@ -47,23 +35,6 @@ public class HUDButton : MonoBehaviour
 	{
 		buttonMessage.enabled = isEnable;
 		ChangeColor(isEnable ? Color.white : Color.gray);
-	}
-
-	public void MoveOutOfView()
-	{
-		if (isOutOfView)
-			return;
-		isOutOfView = true;
-		viewPos = transform.localPosition;
-		transform.localPosition = viewPos + new Vector3(0f, 0f, 100000f);
-	}
-
-	public void MoveBackToView()
-	{
-		if (!isOutOfView)
-			return;
-		isOutOfView = false;
-		transform.localPosition = viewPos;
 	}
 
 	// Puts the button back as it was, before it returns to the pool.

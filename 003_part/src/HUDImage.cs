@@ -1,11 +1,9 @@
 using UnityEngine;
 
 // An icon that floats over a building (the troop or spell being researched).
-public class HUDImage : MonoBehaviour
+public class HUDImage : HUDElement
 {
 	public UISprite sprite;
-	Vector3 viewPos;
-	bool isOutOfView;
 
 	public void Init()
 	{
@@ -16,33 +14,6 @@ public class HUDImage : MonoBehaviour
 	public void ChangeSprite(string spriteName)
 	{
 		sprite.spriteName = spriteName;
-	}
-
-	public void Show()
-	{
-		NGUITools.SetActive(gameObject, true);
-	}
-
-	public void Hide()
-	{
-		NGUITools.SetActive(gameObject, false);
-	}
-
-	public void MoveOutOfView()
-	{
-		if (isOutOfView)
-			return;
-		isOutOfView = true;
-		viewPos = transform.localPosition;
-		transform.localPosition = viewPos + new Vector3(0f, 0f, 100000f);
-	}
-
-	public void MoveBackToView()
-	{
-		if (!isOutOfView)
-			return;
-		isOutOfView = false;
-		transform.localPosition = viewPos;
 	}
 
 	public void RemoveImage()

@@ -1,12 +1,10 @@
 using UnityEngine;
 
 // A bar that floats over a building or troop: health, build or research progress.
-public class HUDSlider : MonoBehaviour
+public class HUDSlider : HUDElement
 {
 	public UISlider slider;
 	public UISprite foreground;
-	Vector3 viewPos;
-	bool isOutOfView;
 
 	public void Init(bool isHide = false)
 	{
@@ -18,15 +16,10 @@ public class HUDSlider : MonoBehaviour
 			Hide();
 	}
 
-	public void Show()
+	public override void Show()
 	{
 		TweenAlpha.Begin(gameObject, 0f, 1f);
-		NGUITools.SetActive(gameObject, true);
-	}
-
-	public void Hide()
-	{
-		NGUITools.SetActive(gameObject, false);
+		base.Show();
 	}
 
 	public void FadeOut()
@@ -38,23 +31,6 @@ public class HUDSlider : MonoBehaviour
 	public void ChangeForeGroundSprite(bool isOwn = true)
 	{
 		foreground.color = !isOwn || slider.value <= 0.25f ? Color.red : (slider.value <= 0.5f ? Color.yellow : Color.green);
-	}
-
-	public void MoveOutOfView()
-	{
-		if (isOutOfView)
-			return;
-		isOutOfView = true;
-		viewPos = transform.localPosition;
-		transform.localPosition = viewPos + new Vector3(0f, 0f, 100000f);
-	}
-
-	public void MoveBackToView()
-	{
-		if (!isOutOfView)
-			return;
-		isOutOfView = false;
-		transform.localPosition = viewPos;
 	}
 
 	public void RemoveSlider()

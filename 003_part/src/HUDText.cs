@@ -1,12 +1,10 @@
 using UnityEngine;
 
 // A text that floats over a building or troop: its name, level or time left.
-public class HUDText : MonoBehaviour
+public class HUDText : HUDElement
 {
 	public UILabel label;
 	public Transform thisTransform;
-	Vector3 viewPos;
-	bool isOutOfView;
 
 	// offsetY raises the text by as much as its building is lifted.
 	public void Init(float offsetY = 0f)
@@ -22,16 +20,6 @@ public class HUDText : MonoBehaviour
 		label.text = text;
 	}
 
-	public void Show()
-	{
-		NGUITools.SetActive(gameObject, true);
-	}
-
-	public void Hide()
-	{
-		NGUITools.SetActive(gameObject, false);
-	}
-
 	public void FadeIn()
 	{
 		Show();
@@ -41,22 +29,5 @@ public class HUDText : MonoBehaviour
 	public void FadeOut()
 	{
 		TweenAlpha.Begin(label.gameObject, 0.3f, 0f);
-	}
-
-	public void MoveOutOfView()
-	{
-		if (isOutOfView)
-			return;
-		isOutOfView = true;
-		viewPos = transform.localPosition;
-		transform.localPosition = viewPos + new Vector3(0f, 0f, 100000f);
-	}
-
-	public void MoveBackToView()
-	{
-		if (!isOutOfView)
-			return;
-		isOutOfView = false;
-		transform.localPosition = viewPos;
 	}
 }
