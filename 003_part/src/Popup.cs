@@ -17,6 +17,19 @@ public class Popup : MonoBehaviour
 
 	public virtual void Init (object[] data) { Init (); }
 
+	// BtnOK calls okFunction on this popup, BtnClose closes it.
+	protected void WireButtons (string okFunction)
+	{
+		thisTransform = transform;
+		foreach (string name in new[] { "BtnOK", "BtnClose" }) {
+			Transform t = thisTransform.Find (name);
+			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
+			if (btn == null) continue;
+			btn.target = gameObject;
+			btn.functionName = name == "BtnOK" ? okFunction : "ClosePopup";
+		}
+	}
+
 	public virtual void Open () { Show (true); }
 
 	public virtual void OpenNoAnimation () { Show (false); }

@@ -10,14 +10,7 @@ public class UIPopupFreeBuilder : Popup
 	public override void Init (object[] data)
 	{
 		this.data = data;
-		thisTransform = transform;
-		foreach (string name in new[] { "BtnOK", "BtnClose" }) {
-			Transform t = thisTransform.Find (name);
-			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
-			if (btn == null) continue;
-			btn.target = gameObject;
-			btn.functionName = name == "BtnOK" ? "EventConfirm" : "ClosePopup";
-		}
+		WireButtons ("EventConfirm");
 		Transform label = thisTransform.Find ("BtnOK/Label");
 		if (label != null) label.GetComponent<UILabel> ().text = ((int)data [3]).ToString ();
 	}

@@ -17,13 +17,7 @@ public class UIPopupKickOutClanMember : Popup
 		input = t != null ? t.GetComponent<UIInput> () : null;
 		t = thisTransform.Find ("Name");
 		if (t != null) t.GetComponent<UILabel> ().text = Utils.ChatUnescape (member.GetUtfString ("name"));
-		foreach (string name in new[] { "BtnOK", "BtnClose" }) {
-			t = thisTransform.Find (name);
-			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
-			if (btn == null) continue;
-			btn.target = gameObject;
-			btn.functionName = name == "BtnOK" ? "EventKickOut" : "ClosePopup";
-		}
+		WireButtons ("EventKickOut");
 	}
 
 	void EventKickOut ()

@@ -10,14 +10,7 @@ public class UIPopupPurchaseResource : Popup
 	public override void Init (object[] data)
 	{
 		this.data = data;
-		thisTransform = transform;
-		foreach (string name in new[] { "BtnOK", "BtnClose" }) {
-			Transform t = thisTransform.Find (name);
-			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
-			if (btn == null) continue;
-			btn.target = gameObject;
-			btn.functionName = name == "BtnOK" ? "EventConfirm" : "ClosePopup";
-		}
+		WireButtons ("EventConfirm");
 		HUDUser.UseResource resource = (HUDUser.UseResource)data [2];
 		UIVariables.AddVar ("quantity", ((int)data [4]).ToString ("N0"));
 		UIVariables.AddVar ("resourceType", HUDUser.Instance.GetResourceName (resource, (int)data [4] > 1));

@@ -8,14 +8,7 @@ public class UIPopupRevenge : Popup
 	public override void Init (object[] data)
 	{
 		opponentId = data [0].ToString ();
-		thisTransform = transform;
-		foreach (string name in new[] { "BtnOK", "BtnClose" }) {
-			Transform t = thisTransform.Find (name);
-			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
-			if (btn == null) continue;
-			btn.target = gameObject;
-			btn.functionName = name == "BtnOK" ? "EventRevenge" : "ClosePopup";
-		}
+		WireButtons ("EventRevenge");
 	}
 
 	void EventRevenge ()
