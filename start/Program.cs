@@ -1,6 +1,8 @@
 // The start: does the engine's part (settings, scenes, frames) and runs the game's first scene.
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 
 public static class Program
@@ -11,7 +13,9 @@ public static class Program
 		GameServer.Server server = GameServer.Server.Start();
 		Setup(Path.Combine(Path.GetTempPath(), "village-game"));
 		Application.LoadLevel("Splash");
-		Engine.Run(frames);
+		// The frames keep to the clock, as on a device, so that the game's HTTP requests have the time they take.
+		var clock = Stopwatch.StartNew();
+		for (int i = 1; i <= frames; i++) { Engine.Frame(); Thread.Sleep(Math.Max(0, (int)(i * Engine.timeStep * 1000 - clock.ElapsedMilliseconds))); }
 		server.Stop();
 	}
 

@@ -79,6 +79,7 @@ public class UIClanChat : MonoBehaviour
 	public void AddNewRow (JSONObject data, bool fromServer, bool showFlyText)
 	{
 		if (data == null) return;
+		ClanMessage.Handle (data); // the text as typed: the sent form's escapes and "eom" marker undone, once per message
 		bool global = IsGlobal (data);
 		List<JSONObject> list = global ? globalMessages : clanMessages;
 		list.Add (data);

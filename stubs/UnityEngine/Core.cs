@@ -85,6 +85,7 @@ namespace UnityEngine
 			if (dead) return null;
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.go = this; comps.Add(c);
+			if (placeholder) Resources.Wire(c);
 			Engine.Added(c);
 			return c;
 		}

@@ -316,10 +316,11 @@ namespace UnityEngine
 					if (kv.Key is Component from && !(from is Transform))
 						foreach (FieldInfo f in Fields(from.GetType())) f.SetValue(kv.Value, Remap(f.GetValue(from), map));
 				foreach (Transform t in copy.tr.AllBelow()) foreach (Component c in t.go.comps) if (c is MonoBehaviour m) behaviours.Add(m);
+				foreach (var kv in map) if (kv.Value is Component c && c.go.placeholder) Resources.Wire(c);
 			}
 			finally
 			{
-				var list = new List<MonoBehaviour>();
+				var list = new List<MonoBehaviour>(deferred);
 				foreach (var kv in map) if (kv.Value is MonoBehaviour m) list.Add(m);
 				deferred = prev;
 				foreach (MonoBehaviour m in list) if (m.go.activeInHierarchy) { if (deferred != null) deferred.Add(m); else Wake(m); }

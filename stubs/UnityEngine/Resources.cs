@@ -1,7 +1,9 @@
-// Stand-in for Unity's Resources and asset types: text files from Engine.resourcesFolder, else blank placeholders.
+// Stand-in for Unity's Resources and asset types: text files from Engine.resourcesFolder, else blank placeholders
+// whose scripts get what the editor would have wired to them.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -56,5 +58,39 @@ namespace UnityEngine
 		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 		public static void UnloadAsset(Object asset) { foreach (var kv in new List<KeyValuePair<string, Object>>(cache)) if (ReferenceEquals(kv.Value, asset)) cache.Remove(kv.Key); }
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
+
+		// A script on a placeholder: each null field that Unity serializes and that holds an engine object gets a blank one
+		// (a component on a blank child named after the field, a blank child, a blank asset, an empty array or list), three levels deep.
+		static int wiring;
+		internal static void Wire(Component c)
+		{
+			if (wiring >= 3 || c is Transform) return;
+			wiring++;
+			try { foreach (FieldInfo f in Serialized(c.GetType())) if (f.GetValue(c) == null) f.SetValue(c, Blank(f.FieldType, f.Name, c.transform)); }
+			finally { wiring--; }
+		}
+		static readonly Dictionary<Type, List<FieldInfo>> serialized = new Dictionary<Type, List<FieldInfo>>();
+		static List<FieldInfo> Serialized(Type type)
+		{
+			if (serialized.TryGetValue(type, out var l)) return l;
+			l = new List<FieldInfo>();
+			for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && Wired(f.FieldType)) l.Add(f);
+			return serialized[type] = l;
+		}
+		static Type Element(Type t) { return t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null; }
+		static bool Wired(Type t) { Type e = Element(t); return typeof(Object).IsAssignableFrom(e ?? t) && (e != null || !t.IsAbstract && t != typeof(Object)); }
+		static object Blank(Type t, string name, Transform parent)
+		{
+			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+			if (Element(t) != null) return Activator.CreateInstance(t);
+			if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
+			{
+				GameObject g = parent.BlankChild(name).go;
+				return t == typeof(GameObject) ? g : (object)g.GetComponent(t);
+			}
+			var o = (Object)Activator.CreateInstance(t, true); o.name = name; return o;
+		}
 	}
 }

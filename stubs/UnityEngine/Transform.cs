@@ -38,6 +38,7 @@ namespace UnityEngine
 		public IEnumerator GetEnumerator() { return kids.ToArray().GetEnumerator(); }
 		public void DetachChildren() { foreach (Transform t in kids.ToArray()) t.parent = null; }
 		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.par) if (t == p) return true; return false; }
+		internal Transform BlankChild(string name) { var g = new GameObject(name, go.asset) { placeholder = true }; g.tr.par = this; kids.Add(g.tr); return g.tr; }
 		internal List<Transform> AllBelow() { var l = new List<Transform>(); Add(l); return l; }
 		void Add(List<Transform> l) { l.Add(this); foreach (Transform k in kids) k.Add(l); }
 		public Transform Find(string path)
@@ -50,7 +51,7 @@ namespace UnityEngine
 				if (next == null)
 				{
 					if (!go.placeholder) return null;
-					next = new GameObject(part, t.go.asset).tr; next.go.placeholder = true; next.par = t; t.kids.Add(next);
+					next = t.BlankChild(part);
 				}
 				t = next;
 			}
