@@ -129,6 +129,10 @@ public class ObjectManager : MonoBehaviour {
 			buildingNums[i]--;
 		}
 		RemoveFromBlockPath(obj, false);
+		// Its tiles are free ground again (a removed obstacle, a cancelled first build).
+		if (obj.IsInValidTile()) {
+			obj.ReleaseFloorPlaceForEditMode();
+		}
 		if (currentObject == obj) {
 			currentObject = null;
 		}

@@ -1,0 +1,190 @@
+using System.IO;
+using DarkTonic.MasterAudio;
+using UnityEngine;
+using Xunit;
+
+public class ScreenTests
+{
+	static readonly string DataPath = Path.Combine(Path.GetTempPath(), "village-game-screen-tests");
+
+	// A fresh engine and an empty device: no saved prefs, no text files.
+	static void FreshDevice()
+	{
+		Engine.Reset();
+		if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+		Engine.SetPersistentDataPath(DataPath);
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		var child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child;
+	}
+
+	// The scene's AudioTracking with one sound and one music group of Master Audio.
+	static AudioTracking AudioGroups()
+	{
+		var tracking = new GameObject("AudioTracking").AddComponent<AudioTracking>();
+		tracking.listSound.Add(Child(tracking.gameObject, "Sound").AddComponent<MasterAudioGroup>());
+		tracking.listMusic.Add(Child(tracking.gameObject, "Music").AddComponent<MasterAudioGroup>());
+		return tracking;
+	}
+
+	[Fact]
+	public void ClickOnTheSoundButtonOfTheSettingsPopupTogglesTheGameSound()
+	{
+		FreshDevice();
+		ServerConfig.Init();
+		AudioTracking tracking = AudioGroups();
+		// The popup as UIPopup loads it (a placeholder prefab); the sound buttons sit where ReloadSetting looks for them.
+		GameObject popup = NGUITools.AddChild(new GameObject("Popup"), Resources.Load(Global.uiPrefabPath + "Popup/PopupSetting", typeof(GameObject)) as GameObject);
+		UIPopupSetting setting = popup.GetComponent<UIPopupSetting>();
+		setting.btnMusic = popup.transform.Find("ContentSetting/Sound/BtnMusic").GetComponent<UIButtonMessage>();
+		setting.btnSound = popup.transform.Find("ContentSetting/Sound/BtnSound").GetComponent<UIButtonMessage>();
+		setting.Init();
+		GameObject button = setting.btnSound.gameObject;
+		UILocalize label = button.transform.Find("Label").GetComponent<UILocalize>();
+		UISprite background = button.transform.Find("Background").GetComponent<UISprite>();
+		Assert.Equal("Settings_BtnOn", label.key);
+
+		button.SendMessage("OnClick");
+		Assert.Equal(0f, AudioManager.Instance.sound);
+		Assert.Equal(0f, PlayerPrefs.GetFloat("sound", 1f));
+		Assert.Equal(("Settings_BtnOff", "Button_General_Red"), (label.key, background.spriteName));
+		Assert.Equal(0f, tracking.listSound[0].groupMasterVolume);
+		Assert.Equal(1f, tracking.listMusic[0].groupMasterVolume);
+
+		button.SendMessage("OnClick");
+		Assert.Equal(1f, AudioManager.Instance.sound);
+		Assert.Equal(1f, PlayerPrefs.GetFloat("sound", 0f));
+		Assert.Equal(("Settings_BtnOn", "Button_General_Green"), (label.key, background.spriteName));
+		Assert.Equal(1f, tracking.listSound[0].groupMasterVolume);
+	}
+
+	[Fact]
+	public void SavedSoundSettingsSetTheGroupVolumesAndMutedMusicPlaysNothing()
+	{
+		FreshDevice();
+		AudioTracking tracking = AudioGroups();
+		PlayerPrefs.SetFloat("sound", 0f);
+		PlayerPrefs.SetFloat("music", 1f);
+		UIPopupSetting.LoadData(null);
+		Assert.Equal(0f, tracking.listSound[0].groupMasterVolume);
+		Assert.Equal(1f, tracking.listMusic[0].groupMasterVolume);
+		PlaySoundResult music = AudioManager.Instance.PlayMusic("gameMusic1");
+		Assert.True(music.ActingVariation.isPlaying);
+
+		PlayerPrefs.SetFloat("sound", 1f);
+		PlayerPrefs.SetFloat("music", 0f);
+		UIPopupSetting.LoadData(null);
+		Assert.Equal(1f, tracking.listSound[0].groupMasterVolume);
+		Assert.Equal(0f, tracking.listMusic[0].groupMasterVolume);
+		Assert.Null(AudioManager.Instance.PlayMusic("gameMusic1"));
+		Assert.Null(AudioManager.Instance.PlayThemeMusic("gameMusic2"));
+		Assert.Null(AudioManager.Instance.PlayCutscene("T2 Main Theme"));
+	}
+
+	[Fact]
+	public void TurretStepsItsRotationFramesTheShortWayAndFiresOnTheTargetFrame()
+	{
+		Engine.Reset();
+		Global.openingShopOrCampaign = false;
+		new GameObject("Director").AddComponent<Director>().enabled = false; // the director, with no screen made
+		// The level's assets: under MirrorObject the gun's sprite animator and fire animation with its clips "1".."9".
+		GameObject assets = new GameObject("lvl1");
+		GameObject gun = Child(Child(assets, "MirrorObject"), "Gun");
+		gun.AddComponent<tk2dSpriteAnimator>();
+		Animation fire = gun.AddComponent<Animation>();
+		for (int i = 1; i <= 9; i++) _ = fire[i.ToString()];
+		assets.AddComponent<RotatingPrefabAnimationClips>().Init();
+		RotatingPrefab turret = new GameObject("Cannon").AddComponent<RotatingPrefab>();
+		turret.Init("Cannon");
+		turret.totalFrames = 16;
+		turret.timePerRotationFrame = 0.1f;
+		turret.mirrorImage = true;
+		turret.buildingAssets = assets;
+		turret.buildingSprite = assets.AddComponent<BuildingSprite>();
+		assets.transform.parent = turret.transform;
+		turret.SetWeapon();
+		Transform mirror = assets.transform.Find("MirrorObject");
+
+		// A target along +x faces frame 12: from frame 0 the short way is back over frame 0, one frame
+		// each 0.1 s; frames past the half (8) are drawn as their mirror (15 as 1, clip "2").
+		turret.SetNewTargetPos(new Vector3(10, 0, 0));
+		Assert.Equal("2", fire.clip.name);
+		Assert.Equal(new Vector3(-1, 1, 1), mirror.localScale);
+		Engine.Run(5);
+		Assert.Equal("3", fire.clip.name);
+		Assert.Equal(0f, fire["3"].speed);
+		Engine.Run(30);
+		Assert.Equal("5", fire.clip.name);
+		Assert.Equal(1f, fire["5"].speed);
+		Assert.True(fire.isPlaying);
+
+		// Then frame 2 (up-left): forward over frame 0 (13 is drawn as 3), and unmirrored there.
+		turret.SetNewTargetPos(new Vector3(-10, 0, 10));
+		Assert.Equal("4", fire.clip.name);
+		Engine.Run(30);
+		Assert.Equal("3", fire.clip.name);
+		Assert.Equal(Vector3.one, mirror.localScale);
+	}
+
+	[Fact]
+	public void PurchaseRefusedByTheStoreClearsThePurchaseAndQueuesNoReceipt()
+	{
+		FreshDevice();
+		GoogleIAB.testPurchaseSucceeds = false;
+		ServerConfig.Init();
+		new GameObject("SFSConnector").AddComponent<SFSConnector>();
+		new GameObject("InAppBilling").AddComponent<InAppBillingAndroid>();
+		PurchaseManager.Init();
+		InAppBillingAndroid.Init();
+		Engine.Frame();
+
+		InAppBillingAndroid.purchaseProduct(InAppBillingAndroid.strGems[0]);
+		Assert.True(Global.isPurchasing);
+		Engine.Frame();
+		Assert.False(Global.isPurchasing);
+		Assert.Equal("[]", TextFileManager.LoadFromFile("purchases"));
+
+		// The same purchase paid: its receipt is queued for the server.
+		GoogleIAB.testPurchaseSucceeds = true;
+		try
+		{
+			InAppBillingAndroid.purchaseProduct(InAppBillingAndroid.strGems[0]);
+			Engine.Run(2);
+		}
+		finally { GoogleIAB.testPurchaseSucceeds = false; }
+		Assert.False(Global.isPurchasing);
+		Assert.Contains(InAppBillingAndroid.strGems[0], TextFileManager.LoadFromFile("purchases"));
+	}
+
+	// The start's Splash scene on a device with these prefs, started this many seconds after launch.
+	static void StartSplash(int reminders, bool connectedBefore, int secondsAfterLaunch)
+	{
+		FreshDevice();
+		Program.Setup(DataPath);
+		PlayerPrefs.SetInt(GoogleAchievement.GoogleSignInReminderKey, reminders);
+		if (connectedBefore) MyAndroidPlugins.SharedPreferencesSet(MyGooglePlay.Google1stTimeSignInKey, "true");
+		GoogleAchievement.shouldShowReminder = false;
+		Engine.Run((int)(secondsAfterLaunch / Engine.timeStep));
+		Application.LoadLevel("Splash");
+	}
+
+	[Fact]
+	public void SplashAsksForTheSignInReminderInTheFirstMinuteUnderThreeRemindersAndConnectsOncePerInstall()
+	{
+		StartSplash(2, false, 0);
+		Assert.True(GoogleAchievement.shouldShowReminder);
+		Assert.NotNull(Object.FindObjectOfType<GooglePlayConnection>());
+		Assert.Equal("true", MyAndroidPlugins.SharedPreferencesGetString(MyGooglePlay.Google1stTimeSignInKey));
+
+		StartSplash(3, true, 0);
+		Assert.False(GoogleAchievement.shouldShowReminder);
+		Assert.Null(Object.FindObjectOfType<GooglePlayConnection>());
+
+		StartSplash(0, true, 61);
+		Assert.False(GoogleAchievement.shouldShowReminder);
+	}
+}
