@@ -15,7 +15,13 @@ public static class Program
 		Application.LoadLevel("Splash");
 		// The frames keep to the clock, as on a device, so that the game's HTTP requests have the time they take.
 		var clock = Stopwatch.StartNew();
-		for (int i = 1; i <= frames; i++) { Engine.Frame(); Thread.Sleep(Math.Max(0, (int)(i * Engine.timeStep * 1000 - clock.ElapsedMilliseconds))); }
+		string scene = null;
+		for (int i = 1; i <= frames; i++)
+		{
+			if (Application.loadedLevelName != scene) Console.WriteLine("Scene: " + (scene = Application.loadedLevelName));
+			Engine.Frame();
+			Thread.Sleep(Math.Max(0, (int)(i * Engine.timeStep * 1000 - clock.ElapsedMilliseconds)));
+		}
 		server.Stop();
 	}
 

@@ -25,8 +25,6 @@ namespace UnityEngine
 		public static string version { get { return "1.0"; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static int loadedLevel { get { return Engine.level; } }
 		public static string loadedLevelName { get { return Engine.levelName; } }
 		public static void LoadLevel(string name) { Engine.LoadLevel(name, null); }
@@ -94,7 +92,6 @@ namespace UnityEngine
 		public static void SetString(string key, string value) { Set(key, 's', value ?? ""); }
 		public static bool HasKey(string key) { return Data.ContainsKey(key); }
 		public static void DeleteKey(string key) { if (Data.Remove(key)) Save(); }
-		public static void DeleteAll() { Data.Clear(); Save(); }
 		public static void Save()
 		{
 			Directory.CreateDirectory(Application.persistentDataPath);
@@ -113,7 +110,6 @@ namespace UnityEngine
 		}
 		static string S(object o) { return o == null ? "Null" : o.ToString(); }
 		public static void Log(object message) { Write(LogType.Log, S(message), null); }
-		public static void LogWarning(object message) { Write(LogType.Warning, S(message), null); }
 		public static void LogError(object message) { Write(LogType.Error, S(message), null); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception e) { Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace); }

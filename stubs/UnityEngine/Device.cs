@@ -65,10 +65,8 @@ namespace UnityEngine
 	public struct Touch { public int fingerId; public Vector2 position; public TouchPhase phase; }
 	public static class Input
 	{
-		public static bool GetKey(KeyCode key) { return false; }
 		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
 		public static int touchCount { get { return 0; } }
 		public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException(nameof(index)); }
 	}

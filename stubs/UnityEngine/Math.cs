@@ -53,11 +53,6 @@ namespace UnityEngine
 			Vector3 d = target - cur; float m = d.magnitude;
 			return m <= maxDelta || m == 0f ? target : cur + d / m * maxDelta;
 		}
-		public static float Angle(Vector3 a, Vector3 b)
-		{
-			float den = (float)Math.Sqrt(a.sqrMagnitude * b.sqrMagnitude);
-			return den < 1e-15f ? 0f : (float)Math.Acos(Mathf.Clamp(Dot(a, b) / den, -1f, 1f)) * Mathf.Rad2Deg;
-		}
 		public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
 		public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
@@ -134,14 +129,6 @@ namespace UnityEngine
 			t = Mathf.Clamp01(t); float k = Dot(a, b) < 0 ? -1 : 1;
 			return Norm(new Quaternion(a.x + (k * b.x - a.x) * t, a.y + (k * b.y - a.y) * t, a.z + (k * b.z - a.z) * t, a.w + (k * b.w - a.w) * t));
 		}
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			t = Mathf.Clamp01(t); float d = Dot(a, b);
-			if (d < 0) { d = -d; b = new Quaternion(-b.x, -b.y, -b.z, -b.w); }
-			if (d > 0.9995f) return Lerp(a, b, t);
-			double th = Math.Acos(d), sn = Math.Sin(th); float ka = (float)(Math.Sin((1 - t) * th) / sn), kb = (float)(Math.Sin(t * th) / sn);
-			return new Quaternion(a.x * ka + b.x * kb, a.y * ka + b.y * kb, a.z * ka + b.z * kb, a.w * ka + b.w * kb);
-		}
 		static Quaternion Norm(Quaternion q) { float m = (float)Math.Sqrt(Dot(q, q)); return m < 1e-9f ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
@@ -195,7 +182,6 @@ namespace UnityEngine
 		public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } }
 		public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
 		public bool Contains(Vector3 p) { return Contains((Vector2)p); }
-		public bool Overlaps(Rect o) { return o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax; }
 		public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
 		public static bool operator !=(Rect a, Rect b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Rect r && this == r; }

@@ -94,7 +94,6 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public float orthographicSize = 5f, depth;
-		public int cullingMask = -1;
 		public Rect rect = new Rect(0, 0, 1, 1);
 		public static Camera main
 		{

@@ -57,7 +57,6 @@ namespace UnityEngine
 		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { a = Load(path, type), done = true }; }
 		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 		public static void UnloadAsset(Object asset) { foreach (var kv in new List<KeyValuePair<string, Object>>(cache)) if (ReferenceEquals(kv.Value, asset)) cache.Remove(kv.Key); }
-		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
 
 		// A script on a placeholder: each null field that Unity serializes and that holds an engine object gets a blank one
 		// (a component on a blank child named after the field, a blank child, a blank asset, an empty array or list), three levels deep.

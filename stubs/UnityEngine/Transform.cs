@@ -36,8 +36,6 @@ namespace UnityEngine
 		public int childCount { get { return kids.Count; } }
 		public Transform GetChild(int index) { return kids[index]; }
 		public IEnumerator GetEnumerator() { return kids.ToArray().GetEnumerator(); }
-		public void DetachChildren() { foreach (Transform t in kids.ToArray()) t.parent = null; }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.par) if (t == p) return true; return false; }
 		internal Transform BlankChild(string name) { var g = new GameObject(name, go.asset) { placeholder = true }; g.tr.par = this; kids.Add(g.tr); return g.tr; }
 		internal List<Transform> AllBelow() { var l = new List<Transform>(); Add(l); return l; }
 		void Add(List<Transform> l) { l.Add(this); foreach (Transform k in kids) k.Add(l); }

@@ -48,7 +48,6 @@ namespace UnityEngine
 		public void Dispose() { }
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
 		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
-		public static string UnEscapeURL(string s) { return WebUtility.UrlDecode(s); }
 	}
 
 	// A downloaded bundle: headless, it holds no assets.
