@@ -150,6 +150,8 @@ public class BuildingReference {
 	}
 
 	public static BuildingReference Get(TileObject.Type type, ListType list, int level) {
+		// Obstacles have one level; a grown tree's record says list 7 and level 0, a grave's list 0 and level 1.
+		if (type >= TileObject.Type.MUSHROOM) return ObstacleReference.Get((int)type, 1);
 		switch (list) {
 		case ListType.DEFENSES:
 			return DefensiveBuildingLevelReference.Get(type, level);

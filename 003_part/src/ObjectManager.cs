@@ -81,6 +81,12 @@ public class ObjectManager : MonoBehaviour {
 		JSONObject player = Manager.gameData != null ? Manager.gameData.playerData : null;
 		JSONObject objects = player != null ? player.GetObject("Objects") : null;
 		Load(aFloor, objects);
+		// The village's rows of walls are picked up and upgraded through one mover (UIObjectInfo's row buttons).
+		if (wallMover == null) {
+			wallMover = new GameObject("WallMover").AddComponent<WallMover>();
+			wallMover.transform.parent = transform;
+		}
+		wallMover.Init(aFloor);
 		if (objects != null && objects.ContainsKey("ver")) {
 			version = objects.GetString("ver");
 		}
