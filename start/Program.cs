@@ -40,7 +40,7 @@ public static class Program
 		new GameObject("SceneDirector").AddComponent<SceneDirector>().logoGameObject = logo;
 	}
 
-	// The game: the screen director, the server connection and the managers that it finds in the scene.
+	// The game: the screen director, the server connection, the managers and the loading screen (ScreenDim) that it finds in the scene.
 	static void Game()
 	{
 		new GameObject("Director").AddComponent<Director>();
@@ -48,5 +48,6 @@ public static class Program
 		new GameObject("AccountManager").AddComponent<AccountManager>();
 		new GameObject("SFSExtraCallbackHandler").AddComponent<SFSExtraCallbackHandler>();
 		new GameObject("CustomAlertManager").AddComponent<CustomAlertManager>();
+		UnityEngine.Object.Instantiate(Resources.Load("Scene/ScreenDim", typeof(ScreenDim)));
 	}
 }

@@ -2,5 +2,6 @@
 public enum Layer
 {
 	Default = 0,
+	IconPopup = 8,
 	HiddenByCamera = 31
 }

@@ -26,7 +26,7 @@ public class TribeWarManager
 	public JSONArray homeData = new JSONArray (), enemyData = new JSONArray ();
 	public List<ISFSObject> battleLogs = new List<ISFSObject> ();
 
-	public void SetHomeData (JSONArray home) { homeData = home ?? new JSONArray (); }
+	public void SetHomeData (JSONArray home) { homeData = home ?? new JSONArray (); BuildWarLogs (); }
 
 	public void SetEnemyData (JSONArray enemy) { enemyData = enemy ?? new JSONArray (); }
 
@@ -55,7 +55,7 @@ public class TribeWarManager
 			int star = log.GetInt ("star"), percent = log.GetInt ("percent");
 			if (best != null && (best.GetInt ("bestStar") > star || best.GetInt ("bestStar") == star && best.GetInt ("bestPercent") >= percent)) continue;
 			int oldStar = best != null ? best.GetInt ("bestStar") : 0;
-			if (homeUserId.Contains (log.GetUtfString ("attacker"))) homeStars += star - oldStar; else enemyStars += star - oldStar;
+			if (Find (homeData, log.GetUtfString ("attacker")) != null) homeStars += star - oldStar; else enemyStars += star - oldStar;
 			best = new SFSObject ();
 			best.PutInt ("bestStar", star);
 			best.PutInt ("bestPercent", percent);

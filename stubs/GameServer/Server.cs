@@ -30,6 +30,8 @@ namespace GameServer {
 		public string Zone = "Dortefen", ZonePassword = "YOUR_ZONE_PASSWORD", BalancerUser = "balancer", BalancerPassword = "YOUR_BALANCING_PASSWORD";
 		public int Port { get; private set; }
 		public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
+		// The resource files getResources sends (the language files, by name): none unless a test or the start adds them.
+		public readonly Dictionary<string, string> Resources = new Dictionary<string, string>();
 		readonly Dictionary<SmartFox, Session> sessions = new Dictionary<SmartFox, Session>();
 		readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
 		readonly Dictionary<string, Action<Session, ISFSObject, ISFSObject>> handlers = new Dictionary<string, Action<Session, ISFSObject, ISFSObject>>();
@@ -87,7 +89,7 @@ namespace GameServer {
 		string Balance(string path, NameValueCollection q) {
 			if (path != "/getServerId" && path != "/getResources") return null;
 			if (q["username"] != BalancerUser || q["password"] != BalancerPassword) return "{\"errorCode\":" + ServerError.UNKNOWN + "}";
-			return path == "/getServerId" ? "{\"errorCode\":0,\"host\":\"" + Host + "\",\"appUrl\":\"\"}" : "{\"errorCode\":0,\"resources\":{}}";
+			return path == "/getServerId" ? "{\"errorCode\":0,\"host\":\"" + Host + "\",\"appUrl\":\"\"}" : "{\"errorCode\":0,\"resources\":" + System.Text.Json.JsonSerializer.Serialize(Resources) + "}";
 		}
 
 		// The zone: SmartFox calls these on the game's thread; answers are queued on the client for its ProcessEvents.
