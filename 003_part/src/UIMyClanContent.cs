@@ -636,7 +636,7 @@ public class UIMyClanContent : MonoBehaviour
 				// most one button. This call also empties the caller's list.
 				actions.RemoveAt( index );
 
-				if(ClanRole.ACTION_BUTTONS[i] == "06_BtnKickOut") {
+				if(ClanRole.ACTION_BUTTONS[i] == "07_BtnKickOut") {
 					// With no recorded kick time the button keeps whatever grey state it already
 					// had.
 					if(AccountManager.lastKickMemberTime != null)

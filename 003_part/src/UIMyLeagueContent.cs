@@ -31,10 +31,9 @@ public class UIMyLeagueContent : MonoBehaviour
 
 	void ListLeagueError (int error) { HUDRoot.Instance.AddFlyText (Vector3.zero, ServerError.ToString (error), Color.red, 0f, 2f); }
 
-	// A tap on a row: inputParams is its index.
+	// A tap on a row: inputParams is the player's id, name and clan id (LeagueDragRow).
 	void EventClickRow (UIButtonMessage button)
 	{
-		int index = (int)button.inputParams [0];
-		if (index < players.Count) UIManager.Instance.EvenViewProfile (players [index].GetString ("userId"), UIManager.Instance.gameObject);
+		UIManager.Instance.EvenViewProfile ((string)button.inputParams [0], UIManager.Instance.gameObject);
 	}
 }

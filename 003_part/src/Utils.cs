@@ -86,38 +86,25 @@ public class Utils
 		return GetCorrectString (current.ToString (), max.ToString ());
 	}
 
-	// Names that sort in index order: 0 -> "AA", 1 -> "AB", 26 -> "BA".
+	// Names that sort in index order, as zero-padded digits: 0 -> "00", 1 -> "01" (callers find "01_InfoBarRow" and parse the prefix back).
 	public static string GetSortCharacters (int index)
 	{
-		return SortLetters (index, 2);
+		return index.ToString ().PadLeft (2, '0');
 	}
 
 	public static string GetSortCharacters3 (int index)
 	{
-		return SortLetters (index, 3);
-	}
-
-	static string SortLetters (int index, int length)
-	{
-		char[] c = new char[length];
-		for (int i = length - 1; i >= 0; i--) {
-			c [i] = (char)('A' + index % 26);
-			index /= 26;
-		}
-		return new string (c);
+		return index.ToString ().PadLeft (3, '0');
 	}
 
 	// The number that GetSortCharacters wrote before the first "_".
 	public static string GetSortNumber (string name)
 	{
 		int end = name.IndexOf ('_');
-		string letters = end < 0 ? name : name.Substring (0, end);
-		int n = 0;
-		foreach (char ch in letters) n = n * 26 + (ch - 'A');
-		return n.ToString ();
+		return int.Parse (end < 0 ? name : name.Substring (0, end)).ToString ();
 	}
 
-	// What follows the last "_": "AB_3" -> "3".
+	// What follows the last "_": "01_3" -> "3".
 	public static string RemoveSortCharacters (string name)
 	{
 		return name.Substring (name.LastIndexOf ('_') + 1);
