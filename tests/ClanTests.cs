@@ -69,7 +69,7 @@ public class ClanTests
 	// The row list of a list content as its prefab holds it: parent rows with TRow on their "VisibleCheck", made again by the content's Init.
 	static void RowList<TList, TRow>(Component content) where TList : DraggableCameraExtend where TRow : DragRowExtend
 	{
-		TList list = NGUITools.AddChild(content.gameObject, Resources.Load(Global.uiPrefabPath + "Leaderboard/RowList", typeof(GameObject)) as GameObject).AddComponent<TList>();
+		TList list = NGUITools.AddChild(content.gameObject, Resources.Load(Global.uiPrefabPath + "Leaderboard/RowList", typeof(GameObject)) as GameObject).GetComponent<TList>();
 		list.parentRowPrefab.transform.Find("VisibleCheck").gameObject.AddComponent<TRow>();
 		content.SendMessage("Init");
 	}

@@ -8,6 +8,12 @@ public class Bomb : DefensiveBuilding {
 		return true;
 	}
 
+	// A troop in its trigger range sets it off: it blows up after its explode time.
+	public override void PrepareFight() {
+		base.PrepareFight();
+		StartCoroutine(Attack());
+	}
+
 	public override void SetInfoBarType() {
 		infoBarTypes.Add(UIPopupInfo.BarType.DAMAGE);
 		infoBarTypes.Add(UIPopupInfo.BarType.REARM_COST);

@@ -68,6 +68,14 @@ public class ObjectManager : MonoBehaviour {
 		loadError = false;
 		canSave = true;
 		JSONArray bds = objects != null ? objects.GetArray("bds") : null;
+		// TileObject starts the screen's after-load step on the object whose index is totalObject - 1,
+		// so totalObject holds the whole count while the records load.
+		totalObject = tileObjects.Count;
+		for (int i = 0; bds != null && i < bds.Length; i++) {
+			if (bds[i].Obj != null) {
+				totalObject++;
+			}
+		}
 		for (int i = 0; bds != null && i < bds.Length; i++) {
 			if (bds[i].Obj != null) {
 				Add(bds[i].Obj, TileObject.State.PLACED, gameObject, false, tileObjects.Count);
@@ -111,7 +119,7 @@ public class ObjectManager : MonoBehaviour {
 		obj.transform.parent = transform;
 		obj.Init(record, floor != null ? floor : Floor.Instance, state, handler, newBuilding, index);
 		tileObjects.Add(obj);
-		totalObject = tileObjects.Count;
+		totalObject = Math.Max(totalObject, tileObjects.Count);
 		IncreaseBuildingNum((int)obj.type);
 		if (obj is ClanCastle) {
 			clanCastle = (ClanCastle)obj;

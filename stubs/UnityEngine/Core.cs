@@ -80,19 +80,21 @@ namespace UnityEngine
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(Type type)
+		public Component AddComponent(Type type) { return AddComponent(type, false); }
+		// Only a script that the prefab carries (found by GetComponent) has its fields wired; one added at run time has none.
+		Component AddComponent(Type type, bool wire)
 		{
 			if (dead) return null;
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.go = this; comps.Add(c);
-			if (placeholder) Resources.Wire(c);
+			if (wire) Resources.Wire(c);
 			Engine.Added(c);
 			return c;
 		}
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in comps) if (type.IsInstanceOfType(c)) return c;
-			if (placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return AddComponent(type);
+			if (placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return AddComponent(type, true);
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }

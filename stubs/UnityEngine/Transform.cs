@@ -48,7 +48,7 @@ namespace UnityEngine
 				foreach (Transform k in t.kids) if (k.go.name == part) { next = k; break; }
 				if (next == null)
 				{
-					if (!go.placeholder) return null;
+					if (!t.go.placeholder) return null;
 					next = t.BlankChild(part);
 				}
 				t = next;
