@@ -26,9 +26,17 @@ public class UITopClansContent : MonoBehaviour
 	{
 		clans.Clear ();
 		JSONArray array = data.ContainsKey ("clans") ? JSONArray.Parse (Utils.FromByteArray (data.GetByteArray ("clans"))) : null;
-		for (int i = 0; array != null && i < array.Length; i++) clans.Add (new Clan (array [i].Obj));
+		List<JSONObject> entries = new List<JSONObject> ();
+		for (int i = 0; array != null && i < array.Length; i++) entries.Add (array [i].Obj);
+		Order (entries);
+		foreach (JSONObject entry in entries) clans.Add (new Clan (entry));
 		if (list != null) list.Init (clans.Count, clans, gameObject);
 	}
+
+	// The clans as the server ranks them.
+	protected virtual void Order (List<JSONObject> entries) { }
+
+	protected virtual UILeaderboard.TabType Tab { get { return UILeaderboard.TabType.TOP_CLANS; } }
 
 	void ListClansError (int error) { HUDRoot.Instance.AddFlyText (Vector3.zero, ServerError.ToString (error), Color.red, 0f, 2f); }
 
@@ -37,6 +45,6 @@ public class UITopClansContent : MonoBehaviour
 		int index = (int)button.inputParams [0];
 		if (index >= clans.Count) return;
 		Clan.viewClanId = clans [index].id;
-		UIPopup.Instance.popupLeaderboard.ChangeContent (UILeaderboard.TabType.VIEW_CLAN, UILeaderboard.TabType.TOP_CLANS);
+		UIPopup.Instance.popupLeaderboard.ChangeContent (UILeaderboard.TabType.VIEW_CLAN, Tab);
 	}
 }
