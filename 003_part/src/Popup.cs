@@ -17,6 +17,18 @@ public class Popup : MonoBehaviour
 
 	public virtual void Init (object[] data) { Init (); }
 
+	// Takes the gems, or, when the player has too few, closes and opens the treasure shop.
+	protected bool PayGems (int gems)
+	{
+		if (!HUDUser.Instance.CanPurchase (HUDUser.UseResource.GEM, gems)) {
+			CloseNoAnimation (false, true, false);
+			UIPopup.Instance.SetContent (UIPopup.PopupType.OPEN_SHOP_TREASURE, null, null);
+			return false;
+		}
+		HUDUser.Instance.DeductResource (HUDUser.UseResource.GEM, gems);
+		return true;
+	}
+
 	// BtnOK calls okFunction on this popup, BtnClose closes it.
 	protected void WireButtons (string okFunction)
 	{

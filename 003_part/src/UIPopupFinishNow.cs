@@ -21,13 +21,8 @@ public class UIPopupFinishNow : UIPopupNotEnough
 
 	public override void EventConfirm ()
 	{
-		if (!HUDUser.Instance.CanPurchase (HUDUser.UseResource.GEM, price)) {
-			CloseNoAnimation (false, true, false);
-			UIPopup.Instance.SetContent (UIPopup.PopupType.OPEN_SHOP_TREASURE, null, null);
-			return;
-		}
+		if (!PayGems (price)) return;
 		isEventConfirm = true;
-		HUDUser.Instance.DeductResource (HUDUser.UseResource.GEM, price);
 		if ((Type)popupData [2] == Type.UPGRADE_UNIT) ((Laboratory)popupData [0]).FinishUpgrade ();
 		else ((TileObject)popupData [0]).FinishBuilding (false);
 		GameData.EnableSaveGame ();

@@ -17,13 +17,7 @@ public class UIPopupFreeBuilder : Popup
 
 	void EventConfirm ()
 	{
-		int gems = (int)data [3];
-		if (!HUDUser.Instance.CanPurchase (HUDUser.UseResource.GEM, gems)) {
-			CloseNoAnimation (false, true, false);
-			UIPopup.Instance.SetContent (UIPopup.PopupType.OPEN_SHOP_TREASURE, null, null);
-			return;
-		}
-		HUDUser.Instance.DeductResource (HUDUser.UseResource.GEM, gems);
+		if (!PayGems ((int)data [3])) return;
 		((TileObject)data [1]).FinishBuilding (false);
 		ClosePopup ();
 		TileObject asking = (TileObject)data [2];

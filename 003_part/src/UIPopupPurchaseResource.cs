@@ -23,14 +23,9 @@ public class UIPopupPurchaseResource : Popup
 	void EventConfirm ()
 	{
 		int gems = (int)data [3];
-		if (!HUDUser.Instance.CanPurchase (HUDUser.UseResource.GEM, gems)) {
-			CloseNoAnimation (false, true, false);
-			UIPopup.Instance.SetContent (UIPopup.PopupType.OPEN_SHOP_TREASURE, null, null);
-			return;
-		}
+		if (!PayGems (gems)) return;
 		Type type = (Type)data [0];
 		object asking = data [1];
-		HUDUser.Instance.DeductResource (HUDUser.UseResource.GEM, gems);
 		HUDUser.Instance.AddResource ((HUDUser.UseResource)data [2], (int)data [4], false);
 		CloseNoAnimation (false, true, false);
 		switch (type) {
