@@ -29,16 +29,16 @@ public class Popup : MonoBehaviour
 		return true;
 	}
 
-	// BtnOK calls okFunction on this popup, BtnClose closes it.
-	protected void WireButtons (string okFunction)
+	// The OK button (BtnOK, or okButton) calls okFunction on this popup, BtnClose closes it.
+	protected void WireButtons (string okFunction, string okButton = "BtnOK")
 	{
 		thisTransform = transform;
-		foreach (string name in new[] { "BtnOK", "BtnClose" }) {
+		foreach (string name in new[] { okButton, "BtnClose" }) {
 			Transform t = thisTransform.Find (name);
 			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
 			if (btn == null) continue;
 			btn.target = gameObject;
-			btn.functionName = name == "BtnOK" ? okFunction : "ClosePopup";
+			btn.functionName = name == okButton ? okFunction : "ClosePopup";
 		}
 	}
 

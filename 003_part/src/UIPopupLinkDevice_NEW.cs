@@ -25,13 +25,7 @@ public class UIPopupLinkDevice_NEW : Popup
 		t = thisTransform.Find ("Input");
 		input = t != null ? t.GetComponent<UIInput> () : null;
 		if (input != null) NGUITools.SetActive (input.gameObject, (bool)data [0]);
-		foreach (string name in new[] { "BtnLoad", "BtnClose" }) {
-			t = thisTransform.Find (name);
-			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
-			if (btn == null) continue;
-			btn.target = gameObject;
-			btn.functionName = name == "BtnLoad" ? "EventLoad" : "ClosePopup";
-		}
+		WireButtons ("EventLoad", "BtnLoad");
 		if (linkDeviceCode == null || codeExpireTime == null || codeExpireTime.Value <= SFSConnector.GetCurrentServerTime ())
 			SFSConnector.Self.GetLinkDeviceCode (SFSExtraCallbackHandler.Instance.gameObject, "GetLinkDeviceCodeSuccess", "GetLinkDeviceCodeError");
 		else GetLinkDeviceCodeSuccess ();

@@ -18,13 +18,7 @@ public class UIPopupLoadVillageByEmail : Popup
 		isSending = false;
 		email = Input ("Email");
 		password = Input ("Password");
-		foreach (string name in new[] { "BtnLoad", "BtnClose" }) {
-			Transform t = thisTransform.Find (name);
-			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
-			if (btn == null) continue;
-			btn.target = gameObject;
-			btn.functionName = name == "BtnLoad" ? "EventLoad" : "ClosePopup";
-		}
+		WireButtons ("EventLoad", "BtnLoad");
 	}
 
 	void EventLoad ()

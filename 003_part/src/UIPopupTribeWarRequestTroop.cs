@@ -14,13 +14,7 @@ public class UIPopupTribeWarRequestTroop : Popup
 		thisTransform = transform;
 		Transform t = thisTransform.Find ("Input");
 		input = t != null ? t.GetComponent<UIInput> () : null;
-		foreach (string name in new[] { "BtnSend", "BtnClose" }) {
-			t = thisTransform.Find (name);
-			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
-			if (btn == null) continue;
-			btn.target = gameObject;
-			btn.functionName = name == "BtnSend" ? "EventSend" : "ClosePopup";
-		}
+		WireButtons ("EventSend", "BtnSend");
 	}
 
 	void EventSend ()
