@@ -120,7 +120,10 @@ public class ObjectManager : MonoBehaviour {
 		obj.Init(record, floor != null ? floor : Floor.Instance, state, handler, newBuilding, index);
 		tileObjects.Add(obj);
 		totalObject = Math.Max(totalObject, tileObjects.Count);
-		IncreaseBuildingNum((int)obj.type);
+		// A bought one counts once its purchase is confirmed (TileObject.Purchase).
+		if (!newBuilding) {
+			IncreaseBuildingNum((int)obj.type);
+		}
 		if (obj is ClanCastle) {
 			clanCastle = (ClanCastle)obj;
 		} else if (obj is SpellFactory) {

@@ -105,9 +105,24 @@ public class UIClanChat : MonoBehaviour
 		script.child = NGUITools.AddChild (row, Resources.Load (Global.uiPrefabPath + "Chat/ChatMessage", typeof(GameObject)) as GameObject);
 		script.Init (panel, data);
 		script.UpdateRowData (index, gameObject);
+		// A clan mate's request for troops: its donate button opens the donate popup.
+		if ((ClanMessage.Type)data.GetInt ("type") == ClanMessage.Type.ASK_FOR_DONATE) {
+			Transform t = row.transform.Find ("BtnDonate");
+			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
+			if (btn != null) {
+				btn.target = gameObject;
+				btn.functionName = "EventDonate";
+				btn.inputParams = new object[] { data };
+			}
+		}
 		List<Transform> rows = table.children;
 		if (rows.Count > MAX_MESSAGES) Destroy (rows [0].gameObject);
 		table.repositionNow = true;
+	}
+
+	void EventDonate (UIButtonMessage button)
+	{
+		UIManager.Instance.OpenPopupDonateTroops (button.transform.position, (JSONObject)button.inputParams [0]);
 	}
 
 	// Shows the rows of the current chat again.

@@ -104,10 +104,10 @@ public class Utils
 		return int.Parse (end < 0 ? name : name.Substring (0, end)).ToString ();
 	}
 
-	// What follows the last "_": "01_3" -> "3".
+	// What follows the sort prefix, the first "_": "01_3" -> "3", "02_ARCHER_TOWER" -> "ARCHER_TOWER".
 	public static string RemoveSortCharacters (string name)
 	{
-		return name.Substring (name.LastIndexOf ('_') + 1);
+		return name.Substring (name.IndexOf ('_') + 1);
 	}
 
 	// Row then column of the item in a table of that many columns.
