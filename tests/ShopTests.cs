@@ -113,7 +113,7 @@ public class ShopTests
 		HUDUser.Instance.SetGoldViewOther(1000);
 		bought.ConfirmPurchase();
 		Assert.Null(objects.tempTileObject);
-		// (Not asserted: the gold is never taken; nothing receives TileObject's "HandleObjectEventPlaced".)
+		Assert.Equal(750, HUDUser.Instance.GetGold());
 		Assert.True(bought.IsInConstruction);
 		Assert.Equal(2, ObjectManager.GetBuildingNum(TileObject.Type.CANNON));
 	}

@@ -178,8 +178,10 @@ public class ObjectManager : MonoBehaviour {
 		currentObject = null;
 	}
 
+	// The bought building is paid for (its level's cost, as an upgrade is) and no longer the one being placed.
 	public void FinishPurchase() {
 		if (tempTileObject != null) {
+			HUDUser.Instance.DeductResource(tempTileObject.reference);
 			lastPurchaseTile = tempTileObject.startTile.Clone();
 		}
 		tempTileObject = null;

@@ -15,7 +15,7 @@ namespace GameServer {
 		}
 
 		// The keys that SFSConnector.GenerateSaveData writes; a building is TileObject's record (ty, uId, ti = [x, y, list type, level, upgrading, build time], d).
-		// HUD.hInfo: [level, experience, gold, water, dark water, gems, trophies] (UICampaign reads 2-4 as gold, water and dark water).
+		// HUD.hInfo: [level, experience, gold, water, dark water, gems, trophies, town hall level] (as HUDUser saves and loads it) (UICampaign reads 2-4 as gold, water and dark water).
 		public static string NewVillage(string id) {
 			var bds = new JsonArray();
 			int n = 0;
@@ -28,8 +28,8 @@ namespace GameServer {
 			Add(TileObject.Type.ELIXIR_COLLECTOR, 38, 35);
 			return new JsonObject {
 				["Objects"] = new JsonObject { ["bds"] = bds },
-				["HUD"] = new JsonObject { ["hInfo"] = new JsonArray(1, 0, 750, 750, 0, 250, 0) },
-				["Units"] = new JsonObject(), ["clanUnits"] = new JsonObject(), ["Campaigns"] = new JsonObject(),
+				["HUD"] = new JsonObject { ["hInfo"] = new JsonArray(1, 0, 750, 750, 0, 250, 0, 1) },
+				["Units"] = new JsonObject(), ["clanUnits"] = new JsonObject(), ["Campaigns"] = new JsonObject { ["campaignData"] = new JsonArray() },
 				["UserId"] = id
 			}.ToJsonString();
 		}
