@@ -1,0 +1,163 @@
+using System.Collections.Generic;
+using System.IO;
+using Boomlagoon.JSON;
+using Sfs2X.Core;
+using Sfs2X.Entities.Data;
+using UnityEngine;
+using Xunit;
+using Cmd = ClientUserRequestCommandId;
+
+public class PushTests
+{
+	// The game screen's UI as GameScreen sets it up (as in ClanTests), the player "2" in clan "77"; the start's requests dropped.
+	static void GameUi()
+	{
+		Engine.Reset();
+		Engine.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "village-game-tests-push"));
+		var init = Manager.Instance.Init();
+		while (init.MoveNext()) { }
+		ServerConfig.Init();
+		SFSConnector.serverTime = new System.DateTime(2024, 1, 1, 12, 0, 0);
+		AccountManager.Reset();
+		Clan.Reset();
+		UIInbox.ResetStatic();
+		Global.isViewingOther = false;
+		Global.isOnGameScreen = true;
+		Global.isScreenLoaded = false;
+		AccountManager.userId = "2";
+		AccountManager.username = "Me";
+		AccountManager.SetClanInfo("77", (int)JSONClanRole.Member);
+		var director = new GameObject("Director").AddComponent<Director>();
+		director.currentScreenId = (int)Director.ScreenId.GAME;
+		director.currentScreen = new GameObject("GAME").AddComponent<GameScreen>();
+		new GameObject("HUD").AddComponent<HUDUser>();
+		new GameObject("SFSConnector").AddComponent<SFSConnector>();
+		new GameObject("AccountManager").AddComponent<AccountManager>();
+		new GameObject("InAppBilling").AddComponent<InAppBillingAndroid>();
+		InAppBillingAndroid.Init();
+		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UIClouds")).name = "UIClouds";
+		UIManager ui = MyPoolManager.Spawn("GameScreenUIPhone").GetComponent<UIManager>();
+		ui.Init();
+		ui.transform.Find("HUDTextCamera/Anchor/HUDRoot").GetComponent<HUDRoot>().Init();
+		Global.isScreenLoaded = true;
+		ServerRequestQueue.Init();
+	}
+
+	// A zone event as the SmartFox client raises it, handed to the listener that SFSConnector registered for it.
+	static void Push(string handler, string type, string key, object value)
+	{
+		SFSConnector.Self.SendMessage(handler, new SFSEvent(type, new Dictionary<string, object> { { key, value } }));
+	}
+
+	static ISFSObject Message(int eventId, string field, string value, int errorCode = 0)
+	{
+		ISFSObject data = new SFSObject();
+		data.PutInt("errorCode", errorCode);
+		data.PutInt("eventId", eventId);
+		if (field != null) data.PutUtfString(field, value);
+		return data;
+	}
+
+	static ServerRequest Sent(Cmd command)
+	{
+		for (ServerRequest r; (r = ServerRequestQueue.Dequeue()) != null;)
+			if (r.requestData.GetInt("commandId") == (int)command) return r;
+		return null;
+	}
+
+	static string FlyText() { return HUDRoot.Instance.transform.childCount == 0 ? null : HUDRoot.Instance.transform.GetChild(HUDRoot.Instance.transform.childCount - 1).GetComponent<UILabel>().text; }
+
+	[Fact]
+	public void PrivateMessagesGiveTheDonatedTroopAndTakeTheKickedPlayerOutOfTheClan()
+	{
+		GameUi();
+		string donation = "{\"memberId\":\"2\",\"unitType\":" + (int)SoldierReference.UnitType.ARCHER + ",\"unitLevel\":3,\"username\":\"Ann\"}";
+		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", Message((int)ServerPrivateMessageType.DONATE_TROOPS, "donateTroopMessage", donation.Replace("\"2\"", "\"9\"")));
+		Assert.Null(FlyText()); // a donation to another member of the room
+		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", Message((int)ServerPrivateMessageType.DONATE_TROOPS, "donateTroopMessage", donation));
+		Assert.Equal("FlyText_GetTroop", FlyText());
+
+		// Another member kicked out: nothing changes here; the player kicked out: no clan, and the clan's ban is kept.
+		ISFSObject kick = Message((int)ServerPrivateMessageType.NOTICE_KICK_OUT_CLAN, "kickedOutMemberId", "9");
+		kick.PutUtfString("bannedClans", "77");
+		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", kick);
+		Assert.True(AccountManager.HasJoinedClan());
+		kick.PutUtfString("kickedOutMemberId", "2");
+		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", kick);
+		Assert.False(AccountManager.HasJoinedClan());
+		Assert.Equal("", AccountManager.clanId);
+	}
+
+	[Fact]
+	public void NoticePushCountsTheUnreadMailAndTheInboxOpensOnTheMailTab()
+	{
+		GameUi();
+		UIManager ui = UIManager.Instance;
+		string notices = "{\"list\":[{\"type\":" + (int)NoticeReference.Type.INBOX + ",\"quantity\":2},{\"type\":" + (int)NoticeReference.Type.DEFENSE + ",\"quantity\":0}]}";
+		Push("OnModeratorMessage", SFSEvent.MODERATOR_MESSAGE, "data", Message((int)ServerModeratorMessageType.ADMIN_MESSAGE_NOTICE, "notices", notices));
+		Assert.Equal((2, 0, "2"), (ui.numInboxNotices, ui.numDefenseNotices, ui.inboxNoticeNum.text));
+		Assert.Equal(notices, JSONObject.Parse(Sent(Cmd.MARK_NOTICE).requestData.GetUtfString("markedNotices")).ToString().Replace(" ", ""));
+
+		// Only unread mail: the inbox opens on the mail tab and asks for the messages; showing them marks them read.
+		UIPopup.Instance.SetContent(UIPopup.PopupType.INBOX, null, false);
+		ServerRequest load = Sent(Cmd.UNREAD_MESSAGE);
+		load.handler.SendMessage(load.dataCallback, JSONObject.Parse("{\"inboxMessages\":{\"list\":["
+			+ "{\"type\":" + (int)ClanMessage.Type.CLAN_JOIN_INVITE + ",\"senderName\":\"Ann\",\"senderId\":\"1\",\"clanId\":\"88\",\"text\":\"\",\"serverTime\":\"2024/01/01 11:00:00\"},"
+			+ "{\"type\":" + (int)ClanMessage.Type.CHAT + ",\"senderName\":\"Bob\",\"text\":\"hi\",\"serverTime\":\"2024/01/01 11:59:00\"}]}}"));
+		Transform mail = UIInbox.Instance.transform.Find("InboxContent/DragContent");
+		Assert.Equal(2, mail.childCount);
+		Assert.Equal("Bob", mail.Find("000/Sender").GetComponent<UILabel>().text); // the latest first
+		Assert.False(mail.Find("000/BtnAccept").gameObject.activeSelf);
+		Assert.True(mail.Find("001/BtnAccept").gameObject.activeSelf);
+		ServerRequest mark = Sent(Cmd.MARK_NOTICE);
+		Assert.Equal((1, 2), (mark.requestData.GetInt("noticeType"), mark.requestData.GetInt("noticeQuantity")));
+		Assert.Equal(0, ui.numInboxNotices);
+
+		// The same counts with the clan changed elsewhere: the game asks the server for its clan and marks the change seen.
+		ServerRequestQueue.Init();
+		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", Message((int)ServerPrivateMessageType.ADMIN_MESSAGE_NOTICE, "notices",
+			"{\"list\":[{\"type\":" + (int)NoticeReference.Type.CLAN_STATUS + ",\"quantity\":" + (int)NoticeReference.State.CLAN_CHANGED + "}]}"));
+		Assert.NotNull(Sent(Cmd.GET_CLAN));
+	}
+
+	[Fact]
+	public void OnlineTooLongAndMaintenanceStopTheConnectionForARestart()
+	{
+		GameUi();
+		// A server error on a private message is handled as one: too long online waits for the player to restart.
+		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", Message(0, null, null, (int)ServerError.Code.ONLINE_TOO_LONG));
+		Assert.True(SFSConnector.Self.IsWaitingForRestart());
+
+		// The maintenance notice saves the village first; the save's answer (or error) drops the connection for a restart.
+		GameUi();
+		GameData.EnableSaveGame(); // the village has changes not yet saved
+		Push("OnAdminMessage", SFSEvent.ADMIN_MESSAGE, "message", "{\"adminEventId\":" + (int)ServerAdminMessageType.MAINTAIN_SERVER + "}");
+		Assert.False(SFSConnector.Self.IsWaitingForRestart());
+		ServerRequest save = Sent(Cmd.SAVE);
+		save.handler.SendMessage(save.errorCallback, 1);
+		Assert.True(SFSConnector.Self.IsWaitingForRestart());
+	}
+
+	[Fact]
+	public void UpdateErrorAndPlayLongTimePopupsShowTheirTextAndLeadOn()
+	{
+		GameUi();
+		UIPopup.Instance.SetContent(UIPopup.PopupType.UPDATE_GAME, null, UIPopupUpdateGame.Type.UPDATE_GAME);
+		UIPopupUpdateGame update = UIPopup.Instance.popupUpdateGame;
+		Assert.Equal(("NotEnough_Label_Interact_Higher_Version", true), (update.contentLabel.key, update.btnUpdate.gameObject.activeSelf));
+		update.btnUpdate.SendMessage("OnClick");
+		Engine.Run(60);
+		Assert.Null(UIPopup.Instance.popupUpdateGame);
+		UIPopup.Instance.SetContent(UIPopup.PopupType.UPDATE_GAME, null, UIPopupUpdateGame.Type.NOT_UPDATE_GAME);
+		Assert.Equal(("NotEnough_Label_Interact_Lower_Version", false), (UIPopup.Instance.popupUpdateGame.contentLabel.key, UIPopup.Instance.popupUpdateGame.btnUpdate.gameObject.activeSelf));
+
+		UIPopup.Instance.SetContent(UIPopup.PopupType.ERROR, null, ServerError.ToString((int)ServerError.Code.INVALID_VERSION));
+		Assert.Equal(ServerError.ToString((int)ServerError.Code.INVALID_VERSION), ((UIPopupError)UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.ERROR)).errorContent.text);
+
+		// "Are you still there?": Continue closes it and asks the player to confirm being there.
+		UIPopup.Instance.SetContent(UIPopup.PopupType.PLAY_LONG_TIME, null, null);
+		UIPopup.Instance.popupPlayLongtime.continueBtn.SendMessage("OnClick");
+		Assert.NotNull(UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.HUMAN_CONFIRM));
+		Assert.Null(UIPopup.Instance.popupPlayLongtime);
+	}
+}
