@@ -23,10 +23,11 @@ public class Manager : MonoBehaviour
 
 	const string REFERENCE_FILE = "References";
 
-	// Run before the first connection: the reference tables are read (the balancer's copy, else the one shipped), and
-	// the other components get a frame to start.
+	// Run before the first connection: the reference tables are read (the balancer's copy, else the one shipped), the
+	// store's products are set up (UIManager's gem packs read them), and the other components get a frame to start.
 	public IEnumerator Init ()
 	{
+		if (InAppBillingAndroid.strGems == null) InAppBillingAndroid.Init ();   // once: it subscribes the store's events
 		if (gameData == null) gameData = gameObject.AddComponent<GameData> ();
 		string data = TextFileManager.LoadFromFile (REFERENCE_FILE);
 		if (data.Length == 0) {
