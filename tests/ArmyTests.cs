@@ -78,11 +78,7 @@ public class ArmyTests
 	}
 
 	// A building's art with the material that its sprite draws with.
-	static void Art(string prefab, int level = 1)
-	{
-		var art = (GameObject)Resources.Load(Global.prefabBuilding + prefab + "/lvl" + level);
-		art.GetComponent<BuildingPrefabData>().buildingSprite.GetComponent<Renderer>().sharedMaterial = new Material();
-	}
+	static void Art(string prefab, int level = 1) { GameTest.Art(prefab + "/lvl" + level); }
 
 	// A laboratory (its prefab carries the light that research switches on), new or saved.
 	static Laboratory Lab(string saved = null)

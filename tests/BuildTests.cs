@@ -4,6 +4,7 @@ using System.IO;
 using Boomlagoon.JSON;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 
 public class BuildTests
 {
@@ -47,34 +48,14 @@ public class BuildTests
 		var ui = MyPoolManager.Spawn("GameScreenUI").GetComponent<UIManager>();
 		ui.Init();
 		ui.transform.Find("HUDTextCamera/Anchor/HUDRoot").GetComponent<HUDRoot>().Init();
-		screen.builderManager = new GameObject("Builders").AddComponent<BuilderManager>();
-		screen.builderManager.Init();
-		var floor = screen.floor = new GameObject("Floor", typeof(Floor)).GetComponent<Floor>();
-		floor.Init(false, Floor.BG_Type.LEVEL4);
-		screen.pathFinder = screen.gameObject.AddComponent<DijkstraFinder>();
-		screen.pathFinder.Init(floor);
-		screen.pathFinder.InitFloorMapWall();
-		TileMap.GameInit(40, 40, floor);
-		screen.baseStorage = new GameObject("BaseStorage").AddComponent<BaseStorage>();
-		screen.objectManager = new GameObject("ObjectManager", typeof(ObjectManager)).GetComponent<ObjectManager>();
-		screen.objectManager.Init(floor);
-		screen.builderManager.SetObjectManager(screen.objectManager);
-		Engine.Frame();
-		return screen.objectManager;
-	}
-
-	// A saved object: ti = [x, y, list type, level, upgrading, build or removal start].
-	static string Record(TileObject.Type type, int x, int y, BuildingReference.ListType list, string start = "null")
-	{
-		return "{\"ty\":" + (int)type + ",\"uId\":\"" + x + "-" + y + "\",\"d\":false,\"ti\":[" + x + "," + y + "," + (int)list + ",1,false,\"" + start + "\"]}";
+		return Ground(screen);
 	}
 
 	// A building's art as its scripts find it: the level's sprite with a material, and for obstacles a sprite and its
 	// shadow on the pooled prefab.
 	static void Art(string prefab, int level, bool obstacle = false)
 	{
-		var asset = (GameObject)Resources.Load(Global.prefabBuilding + prefab + "/lvl" + level);
-		asset.GetComponent<BuildingPrefabData>().buildingSprite.GetComponent<Renderer>().sharedMaterial = new Material();
+		GameTest.Art(prefab + "/lvl" + level);
 		if (!obstacle) return;
 		var pooled = (GameObject)Resources.Load(PrefabReference.GetPath(prefab));
 		pooled.AddComponent<ShadowClient>();

@@ -4,59 +4,23 @@ using Boomlagoon.JSON;
 using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 using Cmd = ClientUserRequestCommandId;
 
 public class ClanCastleTests
 {
-	static readonly DateTime Now = new DateTime(2024, 1, 1, 12, 0, 0);
-
-	// The game screen's UI as GameScreen sets it up (UIManager with its popups, the HUD and its fly texts, the army, the server's answer handler), the
-	// reference tables, and the player "5" in clan "77"; the requests of the screen's start are dropped.
+	// The game screen's UI with the army and the server's answer handler (a scene object, as the start makes it); the
+	// player "5" in clan "77".
 	static GameScreen GameUi()
 	{
-		Engine.Reset();
-		Engine.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "village-game-tests-castle"));
-		var init = Manager.Instance.Init();
-		while (init.MoveNext()) { }
-		ServerConfig.Init();
-		SFSConnector.serverTime = Now;
-		AccountManager.Reset();
-		Clan.Reset();
 		ClanCastle.ClearData();
 		UnitTrainingManager.ResetAllStaticVars();
 		UIPopupRequestTroop.lastRequestMessage = string.Empty;
-		Global.isViewingOther = false;
-		AccountManager.userId = "5";
-		AccountManager.username = "Me";
-		AccountManager.SetClanInfo("77", (int)JSONClanRole.Member);
-		AccountManager.currentClanCastleLevel = 1;
-		var director = new GameObject("Director").AddComponent<Director>();
-		director.currentScreenId = (int)Director.ScreenId.GAME;
-		var screen = new GameObject("GAME").AddComponent<GameScreen>();
-		director.currentScreen = screen;
-		screen.unitTrainingManager = screen.gameObject.AddComponent<UnitTrainingManager>();
-		new GameObject("HUD").AddComponent<HUDUser>();
-		new GameObject("SFSConnector").AddComponent<SFSConnector>();
-		new GameObject("SFSExtraCallbackHandler").AddComponent<SFSExtraCallbackHandler>();   // a scene object, as the start makes it
-		new GameObject("InAppBilling").AddComponent<InAppBillingAndroid>();
-		InAppBillingAndroid.Init();
-		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UIClouds")).name = "UIClouds";
-		UIManager ui = MyPoolManager.Spawn("GameScreenUIPhone").GetComponent<UIManager>();
-		ui.Init();
-		ui.transform.Find("HUDTextCamera/Anchor/HUDRoot").GetComponent<HUDRoot>().Init();
-		ServerRequestQueue.Init();
-		return screen;
+		return GameTest.GameUi("castle", "5", "77", JSONClanRole.Member, screen => {
+			screen.unitTrainingManager = screen.gameObject.AddComponent<UnitTrainingManager>();
+			new GameObject("SFSExtraCallbackHandler").AddComponent<SFSExtraCallbackHandler>();
+		});
 	}
-
-	// The request of this command that the game queued for the server.
-	static ServerRequest Sent(Cmd command)
-	{
-		for (ServerRequest r; (r = ServerRequestQueue.Dequeue()) != null;)
-			if (r.requestData.GetInt("commandId") == (int)command) return r;
-		return null;
-	}
-
-	static string FlyText() { return HUDRoot.Instance.transform.childCount == 0 ? null : HUDRoot.Instance.transform.GetChild(HUDRoot.Instance.transform.childCount - 1).GetComponent<UILabel>().text; }
 
 	[Fact]
 	public void DonationsOfferOnlyTroopsThatFitTheCastleOneAtATimeAndCountWhatWasGiven()

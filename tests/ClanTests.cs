@@ -4,55 +4,11 @@ using Boomlagoon.JSON;
 using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 using Cmd = ClientUserRequestCommandId;
 
 public class ClanTests
 {
-	static readonly DateTime Now = new DateTime(2024, 1, 1, 12, 0, 0);
-
-	// The game screen's UI as GameScreen sets it up (UIManager with its popups, the HUD and its fly texts), the reference
-	// tables, and the player with this id in this clan and role; the requests of the screen's start are dropped.
-	static void GameUi(string userId, string clanId, JSONClanRole role)
-	{
-		Engine.Reset();
-		Engine.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "village-game-tests-clan"));
-		var init = Manager.Instance.Init();
-		while (init.MoveNext()) { }
-		ServerConfig.Init();
-		SFSConnector.serverTime = Now;
-		AccountManager.Reset();
-		Clan.Reset();
-		UIInbox.ResetStatic();
-		Global.isViewingOther = false;
-		AccountManager.userId = userId;
-		AccountManager.username = "Me";
-		AccountManager.SetClanInfo(clanId, (int)role);
-		AccountManager.currentClanCastleLevel = 1;
-		var director = new GameObject("Director").AddComponent<Director>();
-		director.currentScreenId = (int)Director.ScreenId.GAME;
-		director.currentScreen = new GameObject("GAME").AddComponent<GameScreen>();
-		new GameObject("HUD").AddComponent<HUDUser>();
-		new GameObject("SFSConnector").AddComponent<SFSConnector>();
-		new GameObject("InAppBilling").AddComponent<InAppBillingAndroid>();
-		InAppBillingAndroid.Init();
-		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UIClouds")).name = "UIClouds";
-		UIManager ui = MyPoolManager.Spawn("GameScreenUIPhone").GetComponent<UIManager>();
-		ui.Init();
-		ui.transform.Find("HUDTextCamera/Anchor/HUDRoot").GetComponent<HUDRoot>().Init();
-		ServerRequestQueue.Init();
-	}
-
-	// The request of this command that the game queued for the server.
-	static ServerRequest Sent(Cmd command)
-	{
-		for (ServerRequest r; (r = ServerRequestQueue.Dequeue()) != null;)
-			if (r.requestData.GetInt("commandId") == (int)command) return r;
-		return null;
-	}
-
-	// The server's answer handed to the handler and callback that the request names, as SFSConnector hands it over.
-	static void Answer(ServerRequest request, object data) { request.handler.SendMessage(request.dataCallback, data); }
-
 	static string Member(string id, string name, JSONClanRole role, int trophies)
 	{
 		return "{\"userId\":\"" + id + "\",\"name\":\"" + name + "\",\"clanRole\":" + (int)role + ",\"level\":20,\"leagueLevel\":4,\"trophies\":" + trophies
@@ -86,12 +42,10 @@ public class ClanTests
 
 	static bool Shown(Transform t, string path) { return t.Find(path).gameObject.activeSelf; }
 
-	static string FlyText() { return HUDRoot.Instance.transform.childCount == 0 ? null : HUDRoot.Instance.transform.GetChild(HUDRoot.Instance.transform.childCount - 1).GetComponent<UILabel>().text; }
-
 	[Fact]
 	public void MyClanTabListsTheMembersAndOffersTheActionsThatTheRolesAllow()
 	{
-		GameUi("2", "77", JSONClanRole.CoLeader);
+		GameUi("clan", "2", "77", JSONClanRole.CoLeader);
 		UIPopup.Instance.SetContent(UIPopup.PopupType.CLAN, null, false); // the clan castle's button: a member sees the clan's tab
 		UIMyClanContent content = UIClan.Instance.GetComponentInChildren<UIMyClanContent>();
 		ServerRequest load = Sent(Cmd.LOAD_CLAN);
@@ -143,7 +97,7 @@ public class ClanTests
 	[Fact]
 	public void TopClansShowTheRankingAndATapOpensTheClanWhoseJoinButtonFollowsItsPolicy()
 	{
-		GameUi("5", "", JSONClanRole.Member);
+		GameUi("clan", "5", "", JSONClanRole.Member);
 		HUDUser.Instance.UpdateTrophy(450);
 		UIPopup.Instance.SetContent(UIPopup.PopupType.LEADERBOARD);
 		Engine.Run(20);
@@ -199,7 +153,7 @@ public class ClanTests
 	[Fact]
 	public void DefenceLogRowsOfferRevengeAndReplayAndRevengeWaitsBetweenTries()
 	{
-		GameUi("5", "", JSONClanRole.Member);
+		GameUi("clan", "5", "", JSONClanRole.Member);
 		UnitTrainingManager.SetUnit(0, 10);
 		try
 		{
@@ -270,7 +224,7 @@ public class ClanTests
 	[Fact]
 	public void LeagueRowsShowHowEachRankMovedAndATapShowsThatPlayersProfile()
 	{
-		GameUi("5", "77", JSONClanRole.Elder);
+		GameUi("clan", "5", "77", JSONClanRole.Elder);
 		// The profile's achievement rows with their three stars, as the prefab has them.
 		AchievementRow achievement = ((GameObject)Resources.Load("Prefabs/Screens/UI/AchievementRowSmall")).GetComponent<AchievementRow>();
 		if (achievement.stars.Length == 0) achievement.stars = Array.ConvertAll(new[] { "1", "2", "3" }, n => achievement.transform.Find("Star" + n).GetComponent<UISprite>());
@@ -319,7 +273,7 @@ public class ClanTests
 	[Fact]
 	public void ClanSearchListsTheFoundClansAndATapShowsTheChosenOne()
 	{
-		GameUi("5", "", JSONClanRole.Member);
+		GameUi("clan", "5", "", JSONClanRole.Member);
 		UIPopup.Instance.SetContent(UIPopup.PopupType.CLAN, null, true); // a player in no clan, offered to join one: the search tab
 		UISearchClanContent search = UIClan.Instance.GetComponentInChildren<UISearchClanContent>();
 		Transform table = search.transform.Find("DragContent"), error = search.transform.Find("SearchBox/LblError");

@@ -5,42 +5,18 @@ using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 using Cmd = ClientUserRequestCommandId;
 
 public class PushTests
 {
-	// The game screen's UI as GameScreen sets it up (as in ClanTests), the player "2" in clan "77"; the start's requests dropped.
+	// The game screen's UI (with AccountManager's scene object) for the player "2" in clan "77", loaded.
 	static void GameUi()
 	{
-		Engine.Reset();
-		Engine.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "village-game-tests-push"));
-		var init = Manager.Instance.Init();
-		while (init.MoveNext()) { }
-		ServerConfig.Init();
-		SFSConnector.serverTime = new System.DateTime(2024, 1, 1, 12, 0, 0);
-		AccountManager.Reset();
-		Clan.Reset();
-		UIInbox.ResetStatic();
-		Global.isViewingOther = false;
 		Global.isOnGameScreen = true;
 		Global.isScreenLoaded = false;
-		AccountManager.userId = "2";
-		AccountManager.username = "Me";
-		AccountManager.SetClanInfo("77", (int)JSONClanRole.Member);
-		var director = new GameObject("Director").AddComponent<Director>();
-		director.currentScreenId = (int)Director.ScreenId.GAME;
-		director.currentScreen = new GameObject("GAME").AddComponent<GameScreen>();
-		new GameObject("HUD").AddComponent<HUDUser>();
-		new GameObject("SFSConnector").AddComponent<SFSConnector>();
-		new GameObject("AccountManager").AddComponent<AccountManager>();
-		new GameObject("InAppBilling").AddComponent<InAppBillingAndroid>();
-		InAppBillingAndroid.Init();
-		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UIClouds")).name = "UIClouds";
-		UIManager ui = MyPoolManager.Spawn("GameScreenUIPhone").GetComponent<UIManager>();
-		ui.Init();
-		ui.transform.Find("HUDTextCamera/Anchor/HUDRoot").GetComponent<HUDRoot>().Init();
+		GameTest.GameUi("push", "2", "77", JSONClanRole.Member, screen => new GameObject("AccountManager").AddComponent<AccountManager>());
 		Global.isScreenLoaded = true;
-		ServerRequestQueue.Init();
 	}
 
 	// A zone event as the SmartFox client raises it, handed to the listener that SFSConnector registered for it.
@@ -57,15 +33,6 @@ public class PushTests
 		if (field != null) data.PutUtfString(field, value);
 		return data;
 	}
-
-	static ServerRequest Sent(Cmd command)
-	{
-		for (ServerRequest r; (r = ServerRequestQueue.Dequeue()) != null;)
-			if (r.requestData.GetInt("commandId") == (int)command) return r;
-		return null;
-	}
-
-	static string FlyText() { return HUDRoot.Instance.transform.childCount == 0 ? null : HUDRoot.Instance.transform.GetChild(HUDRoot.Instance.transform.childCount - 1).GetComponent<UILabel>().text; }
 
 	[Fact]
 	public void PrivateMessagesGiveTheDonatedTroopAndTakeTheKickedPlayerOutOfTheClan()

@@ -4,6 +4,7 @@ using System.IO;
 using Boomlagoon.JSON;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 
 public class ShopTests
 {
@@ -44,26 +45,9 @@ public class ShopTests
 		ui.Init();
 		ui.transform.Find("HUDTextCamera/Anchor/HUDRoot").GetComponent<HUDRoot>().Init();
 		((GameObject)UnityEngine.Object.Instantiate(Resources.Load("PanelChat"))).GetComponent<UIClanChat>().Init();
-		screen.builderManager = new GameObject("Builders").AddComponent<BuilderManager>();
-		screen.builderManager.Init();
-		var floor = screen.floor = new GameObject("Floor", typeof(Floor)).GetComponent<Floor>();
-		floor.Init(false, Floor.BG_Type.LEVEL4);
-		screen.pathFinder = screen.gameObject.AddComponent<DijkstraFinder>();
-		screen.pathFinder.Init(floor);
-		screen.pathFinder.InitFloorMapWall();
-		TileMap.GameInit(40, 40, floor);
-		screen.baseStorage = new GameObject("BaseStorage").AddComponent<BaseStorage>();
-		screen.objectManager = new GameObject("ObjectManager", typeof(ObjectManager)).GetComponent<ObjectManager>();
-		screen.objectManager.Init(floor);
-		screen.builderManager.SetObjectManager(screen.objectManager);
-		Engine.Frame();
+		Ground(screen);
 		Global.isScreenLoaded = true;
 		return screen.objectManager;
-	}
-
-	static string Record(TileObject.Type type, int x, int y, BuildingReference.ListType list)
-	{
-		return "{\"ty\":" + (int)type + ",\"uId\":\"" + x + "-" + y + "\",\"d\":false,\"ti\":[" + x + "," + y + "," + (int)list + ",1,false,\"null\"]}";
 	}
 
 	static void Click(Transform button)

@@ -3,6 +3,7 @@ using System.IO;
 using Boomlagoon.JSON;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 
 public class VillageTests
 {
@@ -23,13 +24,6 @@ public class VillageTests
 		director.currentScreen = new GameObject("GAME").AddComponent<T>();
 		new GameObject("HUD").AddComponent<HUDUser>();
 		return (T)director.currentScreen;
-	}
-
-	// A building's art prefab with the material that its sprite draws with.
-	static void Art(string path)
-	{
-		var prefab = (GameObject)Resources.Load(Global.prefabBuilding + path);
-		prefab.GetComponent<BuildingPrefabData>().buildingSprite.GetComponent<Renderer>().sharedMaterial = new Material();
 	}
 
 	[Fact]
