@@ -10,9 +10,7 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
-		GameServer.Server server = GameServer.Server.Start();
-		Setup(Path.Combine(Path.GetTempPath(), "village-game"));
-		Application.LoadLevel("Splash");
+		GameServer.Server server = Start(Path.Combine(Path.GetTempPath(), "village-game"));
 		// The frames keep to the clock, as on a device, so that the game's HTTP requests have the time they take.
 		var clock = Stopwatch.StartNew();
 		string scene = null;
@@ -23,6 +21,15 @@ public static class Program
 			Thread.Sleep(Math.Max(0, (int)(i * Engine.timeStep * 1000 - clock.ElapsedMilliseconds)));
 		}
 		server.Stop();
+	}
+
+	// The server stand-in, which keeps what it holds in the data folder, the engine's settings and scenes, and the first scene.
+	public static GameServer.Server Start(string dataPath)
+	{
+		GameServer.Server server = GameServer.Server.Start(Path.Combine(dataPath, "server.json"));
+		Setup(dataPath);
+		Application.LoadLevel("Splash");
+		return server;
 	}
 
 	public static void Setup(string dataPath)
@@ -40,14 +47,24 @@ public static class Program
 		new GameObject("SceneDirector").AddComponent<SceneDirector>().logoGameObject = logo;
 	}
 
-	// The game: the screen director, the server connection, the managers and the loading screen (ScreenDim) that it finds in the scene.
+	// The game scene: the screen director (its screens go under MiscObjects/Director/Container, where the game's scripts look
+	// for them), the server connection, the managers, the loading screen (ScreenDim), the clouds, the top bar (HUDUser),
+	// the music groups, the shadow layers and the exception log. Objects whose fields the editor wired come from "Scene/" placeholders.
 	static void Game()
 	{
-		new GameObject("Director").AddComponent<Director>();
+		Transform misc = new GameObject("MiscObjects").transform;
+		var director = new GameObject("Director").AddComponent<Director>();
+		director.transform.parent = misc;
+		new GameObject("Container").transform.parent = director.transform;
 		new GameObject("SFSConnector").AddComponent<SFSConnector>();
 		new GameObject("AccountManager").AddComponent<AccountManager>();
 		new GameObject("SFSExtraCallbackHandler").AddComponent<SFSExtraCallbackHandler>();
 		new GameObject("CustomAlertManager").AddComponent<CustomAlertManager>();
+		new GameObject("GlobalExceptionHandler").AddComponent<GlobalExceptionHandler>();
+		new GameObject("HUDUser").AddComponent<HUDUser>();
 		UnityEngine.Object.Instantiate(Resources.Load("Scene/ScreenDim", typeof(ScreenDim)));
+		UnityEngine.Object.Instantiate(Resources.Load("Scene/AudioTracking", typeof(AudioTracking)));
+		UnityEngine.Object.Instantiate(Resources.Load("Scene/ShadowManager", typeof(ShadowManager)));
+		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UIClouds")).name = "UIClouds";
 	}
 }

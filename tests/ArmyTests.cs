@@ -93,6 +93,7 @@ public class ArmyTests
 	[Fact]
 	public void ResearchChargesTheNextLevelRunsOneAtATimeAndRaisesTheTroopWhenDone()
 	{
+		if (Player.Elsewhere()) return;
 		Start();
 		Laboratory lab = Lab();
 		Art("TrainingGround");
@@ -140,6 +141,7 @@ public class ArmyTests
 	[Fact]
 	public void ResearchWaitsWhileTheLaboratoryIsUpgradedAlsoAcrossASaveAndLoad()
 	{
+		if (Player.Elsewhere()) return;
 		Start();
 		Laboratory lab = Lab();
 		lab.UpgradeItem(SoldierLevelReference.Get(0, 2), null);   // as the research popup starts it: 6 hours
@@ -170,6 +172,7 @@ public class ArmyTests
 	[Fact]
 	public void SpellsAreBrewedUpToTheFactoryLevelCancelledForHalfTheirElixirAndFinishedWithGems()
 	{
+		if (Player.Elsewhere()) return;
 		Start();
 		Art("StagingArea");
 		var factory = Load<SpellFactory>(TileObject.Type.SPELL_FACTORY, 30);   // level 1: holds one spell, brews lightning only
@@ -210,6 +213,7 @@ public class ArmyTests
 	[Fact]
 	public void ArmyCampInfoListsTheArmyAndItsHousingSpaceAgainstAllCamps()
 	{
+		if (Player.Elsewhere()) return;
 		GameScreen screen = Start();
 		Art("TrainingGround");
 		var camps = new[] { Load<ArmyCamp>(TileObject.Type.ARMY_CAMP, 30), Load<ArmyCamp>(TileObject.Type.ARMY_CAMP, 40) };   // 20 each

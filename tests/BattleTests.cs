@@ -26,6 +26,7 @@ public class BattleTests
 	[Fact]
 	public void HeapPopsByDistanceAfterKeysChange()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		var heap = new Heap(5);
 		var nodes = new[] { Node(5), Node(1), Node(4), Node(2), Node(3) };
@@ -44,6 +45,7 @@ public class BattleTests
 	[Fact]
 	public void FloorMapWalkingRulesWallWeightsAndStepCosts()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		var map = new FloorMap(6, 6);
 		map.MarkAreaAsBlocked(4, 4, 3);
@@ -82,6 +84,7 @@ public class BattleTests
 	[Fact]
 	public void TroopWalksAroundAWallAndAWallBreakerGoesThrough()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		var floor = new GameObject("Floor").AddComponent<Floor>();
 		TileMap.FightInit(Floor.MAP_SIZE, Floor.MAP_SIZE, floor);
@@ -128,6 +131,7 @@ public class BattleTests
 	[Fact]
 	public void RecordedTroopIsReplayedAlongItsPathIntoItsAttack()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		// The shipped tables, read as Manager.Init reads them.
 		var references = (TextAsset)Resources.Load("Datafiles/References", typeof(TextAsset));

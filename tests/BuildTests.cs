@@ -40,9 +40,8 @@ public class BuildTests
 		Obstacle.SaveRemovedObstacles();
 		Manager.gameData.playerData = JSONObject.Parse("{\"Objects\":{\"bds\":[" + objects + "]}}");
 		HUDUser.Instance.LoadData(JSONObject.Parse("{\"hInfo\":[1,0," + gold + "," + water + ",0,0,0,1]}"));
-		ObjectManager.townHallCapacity = 1000;
-		HUDUser.Instance.SetMaxGoldCapacity(ObjectManager.townHallCapacity);
-		HUDUser.Instance.SetMaxWaterCapacity(ObjectManager.townHallCapacity);
+		HUDUser.Instance.SetMaxGoldCapacity(1000);
+		HUDUser.Instance.SetMaxWaterCapacity(1000);
 		BaseStorage.storages.Clear();
 		BaseStorage.townHall = null;
 		var ui = MyPoolManager.Spawn("GameScreenUI").GetComponent<UIManager>();
@@ -89,6 +88,7 @@ public class BuildTests
 	[Fact]
 	public void ObstacleRemovalCostsItsResourceNeedsAFreeBuilderAndPaysWhenDone()
 	{
+		if (Player.Elsewhere()) return;
 		var objects = Village(Record(TileObject.Type.SMALL_STONE1, 30, 30, BuildingReference.ListType.OBSTACLES) + "," +
 			Record(TileObject.Type.BUSH, 40, 30, BuildingReference.ListType.OBSTACLES) + "," +
 			Record(TileObject.Type.BUILDERS_HUT, 40, 40, BuildingReference.ListType.RESOURCES), 300, 100,
@@ -146,6 +146,7 @@ public class BuildTests
 	[Fact]
 	public void ObstaclesGrowBackOneEveryEightHoursUpToForty()
 	{
+		if (Player.Elsewhere()) return;
 		var bushes = new List<string>();
 		for (int i = 0; i < 38; i++)
 			bushes.Add(Record(TileObject.Type.MUSHROOM, 22 + 3 * (i % 13), 22 + 3 * (i / 13), BuildingReference.ListType.OBSTACLES));
@@ -180,6 +181,7 @@ public class BuildTests
 	[Fact]
 	public void WallsJoinTheirNeighboursAndARowIsUpgradedTogether()
 	{
+		if (Player.Elsewhere()) return;
 		// The tables with a second wall level (200 gold), as the balancer may send them.
 		string tables = ((TextAsset)Resources.Load("Datafiles/References", typeof(TextAsset))).text
 			.Replace("Wall,7,1,50,0,0,0,0,6,0,300,0,1,1,", "Wall,7,1,50,0,0,0,0,6,0,300,0,1,2,")
@@ -217,6 +219,7 @@ public class BuildTests
 	[Fact]
 	public void BuiltStoragesAddTheirCapacityShareTheGoldFreeTheirBuildersAndYieldARaidShare()
 	{
+		if (Player.Elsewhere()) return;
 		var objects = Village(Record(TileObject.Type.BUILDERS_HUT, 40, 40, BuildingReference.ListType.RESOURCES) + "," +
 			Record(TileObject.Type.TOWN_HALL, 45, 45, BuildingReference.ListType.RESOURCES) + "," +
 			Record(TileObject.Type.GOLD_STORAGE, 30, 30, BuildingReference.ListType.RESOURCES, "2024/01/01 12:00:00") + "," +

@@ -25,6 +25,7 @@ public class ClanCastleTests
 	[Fact]
 	public void DonationsOfferOnlyTroopsThatFitTheCastleOneAtATimeAndCountWhatWasGiven()
 	{
+		if (Player.Elsewhere()) return;
 		GameScreen screen = GameUi();
 		UnitTrainingManager.SetUnit(0, 5);   // barbarians: 1 housing space each
 		UnitTrainingManager.SetUnit(3, 3);   // giants: 5 each
@@ -64,6 +65,7 @@ public class ClanCastleTests
 	[Fact]
 	public void TroopRequestsSendTheMessageAndWithinTheWaitOfferToRequestNowForGems()
 	{
+		if (Player.Elsewhere()) return;
 		GameUi();
 		ClanCastle.LoadData(JSONObject.Parse("{\"cap\":20,\"units\":[{\"type\":0,\"level\":1,\"num\":4},{\"type\":3,\"level\":1,\"num\":1}]}"));
 		UIPopup.Instance.SetContent(UIPopup.PopupType.REQUEST_TROOPS, null, null);
@@ -101,6 +103,7 @@ public class ClanCastleTests
 	[Fact]
 	public void DefenceNoticeShowsTheLastFiveAttacksAndTheTrophiesWonAndLostOverAll()
 	{
+		if (Player.Elsewhere()) return;
 		GameUi();
 		long lost = UIAchievements.GetAchievement(13).quantity;
 		// The attacks since the last visit, oldest first, as the village's load hands them on: attackers' gains, negative when the defence held.

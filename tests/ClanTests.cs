@@ -45,6 +45,7 @@ public class ClanTests
 	[Fact]
 	public void MyClanTabListsTheMembersAndOffersTheActionsThatTheRolesAllow()
 	{
+		if (global::Player.Elsewhere()) return;
 		GameUi("clan", "2", "77", JSONClanRole.CoLeader);
 		UIPopup.Instance.SetContent(UIPopup.PopupType.CLAN, null, false); // the clan castle's button: a member sees the clan's tab
 		UIMyClanContent content = UIClan.Instance.GetComponentInChildren<UIMyClanContent>();
@@ -97,6 +98,7 @@ public class ClanTests
 	[Fact]
 	public void TopClansShowTheRankingAndATapOpensTheClanWhoseJoinButtonFollowsItsPolicy()
 	{
+		if (global::Player.Elsewhere()) return;
 		GameUi("clan", "5", "", JSONClanRole.Member);
 		HUDUser.Instance.UpdateTrophy(450);
 		UIPopup.Instance.SetContent(UIPopup.PopupType.LEADERBOARD);
@@ -153,6 +155,7 @@ public class ClanTests
 	[Fact]
 	public void DefenceLogRowsOfferRevengeAndReplayAndRevengeWaitsBetweenTries()
 	{
+		if (global::Player.Elsewhere()) return;
 		GameUi("clan", "5", "", JSONClanRole.Member);
 		UnitTrainingManager.SetUnit(0, 10);
 		try
@@ -224,6 +227,7 @@ public class ClanTests
 	[Fact]
 	public void LeagueRowsShowHowEachRankMovedAndATapShowsThatPlayersProfile()
 	{
+		if (global::Player.Elsewhere()) return;
 		GameUi("clan", "5", "77", JSONClanRole.Elder);
 		// The profile's achievement rows with their three stars, as the prefab has them.
 		AchievementRow achievement = ((GameObject)Resources.Load("Prefabs/Screens/UI/AchievementRowSmall")).GetComponent<AchievementRow>();
@@ -273,6 +277,7 @@ public class ClanTests
 	[Fact]
 	public void ClanSearchListsTheFoundClansAndATapShowsTheChosenOne()
 	{
+		if (global::Player.Elsewhere()) return;
 		GameUi("clan", "5", "", JSONClanRole.Member);
 		UIPopup.Instance.SetContent(UIPopup.PopupType.CLAN, null, true); // a player in no clan, offered to join one: the search tab
 		UISearchClanContent search = UIClan.Instance.GetComponentInChildren<UISearchClanContent>();

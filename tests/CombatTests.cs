@@ -73,6 +73,7 @@ public class CombatTests
 	[Fact]
 	public void MortarFiresAtTheNearestTroopOutsideItsBlindSpotAndSwitchesWhenItDies()
 	{
+		if (Player.Elsewhere()) return;
 		// Mortar on tiles 56-58 (the village's last row is 61), reach 4 to 11 tiles; troops in the drop zone.
 		FightScreen screen = Fight(new[] { 2, 1, 1, 56, 56 });
 		var mortar = (DefensiveBuilding)screen.ObjectManager.tileObjects[0];
@@ -95,6 +96,7 @@ public class CombatTests
 	[Fact]
 	public void BombBlowsUpUnderTroopsHurtingThoseWithinItsRadiusAndAGiantBombKillsThem()
 	{
+		if (Player.Elsewhere()) return;
 		// Bomb on tile (30,30): set off within 1.5 tiles, 24 damage within 1.5 tiles' height after 1 s.
 		// Giant bomb on tiles (40-41,40-41): 175 damage.
 		FightScreen screen = Fight(new[] { 8, 1, 1, 30, 30 }, new[] { 10, 1, 1, 40, 40 }, new[] { 27, 0, 3, 50, 50 });
@@ -122,6 +124,7 @@ public class CombatTests
 	[Fact]
 	public void LightningStrikesSixTimesNearItsTileHittingEachBuildingInReachOnceAStrike()
 	{
+		if (Player.Elsewhere()) return;
 		// Town hall level 3 (1850 hit points) on tiles 40-43, archer tower on 46-48.
 		FightScreen screen = Fight(new[] { 27, 0, 3, 40, 40 }, new[] { 1, 1, 1, 46, 40 });
 		TileObject townHall = screen.ObjectManager.tileObjects[0], tower = screen.ObjectManager.tileObjects[1];
@@ -146,6 +149,7 @@ public class CombatTests
 	[Fact]
 	public void KingsSkillHealsAndBoostsHimForItsTimeAndQueensCloakHidesHerFromDefences()
 	{
+		if (Player.Elsewhere()) return;
 		// Archer tower on tiles 40-42 (reach 10, ground and air); the heroes drop in its reach.
 		FightScreen screen = Fight(new[] { 1, 1, 1, 40, 40 });
 		var tower = (DefensiveBuilding)screen.ObjectManager.tileObjects[0];
@@ -172,6 +176,7 @@ public class CombatTests
 	[Fact]
 	public void BarbarianWalksToItsFavouriteBuildingAndStrikesItOnceASecond()
 	{
+		if (Player.Elsewhere()) return;
 		// Archer tower on tiles 46-48, town hall (an "other building", the barbarian's favourite) on 40-43;
 		// the barbarian (8 a hit, a swing a second) drops beside the tower, 2 tiles from the town hall.
 		FightScreen screen = Fight(new[] { 1, 1, 1, 46, 40 }, new[] { 27, 0, 3, 40, 40 });

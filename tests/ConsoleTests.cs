@@ -7,6 +7,7 @@ public class ConsoleTests
 	[Fact]
 	public void LogFileIsKeptInPrefsAsXmlWithoutTheStackFlag()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		Engine.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "village-game-tests"));
 		var file = new LogFileXml();

@@ -37,6 +37,7 @@ public class PushTests
 	[Fact]
 	public void PrivateMessagesGiveTheDonatedTroopAndTakeTheKickedPlayerOutOfTheClan()
 	{
+		if (Player.Elsewhere()) return;
 		GameUi();
 		string donation = "{\"memberId\":\"2\",\"unitType\":" + (int)SoldierReference.UnitType.ARCHER + ",\"unitLevel\":3,\"username\":\"Ann\"}";
 		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", Message((int)ServerPrivateMessageType.DONATE_TROOPS, "donateTroopMessage", donation.Replace("\"2\"", "\"9\"")));
@@ -58,6 +59,7 @@ public class PushTests
 	[Fact]
 	public void NoticePushCountsTheUnreadMailAndTheInboxOpensOnTheMailTab()
 	{
+		if (Player.Elsewhere()) return;
 		GameUi();
 		UIManager ui = UIManager.Instance;
 		string notices = "{\"list\":[{\"type\":" + (int)NoticeReference.Type.INBOX + ",\"quantity\":2},{\"type\":" + (int)NoticeReference.Type.DEFENSE + ",\"quantity\":0}]}";
@@ -90,6 +92,7 @@ public class PushTests
 	[Fact]
 	public void OnlineTooLongAndMaintenanceStopTheConnectionForARestart()
 	{
+		if (Player.Elsewhere()) return;
 		GameUi();
 		// A server error on a private message is handled as one: too long online waits for the player to restart.
 		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", Message(0, null, null, (int)ServerError.Code.ONLINE_TOO_LONG));
@@ -108,6 +111,7 @@ public class PushTests
 	[Fact]
 	public void UpdateErrorAndPlayLongTimePopupsShowTheirTextAndLeadOn()
 	{
+		if (Player.Elsewhere()) return;
 		GameUi();
 		UIPopup.Instance.SetContent(UIPopup.PopupType.UPDATE_GAME, null, UIPopupUpdateGame.Type.UPDATE_GAME);
 		UIPopupUpdateGame update = UIPopup.Instance.popupUpdateGame;

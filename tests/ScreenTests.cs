@@ -34,6 +34,7 @@ public class ScreenTests
 	[Fact]
 	public void ClickOnTheSoundButtonOfTheSettingsPopupTogglesTheGameSound()
 	{
+		if (Player.Elsewhere()) return;
 		FreshDevice();
 		ServerConfig.Init();
 		AudioTracking tracking = AudioGroups();
@@ -65,6 +66,7 @@ public class ScreenTests
 	[Fact]
 	public void SavedSoundSettingsSetTheGroupVolumesAndMutedMusicPlaysNothing()
 	{
+		if (Player.Elsewhere()) return;
 		FreshDevice();
 		AudioTracking tracking = AudioGroups();
 		PlayerPrefs.SetFloat("sound", 0f);
@@ -88,6 +90,7 @@ public class ScreenTests
 	[Fact]
 	public void TurretStepsItsRotationFramesTheShortWayAndFiresOnTheTargetFrame()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		Global.openingShopOrCampaign = false;
 		new GameObject("Director").AddComponent<Director>().enabled = false; // the director, with no screen made
@@ -133,6 +136,7 @@ public class ScreenTests
 	[Fact]
 	public void PurchaseRefusedByTheStoreClearsThePurchaseAndQueuesNoReceipt()
 	{
+		if (Player.Elsewhere()) return;
 		FreshDevice();
 		GoogleIAB.testPurchaseSucceeds = false;
 		ServerConfig.Init();
@@ -175,6 +179,7 @@ public class ScreenTests
 	[Fact]
 	public void SplashAsksForTheSignInReminderInTheFirstMinuteUnderThreeRemindersAndConnectsOncePerInstall()
 	{
+		if (Player.Elsewhere()) return;
 		StartSplash(2, false, 0);
 		Assert.True(GoogleAchievement.shouldShowReminder);
 		Assert.NotNull(Object.FindObjectOfType<GooglePlayConnection>());

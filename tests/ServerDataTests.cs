@@ -7,6 +7,7 @@ public class ServerDataTests
 	[Fact]
 	public void SettingsAreSavedToJsonAndLoadedBack()
 	{
+		if (Player.Elsewhere()) return;
 		Settings.SetFloat((int)Settings.Type.SOUND, 0f);
 		Settings.SetFloat((int)Settings.Type.MUSIC, 0.5f);
 		Settings.SetBool((int)Settings.Type.ROTATED, true);
@@ -24,6 +25,7 @@ public class ServerDataTests
 	[Fact]
 	public void BattleRequestCountsTheTroopsReleasedByTypeAndEmptiesWhenSent()
 	{
+		if (Player.Elsewhere()) return;
 		ServerBattleRequest.Init();
 		ServerBattleRequest.Add(4);
 		ServerBattleRequest.Add(1);
@@ -47,6 +49,7 @@ public class ServerDataTests
 	[Fact]
 	public void QueueOnTopGoesBeforeQueuedRequestsAndReconnectStampsThemAll()
 	{
+		if (Player.Elsewhere()) return;
 		ServerRequestQueue.Init();
 		ServerRequestQueue.Queue(Request(1));
 		ServerRequestQueue.Queue(Request(2));

@@ -1,73 +1,27 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Boomlagoon.JSON;
 using UnityEngine;
 using Xunit;
 
 public class ServerTests
 {
-	readonly List<string> log = new List<string>();
-
-	// The Game scene as the start builds it, with the server stand-in that ServerConfig is pointed at.
-	GameServer.Server StartGame()
-	{
-		Engine.Reset();
-		Application.RegisterLogCallback((message, trace, type) => log.Add(type + ": " + message + "\n" + trace));
-		GameServer.Server server = GameServer.Server.Start();
-		ServerConfig.Instance = null;
-		Program.Setup(Path.Combine(Path.GetTempPath(), "village-game-tests"));
-		Application.LoadLevel("Game");
-		Engine.Frame();
-		return server;
-	}
-
-	// Runs frames until done, at most the given number; the balancer's HTTP answers take real time, so each frame waits a little.
-	static bool RunUntil(Func<bool> done, int frames)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!done() && Time.frameCount < frames && clock.ElapsedMilliseconds < 5000)
-		{
-			Engine.Frame();
-			Thread.Sleep(1);
-		}
-		return done();
-	}
-
-	bool Logged(string text) { return log.Exists(l => l.Contains(text)); }
-
-	[Fact]
-	public void LoginConnectsThroughTheBalancerAndStopsAtTheSignatureCheck()
-	{
-		GameServer.Server server = StartGame();
-		try
-		{
-			SFSConnector.Self.Init();
-			// The signature cannot be made headless: the exception leaves OnConnection before a LoginRequest is sent.
-			Assert.True(RunUntil(() => Logged("at AdMob.ChiaKhoa.ChuKy") && Logged("at SFSConnector.OnConnection"), 3000));
-			Assert.True(SFSConnector.Self.IsConnected());
-			Assert.False(SFSConnector.Self.IsLoggedIn());
-			Assert.Empty(server.Accounts);
-		}
-		finally { server.Stop(); }
-	}
-
 	[Fact]
 	public void UnreachableZoneShowsTheConnectionAlertAfterFiveSecondsAndTryAgainRestarts()
 	{
-		GameServer.Server server = StartGame();
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Run("unreachable");
 		try
 		{
 			Sfs2X.SmartFox.Server = null; // the balancer answers, the zone is down
-			SFSConnector.Self.Init();
-			Assert.True(RunUntil(() => Logged("Alert: Connection Error"), 3000));
-			Assert.True(Time.time >= 5f);
+			Assert.True(Player.RunUntil(() => Player.Logged("+++++SFS CONNECT"), 300));
+			float connectedAt = Time.time;
+			Assert.True(Player.RunUntil(() => Player.Logged("Alert: Connection Error"), 300));
+			Assert.InRange(Time.time - connectedAt, 5f, 5.1f);
 			Assert.False(SFSConnector.Self.IsConnected());
 
 			UnityEngine.Object.FindObjectOfType<CustomAlertManager>().alertViewClickedButton("Try Again");
-			Assert.True(RunUntil(() => Application.loadedLevelName == "Splash", Time.frameCount + 60));
+			Assert.True(Player.RunUntil(() => Application.loadedLevelName == "Splash", 60));
 		}
 		finally { server.Stop(); }
 	}
@@ -75,6 +29,7 @@ public class ServerTests
 	[Fact]
 	public void ChatMessageIsSentAsClanMessageJsonAndShownAsTyped()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		Program.Setup(Path.Combine(Path.GetTempPath(), "village-game-tests"));
 		Application.LoadLevel("Game");

@@ -35,9 +35,8 @@ public class ShopTests
 		ObstacleManager.LoadData(null, null, true);
 		Manager.gameData.playerData = JSONObject.Parse("{\"Objects\":{\"bds\":[" + objects + "]}}");
 		HUDUser.Instance.LoadData(JSONObject.Parse("{\"hInfo\":[1,0," + gold + ",0," + gems + ",0,0,1]}"));
-		ObjectManager.townHallCapacity = 100000;
-		HUDUser.Instance.SetMaxGoldCapacity(ObjectManager.townHallCapacity);
-		HUDUser.Instance.SetMaxWaterCapacity(ObjectManager.townHallCapacity);
+		HUDUser.Instance.SetMaxGoldCapacity(100000);
+		HUDUser.Instance.SetMaxWaterCapacity(100000);
 		BaseStorage.storages.Clear();
 		BaseStorage.townHall = null;
 		screen.screenCamera = new GameObject("Camera").AddComponent<Camera>();
@@ -63,6 +62,7 @@ public class ShopTests
 	[Fact]
 	public void ADefenceBoughtFromTheShopIsPaidOnConfirmAndTheTownHallLimitsHowMany()
 	{
+		if (Player.Elsewhere()) return;
 		// Town hall 1 allows two cannons; one stands.
 		string tables = ((TextAsset)Resources.Load("Datafiles/References", typeof(TextAsset))).text
 			.Replace("[Audio]\nName,Type,Pickup,Place,Collect,Steal\n", "[Audio]\nName,Type,Pickup,Place,Collect,Steal\nCannon,0,pickup_building,place_building,,\n");

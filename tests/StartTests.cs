@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -16,6 +17,7 @@ public class StartTests
 	[Fact]
 	public void SplashSwitchesToGameOnItsFifthFrame()
 	{
+		if (Player.Elsewhere()) return;
 		StartSplash(1920, 1080);
 		Engine.Run(4);
 		Assert.Equal("Splash", Application.loadedLevelName);
@@ -30,9 +32,76 @@ public class StartTests
 	[Fact]
 	public void PortraitScreenIsStoredWithTheLargerSideAsWidth()
 	{
+		if (Player.Elsewhere()) return;
 		StartSplash(1080, 1920);
 		Engine.Run(7);
 		Assert.Equal(1920f, Global.cameraScreenWidth);
 		Assert.Equal(1080f, Global.cameraScreenHeight);
+	}
+
+	// The village as the player sees it: each building's type and tile, then gold, water and gems over what the HUD can hold.
+	public static string Village()
+	{
+		var buildings = ObjectManager.Instance.tileObjects.Select(o => o.type + "@" + o.startTile.xPos + "," + o.startTile.yPos).OrderBy(b => b);
+		HUDUser hud = HUDUser.Instance;
+		return string.Join(" ", buildings) + " | " + hud.GetGold() + "/" + hud.GetMaxGoldCapacity() + " " + hud.GetWater() + "/" + hud.GetMaxWaterCapacity() + " " + hud.GetGem();
+	}
+
+	const string StartingVillage = "BUILDERS_HUT@44,39 CLAN_CASTLE@42,35 ELIXIR_COLLECTOR@38,35 GOLD_MINE@34,39 TOWN_HALL@38,39 | 750/1000 750/1000 250";
+
+	[Fact]
+	public void NewPlayerGoesFromTheLanguageThroughTheComicToTheVillageWithTheTutorialStarted()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Start("new");
+		try
+		{
+			Assert.Empty(server.Accounts);   // the start stops before the login
+			Player.Login();
+			Player.ToTheVillage();
+			Assert.IsType<GameScreen>(Director.Instance.currentScreen);
+			Assert.Equal(Single(server).Id, AccountManager.userId);
+			Assert.Equal("English", Localization.instance.currentLanguage);
+			Assert.True(ChapterManager.IsComic01Completed);
+			Assert.True(ChapterManager.IsTutorialRunning);
+			Assert.Equal(StartingVillage, Village());
+			// The cold start's loading panel and dim go once the village is in.
+			Assert.True(Player.RunUntil(() => !Director.Instance.screenDim.dimBackground.activeSelf, 200));
+			Assert.False(Director.Instance.screenDim.loadingPanel.activeSelf);
+			Assert.Equal(1, Player.Exceptions());   // the signature check's
+		}
+		finally { server.Stop(); }
+	}
+
+	static GameServer.Account Single(GameServer.Server server) { return Assert.Single(server.Accounts.Values); }
+
+	[Fact]
+	public void ReturningPlayerGetsTheSavedVillageBackAtTheNextStart()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.NewPlayer("returning");
+		string id = AccountManager.userId;
+		try
+		{
+			Player.Click("MiscObjects/Director/Container/GameScreen/GameScreenUI/Dialog/BtnNext", "SkipAction");
+			Assert.True(Player.RunUntil(() => !ChapterManager.IsRunning, 60));
+			Player.RunUntil(() => false, 31 * 30);   // the village is saved every 30 seconds
+		}
+		finally { server.Stop(); }
+		Assert.Equal(id + " " + StartingVillage + " tutorial done", Player.Again(typeof(StartTests), nameof(ReturningPlayer)));
+	}
+
+	public static string ReturningPlayer()
+	{
+		GameServer.Server server = Player.Start("returning", false);
+		try
+		{
+			Player.Login();
+			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
+			Assert.False(SFSConnector.Self.IsNewGame());
+			Assert.Equal(1, Player.Exceptions());   // the signature check's
+			return Single(server).Id + " " + Village() + (ChapterManager.IsTutorialCompleted && !ChapterManager.IsRunning ? " tutorial done" : " tutorial not done");
+		}
+		finally { server.Stop(); }
 	}
 }

@@ -8,6 +8,7 @@ public class TutorialTests : IDisposable
 {
 	const string Data = "Datafiles/StoryScreen/";
 	static readonly string Folder = Path.Combine(Engine.resourcesFolder, Data);
+	static readonly string Shipped = File.ReadAllText(Path.Combine(Folder, "Comic01.txt"));   // put back after each test
 
 	// The opening comic's data in the form ChapterManager reads with fastJSON: a music step, a step of a kind the
 	// chapter does not know, a dialogue waiting for the player's tap, and a hint that closes itself after a second.
@@ -25,7 +26,7 @@ public class TutorialTests : IDisposable
 		ChapterManager.Load(new JSONObject());
 		AccountManager.username = string.Empty;
 		Resources.UnloadAsset(Resources.Load(Data + "Comic01", typeof(TextAsset)));
-		File.Delete(Path.Combine(Folder, "Comic01.txt"));
+		File.WriteAllText(Path.Combine(Folder, "Comic01.txt"), Shipped);
 	}
 
 	// The splash screen as the game starts it, with the comic's data shipped and a fresh device's preferences.
@@ -37,7 +38,6 @@ public class TutorialTests : IDisposable
 		Engine.SetPersistentDataPath(path);
 		ChapterManager.Reset();
 		ChapterManager.Load(new JSONObject());
-		Directory.CreateDirectory(Folder);
 		File.WriteAllText(Path.Combine(Folder, "Comic01.txt"), Comic01);
 		AccountManager.username = "Bob";
 		var director = new GameObject("Director").AddComponent<Director>();
@@ -50,6 +50,7 @@ public class TutorialTests : IDisposable
 	[Fact]
 	public void ComicPlaysItsStepsInOrderWaitsForTheTapAndIsNotPlayedAgain()
 	{
+		if (Player.Elsewhere()) return;
 		ChapterManager chapter = Splash("order");
 		int completed = 0;
 		ChapterManager.onChapterCompleted = () => completed++;
@@ -89,6 +90,7 @@ public class TutorialTests : IDisposable
 	[Fact]
 	public void ChapterLeftAtAStepResumesThereFromTheSavedProgress()
 	{
+		if (Player.Elsewhere()) return;
 		ChapterManager chapter = Splash("resume");
 		chapter.Init();
 		Engine.Run(30);

@@ -13,6 +13,7 @@ public class UiTests
 	[Fact]
 	public void ChildSpriteAnimatorSetsTheFrameDigitOfEachChild()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		var building = new GameObject("Cannon");
 		foreach (string name in new[] { "Gun3", "Base1" })
@@ -30,6 +31,7 @@ public class UiTests
 	[Fact]
 	public void ProgressBarScalesItsForegroundAsAFractionOfTheFullWidth()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		var bar = new GameObject("Bar");
 		bar.SetActive(false);
@@ -43,6 +45,7 @@ public class UiTests
 	[Fact]
 	public void AddButtonSoundRemovesTheSoundOfEveryButtonAlsoInactiveOnes()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		var screen = new GameObject("Screen");
 		var hidden = Child(screen, "Hidden");
@@ -60,6 +63,7 @@ public class UiTests
 	[Fact]
 	public void SpriteAnimatorsPutBackTheirValuesEachFrame()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		var go = new GameObject("Clipped");
 		var sprite = go.AddComponent<tk2dClippedSprite>();
@@ -72,5 +76,52 @@ public class UiTests
 		Engine.Frame();
 		Assert.Equal(new Vector3(2, 2, 1), sprite.scale);
 		Assert.Equal(new Vector2(0.5f, 1f), sprite._clipTopRight);
+	}
+
+	// Shift held plays the run forward from where its last release left it; its release plays it backward from the end.
+	[Fact]
+	public void AnimRunPlaysItsClipForwardWhileShiftIsHeldAndBackwardFromTheEndOnRelease()
+	{
+		if (Player.Elsewhere()) return;
+		var runner = new GameObject("Runner");
+		Animation animation = runner.AddComponent<Animation>();
+		animation["Run"].clip.length = 2f;
+		runner.AddComponent<AnimRun>();
+		AnimationState run = animation["Run"];
+
+		Input.Queue(down: KeyCode.LeftShift);
+		Engine.Run(15);   // half a second
+		Assert.True(animation.isPlaying);
+		Assert.Equal((1f, 0.5f), (run.speed, run.time), new Near());
+		Input.Queue(up: KeyCode.LeftShift);
+		Engine.Run(15);
+		Assert.Equal((-1f, 1.5f), (run.speed, run.time), new Near());
+		Input.Queue(down: KeyCode.LeftShift);
+		Engine.Run(15);
+		Assert.Equal((1f, 1f), (run.speed, run.time), new Near());
+	}
+
+	sealed class Near : System.Collections.Generic.IEqualityComparer<(float, float)>
+	{
+		public bool Equals((float, float) a, (float, float) b) { return Mathf.Abs(a.Item1 - b.Item1) < 0.01f && Mathf.Abs(a.Item2 - b.Item2) < 0.01f; }
+		public int GetHashCode((float, float) a) { return 0; }
+	}
+
+	sealed class PlayServiceReceiver : MonoBehaviour { public int connects; void ConnectToPlaySertivce() { connects++; } }
+
+	// A click on the Connect button (10, 70, 200 x 70 in GUI points) asks the object's play service to connect; one beside it does not.
+	[Fact]
+	public void JSUseExampleConnectButtonSendsItsMessageToItsObject()
+	{
+		if (Player.Elsewhere()) return;
+		var example = new GameObject("Example");
+		example.AddComponent<JSUseExample>();
+		PlayServiceReceiver receiver = example.AddComponent<PlayServiceReceiver>();
+		Input.Queue(click: new Vector2(300, 100));
+		Engine.Run(2);
+		Assert.Equal(0, receiver.connects);
+		Input.Queue(click: new Vector2(100, 100));
+		Engine.Run(2);
+		Assert.Equal(1, receiver.connects);
 	}
 }

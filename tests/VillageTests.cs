@@ -29,6 +29,7 @@ public class VillageTests
 	[Fact]
 	public void BuildingTakesItsTilesAndFreesThemWhenMovedOrRemoved()
 	{
+		if (Player.Elsewhere()) return;
 		var screen = Start<GameScreen>();
 		// The village as GameScreen sets it up: floor, path finder, tile map, objects.
 		var floor = screen.floor = new GameObject("Floor", typeof(Floor)).GetComponent<Floor>();
@@ -74,6 +75,7 @@ public class VillageTests
 	[Fact]
 	public void TrophyAndTroopTablesAreReadFromTheShippedReferences()
 	{
+		if (Player.Elsewhere()) return;
 		Start<BaseScreen>();
 		Assert.Equal(0.5f, TrophyReference.GetHigherByRange(-50));
 		Assert.Equal(0.75f, TrophyReference.GetHigherByRange(150));
@@ -98,6 +100,7 @@ public class VillageTests
 	[Fact]
 	public void CollectorFillsOverTimeUpToItsCapacityAndGivesWhatStorageCanTake()
 	{
+		if (Player.Elsewhere()) return;
 		Start<BaseScreen>();
 		HUDUser.Instance.SetMaxWaterCapacity(1000);
 		var collector = new GameObject("ElixirCollector").AddComponent<ElixirCollector>();

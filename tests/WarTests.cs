@@ -99,6 +99,7 @@ public class WarTests : IDisposable
 	[Fact]
 	public void WarMapAnswerShowsEachClansBestStarsAttacksBonusCountdownAndBattles()
 	{
+		if (Player.Elsewhere()) return;
 		UIManager ui = GameUI();
 		// The war map prefab with two town hall slots a side, as the editor wires them.
 		var prefab = ((GameObject)Resources.Load(PrefabReference.GetPath("UITribeWar"))).GetComponent<UITribeWarMap>();
@@ -152,6 +153,7 @@ public class WarTests : IDisposable
 	[Fact]
 	public void WithoutWarTheMapOpensTheParticipantChoiceWhereMembersOnCooldownStayOut()
 	{
+		if (Player.Elsewhere()) return;
 		UIManager ui = GameUI();
 		ui.GetWarMap();
 		Answer((int)ClientUserRequestCommandId.GET_WAR_MAP, answer => answer.PutInt("warStatus", -1));
@@ -183,6 +185,7 @@ public class WarTests : IDisposable
 	[Fact]
 	public void CampaignWinKeepsTheBestStarsUnlocksTheNextMapAndSavesTheUnlockedOnes()
 	{
+		if (Player.Elsewhere()) return;
 		GameUI();
 		// A campaign of 21 maps; 11 and 20 are the story maps.
 		string sheet = "[Campaigns]\nName,Type,DisplayName,RequireToUnlock,Gold,Elixir,DarkElixir,TownHallType,VillagerA,VillagerB,Map\n";
@@ -241,6 +244,7 @@ public class WarTests : IDisposable
 	[Fact]
 	public void TrophiesReachTwoTiersOfTheirAchievementWhoseRowClaimsThemOneByOne()
 	{
+		if (Player.Elsewhere()) return;
 		GameUI(800);   // UIManager counts the trophies: 75 and 750 reached, 1250 not
 		var rowPrefab = ((GameObject)Resources.Load(Global.uiPrefabPath + "Popup/AchievementRow")).GetComponent<AchievementRow>();
 		rowPrefab.stars = new[] { rowPrefab.transform.Find("Star0").GetComponent<UISprite>(), rowPrefab.transform.Find("Star1").GetComponent<UISprite>(), rowPrefab.transform.Find("Star2").GetComponent<UISprite>() };
@@ -272,6 +276,7 @@ public class WarTests : IDisposable
 	[Fact]
 	public void LanguageChosenOnTheSplashGivesItsTextsFromTheBalancersFilesAndShapesArabic()
 	{
+		if (Player.Elsewhere()) return;
 		Engine.Reset();
 		if (Directory.Exists(LanguageData)) Directory.Delete(LanguageData, true);
 		GameServer.Server server = GameServer.Server.Start();

@@ -3,7 +3,8 @@ using UnityEngine;
 // Runs the game scene: makes one screen at a time (splash, village, fight, another's village) and drives it each frame.
 public class Director : MonoBehaviour
 {
-	public enum ScreenId { NONE = -1, SPLASH, GAME, FIGHT, VIEW_OTHER }
+	// The splash is no screen to come back to: it shares NONE's id, so the first screen after it sees a cold start.
+	public enum ScreenId { NONE = 0, SPLASH = 0, GAME, FIGHT, VIEW_OTHER }
 	public enum ScreenType { SPLASH, GAME, FIGHT, VIEW_OTHER }
 
 	const float JUST_ACTIVE_SECONDS = 2f;
@@ -80,13 +81,15 @@ public class Director : MonoBehaviour
 		Global.isOnGameScreen = id == (int)ScreenId.GAME;
 		Global.isOnFightScreen = id == (int)ScreenId.FIGHT;
 		Global.isScreenLoaded = false;
-		GameObject go = new GameObject (((ScreenId)id).ToString ());
+		GameObject go = new GameObject ();
 		switch ((ScreenId)id) {
 		case ScreenId.SPLASH: currentScreen = go.AddComponent<SplashScreen> (); break;
 		case ScreenId.GAME: currentScreen = go.AddComponent<GameScreen> (); break;
 		case ScreenId.FIGHT: currentScreen = go.AddComponent<FightScreen> (); break;
 		default: currentScreen = go.AddComponent<ViewOtherScreen> (); break;
 		}
+		go.name = currentScreen.GetType ().Name;
+		go.transform.parent = transform.Find ("Container");
 		AtlasManager.Instance.InitWhenSwitchScene ((ScreenType)id);
 		currentScreen.Init (inputs);
 	}

@@ -15,7 +15,10 @@ public class ObjectManager : MonoBehaviour {
 	public static bool loadError;
 	public static bool forceSaveFull;
 	public static int saveCount;
-	public static int townHallCapacity;
+	// What the player's town hall holds of gold and of elixir, by its level.
+	public static int townHallCapacity {
+		get { return BuildingReference.Get(TileObject.Type.TOWN_HALL, HUDUser.Instance.GetTownHallLevel()).capacity; }
+	}
 	public static string version;
 	private static int[] buildingNums = new int[4000];
 

@@ -7,7 +7,7 @@ namespace GameServer {
 		public string Name = "", Locale = "", Email = "", ClanId = "", ShieldActiveTime = "null", Achievements = "", Currency = "", DeviceId = "", Platform = "", FacebookId = "";
 		public int ClanRole, Trophies, Level = 1, LeagueLevel, TotalBattles;
 		public string GameState;
-		public readonly byte[][] Layouts = new byte[6][];
+		public byte[][] Layouts = new byte[6][];
 
 		public Account(string id) {
 			Id = id;
@@ -26,6 +26,7 @@ namespace GameServer {
 			Add(TileObject.Type.BUILDERS_HUT, 44, 39);
 			Add(TileObject.Type.GOLD_MINE, 34, 39);
 			Add(TileObject.Type.ELIXIR_COLLECTOR, 38, 35);
+			Add(TileObject.Type.CLAN_CASTLE, 42, 35);   // every village has its clan castle: the game's saves read it
 			return new JsonObject {
 				["Objects"] = new JsonObject { ["bds"] = bds },
 				["HUD"] = new JsonObject { ["hInfo"] = new JsonArray(1, 0, 750, 750, 0, 250, 0, 1) },

@@ -30,17 +30,32 @@ namespace GameServer {
 		public string Zone = "Dortefen", ZonePassword = "YOUR_ZONE_PASSWORD", BalancerUser = "balancer", BalancerPassword = "YOUR_BALANCING_PASSWORD";
 		public int Port { get; private set; }
 		public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
-		// The resource files getResources sends (the language files, by name): none unless a test or the start adds them.
+		// The resource files getResources sends, by name: the bundle list (BundleManager.LoadBundleInfor), whose packs this
+		// server serves; language files only where a test or the start adds them.
 		public readonly Dictionary<string, string> Resources = new Dictionary<string, string>();
 		readonly Dictionary<SmartFox, Session> sessions = new Dictionary<SmartFox, Session>();
 		readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
 		readonly Dictionary<string, Action<Session, ISFSObject, ISFSObject>> handlers = new Dictionary<string, Action<Session, ISFSObject, ISFSObject>>();
 		HttpListener http;
 		int nextUserId = 100000, nextSfsId;
+		string file;
+
+		// What the server keeps, as its file holds it.
+		class Kept {
+			public List<Account> Accounts = new List<Account>();
+			public int NextUserId;
+		}
+		static readonly System.Text.Json.JsonSerializerOptions Json = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
 
 		// Listens on a free port, installs the zone behind SmartFox and points ServerConfig (GAME_SERVER_HTTP) at the balancer.
-		public static Server Start() {
-			var s = new Server();
+		// With a file, what it keeps is read from there and written back after each request; without, it lives in memory.
+		public static Server Start(string file = null) {
+			var s = new Server { file = file };
+			if (file != null && File.Exists(file)) {
+				Kept k = System.Text.Json.JsonSerializer.Deserialize<Kept>(File.ReadAllText(file), Json);
+				foreach (Account a in k.Accounts) s.Accounts[a.Id] = a;
+				s.nextUserId = k.NextUserId;
+			}
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			s.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -48,6 +63,7 @@ namespace GameServer {
 			s.http = new HttpListener();
 			s.http.Prefixes.Add("http://" + Host + ":" + s.Port + "/");
 			s.http.Start();
+			s.Resources["Bundles"] = "base_url = http://" + Host + ":" + s.Port;
 			new Thread(s.Serve) { IsBackground = true }.Start();
 			SmartFox.Server = s;
 			Environment.SetEnvironmentVariable("GAME_SERVER_HTTP", Host + ":" + s.Port);
@@ -69,13 +85,15 @@ namespace GameServer {
 
 		public static string Text(ByteArray bytes) { return bytes == null ? null : Encoding.UTF8.GetString(bytes.Bytes); }
 
-		// The balancer: getServerId and getResources, answered as GZip + Base64 text (what StringCompressor.Decompress reads).
+		// The balancer: getServerId and getResources, answered as GZip + Base64 text (what StringCompressor.Decompress reads);
+		// and the asset bundles (name_version_platform.upk), blank: headless, a bundle holds no assets.
 		void Serve() {
 			while (true) {
 				HttpListenerContext c;
 				try { c = http.GetContext(); } catch (Exception) { return; }
 				string reply = Balance(c.Request.Url.AbsolutePath, c.Request.QueryString);
-				if (reply == null) c.Response.StatusCode = 404;
+				if (c.Request.Url.AbsolutePath.EndsWith(".upk")) { }
+				else if (reply == null) c.Response.StatusCode = 404;
 				else {
 					var m = new MemoryStream();
 					using (var z = new GZipStream(m, CompressionLevel.Optimal)) { byte[] b = Encoding.UTF8.GetBytes(reply); z.Write(b, 0, b.Length); }
@@ -111,6 +129,7 @@ namespace GameServer {
 				else if (s.Account == null) return;
 				else if (request is ExtensionRequest) Extension(s, (ExtensionRequest)request);
 				else if (request is PublicMessageRequest) PublicMessage(s, (PublicMessageRequest)request);
+				if (file != null) File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(new Kept { Accounts = new List<Account>(Accounts.Values), NextUserId = nextUserId }, Json));
 			}
 		}
 

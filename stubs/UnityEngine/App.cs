@@ -106,7 +106,9 @@ namespace UnityEngine
 		static void Write(LogType type, string s, string trace)
 		{
 			System.Console.WriteLine((type == LogType.Log ? "" : type + ": ") + s + (type == LogType.Exception ? "\n" + trace : ""));
-			Application.callbacks?.Invoke(s, trace ?? "", type);
+			// As in Unity, an exception in the log callback is printed and goes no further.
+			try { Application.callbacks?.Invoke(s, trace ?? "", type); }
+			catch (Exception e) { System.Console.WriteLine("Exception in the log callback: " + e.GetType().Name + ": " + e.Message); }
 		}
 		static string S(object o) { return o == null ? "Null" : o.ToString(); }
 		public static void Log(object message) { Write(LogType.Log, S(message), null); }

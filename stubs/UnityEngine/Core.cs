@@ -139,12 +139,13 @@ namespace UnityEngine
 
 		public static GameObject Find(string name)
 		{
+			// A path names a chain of children; with a leading '/' it starts at a root object, else anywhere.
 			if (name.Contains("/"))
 			{
 				string p = name.TrimStart('/'); int i = p.IndexOf('/');
 				string head = i < 0 ? p : p.Substring(0, i);
 				foreach (GameObject g in Engine.objects.ToArray())
-					if (g.tr.parent == null && g.name == head && g.activeInHierarchy)
+					if ((g.tr.parent == null || name[0] != '/') && g.name == head && g.activeInHierarchy)
 					{
 						Transform t = i < 0 ? g.tr : g.tr.Find(p.Substring(i + 1));
 						if (t != null && t.go.activeInHierarchy) return t.go;

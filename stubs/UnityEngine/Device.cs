@@ -63,12 +63,25 @@ namespace UnityEngine
 	public enum KeyCode { None = 0, LeftShift = 304 }
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 	public struct Touch { public int fingerId; public Vector2 position; public TouchPhase phase; }
+	// What the device reports: nothing, unless a test or a try queues it. Each frame takes the next queued frame of input:
+	// its touches, a key pressed or released, a click at a GUI point.
 	public static class Input
 	{
-		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static int touchCount { get { return 0; } }
-		public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException(nameof(index)); }
+		sealed class Frame { public Touch[] touches; public KeyCode down, up; public Vector2? click; }
+		static readonly Queue<Frame> queued = new Queue<Frame>();
+		static Frame now = new Frame { touches = new Touch[0] };
+		public static void Queue(Touch[] touches = null, KeyCode down = KeyCode.None, KeyCode up = KeyCode.None, Vector2? click = null)
+		{
+			queued.Enqueue(new Frame { touches = touches ?? new Touch[0], down = down, up = up, click = click });
+		}
+		internal static void NextFrame() { now = queued.Count > 0 ? queued.Dequeue() : new Frame { touches = new Touch[0] }; }
+		internal static void Clear() { queued.Clear(); NextFrame(); }
+		internal static Vector2? Click { get { return now.click; } }
+		public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && now.down == key; }
+		public static bool GetKeyUp(KeyCode key) { return key != KeyCode.None && now.up == key; }
+		public static int touchCount { get { return now.touches.Length; } }
+		public static Touch GetTouch(int index) { return now.touches[index]; }
 	}
-	public static class GUI { public static bool Button(Rect position, string text) { return false; } }
+	// A button is clicked in the frame whose queued click (GUI coordinates) falls in it.
+	public static class GUI { public static bool Button(Rect position, string text) { return Input.Click.HasValue && position.Contains(Input.Click.Value); } }
 }

@@ -35,6 +35,7 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			inFrame = true;
+			Input.NextFrame();
 			try
 			{
 				Starts();
@@ -56,6 +57,7 @@ namespace UnityEngine
 					else Run(c.owner, m, null);
 				}
 				Each("LateUpdate");
+				Each("OnGUI");
 				Resume(2);
 				foreach (var d in destroys.ToArray()) if (d.Value <= Time.time) { destroys.Remove(d); if (d.Key) DestroyNow(d.Key); }
 				while (loads.Count > 0)
@@ -72,11 +74,12 @@ namespace UnityEngine
 			Time.frame++; Time.unscaled += timeStep; Time.t += timeStep * Time.timeScale;
 		}
 
+		// A fresh engine, as in a new process: the old objects are gone, without their OnDisable and OnDestroy.
 		public static void Reset()
 		{
-			foreach (GameObject g in objects.ToArray()) if (g.tr.par == null) DestroyNow(g);
+			foreach (GameObject g in objects) { g.dead = true; foreach (Component c in g.comps) c.dead = true; }
 			objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear();
-			deferred = null; quit = false; level = 0; levelName = ""; Application.callbacks = null; Random.seed = 0;
+			deferred = null; quit = false; level = 0; levelName = ""; Application.callbacks = null; Random.seed = 0; Input.Clear();
 			Time.t = Time.unscaled = Time.fixedT = 0; Time.inFixed = false; Time.frame = 0; Time.timeScale = 1f;
 		}
 

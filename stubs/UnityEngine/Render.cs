@@ -62,7 +62,7 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		Material mat;
+		[SerializeField] Material mat;   // serialized, as Unity keeps a renderer's materials: blank art gets a blank one
 		bool own;
 		public bool enabled = true;
 		public Material sharedMaterial { get { return mat; } set { mat = value; own = false; } }
@@ -122,8 +122,11 @@ namespace UnityEngine
 	{
 		public string name;
 		public AnimationClip clip;
-		public float speed = 1f, time;
 		public bool enabled;
+		float baseTime, since, rate = 1f;
+		// While it plays, the time runs at its speed from where it was last set, within the clip.
+		public float time { get { return enabled ? Mathf.Clamp(baseTime + rate * (Time.time - since), 0f, length) : baseTime; } set { baseTime = value; since = Time.time; } }
+		public float speed { get { return rate; } set { time = time; rate = value; } }
 		public float length { get { return clip != null ? clip.length : 0f; } }
 	}
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
@@ -144,7 +147,8 @@ namespace UnityEngine
 		public AnimationClip GetClip(string name) { AnimationState s = states.Find(x => x.name == name); return s != null ? s.clip : null; }
 		public bool Play() { return Play(clip != null ? clip.name : ""); }
 		public bool Play(string name) { return Play(name, PlayMode.StopSameLayer); }
-		public bool Play(string name, PlayMode mode) { foreach (AnimationState s in states) s.enabled = false; AnimationState st = this[name]; st.enabled = true; st.time = 0; return true; }
+		// Plays from the state's time (set it before, as to play backwards from the end); the others stop.
+		public bool Play(string name, PlayMode mode) { AnimationState st = this[name]; foreach (AnimationState s in states) if (s != st) { s.enabled = false; s.time = 0; } st.time = st.time; st.enabled = true; return true; }
 		public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.time = 0; } }
 		public void Stop(string name) { AnimationState s = this[name]; s.enabled = false; s.time = 0; }
 		public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }

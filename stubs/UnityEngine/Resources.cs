@@ -35,10 +35,25 @@ namespace UnityEngine
 				}
 			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
-				var g = (GameObject)Cached("g:" + path, () => new GameObject(name, true) { placeholder = true });
+				var g = (GameObject)Cached("g:" + path, () => Placeholder(path, name));
 				return type == typeof(Object) || type == typeof(GameObject) ? g : (Object)g.GetComponent(type);
 			}
 			return Cached(type.FullName + ":" + path, () => { var o = (Object)Activator.CreateInstance(type, true); o.name = name; return o; });
+		}
+		// A blank prefab; a file "<path>.prefab" names the scripts that it carries where the game finds them by a search
+		// (GetComponentInChildren), one a line: "Type" on its root, or "child/path: Type".
+		static GameObject Placeholder(string path, string name)
+		{
+			var g = new GameObject(name, true) { placeholder = true };
+			string f = Path.Combine(Engine.resourcesFolder, path + ".prefab");
+			if (File.Exists(f))
+				foreach (string line in File.ReadAllLines(f))
+				{
+					int i = line.LastIndexOf(':');
+					Transform t = i < 0 ? g.transform : g.transform.Find(line.Substring(0, i).Trim());
+					t.gameObject.AddComponent(typeof(Resources).Assembly.GetType(line.Substring(i + 1).Trim(), true));
+				}
+			return g;
 		}
 		static Object Cached(string key, Func<Object> make)
 		{
