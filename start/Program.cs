@@ -49,7 +49,7 @@ public static class Program
 
 	// The game scene: the screen director (its screens go under MiscObjects/Director/Container, where the game's scripts look
 	// for them), the server connection, the managers, the loading screen (ScreenDim), the clouds, the top bar (HUDUser),
-	// the music groups, the shadow layers and the exception log. Objects whose fields the editor wired come from "Scene/" placeholders.
+	// the music groups, the shadow layers, the exception log and the rating prompt. Objects whose fields the editor wired come from "Scene/" placeholders.
 	static void Game()
 	{
 		Transform misc = new GameObject("MiscObjects").transform;
@@ -61,6 +61,7 @@ public static class Program
 		new GameObject("SFSExtraCallbackHandler").AddComponent<SFSExtraCallbackHandler>();
 		new GameObject("CustomAlertManager").AddComponent<CustomAlertManager>();
 		new GameObject("GlobalExceptionHandler").AddComponent<GlobalExceptionHandler>();
+		new GameObject("RateManager").AddComponent<RateManager>();
 		new GameObject("HUDUser").AddComponent<HUDUser>();
 		UnityEngine.Object.Instantiate(Resources.Load("Scene/ScreenDim", typeof(ScreenDim)));
 		UnityEngine.Object.Instantiate(Resources.Load("Scene/AudioTracking", typeof(AudioTracking)));
