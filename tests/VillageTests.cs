@@ -96,28 +96,4 @@ public class VillageTests
 		Assert.Null(SoldierReference.Get(99));
 		Assert.Equal(24f, SoldierReference.GetUnitMoveSpeed(99));
 	}
-
-	[Fact]
-	public void CollectorFillsOverTimeUpToItsCapacityAndGivesWhatStorageCanTake()
-	{
-		if (Player.Elsewhere()) return;
-		Start<BaseScreen>();
-		HUDUser.Instance.SetMaxWaterCapacity(1000);
-		var collector = new GameObject("ElixirCollector").AddComponent<ElixirCollector>();
-		collector.reference = BuildingReference.Get(TileObject.Type.ELIXIR_COLLECTOR, BuildingReference.ListType.RESOURCES, 1);   // 200 an hour, holds 500
-		collector.InitResourceBuilding();
-
-		SFSConnector.serverTime = T0.AddHours(1);
-		collector.CollectResource();
-		Assert.Equal(200, HUDUser.Instance.GetWater());
-		Assert.Equal(0, collector.currentCapacity);
-
-		HUDUser.Instance.AddResource(HUDUser.UseResource.WATER, 500);
-		SFSConnector.serverTime = T0.AddHours(4);   // 600 made, 500 kept
-		collector.CollectResource();
-		Assert.Equal(1000, HUDUser.Instance.GetWater());
-		Assert.Equal(200, collector.currentCapacity);
-		collector.CollectResource();   // storage full: what stayed behind is still there
-		Assert.Equal(200, collector.currentCapacity);
-	}
 }

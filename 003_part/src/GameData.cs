@@ -9,6 +9,8 @@ public class GameData : MonoBehaviour
 	const double HISTORY_INTERVAL_MINUTES = 10;
 
 	public static bool shouldSave, shouldCacheData = true;
+	// Changes made to the village, and how many of them the save under way has: one made after it was asked for is saved next time.
+	static int changes, changesSaving;
 	public static string GA_ERROR = string.Empty;
 	public static JSONObject cacheUser;
 	public static JSONObject pauseData = new JSONObject (), resumeData = new JSONObject ();
@@ -20,6 +22,7 @@ public class GameData : MonoBehaviour
 	public static void EnableSaveGame ()
 	{
 		shouldSave = true;
+		changes++;
 	}
 
 	// The server keeps a copy of the village at most every ten minutes.
@@ -80,6 +83,7 @@ public class GameData : MonoBehaviour
 	public void Save (bool force = false, bool showError = true)
 	{
 		if (force) shouldSave = true;
+		changesSaving = changes;
 		if (shouldSave) SFSConnector.Self.Save (gameObject, "SaveCallback", showError ? "SaveError" : null);
 	}
 
@@ -94,12 +98,13 @@ public class GameData : MonoBehaviour
 	public void SaveChangesOnly (bool force = false, bool showError = true)
 	{
 		if (force) shouldSave = true;
+		changesSaving = changes;
 		if (shouldSave) SFSConnector.Self.SaveChanges (gameObject, "SaveCallback", showError ? "SaveError" : null);
 	}
 
 	void SaveCallback (JSONObject result)
 	{
-		shouldSave = false;
+		shouldSave = changes != changesSaving;
 		AccountManager.isFixedUID = true;
 	}
 

@@ -79,7 +79,10 @@ namespace GameServer {
 			}
 		}
 
-		public static string Now() { return DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture); }
+		// The server's clock: the time of day, and as far ahead as a test moves it (time passing for the players).
+		public TimeSpan Ahead;
+		public DateTime Clock { get { return DateTime.UtcNow + Ahead; } }
+		public string Now() { return Clock.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture); }
 
 		public static ByteArray Bytes(string text) { return new ByteArray(Encoding.UTF8.GetBytes(text)); }
 

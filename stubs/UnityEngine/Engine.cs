@@ -31,6 +31,13 @@ namespace UnityEngine
 		public static void SetScreen(int width, int height) { Screen.w = width; Screen.h = height; }
 		public static void SetPersistentDataPath(string path) { Directory.CreateDirectory(path); Application.dataDir = path; PlayerPrefs.loaded = null; }
 		public static void Run(int frames) { for (int i = 0; i < frames; i++) Frame(); }
+		// Time passes without frames, as on a device left alone: the clocks move on, and the next frame sees it; an invoke
+		// that came due meanwhile is called once, then goes on at its rate from there.
+		public static void Pass(float seconds)
+		{
+			Time.t += seconds * Time.timeScale; Time.unscaled += seconds; Time.fixedT = Time.t;
+			foreach (Call c in invokes) c.due = Math.Max(c.due, Time.time);
+		}
 
 		public static void Frame()
 		{

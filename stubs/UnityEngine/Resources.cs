@@ -40,8 +40,9 @@ namespace UnityEngine
 			}
 			return Cached(type.FullName + ":" + path, () => { var o = (Object)Activator.CreateInstance(type, true); o.name = name; return o; });
 		}
-		// A blank prefab; a file "<path>.prefab" names the scripts that it carries where the game finds them by a search
-		// (GetComponentInChildren), one a line: "Type" on its root, or "child/path: Type".
+		// A blank prefab; a file "<path>.prefab" gives what the game does not find on a blank one, a line each, on the root
+		// or on a child ("child/path: ..."): a script that the game finds by a search (GetComponentInChildren), or the
+		// transform's "rotation x y z" (Euler angles) or "position x y z".
 		static GameObject Placeholder(string path, string name)
 		{
 			var g = new GameObject(name, true) { placeholder = true };
@@ -51,7 +52,11 @@ namespace UnityEngine
 				{
 					int i = line.LastIndexOf(':');
 					Transform t = i < 0 ? g.transform : g.transform.Find(line.Substring(0, i).Trim());
-					t.gameObject.AddComponent(typeof(Resources).Assembly.GetType(line.Substring(i + 1).Trim(), true));
+					string[] w = line.Substring(i + 1).Trim().Split(' ');
+					Vector3 v = w.Length == 4 ? new Vector3(float.Parse(w[1]), float.Parse(w[2]), float.Parse(w[3])) : Vector3.zero;
+					if (w[0] == "rotation") t.localEulerAngles = v;
+					else if (w[0] == "position") t.localPosition = v;
+					else t.gameObject.AddComponent(typeof(Resources).Assembly.GetType(w[0], true));
 				}
 			return g;
 		}
