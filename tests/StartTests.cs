@@ -79,12 +79,10 @@ public class StartTests
 	public void ReturningPlayerGetsTheSavedVillageBackAtTheNextStart()
 	{
 		if (Player.Elsewhere()) return;
-		GameServer.Server server = Player.NewPlayer("returning");
+		GameServer.Server server = Player.Village("returning");   // the tutorial's welcome tapped through
 		string id = AccountManager.userId;
 		try
 		{
-			Player.Click("MiscObjects/Director/Container/GameScreen/GameScreenUI/Dialog/BtnNext", "SkipAction");
-			Assert.True(Player.RunUntil(() => !ChapterManager.IsRunning, 60));
 			Player.RunUntil(() => false, 31 * 30);   // the village is saved every 30 seconds
 		}
 		finally { server.Stop(); }

@@ -10,6 +10,14 @@ public class VillageJobTests
 	// The player's figures as the server stand-in keeps them: HUD.hInfo (level, exp, gold, water, dark water, gems, trophies, town hall level).
 	static JsonArray Kept(GameServer.Server server) { return (JsonArray)JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["HUD"]["hInfo"]; }
 
+	// The buildings the server stand-in keeps: type and level, in the village's order.
+	static string KeptBuildings(GameServer.Server server)
+	{
+		var list = new System.Collections.Generic.List<string>();
+		foreach (JsonNode b in (JsonArray)JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["Objects"]["bds"]) list.Add((TileObject.Type)(int)b["ty"] + ":" + b["ti"][3]);
+		return string.Join(" ", list);
+	}
+
 	[Fact]
 	public void CollectorsFillOverTimeAndATapMovesWhatTheStoragesCanTakeIntoTheHud()
 	{
@@ -33,6 +41,71 @@ public class VillageJobTests
 			Assert.Equal((450, 250), (mine.currentCapacity, collector.currentCapacity));   // what the storages could not take stays
 			Player.Wait(server, TimeSpan.FromSeconds(31));   // the village is saved every 30 seconds
 			Assert.True(Player.RunUntil(() => (int)Kept(server)[2] == 1000 && (int)Kept(server)[3] == 1000, 30));
+		}
+		finally { server.Stop(); }
+	}
+
+	const string MainUI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
+
+	static Transform Card(Shop tab, string type) { return tab.table.children.Find(t => t.name.EndsWith("_" + type)); }
+	static string Label(Transform t, string path) { return t.Find(path).GetComponent<UILabel>().text; }
+
+	// The shop's tab of a category, from the HUD's shop button.
+	static Shop ShopTab(string category)
+	{
+		Player.Click(MainUI + "BottomRight/BtnShop", "OpenShop");
+		Player.Click(UIManager.Instance.uiShop.shopPopup.transform.Find("Anchor/Container/Categories/" + category).GetComponent<UIButtonMessage>());
+		UIShop shop = UIManager.Instance.uiShop;
+		return category == "Defenses" ? shop.uiShopDefenses : category == "Army" ? shop.uiShopArmy : category == "Resources" ? shop.uiShopResources : (Shop)shop.uiShopDecorations;
+	}
+
+	// A card bought (a tap turns it, the next buys), then its place confirmed where the shop put it.
+	static TileObject Buy(string category, string type)
+	{
+		UIButtonMessage card = Card(ShopTab(category), type).GetComponent<UIButtonMessage>();
+		Player.Click(card);
+		Player.Click(card);
+		TileObject bought = ObjectManager.Instance.tempTileObject;
+		Player.Click(GameObject.Find("BtnConfirm").GetComponent<HUDButton>().buttonMessage);
+		return bought;
+	}
+
+	// The action button of the selected building (UIObjectInfo).
+	static UIButtonMessage Action(UIObjectInfo.ButtonType type) { return UIManager.Instance.transform.Find("Camera/Anchor/PanelPopup/UIObjectInfoPanel/Buttons/" + type).GetComponent<UIButtonMessage>(); }
+
+	[Fact]
+	public void TheShopListsWhatTheTownHallAllowsAndABoughtBuildingIsPaidBuiltByAFreeBuilderOrAtOnceForGems()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("build");
+		try
+		{
+			HUDUser hud = HUDUser.Instance;
+			Transform cannon = Card(ShopTab("Defenses"), "CANNON");
+			Assert.Equal(("0/2", "250"), (Label(cannon, "Display/FrontDisplay/Count"), Label(cannon, "Display/FrontDisplay/Price/Label")));
+			Player.Click(UIManager.Instance.uiShop.uiShopDefenses.shopPopup.transform.Find("UICamera/Anchor/Panel/TopPanel/BtnClose").GetComponent<UIButtonMessage>());
+
+			// Bought and confirmed: paid, and the one builder takes it until its minute is up.
+			TileObject first = Buy("Defenses", "CANNON");
+			Assert.Equal((CANNON, 500, true, 0), (first.type, hud.GetGold(), first.IsInConstruction, Director.Instance.currentScreen.NumFreeBuilder()));
+			Player.Wait(server, TimeSpan.FromSeconds(61));
+			Assert.Equal((false, 1), (first.IsInConstruction, Director.Instance.currentScreen.NumFreeBuilder()));
+
+			// The archer tower is finished at once for gems: a tap on it, its finish-now button, the price confirmed.
+			TileObject tower = Buy("Defenses", "ARCHER_TOWER");
+			Assert.True(tower.IsInConstruction);
+			Player.Tap(tower);
+			Player.Click(Action(UIObjectInfo.ButtonType.FINISH_NOW));
+			Player.Click(Player.Popup("PopupFinishNow/FinishNowPanel/BtnFinishNow"));
+			Assert.Equal((false, 250, 249), (tower.IsInConstruction, hud.GetGold(), hud.GetGem()));
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => KeptBuildings(server).EndsWith("CANNON:1 ARCHER_TOWER:1"), 30), KeptBuildings(server));
+
+			// Short of gold, with the gems too few for what is missing: the treasure shop is offered.
+			hud.SetGem(0);
+			Buy("Resources", "ELIXIR_STORAGE");
+			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
+			Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.OPEN_SHOP_TREASURE));
 		}
 		finally { server.Stop(); }
 	}

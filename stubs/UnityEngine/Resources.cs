@@ -41,8 +41,9 @@ namespace UnityEngine
 			return Cached(type.FullName + ":" + path, () => { var o = (Object)Activator.CreateInstance(type, true); o.name = name; return o; });
 		}
 		// A blank prefab; a file "<path>.prefab" gives what the game does not find on a blank one, a line each, on the root
-		// or on a child ("child/path: ..."): a script that the game finds by a search (GetComponentInChildren), or the
-		// transform's "rotation x y z" (Euler angles) or "position x y z".
+		// or on a child ("child/path: ..."): the transform's "rotation x y z" (Euler angles) or "position x y z", or a script
+		// that the game finds by a search (GetComponentInChildren) or that the editor set up, "Type field=value ...", where
+		// a value for an object field is a path from the root ("." for the root itself).
 		static GameObject Placeholder(string path, string name)
 		{
 			var g = new GameObject(name, true) { placeholder = true };
@@ -53,10 +54,20 @@ namespace UnityEngine
 					int i = line.LastIndexOf(':');
 					Transform t = i < 0 ? g.transform : g.transform.Find(line.Substring(0, i).Trim());
 					string[] w = line.Substring(i + 1).Trim().Split(' ');
-					Vector3 v = w.Length == 4 ? new Vector3(float.Parse(w[1]), float.Parse(w[2]), float.Parse(w[3])) : Vector3.zero;
-					if (w[0] == "rotation") t.localEulerAngles = v;
-					else if (w[0] == "position") t.localPosition = v;
-					else t.gameObject.AddComponent(typeof(Resources).Assembly.GetType(w[0], true));
+					if (w[0] == "rotation" || w[0] == "position")
+					{
+						var v = new Vector3(float.Parse(w[1]), float.Parse(w[2]), float.Parse(w[3]));
+						if (w[0] == "rotation") t.localEulerAngles = v; else t.localPosition = v;
+						continue;
+					}
+					Component c = t.gameObject.AddComponent(typeof(Resources).Assembly.GetType(w[0], true));
+					for (int k = 1; k < w.Length; k++)
+					{
+						string[] kv = w[k].Split('=');
+						FieldInfo field = c.GetType().GetField(kv[0]);
+						Transform at = kv[1] == "." ? g.transform : g.transform.Find(kv[1]);
+						field.SetValue(c, field.FieldType == typeof(GameObject) ? at.gameObject : typeof(Component).IsAssignableFrom(field.FieldType) ? at.GetComponent(field.FieldType) : Convert.ChangeType(kv[1], field.FieldType));
+					}
 				}
 			return g;
 		}
