@@ -109,4 +109,41 @@ public class VillageJobTests
 		}
 		finally { server.Stop(); }
 	}
+
+	// A tap on the building, its upgrade button, then the upgrade popup's button.
+	static void Upgrade(TileObject building, UIObjectInfo.ButtonType button)
+	{
+		Player.Tap(building);
+		Player.Click(Action(button));
+		Player.Click(Player.Popup("PopupInfo/UpgradeInfo/UpgradeBtn"));
+	}
+
+	[Fact]
+	public void AnUpgradeIsPaidTakesABuilderRaisesTheLevelWhenDoneAndTheTownHallsLetsTheShopOfferMore()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("upgrade");
+		try
+		{
+			HUDUser hud = HUDUser.Instance;
+			TileObject mine = Player.Building(GOLD_MINE);
+			Upgrade(mine, UIObjectInfo.ButtonType.UPGRADE_ELIXIR);
+			Assert.Equal((450, true, 1, 0), (hud.GetWater(), mine.IsInConstruction, mine.level, Director.Instance.currentScreen.NumFreeBuilder()));
+			Player.Wait(server, TimeSpan.FromSeconds(301));
+			Assert.Equal((false, 2, 1), (mine.IsInConstruction, mine.level, Director.Instance.currentScreen.NumFreeBuilder()));
+
+			// The town hall's 1000 gold: the 250 missing are bought for gems, then its level 2 comes after 5 seconds.
+			TileObject townHall = Player.Building(TOWN_HALL);
+			Upgrade(townHall, UIObjectInfo.ButtonType.UPGRADE_GOLD);
+			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
+			Assert.Equal((0, 248, true), (hud.GetGold(), hud.GetGem(), townHall.IsInConstruction));
+			Player.Wait(server, TimeSpan.FromSeconds(6));
+			Assert.Equal((2, 2), (townHall.level, hud.GetTownHallLevel()));
+			Assert.Equal(2500, hud.GetMaxGoldCapacity());
+			Assert.Equal("1/2", Label(Card(ShopTab("Resources"), "GOLD_MINE"), "Display/FrontDisplay/Count"));
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => KeptBuildings(server).StartsWith("TOWN_HALL:2 BUILDERS_HUT:1 GOLD_MINE:2") && (int)Kept(server)[7] == 2, 30), KeptBuildings(server));
+		}
+		finally { server.Stop(); }
+	}
 }

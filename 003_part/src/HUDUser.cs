@@ -231,7 +231,14 @@ public class HUDUser : MonoBehaviour
 	public int GetLevel() { return level; }
 	public int GetTrophies() { return trophies; }
 	public int GetTownHallLevel() { return townHallLevel; }
-	public void SetTownHallLevel(int value) { townHallLevel = value; }
+	// The town hall's level; what it holds of gold and of elixir follows it.
+	public void SetTownHallLevel(int value)
+	{
+		int gain = BuildingReference.Get(TileObject.Type.TOWN_HALL, value).capacity - ObjectManager.townHallCapacity;
+		townHallLevel = value;
+		maxCapacity[0] += gain;
+		maxCapacity[1] += gain;
+	}
 	public void SetLayout(int index) { layout = index; }
 	public void SetWarLayout(int index) { warLayout = index; }
 
