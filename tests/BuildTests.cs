@@ -86,64 +86,6 @@ public class BuildTests
 	}
 
 	[Fact]
-	public void ObstacleRemovalCostsItsResourceNeedsAFreeBuilderAndPaysWhenDone()
-	{
-		if (Player.Elsewhere()) return;
-		var objects = Village(Record(TileObject.Type.SMALL_STONE1, 30, 30, BuildingReference.ListType.OBSTACLES) + "," +
-			Record(TileObject.Type.BUSH, 40, 30, BuildingReference.ListType.OBSTACLES) + "," +
-			Record(TileObject.Type.BUILDERS_HUT, 40, 40, BuildingReference.ListType.RESOURCES), 300, 100,
-			() => { Art("SmallRock", 1, true); Art("Bush1", 1, true); });
-		TileObject rock = objects.tileObjects[0], bush = objects.tileObjects[1];
-		Assert.Equal(1, screen.NumFreeBuilder());
-
-		// The rock costs 500 gold: short of it, the gem offer opens and nothing starts.
-		Assert.False(Tap(rock, UIObjectInfo.ButtonType.REMOVE_ELIXIR));
-		Assert.True(Tap(rock, UIObjectInfo.ButtonType.REMOVE_GOLD));
-		Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PURCHASE_RESOURCE));
-		Assert.False(rock.IsInConstruction);
-		UIPopup.Instance.CloseAll();
-
-		HUDUser.Instance.SetGoldViewOther(800);
-		Assert.True(Tap(rock, UIObjectInfo.ButtonType.REMOVE_GOLD));
-		Assert.Equal(300, HUDUser.Instance.GetGold());
-		Assert.True(rock.IsInConstruction);
-		Assert.Equal(0, screen.NumFreeBuilder());
-
-		// The only builder is busy: the bush (100 elixir) offers to finish the rock with gems instead.
-		Assert.True(Tap(bush, UIObjectInfo.ButtonType.REMOVE_ELIXIR));
-		Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.FREE_BUILDER));
-		Assert.Equal(100, HUDUser.Instance.GetWater());
-		Assert.False(bush.IsInConstruction);
-		UIPopup.Instance.CloseAll();
-
-		// Cancelled: the gold comes back and the builder is free.
-		Assert.True(Tap(rock, UIObjectInfo.ButtonType.CANCEL));
-		Assert.Equal(800, HUDUser.Instance.GetGold());
-		Assert.Equal(1, screen.NumFreeBuilder());
-
-		// Done after its 10 s: the rock leaves its tiles, frees the builder, gives its experience and 0 to 3 gems,
-		// is queued for the save and starts the obstacles' regrowth clock.
-		DateTime started = SFSConnector.GetCurrentServerTime();
-		Assert.True(Tap(rock, UIObjectInfo.ButtonType.REMOVE_GOLD));
-		Assert.False(screen.floor.IsEmptyTile(31, 31));
-		SFSConnector.serverTime = T0.AddSeconds(10);
-		Engine.Run(10);
-		Assert.Equal(2, objects.tileObjects.Count);
-		Assert.DoesNotContain(rock, objects.tileObjects);
-		Assert.True(screen.floor.IsEmptyTile(31, 31));
-		Assert.Equal(1, screen.NumFreeBuilder());
-		Assert.Equal(5, (int)HUDUser.Instance.Save().GetArray("hInfo")[1].Number);
-		JSONArray saved = Obstacle.SaveRemovedObstacles();
-		Assert.Equal(1, saved.Length);
-		JSONObject removed = saved[0].Obj;
-		Assert.Equal("30-30", removed.GetString("uId"));
-		Assert.Equal((int)TileObject.Type.SMALL_STONE1, removed.GetInt("ty"));
-		Assert.Equal(HUDUser.Instance.GetGem(), removed.GetInt("gem"));
-		Assert.InRange(removed.GetInt("gem"), 0, 3);
-		Assert.Equal(started.AddSeconds(10), ObstacleManager.startRespawnTime);
-	}
-
-	[Fact]
 	public void ObstaclesGrowBackOneEveryEightHoursUpToForty()
 	{
 		if (Player.Elsewhere()) return;

@@ -31,7 +31,7 @@ public class ScreenSwitchTests
 			Assert.False(ViewOtherScreen.isScout);
 			Assert.Equal(Floor.BG_Type.LEVEL4, Global.floorType);
 			Assert.Equal(other, ViewOtherScreen.playerData.GetString("UserId"));
-			Assert.Equal(5, visit.objectManager.tileObjects.Count);
+			Assert.Equal(7, visit.objectManager.tileObjects.Count);
 			Assert.NotNull(Atlas(atlases.GetAtlasRef()));
 
 			UIManager.Instance.ReturnHome();

@@ -47,7 +47,7 @@ public class StartTests
 		return string.Join(" ", buildings) + " | " + hud.GetGold() + "/" + hud.GetMaxGoldCapacity() + " " + hud.GetWater() + "/" + hud.GetMaxWaterCapacity() + " " + hud.GetGem();
 	}
 
-	const string StartingVillage = "BUILDERS_HUT@44,39 CLAN_CASTLE@42,35 ELIXIR_COLLECTOR@38,35 GOLD_MINE@34,39 TOWN_HALL@38,39 | 750/1000 750/1000 250";
+	const string StartingVillage = "BUILDERS_HUT@44,39 BUSH@46,30 CLAN_CASTLE@42,35 ELIXIR_COLLECTOR@38,35 GOLD_MINE@34,39 SMALL_STONE1@30,30 TOWN_HALL@38,39 | 750/1000 750/1000 250";
 
 	[Fact]
 	public void NewPlayerGoesFromTheLanguageThroughTheComicToTheVillageWithTheTutorialStarted()

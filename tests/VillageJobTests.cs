@@ -146,4 +146,44 @@ public class VillageJobTests
 		}
 		finally { server.Stop(); }
 	}
+
+	[Fact]
+	public void RemovingAnObstacleCostsItsResourceAndABuilderAndFreesItsTilesWhenDone()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("obstacle");
+		try
+		{
+			BaseScreen screen = Director.Instance.currentScreen;
+			TileObject rock = Player.Building(SMALL_STONE1);
+			Player.Tap(rock);
+			Assert.False(Action(UIObjectInfo.ButtonType.REMOVE_ELIXIR).gameObject.activeSelf);   // a rock takes gold
+			Player.Click(Action(UIObjectInfo.ButtonType.REMOVE_GOLD));
+			Assert.Equal((250, true, 0), (HUDUser.Instance.GetGold(), rock.IsInConstruction, screen.NumFreeBuilder()));
+			Assert.False(screen.floor.IsEmptyTile(31, 31));
+
+			// The only builder is busy: the bush (100 elixir) offers to finish the rock for gems instead, and costs nothing.
+			TileObject bush = Player.Building(BUSH);
+			Player.Tap(bush);
+			Player.Click(Action(UIObjectInfo.ButtonType.REMOVE_ELIXIR));
+			Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.FREE_BUILDER));
+			Assert.Equal((750, false), (HUDUser.Instance.GetWater(), bush.IsInConstruction));
+			Player.Click(Player.Popup("PopupFreeBuilder/BtnClose"));
+
+			// Cancelled, the gold comes back and the builder is free; removed again, it is gone after its 10 seconds.
+			Player.Tap(rock);
+			Player.Click(Action(UIObjectInfo.ButtonType.CANCEL));
+			Assert.Equal((750, false, 1), (HUDUser.Instance.GetGold(), rock.IsInConstruction, screen.NumFreeBuilder()));
+			Player.Tap(rock);
+			Player.Click(Action(UIObjectInfo.ButtonType.REMOVE_GOLD));
+			Player.Wait(server, TimeSpan.FromSeconds(11));
+			Assert.DoesNotContain(rock, ObjectManager.Instance.tileObjects);
+			Assert.Equal((true, true, 1), (screen.floor.IsEmptyTile(30, 30), screen.floor.IsEmptyTile(31, 31), screen.NumFreeBuilder()));
+			Assert.Equal(5, (int)HUDUser.Instance.Save().GetArray("hInfo")[1].Number);   // its experience
+			Assert.InRange(HUDUser.Instance.GetGem(), 250, 253);   // and up to three gems found under it
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => !KeptBuildings(server).Contains("SMALL_STONE1"), 30), KeptBuildings(server));
+		}
+		finally { server.Stop(); }
+	}
 }

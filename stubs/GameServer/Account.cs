@@ -14,19 +14,22 @@ namespace GameServer {
 			GameState = NewVillage(id);
 		}
 
+		// A new village: the town hall, a builder's hut, a gold mine, an elixir collector, the clan castle, a rock and a bush.
 		// The keys that SFSConnector.GenerateSaveData writes; a building is TileObject's record (ty, uId, ti = [x, y, list type, level, upgrading, build time], d).
 		// HUD.hInfo: [level, experience, gold, water, dark water, gems, trophies, town hall level] (as HUDUser saves and loads it) (UICampaign reads 2-4 as gold, water and dark water).
 		public static string NewVillage(string id) {
 			var bds = new JsonArray();
 			int n = 0;
-			void Add(TileObject.Type type, int x, int y) {
-				bds.Add(new JsonObject { ["ty"] = (int)type, ["uId"] = (++n).ToString(), ["ti"] = new JsonArray(x, y, (int)BuildingReference.ListType.RESOURCES, 1, false, "null"), ["d"] = false });
+			void Add(TileObject.Type type, int x, int y, BuildingReference.ListType list = BuildingReference.ListType.RESOURCES) {
+				bds.Add(new JsonObject { ["ty"] = (int)type, ["uId"] = (++n).ToString(), ["ti"] = new JsonArray(x, y, (int)list, 1, false, "null"), ["d"] = false });
 			}
 			Add(TileObject.Type.TOWN_HALL, 38, 39);
 			Add(TileObject.Type.BUILDERS_HUT, 44, 39);
 			Add(TileObject.Type.GOLD_MINE, 34, 39);
 			Add(TileObject.Type.ELIXIR_COLLECTOR, 38, 35);
 			Add(TileObject.Type.CLAN_CASTLE, 42, 35);   // every village has its clan castle: the game's saves read it
+			Add(TileObject.Type.SMALL_STONE1, 30, 30, BuildingReference.ListType.OBSTACLES);
+			Add(TileObject.Type.BUSH, 46, 30, BuildingReference.ListType.OBSTACLES);
 			return new JsonObject {
 				["Objects"] = new JsonObject { ["bds"] = bds },
 				["HUD"] = new JsonObject { ["hInfo"] = new JsonArray(1, 0, 750, 750, 0, 250, 0, 1) },
