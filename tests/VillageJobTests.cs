@@ -59,13 +59,15 @@ public class VillageJobTests
 		return category == "Defenses" ? shop.uiShopDefenses : category == "Army" ? shop.uiShopArmy : category == "Resources" ? shop.uiShopResources : (Shop)shop.uiShopDecorations;
 	}
 
-	// A card bought (a tap turns it, the next buys), then its place confirmed where the shop put it.
-	static TileObject Buy(string category, string type)
+	// A card bought (a tap turns it, the next buys), then its place confirmed where the shop put it, or where it is
+	// dragged to first (this many tiles along x and y).
+	static TileObject Buy(string category, string type, int x = 0, int y = 0)
 	{
 		UIButtonMessage card = Card(ShopTab(category), type).GetComponent<UIButtonMessage>();
 		Player.Click(card);
 		Player.Click(card);
 		TileObject bought = ObjectManager.Instance.tempTileObject;
+		if (x != 0 || y != 0) Player.Drag(bought.GetCenterTilePos(), bought.GetCenterTilePos() + Director.Instance.currentScreen.floor.TileToWorld(x, y) - Director.Instance.currentScreen.floor.TileToWorld(0, 0));
 		Player.Click(GameObject.Find("BtnConfirm").GetComponent<HUDButton>().buttonMessage);
 		return bought;
 	}
@@ -183,6 +185,60 @@ public class VillageJobTests
 			Assert.InRange(HUDUser.Instance.GetGem(), 250, 253);   // and up to three gems found under it
 			Player.Wait(server, TimeSpan.FromSeconds(31));
 			Assert.True(Player.RunUntil(() => !KeptBuildings(server).Contains("SMALL_STONE1"), 30), KeptBuildings(server));
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void EditingTheVillage()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("edit");
+		try
+		{
+			BaseScreen screen = Director.Instance.currentScreen;
+			TileObject mine = Player.Building(GOLD_MINE);
+			// Tapped to select it, then dragged five tiles back along x: it stands there, and its old tiles are free.
+			Player.Tap(mine);
+			Player.Drag(mine.GetCenterTilePos(), mine.GetCenterTilePos() + screen.floor.TileToWorld(0, 0) - screen.floor.TileToWorld(5, 0));
+			Assert.Equal((29, 39), (mine.startTile.xPos, mine.startTile.yPos));
+			Assert.True(screen.floor.IsEmptyTile(35, 40));
+			Assert.False(screen.floor.IsEmptyTile(30, 40));
+
+			// The edit-village screen: the home layout edited (the collector dragged away) and saved to the server.
+			TileObject collector = Player.Building(ELIXIR_COLLECTOR);
+			Player.Click(MainUI + "BottomRight/BtnEditVillage", "OpenEditVillage");
+			UIPopupEditVillage layouts = null;
+			Assert.True(Player.RunUntil(() => (layouts = UIPopupEditVillage.Instance) != null && layouts.gameObject.activeInHierarchy, 300), Player.Log.ToString());
+			Player.Click(layouts.btnEditLayout);
+			Player.Tap(collector);
+			Player.Drag(collector.GetCenterTilePos(), collector.GetCenterTilePos() + screen.floor.TileToWorld(0, 0) - screen.floor.TileToWorld(0, 6));
+			Assert.NotEqual((38, 35), (collector.startTile.xPos, collector.startTile.yPos));
+			Player.Click(UIManager.Instance.editVillageUI.btnSave);
+			Player.Click(Player.Popup("PopupConfirm/BtnOK"));   // the layout in use is saved
+			Assert.False(Global.isEditMode);
+			Assert.NotNull(Assert.Single(server.Accounts.Values).Layouts[0]);
+
+			// Put back: the war base (saved at the first start from the village as it was) copied onto the home layout.
+			Player.Click(layouts.tabWarBase);
+			Player.Click(layouts.layouts[3].btnMessage);
+			Player.Click(layouts.btnCopyLayout);
+			Player.Click(layouts.tabHomeVillage);
+			Player.Click(layouts.layouts[0].btnMessage);
+			Player.Click(Player.Popup("PopupConfirm/BtnOK"));
+			Assert.Equal(((38, 35), (34, 39)), ((collector.startTile.xPos, collector.startTile.yPos), (mine.startTile.xPos, mine.startTile.yPos)));
+			Player.Click(layouts.btnClose);
+
+			// Walls come with the town hall's level 2: two bought stand in a row and join.
+			Upgrade(Player.Building(TOWN_HALL), UIObjectInfo.ButtonType.UPGRADE_GOLD);
+			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
+			Player.Wait(server, TimeSpan.FromSeconds(6));
+			TileObject first = Buy("Defenses", "WALL");
+			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));   // the town hall took all the gold: 50 more for a gem
+			TileObject second = Buy("Defenses", "WALL", 2, -1);   // from where the shop puts it to the first wall's right
+			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
+			Assert.Equal(((42, 42), (43, 42)), ((first.startTile.xPos, first.startTile.yPos), (second.startTile.xPos, second.startTile.yPos)));
+			Assert.Equal(("lvl01_right", "lvl01_pillar"), (first.GetComponentInChildren<ShadowClient>().sprite.name, second.GetComponentInChildren<ShadowClient>().sprite.name));
 		}
 		finally { server.Stop(); }
 	}

@@ -189,6 +189,14 @@ public class ClanCastle : BuildingAnimation {
 		}
 	}
 
+	// The player's own castle, loaded or built: its level is the account's (the clan screens and the war base read it).
+	public override void AddBuildingData(bool isReload) {
+		base.AddBuildingData(isReload);
+		if (Global.isOnGameScreen && !Global.isViewingOther) {
+			AccountManager.currentClanCastleLevel = level;
+		}
+	}
+
 	public override void SetInfoBarType() {
 		infoBarTypes.Add(UIPopupInfo.BarType.CLAN_TROOP_CAP);
 		infoBarTypes.Add(UIPopupInfo.BarType.WAR_GOLD);

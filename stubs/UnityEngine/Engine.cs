@@ -204,19 +204,21 @@ namespace UnityEngine
 		}
 
 		// Messages
-		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
-		// argc: 0 = no parameter; 1 = one parameter, else none; -1 = none, else one.
-		internal static MethodInfo FindMethod(Type type, string name, int argc)
+		static readonly Dictionary<(Type, string, int, Type), MethodInfo> methods = new Dictionary<(Type, string, int, Type), MethodInfo>();
+		// argc: 0 = no parameter; 1 = one parameter, else none; -1 = none, else one. With the argument's type, a method
+		// of one parameter takes it only where that parameter can hold it.
+		internal static MethodInfo FindMethod(Type type, string name, int argc, Type arg = null)
 		{
-			var key = (type, name, argc);
+			var key = (type, name, argc, arg);
 			if (methods.TryGetValue(key, out var found)) return found;
 			MethodInfo zero = null, one = null;
 			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (m.Name != name || m.IsGenericMethodDefinition) continue;
-					int n = m.GetParameters().Length;
-					if (n == 0 && zero == null) zero = m; else if (n == 1 && one == null) one = m;
+					ParameterInfo[] ps = m.GetParameters();
+					if (ps.Length == 0 && zero == null) zero = m;
+					else if (ps.Length == 1 && one == null && (arg == null || ps[0].ParameterType.IsAssignableFrom(arg))) one = m;
 				}
 			return methods[key] = argc == 0 ? zero : argc == 1 ? one ?? zero : zero ?? one;
 		}
@@ -238,7 +240,7 @@ namespace UnityEngine
 			foreach (Component c in g.comps.ToArray())
 			{
 				if (!(c is MonoBehaviour b) || c.dead) continue;
-				var m = FindMethod(b.GetType(), name, value == null ? -1 : 1);
+				var m = FindMethod(b.GetType(), name, value == null ? -1 : 1, value?.GetType());
 				if (m == null) continue;
 				any = true;
 				var ps = m.GetParameters();
@@ -326,7 +328,7 @@ namespace UnityEngine
 					if (kv.Key is Component from && !(from is Transform))
 						foreach (FieldInfo f in Fields(from.GetType())) f.SetValue(kv.Value, Remap(f.GetValue(from), map));
 				foreach (Transform t in copy.tr.AllBelow()) foreach (Component c in t.go.comps) if (c is MonoBehaviour m) behaviours.Add(m);
-				foreach (var kv in map) if (kv.Value is Component c && c.go.placeholder) Resources.Wire(c);
+				foreach (var kv in map) if (kv.Value is Component c && c.go.placeholder) Resources.Wire(c, (Component)kv.Key);
 			}
 			finally
 			{

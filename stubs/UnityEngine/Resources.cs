@@ -43,7 +43,8 @@ namespace UnityEngine
 		// A blank prefab; a file "<path>.prefab" gives what the game does not find on a blank one, a line each, on the root
 		// or on a child ("child/path: ..."): the transform's "rotation x y z" (Euler angles) or "position x y z", or a script
 		// that the game finds by a search (GetComponentInChildren) or that the editor set up, "Type field=value ...", where
-		// a value for an object field is a path from the root ("." for the root itself).
+		// a value for an object field is a path from the root ("." for the root itself), and "null" leaves it empty (the game
+		// makes it when it needs it).
 		static GameObject Placeholder(string path, string name)
 		{
 			var g = new GameObject(name, true) { placeholder = true };
@@ -65,11 +66,22 @@ namespace UnityEngine
 					{
 						string[] kv = w[k].Split('=');
 						FieldInfo field = c.GetType().GetField(kv[0]);
-						Transform at = kv[1] == "." ? g.transform : g.transform.Find(kv[1]);
-						field.SetValue(c, field.FieldType == typeof(GameObject) ? at.gameObject : typeof(Component).IsAssignableFrom(field.FieldType) ? at.GetComponent(field.FieldType) : Convert.ChangeType(kv[1], field.FieldType));
+						if (kv[1] == "null") { (unwired.TryGetValue(c, out var set) ? set : unwired[c] = new HashSet<string>()).Add(kv[0]); continue; }
+						Type e = field.FieldType.IsArray ? field.FieldType.GetElementType() : null;
+						if (e == null) { field.SetValue(c, Value(g, kv[1], field.FieldType)); continue; }
+						string[] items = kv[1].Split(',');   // an array: its items, comma-separated
+						Array a = Array.CreateInstance(e, items.Length);
+						for (int n = 0; n < items.Length; n++) a.SetValue(Value(g, items[n], e), n);
+						field.SetValue(c, a);
 					}
 				}
 			return g;
+		}
+		static object Value(GameObject root, string v, Type type)
+		{
+			if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return Convert.ChangeType(v, type);
+			Transform at = v == "." ? root.transform : root.transform.Find(v);
+			return type == typeof(GameObject) ? at.gameObject : (object)at.GetComponent(type);
 		}
 		static Object Cached(string key, Func<Object> make)
 		{
@@ -79,6 +91,11 @@ namespace UnityEngine
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
 			var l = new List<T>();
+			// A sprite sheet is blank art: a sprite for each name that its file "<path>.sprites" lists, else one.
+			string sheet = Path.Combine(Engine.resourcesFolder, path + ".sprites");
+			if (typeof(T) == typeof(Sprite))
+				foreach (string name in File.Exists(sheet) ? File.ReadAllLines(sheet) : new[] { Path.GetFileName(path) })
+					l.Add((T)(Object)new Sprite { name = name, texture = new Texture2D { width = 1, height = 1 }, textureRect = new Rect(0, 0, 1, 1) });
 			string dir = Path.Combine(Engine.resourcesFolder, path);
 			if (Directory.Exists(dir))
 				foreach (string f in Directory.GetFiles(dir))
@@ -92,11 +109,13 @@ namespace UnityEngine
 		// A script on a placeholder: each null field that Unity serializes and that holds an engine object gets a blank one
 		// (a component on a blank child named after the field, a blank child, a blank asset, an empty array or list), three levels deep.
 		static int wiring;
-		internal static void Wire(Component c)
+		static readonly Dictionary<Component, HashSet<string>> unwired = new Dictionary<Component, HashSet<string>>();
+		internal static void Wire(Component c, Component prefab = null)
 		{
 			if (wiring >= 3 || c is Transform) return;
 			wiring++;
-			try { foreach (FieldInfo f in Serialized(c.GetType())) if (f.GetValue(c) == null) f.SetValue(c, Blank(f.FieldType, f.Name, c.transform)); }
+			HashSet<string> empty = prefab != null && unwired.TryGetValue(prefab, out var set) ? set : null;
+			try { foreach (FieldInfo f in Serialized(c.GetType())) if (f.GetValue(c) == null && (empty == null || !empty.Contains(f.Name))) f.SetValue(c, Blank(f.FieldType, f.Name, c.transform)); }
 			finally { wiring--; }
 		}
 		static readonly Dictionary<Type, List<FieldInfo>> serialized = new Dictionary<Type, List<FieldInfo>>();
