@@ -10,6 +10,9 @@ public class VillageJobTests
 	// The player's figures as the server stand-in keeps them: HUD.hInfo (level, exp, gold, water, dark water, gems, trophies, town hall level).
 	static JsonArray Kept(GameServer.Server server) { return (JsonArray)JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["HUD"]["hInfo"]; }
 
+	// The army the server stand-in keeps: troops and spells by type.
+	static JsonArray Units(GameServer.Server server) { return (JsonArray)JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["Units"]["units"]; }
+
 	// The buildings the server stand-in keeps: type and level, in the village's order.
 	static string KeptBuildings(GameServer.Server server)
 	{
@@ -239,6 +242,63 @@ public class VillageJobTests
 			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
 			Assert.Equal(((42, 42), (43, 42)), ((first.startTile.xPos, first.startTile.yPos), (second.startTile.xPos, second.startTile.yPos)));
 			Assert.Equal(("lvl01_right", "lvl01_pillar"), (first.GetComponentInChildren<ShadowClient>().sprite.name, second.GetComponentInChildren<ShadowClient>().sprite.name));
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void TroopsTrainedInTheBarrackFillTheCampOverTheirTrainingTimeAndSpellsAreBrewedInTheFactory()
+	{
+		if (Player.Elsewhere()) return;
+		// The server's tables let a first town hall have a spell factory (100 elixir, a minute) and lightning (50 elixir).
+		string tables = Player.References(
+			"SpellFactory,26,1,200000,0,86400,293,1,250,5,0,16,5,", "SpellFactory,26,1,100,0,60,293,1,250,5,0,16,1,",
+			"T26,26,0,0,0,0", "T26,26,1,1,1,1", "Lightning,16,1,15000,", "Lightning,16,1,50,");
+		GameServer.Server server = Player.Village("army", tables);
+		try
+		{
+			BaseScreen screen = Director.Instance.currentScreen;
+			var barrack = (BaseBarrack)Buy("Army", "BARRACK");
+			Player.Wait(server, TimeSpan.FromSeconds(61));
+			TileObject camp = Buy("Army", "ARMY_CAMP");
+			Player.Wait(server, TimeSpan.FromSeconds(301));
+			Assert.Equal((300, 20), (HUDUser.Instance.GetWater(), screen.FreeArmyCampSpace()));
+
+			// Four barbarians queued in the barrack's popup (25 elixir each) join the camp one every 20 seconds.
+			Player.Tap(barrack);
+			Player.Click(Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
+			UIButtonMessage barbarian = Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/00_0");
+			for (int i = 0; i < 4; i++) Player.Click(barbarian);
+			Assert.Equal((200, 4, 0), (HUDUser.Instance.GetWater(), barrack.crtCapacity, screen.OcuppiedArmyCampSpace()));
+			Player.Wait(server, TimeSpan.FromSeconds(41));
+			Assert.Equal((2, 2), (barrack.crtCapacity, camp.OcuppiedCapacity()));
+			Player.Wait(server, TimeSpan.FromSeconds(40));
+			Assert.Equal((0, 4, 4), (barrack.crtCapacity, camp.OcuppiedCapacity(), UnitTrainingManager.GetUnit(0)));
+			Player.Click(Player.Popup("PopupTraining/BtnClose"));
+			// The camp's info lists them against its room.
+			Player.Tap(camp);
+			Player.Click(Action(UIObjectInfo.ButtonType.INFO));
+			Transform troops = UIPopup.Instance.popupInfo.troopGrid.transform;
+			Assert.Equal("x4", troops.Find("0_BARBARIAN/NumLabel").GetComponent<UILabel>().text);
+			Player.Click(Player.Popup("PopupInfo/BtnClose"));
+
+			// The spell factory brews lightning in its hour; one queued and cancelled gives half its elixir back, and the
+			// next is finished at once for the gems of its hour.
+			var factory = (SpellFactory)Buy("Army", "SPELL_FACTORY");
+			Player.Wait(server, TimeSpan.FromSeconds(61));
+			Player.Tap(factory);
+			Player.Click(Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
+			UIButtonMessage lightning = Player.Popup("PopupCreateSpells/CreateSpellPanel/SpellList/A16_16");
+			Player.Click(lightning);
+			Assert.Equal((50, 1), (HUDUser.Instance.GetWater(), factory.CountCreatingSpell()));
+			Player.Click(Player.Popup("PopupCreateSpells/CreateSpellPanel/Top/AddSpellList").transform.GetChild(0).GetComponent<UIButtonMessage>());
+			Player.Click(Player.Popup("PopupConfirm/BtnOK"));
+			Assert.Equal((75, 0), (HUDUser.Instance.GetWater(), factory.CountCreatingSpell()));
+			Player.Click(lightning);
+			Player.Click(Player.Popup("PopupCreateSpells/CreateSpellPanel/Top/TopRight/BtnFinishNow"));
+			Assert.Equal((0, 1, 230), (factory.CountCreatingSpell(), UnitTrainingManager.GetUnit(16), HUDUser.Instance.GetGem()));
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => (int)Units(server)[0] == 4 && (int)Units(server)[16] == 1, 30), Units(server).ToJsonString());
 		}
 		finally { server.Stop(); }
 	}

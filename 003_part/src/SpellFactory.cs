@@ -74,6 +74,7 @@ public class SpellFactory : BuildingAnimation {
 			creatingStartTime = SFSConnector.GetCurrentServerTime();
 		}
 		creatingSpellQueue.Add(spell);
+		GameData.EnableSaveGame();
 	}
 
 	// Takes the last queued spell of that type; cancelling the one brewing restarts the next.
@@ -86,6 +87,7 @@ public class SpellFactory : BuildingAnimation {
 		if (index == 0) {
 			creatingStartTime = SFSConnector.GetCurrentServerTime();
 		}
+		GameData.EnableSaveGame();
 	}
 
 	// A finished laboratory upgrade brews the queued spells of that type at the new level.
@@ -104,6 +106,7 @@ public class SpellFactory : BuildingAnimation {
 			creatingSpellQueue.RemoveAt(0);
 		}
 		creatingStartTime = SFSConnector.GetCurrentServerTime();
+		GameData.EnableSaveGame();
 		UpdateProgress();
 	}
 
@@ -113,6 +116,7 @@ public class SpellFactory : BuildingAnimation {
 			Director.Instance.currentScreen.AddSpell(creatingSpellQueue[0].type);
 			creatingSpellQueue.RemoveAt(0);
 			creatingStartTime = SFSConnector.GetCurrentServerTime();
+			GameData.EnableSaveGame();
 		}
 		if (totalTimeLabel != null) {
 			UpdateProgress();
@@ -154,6 +158,16 @@ public class SpellFactory : BuildingAnimation {
 			if (r != null) {
 				creatingSpellQueue.Add(r);
 			}
+		}
+	}
+
+	public override void SetButtonsInfo() {
+		base.SetButtonsInfo();
+		if (!Global.isViewingOther) {
+			if (level < reference.maxLevel) {
+				uiObjectInfo.Add(UIObjectInfo.ButtonType.UPGRADE_ELIXIR);
+			}
+			uiObjectInfo.Add(UIObjectInfo.ButtonType.TRAIN_TROOPS);
 		}
 	}
 

@@ -84,7 +84,8 @@ public class UIObjectInfo : MonoBehaviour
 		case ButtonType.TRAIN_TROOPS:
 			IsOpenTrainingTroops = true;
 			HideHighlightArrowForTrainImmediate ();
-			UIManager.Instance.OpenPopupTrainTroops (obj);
+			if (obj is SpellFactory) UIManager.Instance.OpenPopupCreateSpells (obj);   // a factory's brewing is its training
+			else UIManager.Instance.OpenPopupTrainTroops (obj);
 			break;
 		case ButtonType.RESEARCH: UIManager.Instance.OpenPopupResearch (obj); break;
 		case ButtonType.COLLECT_GOLD:

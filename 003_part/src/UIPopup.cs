@@ -168,7 +168,7 @@ public class UIPopup : MonoBehaviour
 		case PopupType.SIGN_IN_REMINDER: Show (Create<UIPopupSignInReminder> (type, "PopupSignInReminder"), null); break;
 		case PopupType.START_WAR: Show (Create<UIPopupTribeWarSelectParticipant> (type, "PopupTribeWarSelectParticipant"), null); break;
 		case PopupType.TRAIN_TROOPS:
-			UIPopupTrainTroops train = Create<UIPopupTrainTroops> (type, "PopupTrainTroops");
+			UIPopupTrainTroops train = Create<UIPopupTrainTroops> (type, "PopupTraining");
 			popupTrainTroops = train.gameObject;
 			Show (train, null);
 			if (ChapterManager.Instance != null) ChapterManager.Instance.SendMessage ("OnOpenUIPopupTrainTroops", train.transform, SendMessageOptions.DontRequireReceiver);
