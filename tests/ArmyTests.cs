@@ -91,54 +91,6 @@ public class ArmyTests
 	}
 
 	[Fact]
-	public void ResearchChargesTheNextLevelRunsOneAtATimeAndRaisesTheTroopWhenDone()
-	{
-		if (Player.Elsewhere()) return;
-		Start();
-		Laboratory lab = Lab();
-		Art("TrainingGround");
-		Load<Barrack>(TileObject.Type.BARRACK, 40);
-		// The research list's icons are buttons that send themselves, as the prefab has them.
-		var iconPrefab = (GameObject)Resources.Load(PrefabReference.GetPath("UpgradeUnitIcon"));
-		iconPrefab.GetComponent<UpgradeUnitIconScript>().itemBtnMessage = iconPrefab.GetComponent<UIButtonMessage>();
-		HUDUser.Instance.SetMaxWaterCapacity(100000);
-		HUDUser.Instance.AddResource(HUDUser.UseResource.WATER, 60000);
-		lab.SendMessage("OpenPopupResearch");
-		UIPopupResearch popup = UIPopupResearch.Instance;
-		Func<string, UpgradeUnitIconScript> icon = name => popup.upgradeGrid.transform.Find(name).GetComponent<UpgradeUnitIconScript>();
-		Func<UnitInfoScript> info = () => popup.GetComponentsInChildren<UnitInfoScript>().SingleOrDefault(u => u.name == "UnitInfo");
-
-		// Archer level 2 needs a level 2 laboratory: the icon says so and opens nothing.
-		Assert.False(icon("0001_1").matchRequire.activeSelf);
-		icon("0001_1").gameObject.SendMessage("OnClick");
-		Assert.Null(info());
-
-		// Barbarian level 2: 50,000 elixir, 6 hours.
-		Assert.Equal("50,000", icon("0000_0").priceLabel.text);
-		icon("0000_0").gameObject.SendMessage("OnClick");
-		Assert.Equal("50000", info().btnUpgradeLabel.text);
-		info().btnUpgradeMsg.gameObject.SendMessage("OnClick");
-		Assert.Equal(10000, HUDUser.Instance.GetWater());
-		Assert.Equal((0, 2, T0.AddHours(6)), (lab.upgradingSoldier.type, lab.upgradingSoldier.level, lab.endTime.Value));
-
-		// A second research while one runs is refused and costs nothing.
-		HUDUser.Instance.AddResource(HUDUser.UseResource.WATER, 50000);
-		icon("0000_0").gameObject.SendMessage("OnClick");
-		info().btnUpgradeMsg.gameObject.SendMessage("OnClick");
-		Assert.Equal(60000, HUDUser.Instance.GetWater());
-		Assert.Equal(T0.AddHours(6), lab.endTime.Value);
-		info().btnBack.gameObject.SendMessage("OnClick");
-		Assert.False(icon("0000_0").maxLevel.activeSelf);
-
-		// Its time up, the laboratory's tick raises the barbarians to level 2, frees the lab and shows the list at max.
-		SFSConnector.serverTime = T0.AddHours(6);
-		Engine.Frame();
-		Assert.Equal(2, UnitTrainingManager.GetUnitLevel(0));
-		Assert.Null(lab.startTime);
-		Assert.True(icon("0000_0").maxLevel.activeSelf);
-	}
-
-	[Fact]
 	public void ResearchWaitsWhileTheLaboratoryIsUpgradedAlsoAcrossASaveAndLoad()
 	{
 		if (Player.Elsewhere()) return;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -50,7 +51,7 @@ public class VillageJobTests
 
 	const string MainUI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
 
-	static Transform Card(Shop tab, string type) { return tab.table.children.Find(t => t.name.EndsWith("_" + type)); }
+	static Transform Card(Shop tab, TileObject.Type type) { return tab.table.children.Find(t => TileObject.StringToEnumType(Utils.RemoveSortCharacters(t.name)) == type); }
 	static string Label(Transform t, string path) { return t.Find(path).GetComponent<UILabel>().text; }
 
 	// The shop's tab of a category, from the HUD's shop button.
@@ -64,7 +65,7 @@ public class VillageJobTests
 
 	// A card bought (a tap turns it, the next buys), then its place confirmed where the shop put it, or where it is
 	// dragged to first (this many tiles along x and y).
-	static TileObject Buy(string category, string type, int x = 0, int y = 0)
+	static TileObject Buy(string category, TileObject.Type type, int x = 0, int y = 0)
 	{
 		UIButtonMessage card = Card(ShopTab(category), type).GetComponent<UIButtonMessage>();
 		Player.Click(card);
@@ -86,18 +87,18 @@ public class VillageJobTests
 		try
 		{
 			HUDUser hud = HUDUser.Instance;
-			Transform cannon = Card(ShopTab("Defenses"), "CANNON");
+			Transform cannon = Card(ShopTab("Defenses"), CANNON);
 			Assert.Equal(("0/2", "250"), (Label(cannon, "Display/FrontDisplay/Count"), Label(cannon, "Display/FrontDisplay/Price/Label")));
 			Player.Click(UIManager.Instance.uiShop.uiShopDefenses.shopPopup.transform.Find("UICamera/Anchor/Panel/TopPanel/BtnClose").GetComponent<UIButtonMessage>());
 
 			// Bought and confirmed: paid, and the one builder takes it until its minute is up.
-			TileObject first = Buy("Defenses", "CANNON");
+			TileObject first = Buy("Defenses", CANNON);
 			Assert.Equal((CANNON, 500, true, 0), (first.type, hud.GetGold(), first.IsInConstruction, Director.Instance.currentScreen.NumFreeBuilder()));
 			Player.Wait(server, TimeSpan.FromSeconds(61));
 			Assert.Equal((false, 1), (first.IsInConstruction, Director.Instance.currentScreen.NumFreeBuilder()));
 
 			// The archer tower is finished at once for gems: a tap on it, its finish-now button, the price confirmed.
-			TileObject tower = Buy("Defenses", "ARCHER_TOWER");
+			TileObject tower = Buy("Defenses", ARCHER_TOWER);
 			Assert.True(tower.IsInConstruction);
 			Player.Tap(tower);
 			Player.Click(Action(UIObjectInfo.ButtonType.FINISH_NOW));
@@ -108,7 +109,7 @@ public class VillageJobTests
 
 			// Short of gold, with the gems too few for what is missing: the treasure shop is offered.
 			hud.SetGem(0);
-			Buy("Resources", "ELIXIR_STORAGE");
+			Buy("Resources", ELIXIR_STORAGE);
 			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
 			Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.OPEN_SHOP_TREASURE));
 		}
@@ -145,7 +146,7 @@ public class VillageJobTests
 			Player.Wait(server, TimeSpan.FromSeconds(6));
 			Assert.Equal((2, 2), (townHall.level, hud.GetTownHallLevel()));
 			Assert.Equal(2500, hud.GetMaxGoldCapacity());
-			Assert.Equal("1/2", Label(Card(ShopTab("Resources"), "GOLD_MINE"), "Display/FrontDisplay/Count"));
+			Assert.Equal("1/2", Label(Card(ShopTab("Resources"), GOLD_MINE), "Display/FrontDisplay/Count"));
 			Player.Wait(server, TimeSpan.FromSeconds(31));
 			Assert.True(Player.RunUntil(() => KeptBuildings(server).StartsWith("TOWN_HALL:2 BUILDERS_HUT:1 GOLD_MINE:2") && (int)Kept(server)[7] == 2, 30), KeptBuildings(server));
 		}
@@ -236,9 +237,9 @@ public class VillageJobTests
 			Upgrade(Player.Building(TOWN_HALL), UIObjectInfo.ButtonType.UPGRADE_GOLD);
 			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
 			Player.Wait(server, TimeSpan.FromSeconds(6));
-			TileObject first = Buy("Defenses", "WALL");
+			TileObject first = Buy("Defenses", WALL);
 			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));   // the town hall took all the gold: 50 more for a gem
-			TileObject second = Buy("Defenses", "WALL", 2, -1);   // from where the shop puts it to the first wall's right
+			TileObject second = Buy("Defenses", WALL, 2, -1);   // from where the shop puts it to the first wall's right
 			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
 			Assert.Equal(((42, 42), (43, 42)), ((first.startTile.xPos, first.startTile.yPos), (second.startTile.xPos, second.startTile.yPos)));
 			Assert.Equal(("lvl01_right", "lvl01_pillar"), (first.GetComponentInChildren<ShadowClient>().sprite.name, second.GetComponentInChildren<ShadowClient>().sprite.name));
@@ -258,9 +259,9 @@ public class VillageJobTests
 		try
 		{
 			BaseScreen screen = Director.Instance.currentScreen;
-			var barrack = (BaseBarrack)Buy("Army", "BARRACK");
+			var barrack = (BaseBarrack)Buy("Army", BARRACK);
 			Player.Wait(server, TimeSpan.FromSeconds(61));
-			TileObject camp = Buy("Army", "ARMY_CAMP");
+			TileObject camp = Buy("Army", ARMY_CAMP);
 			Player.Wait(server, TimeSpan.FromSeconds(301));
 			Assert.Equal((300, 20), (HUDUser.Instance.GetWater(), screen.FreeArmyCampSpace()));
 
@@ -284,7 +285,7 @@ public class VillageJobTests
 
 			// The spell factory brews lightning in its hour; one queued and cancelled gives half its elixir back, and the
 			// next is finished at once for the gems of its hour.
-			var factory = (SpellFactory)Buy("Army", "SPELL_FACTORY");
+			var factory = (SpellFactory)Buy("Army", SPELL_FACTORY);
 			Player.Wait(server, TimeSpan.FromSeconds(61));
 			Player.Tap(factory);
 			Player.Click(Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
@@ -299,6 +300,47 @@ public class VillageJobTests
 			Assert.Equal((0, 1, 230), (factory.CountCreatingSpell(), UnitTrainingManager.GetUnit(16), HUDUser.Instance.GetGem()));
 			Player.Wait(server, TimeSpan.FromSeconds(31));
 			Assert.True(Player.RunUntil(() => (int)Units(server)[0] == 4 && (int)Units(server)[16] == 1, 30), Units(server).ToJsonString());
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void TheLaboratoryResearchesATroopsNextLevelPaidAndTimedOneAtATime()
+	{
+		if (Player.Elsewhere()) return;
+		// The server's tables let a first town hall have a laboratory (300 elixir) and barbarian level 2 (200 elixir, 6 hours).
+		string tables = Player.References(
+			"Laboratory,25,1,25000,0,1800,42,0,250,0,0,0,3,", "Laboratory,25,1,300,0,1800,42,0,250,0,0,0,1,",
+			"T25,25,0,0,1,1", "T25,25,1,1,1,1", "Barbarian,0,2,11,54,0,40,0,1,50000,", "Barbarian,0,2,11,54,0,40,0,1,200,");
+		GameServer.Server server = Player.Village("research", tables);
+		try
+		{
+			Buy("Army", BARRACK);   // the barbarians' barrack
+			Player.Wait(server, TimeSpan.FromSeconds(61));
+			var lab = (Laboratory)Buy("Army", LABORATORY);
+			Player.Wait(server, TimeSpan.FromSeconds(1801));
+			Player.StillThere();   // half an hour on, the game asks
+			Player.Tap(lab);
+			Player.Click(Action(UIObjectInfo.ButtonType.RESEARCH));
+			UIPopupResearch popup = UIPopupResearch.Instance;
+			UpgradeUnitIconScript barbarian = popup.upgradeGrid.transform.Find("0000_0").GetComponent<UpgradeUnitIconScript>();
+			Assert.Equal("200", barbarian.priceLabel.text);
+			Player.Click(barbarian.itemBtnMessage);
+			UnitInfoScript info = popup.GetComponentsInChildren<UnitInfoScript>().Single(u => u.name == "UnitInfo");
+			Player.Click(info.btnUpgradeMsg);
+			Assert.Equal((50, 0, 2), (HUDUser.Instance.GetWater(), lab.upgradingSoldier.type, lab.upgradingSoldier.level));
+
+			// Back on the list, a second research while one runs is refused and costs nothing.
+			Player.Click(barbarian.itemBtnMessage);
+			Player.Click(info.btnUpgradeMsg);
+			Assert.Equal(50, HUDUser.Instance.GetWater());
+
+			// Its six hours up, the barbarians are level 2 and the laboratory is free.
+			Player.Wait(server, TimeSpan.FromHours(6));
+			Assert.Equal(2, UnitTrainingManager.GetUnitLevel(0));
+			Assert.Null(lab.startTime);
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => (int)JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["Units"]["levels"][0] == 2, 30));
 		}
 		finally { server.Stop(); }
 	}

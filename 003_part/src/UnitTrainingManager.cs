@@ -54,8 +54,10 @@ public class UnitTrainingManager : MonoBehaviour {
 		return type >= 0 && type < NUM_UNIT_TYPES ? unitLevels[type] : 1;
 	}
 
+	// A researched level: the village has changed, to be saved.
 	public static void SetUnitLevel(int type, int level) {
 		unitLevels[type] = level;
+		GameData.EnableSaveGame();
 	}
 
 	public static int[] GetOriginalUnitLevelArr() {
