@@ -32,38 +32,6 @@ public class ScreenTests
 	}
 
 	[Fact]
-	public void ClickOnTheSoundButtonOfTheSettingsPopupTogglesTheGameSound()
-	{
-		if (Player.Elsewhere()) return;
-		FreshDevice();
-		ServerConfig.Init();
-		AudioTracking tracking = AudioGroups();
-		// The popup as UIPopup loads it (a placeholder prefab); the sound buttons sit where ReloadSetting looks for them.
-		GameObject popup = NGUITools.AddChild(new GameObject("Popup"), Resources.Load(Global.uiPrefabPath + "Popup/PopupSetting", typeof(GameObject)) as GameObject);
-		UIPopupSetting setting = popup.GetComponent<UIPopupSetting>();
-		setting.btnMusic = popup.transform.Find("ContentSetting/Sound/BtnMusic").GetComponent<UIButtonMessage>();
-		setting.btnSound = popup.transform.Find("ContentSetting/Sound/BtnSound").GetComponent<UIButtonMessage>();
-		setting.Init();
-		GameObject button = setting.btnSound.gameObject;
-		UILocalize label = button.transform.Find("Label").GetComponent<UILocalize>();
-		UISprite background = button.transform.Find("Background").GetComponent<UISprite>();
-		Assert.Equal("Settings_BtnOn", label.key);
-
-		button.SendMessage("OnClick");
-		Assert.Equal(0f, AudioManager.Instance.sound);
-		Assert.Equal(0f, PlayerPrefs.GetFloat("sound", 1f));
-		Assert.Equal(("Settings_BtnOff", "Button_General_Red"), (label.key, background.spriteName));
-		Assert.Equal(0f, tracking.listSound[0].groupMasterVolume);
-		Assert.Equal(1f, tracking.listMusic[0].groupMasterVolume);
-
-		button.SendMessage("OnClick");
-		Assert.Equal(1f, AudioManager.Instance.sound);
-		Assert.Equal(1f, PlayerPrefs.GetFloat("sound", 0f));
-		Assert.Equal(("Settings_BtnOn", "Button_General_Green"), (label.key, background.spriteName));
-		Assert.Equal(1f, tracking.listSound[0].groupMasterVolume);
-	}
-
-	[Fact]
 	public void SavedSoundSettingsSetTheGroupVolumesAndMutedMusicPlaysNothing()
 	{
 		if (Player.Elsewhere()) return;

@@ -344,4 +344,57 @@ public class VillageJobTests
 		}
 		finally { server.Stop(); }
 	}
+
+	[Fact]
+	public void SoundMusicAndLanguageAreSetInTheSettingsPopupAndKeptAcrossARestart()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("settings");
+		try
+		{
+			Player.Click(MainUI + "BottomRight/BtnSetting", "OpenSetting");
+			var setting = (UIPopupSetting)UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.SETTINGS);
+			Player.Click(setting.btnSound);
+			Player.Click(setting.btnMusic);
+			Assert.Equal((0f, 0f), (AudioManager.Instance.sound, AudioManager.Instance.music));
+			Assert.Equal("Settings_BtnOff", setting.btnSound.transform.Find("Label").GetComponent<UILocalize>().key);
+
+			// Arabic chosen and confirmed: the village is saved and the game starts again, in Arabic and still silent.
+			Player.Click(setting.btnCurrentLanguage);
+			Player.Click(setting.btnArabic);
+			Player.Click(Player.Popup("PopupConfirm/BtnOK"));
+			Player.Relogin();
+			Assert.Equal(("Arab", 0f, 0f), (Localization.instance.currentLanguage, AudioManager.Instance.sound, AudioManager.Instance.music));
+			Assert.Equal("{\"sound\":0,\"music\":0}", JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["Settings"].ToJsonString());
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void AShieldAndResourcesAreBoughtForGems()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("gems");
+		try
+		{
+			// The HUD's shield button: a day's shield for 100 gems.
+			Player.Click(MainUI + "TopCenter/Shield/BtnAddShield", "OpenShopShield");
+			Transform day = UIManager.Instance.uiShop.uiShopShield.table.children.Find(t => t.name.EndsWith("_SHIELD_1_DAY"));
+			Player.Click(day.GetComponent<UIButtonMessage>());
+			Player.Click(UnityEngine.Object.FindObjectOfType<UIPopupPurchaseSheild>().transform.Find("FinishNowPanel/BtnFinishNow").GetComponent<UIButtonMessage>());
+			Assert.Equal(150, HUDUser.Instance.GetGem());
+			Assert.InRange(UIShopShield.GetSecondsShieldTimeLeft(), 86390, 86400);
+
+			// The HUD's gem button opens the treasure shop, whose "fill the storages" fills the gold for 2 gems.
+			Player.Click(MainUI + "TopRight/Table/04_Gem/BtnAddGem", "OpenShopTreasure");
+			Transform fill = UIManager.Instance.uiShop.uiShopTreasure.table.children.Find(t => t.Find("Child/Icon").GetComponent<UISprite>().spriteName == "Store_Icon_Gold03");
+			Player.Click(fill.GetComponent<UIButtonMessage>());
+			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
+			Assert.Equal((1000, 148), (HUDUser.Instance.GetGold(), HUDUser.Instance.GetGem()));
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => (int)Kept(server)[2] == 1000 && (int)Kept(server)[5] == 148, 30), Kept(server).ToJsonString());
+			Assert.NotEqual("null", Assert.Single(server.Accounts.Values).ShieldActiveTime);
+		}
+		finally { server.Stop(); }
+	}
 }

@@ -263,10 +263,9 @@ public class UIPopup : MonoBehaviour
 		case PopupType.REPLACE_LAYOUT: UIPopupEditVillage.Instance.DoCopyLayout ((LayoutScreenShotScrip)d [0], (LayoutScreenShotScrip)d [1]); break;
 		case PopupType.CANCEL_SPELL: UIPopupCreateSpells.Instance.DoCancelPurchase ((GameObject)d [0], (SpellLevelReference)d [1]); break;
 		case PopupType.CHANGE_LANGUAGE_CONFIRM:
+			// The village is saved, then the game starts again in the language chosen (the settings popup is closed by now).
 			Localization.instance.currentLanguage = ((GameObject)d [0]).name;
-			Popup setting;
-			if (popups.TryGetValue (PopupType.SETTINGS, out setting) && setting != null)
-				Manager.gameData.SaveWithCallback (setting.gameObject, "SaveAndRestartCallback", "SaveAndRestartCallback", false);
+			Manager.gameData.SaveWithCallback (gameObject, "RestartInNewLanguage", "RestartInNewLanguage", false);
 			break;
 		case PopupType.HUMAN_CONFIRM:
 			// The player answered the check of a long session; the next save tells the server.
@@ -295,6 +294,11 @@ public class UIPopup : MonoBehaviour
 			SFSConnector.Self.SetTribeWarPreference (!(bool)d [0], gameObject, "TribeWarPreferenceCallback", "TribeWarPreferenceError");
 			break;
 		}
+	}
+
+	void RestartInNewLanguage ()
+	{
+		((UIPopupSetting)popups [PopupType.SETTINGS]).SaveAndRestartCallback ();
 	}
 
 	void ChangeRole (ISFSObject member, JSONClanRole role)
