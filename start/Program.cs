@@ -23,10 +23,11 @@ public static class Program
 		server.Stop();
 	}
 
-	// The server stand-in, which keeps what it holds in the data folder, the engine's settings and scenes, and the first scene.
-	public static GameServer.Server Start(string dataPath)
+	// The server stand-in, which keeps what it holds in the data folder (or in the file given, which other devices share),
+	// the engine's settings and scenes, and the first scene.
+	public static GameServer.Server Start(string dataPath, string serverFile = null)
 	{
-		GameServer.Server server = GameServer.Server.Start(Path.Combine(dataPath, "server.json"));
+		GameServer.Server server = GameServer.Server.Start(serverFile ?? Path.Combine(dataPath, "server.json"));
 		Setup(dataPath);
 		Application.LoadLevel("Splash");
 		return server;

@@ -43,34 +43,4 @@ public class ScreenSwitchTests
 		}
 		finally { server.Stop(); }
 	}
-
-	[Fact]
-	public void FightEndsAfterTheSaveAnswerAndTheReturnClickBackInTheVillageWithTheFightAtlasFreed()
-	{
-		if (Player.Elsewhere()) return;
-		GameServer.Server server = Player.NewPlayer("fight");
-		try
-		{
-			Director director = Director.Instance;
-			string village = GameServer.Account.NewVillage("p3");
-			FightScreen.ResetStaticVars();
-			FightScreen.SetOpponent(JSONObject.Parse(village).GetObject("Objects"), "p3", "Opponent", 3, "", "", 0, 100, 1000, 1000, 0, false, 0, 0, 0, 1, null, new[] { 10, 20, 30, -10 });
-			director.SetScreen(Director.ScreenType.FIGHT);
-			Engine.Run(5);
-			var fight = Assert.IsType<FightScreen>(director.currentScreen);
-			Assert.True(Global.isOnFightScreen);
-			Assert.NotNull(Atlas(AtlasManager.Instance.GetFightAtlasRef()));
-			FightUIManager ui = fight.GetComponentInChildren<FightUIManager>();
-
-			fight.SaveFightDataCallBack(JSONObject.Parse(village));   // the server's answer to the fight's save
-			Assert.IsType<FightScreen>(director.currentScreen);
-			ui.EventReturnHome();
-			Assert.True(Player.RunUntil(() => director.currentScreen is GameScreen && Global.isScreenLoaded, 300));
-			Assert.False(Global.isOnFightScreen);
-			Assert.False(Global.backFromFight);
-			Assert.Null(Atlas(AtlasManager.Instance.GetFightAtlasRef()));
-			Assert.Equal(string.Empty, FightScreen.opponentId);
-		}
-		finally { server.Stop(); }
-	}
 }

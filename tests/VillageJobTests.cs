@@ -51,11 +51,11 @@ public class VillageJobTests
 
 	const string MainUI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
 
-	static Transform Card(Shop tab, TileObject.Type type) { return tab.table.children.Find(t => TileObject.StringToEnumType(Utils.RemoveSortCharacters(t.name)) == type); }
+	public static Transform Card(Shop tab, TileObject.Type type) { return tab.table.children.Find(t => TileObject.StringToEnumType(Utils.RemoveSortCharacters(t.name)) == type); }
 	static string Label(Transform t, string path) { return t.Find(path).GetComponent<UILabel>().text; }
 
 	// The shop's tab of a category, from the HUD's shop button.
-	static Shop ShopTab(string category)
+	public static Shop ShopTab(string category)
 	{
 		Player.Click(MainUI + "BottomRight/BtnShop", "OpenShop");
 		Player.Click(UIManager.Instance.uiShop.shopPopup.transform.Find("Anchor/Container/Categories/" + category).GetComponent<UIButtonMessage>());
@@ -65,7 +65,7 @@ public class VillageJobTests
 
 	// A card bought (a tap turns it, the next buys), then its place confirmed where the shop put it, or where it is
 	// dragged to first (this many tiles along x and y).
-	static TileObject Buy(string category, TileObject.Type type, int x = 0, int y = 0)
+	public static TileObject Buy(string category, TileObject.Type type, int x = 0, int y = 0)
 	{
 		UIButtonMessage card = Card(ShopTab(category), type).GetComponent<UIButtonMessage>();
 		Player.Click(card);
@@ -77,7 +77,7 @@ public class VillageJobTests
 	}
 
 	// The action button of the selected building (UIObjectInfo).
-	static UIButtonMessage Action(UIObjectInfo.ButtonType type) { return UIManager.Instance.transform.Find("Camera/Anchor/PanelPopup/UIObjectInfoPanel/Buttons/" + type).GetComponent<UIButtonMessage>(); }
+	public static UIButtonMessage Action(UIObjectInfo.ButtonType type) { return UIManager.Instance.transform.Find("Camera/Anchor/PanelPopup/UIObjectInfoPanel/Buttons/" + type).GetComponent<UIButtonMessage>(); }
 
 	[Fact]
 	public void TheShopListsWhatTheTownHallAllowsAndABoughtBuildingIsPaidBuiltByAFreeBuilderOrAtOnceForGems()

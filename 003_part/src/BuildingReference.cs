@@ -83,6 +83,8 @@ public class BuildingReference {
 		groupType = Num(a[i, 18]);
 		maxUnitQueue = Num(a[i, 19]);
 		listType = list;
+		// Decorations (6) and obstacles (7) stand in a fight's way but are not targets.
+		objectType = list == ListType.DECORATIONS ? 6 : list == ListType.OBSTACLES ? 7 : 0;
 		costType = buildCostGold > 0 ? HUDUser.UseResource.GOLD : buildCostElixir > 0 ? HUDUser.UseResource.WATER
 			: buildCostDarkElixir > 0 ? HUDUser.UseResource.DARK_WATER : HUDUser.UseResource.GEM;
 	}

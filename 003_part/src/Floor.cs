@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 // The village ground: a square grid of tiles with the 40 by 40 building area in its middle. It
 // keeps what stands on each tile, turns tiles to world positions and back, and a tap on bare
-// ground unselects the selected building.
+// ground goes to the screen's TouchFloor, else unselects the selected building.
 public class Floor : TouchableObject {
 	public enum BG_Type {
 		LEVEL1,
@@ -69,7 +69,11 @@ public class Floor : TouchableObject {
 		return bgType;
 	}
 
+	// A tap on the ground goes to the screen first (a fight drops the chosen troop there).
 	protected override void HandleButtonPress(UniTouch touch) {
+		if (Director.Instance.currentScreen.TouchFloor(WorldToTile(touch))) {
+			return;
+		}
 		if (objectManager != null && objectManager.currentObject != null && !Global.isDraggingCamera) {
 			objectManager.currentObject.UnSelect();
 			objectManager.currentObject = null;

@@ -199,7 +199,7 @@ public class UIShop : MonoBehaviour
 		record.Add ("ty", (int)type);
 		record.Add ("ti", new JSONArray (new[] { -1, -1, (int)listType, level, 0 }));
 		record.Add ("d", false);
-		ObjectManager.Instance.Add (record, TileObject.State.MOVING, Director.Instance.currentScreen.gameObject, true);
+		ObjectManager.Instance.Add (record, TileObject.State.MOVING, ObjectManager.Instance.gameObject, true);   // its events go to the object manager, as a loaded one's do
 		if (ChapterManager.Instance != null) ChapterManager.Instance.SendMessage ("OnPurchaseItem", SendMessageOptions.DontRequireReceiver);
 	}
 }

@@ -156,16 +156,25 @@ public class UnitTrainingManager : MonoBehaviour {
 
 	// What the fight left of the army: troops and spells keep their unused counts.
 	public static void PrepareUnitAfterFight() {
-		for (int i = 0; i < fightUnits.Length; i++) {
-			int t = fightUnits[i];
-			if (t != KING && t != QUEEN && t != CLAN_TROOP) {
-				units[t] = fightUnitCounts[i];
-			}
-		}
+		units = UnitsLeft();
+		fightUnits = new int[0];
+		fightUnitCounts = new int[0];
 		if (isCastleReleased) {
 			ClanCastle.units.Clear();
 			ClanCastle.occupiedCapacity = 0;
 		}
+	}
+
+	// The army as a fight leaves it (its slots' unused counts), the army itself outside a fight.
+	static int[] UnitsLeft() {
+		int[] left = (int[])units.Clone();
+		for (int i = 0; i < fightUnits.Length; i++) {
+			int t = fightUnits[i];
+			if (t != KING && t != QUEEN && t != CLAN_TROOP) {
+				left[t] = fightUnitCounts[i];
+			}
+		}
+		return left;
 	}
 
 	public static JSONObject SaveUsedClanUnit() {
@@ -187,7 +196,7 @@ public class UnitTrainingManager : MonoBehaviour {
 	// {"units": counts by type, "levels": levels by type, "heroHP": [king, queen]}.
 	public static JSONObject Save() {
 		JSONObject data = new JSONObject();
-		data.Add("units", new JSONArray(units));
+		data.Add("units", new JSONArray(UnitsLeft()));   // a fight's save sends what it left
 		data.Add("levels", new JSONArray(unitLevels));
 		data.Add("heroHP", new JSONArray(new int[] { (int)heroHitPoints[0], (int)heroHitPoints[1] }));
 		return data;

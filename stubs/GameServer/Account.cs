@@ -8,6 +8,10 @@ namespace GameServer {
 		public int ClanRole, Trophies, Level = 1, LeagueLevel, TotalBattles;
 		public string GameState;
 		public byte[][] Layouts = new byte[6][];
+		// The battles fought (the attack log) and fought against this village (the defence log), oldest first; the
+		// defences not yet shown in the defence notice.
+		public System.Collections.Generic.List<Battle> Attacks = new System.Collections.Generic.List<Battle>(), Defenses = new System.Collections.Generic.List<Battle>();
+		public string RecentDefenses = "[]";
 
 		public Account(string id) {
 			Id = id;

@@ -21,7 +21,17 @@ namespace GameServer {
 			On(USER, Cmd.SEND_DAU, (s, q, r) => { });
 			On(USER, Cmd.LOG, (s, q, r) => { });
 			On(CLAN, Cmd.LOGIN_CLAN, LoginClan);
+			Battles();
+			Clans();
+			Wars();
+			Services();
 		}
+
+		// The other parts' handlers, each in its own file.
+		partial void Battles();
+		partial void Clans();
+		partial void Wars();
+		partial void Services();
 
 		Account Find(string id) {
 			Account a;
@@ -36,7 +46,8 @@ namespace GameServer {
 			r.PutBool("isYourself", q.GetBool("isYourself"));
 			r.PutByteArray("gameState", Bytes(a.GameState));
 			if (a.Achievements != "") r.PutUtfString("achievements", a.Achievements);
-			r.PutUtfString("recentDefenses", "[]");
+			r.PutUtfString("recentDefenses", q.GetBool("isYourself") ? a.RecentDefenses : "[]");
+			if (q.GetBool("isYourself")) a.RecentDefenses = "[]";   // the notice shows them once
 			if (q.ContainsKey("layoutFlags")) {
 				var layouts = new SFSArray();
 				for (int i = 0; i < a.Layouts.Length; i++) {
@@ -68,13 +79,27 @@ namespace GameServer {
 			r.PutInt("clanSymbol", 0);
 		}
 
-		// An opponent to attack: another player, not the previous one when there is a choice; trophies at stake from the difference.
+		// An opponent to attack: another player without a shield, one not loaded yet in this search (previousOpponentId lists
+		// those) when there is one; a next opponent is paid for (deductValue, in gold or gems).
 		void FindOpponent(Session s, ISFSObject q, ISFSObject r) {
 			Account me = s.Account, o = null;
+			var loaded = new List<string>((q.GetUtfString("previousOpponentId") ?? "").Split(','));
 			foreach (var a in Accounts.Values) {
-				if (a != me && (o == null || o.Id == q.GetUtfString("previousOpponentId"))) o = a;
+				if (a != me && !Shielded(a) && (o == null || loaded.Contains(o.Id))) o = a;
 			}
 			if (o == null) { r.PutInt("errorCode", ServerError.USER_NOT_FOUND); return; }
+			if (q.GetInt("deductValue") > 0) {
+				var state = System.Text.Json.Nodes.JsonNode.Parse(me.GameState);
+				int i = q.GetBool("usingGem") ? 5 : 2;
+				state["HUD"]["hInfo"][i] = (int)state["HUD"]["hInfo"][i] - q.GetInt("deductValue");
+				me.GameState = state.ToJsonString();
+			}
+			Opponent(me, o, r);
+		}
+
+		// The opponent's village, name, clan, level and trophies, and what the fight may win or lose.
+		void Opponent(Account me, Account o, ISFSObject r) {
+			// Trophies won with one, two and three stars, and (negative) lost.
 			int win = System.Math.Clamp(30 + (o.Trophies - me.Trophies) / 12, 1, 59);
 			r.PutByteArray("gameState", Bytes(o.GameState));
 			r.PutUtfString("opponentId", o.Id);
@@ -84,9 +109,14 @@ namespace GameServer {
 			r.PutInt("opponentClanSymbol", 0);
 			r.PutInt("opponentLevel", o.Level);
 			r.PutInt("opponentTrophies", o.Trophies);
-			r.PutIntArray("battleTrophies", new[] { win, 60 - win });
+			r.PutIntArray("battleTrophies", new[] { (win + 2) / 3, (2 * win + 2) / 3, win, -(60 - win) / 2 });
 			r.PutUtfString("battleId", System.Guid.NewGuid().ToString("N"));
 			r.PutUtfString("warBonus", "{}");
+		}
+
+		bool Shielded(Account a) {
+			System.DateTime until;
+			return System.DateTime.TryParseExact(a.ShieldActiveTime, "yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out until) && until > Clock;
 		}
 
 		void Save(Session s, ISFSObject q, ISFSObject r) {
@@ -102,6 +132,9 @@ namespace GameServer {
 					a.Trophies = q.GetInt("trophies");
 					a.Level = q.GetInt("level");
 					a.ShieldActiveTime = q.GetUtfString("shieldActiveTime") ?? a.ShieldActiveTime;
+					break;
+				case SaveType.FIGHT:
+					Fight(s, q, r);
 					break;
 				case SaveType.LAYOUTS_ONLY:
 					ISFSArray layouts = q.GetSFSArray("layouts");

@@ -67,12 +67,12 @@ namespace UnityEngine
 						string[] kv = w[k].Split('=');
 						FieldInfo field = c.GetType().GetField(kv[0]);
 						if (kv[1] == "null") { (unwired.TryGetValue(c, out var set) ? set : unwired[c] = new HashSet<string>()).Add(kv[0]); continue; }
-						Type e = field.FieldType.IsArray ? field.FieldType.GetElementType() : null;
+						Type e = Element(field.FieldType);
 						if (e == null) { field.SetValue(c, Value(g, kv[1], field.FieldType)); continue; }
-						string[] items = kv[1].Split(',');   // an array: its items, comma-separated
+						string[] items = kv[1].Split(',');   // an array or a list: its items, comma-separated
 						Array a = Array.CreateInstance(e, items.Length);
 						for (int n = 0; n < items.Length; n++) a.SetValue(Value(g, items[n], e), n);
-						field.SetValue(c, a);
+						field.SetValue(c, field.FieldType.IsArray ? a : Activator.CreateInstance(field.FieldType, a));
 					}
 				}
 			return g;

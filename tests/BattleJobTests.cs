@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+using static TileObject.Type;
+
+// Attacks, replays, the defence log, revenge, and another player's village and profile: two players share a server
+// stand-in, each on a device (a data folder) of their own, their starts one after the other.
+public class BattleJobTests
+{
+	const string MainUI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
+
+	static GameServer.Account Account(GameServer.Server server, string id) { return server.Accounts[id]; }
+
+	// A village with a barrack and an army camp, and this many barbarians trained.
+	public static GameServer.Server Attacker(string device, int barbarians)
+	{
+		GameServer.Server server = Player.Village(device);
+		var barrack = (BaseBarrack)VillageJobTests.Buy("Army", BARRACK);
+		Player.Wait(server, TimeSpan.FromSeconds(61));
+		VillageJobTests.Buy("Army", ARMY_CAMP);
+		Player.Wait(server, TimeSpan.FromSeconds(301));
+		Player.Tap(barrack);
+		Player.Click(VillageJobTests.Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
+		UIButtonMessage barbarian = Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/00_0");
+		for (int i = 0; i < barbarians; i++) Player.Click(barbarian);
+		Player.Click(Player.Popup("PopupTraining/BtnClose"));
+		Player.Wait(server, TimeSpan.FromSeconds(20 * barbarians + 1));
+		return server;
+	}
+
+	// The HUD's attack button, the campaign's multiplayer search: the fight screen with an opponent's village.
+	public static FightScreen Search()
+	{
+		Player.Click(MainUI + "BottomLeft/BtnAttack", "OpenCampaign");
+		Player.Click(UIManager.Instance.uiCampaign.campaignPopup.transform.Find("Left/Multiplayer/BtnWrapper/BtnFindMatch").GetComponent<UIButtonMessage>());
+		Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+		Engine.Run(60);   // the clouds open and the scouting time starts
+		return (FightScreen)Director.Instance.currentScreen;
+	}
+
+	// The troops put down by taps on the ground beside the village, the fight to its end, the result popup.
+	public static PopupResultScript Fight(FightScreen screen, int troops)
+	{
+		for (int i = 0; i < troops; i++) Player.Tap(screen.floor.TileToWorld(25, 25));
+		Assert.True(Player.RunUntil(() => screen.IsStopBattle(), 30 * 240));
+		PopupResultScript result = null;
+		Assert.True(Player.RunUntil(() => (result = UnityEngine.Object.FindObjectOfType<PopupResultScript>()) != null, 300));
+		return result;
+	}
+
+	// The defender's village, then the attacker's fight against it (in a load context of its own): its ids.
+	static string[] Attacked(string world)
+	{
+		Player.NewWorld(world);
+		GameServer.Server server = Player.Village("defender");
+		string defender = AccountManager.userId;
+		server.Stop();
+		return new[] { defender, (string)Player.Again(typeof(BattleJobTests), nameof(Attack)) };
+	}
+
+	public static string Attack()
+	{
+		GameServer.Server server = Attacker("attacker", 4);
+		try
+		{
+			GameServer.Account me = Account(server, AccountManager.userId), defender = server.Accounts.Values.First(a => a != me);
+			int gold = HUDUser.Instance.GetGold();
+			FightScreen screen = Search();
+			Assert.Equal(defender.Id, FightScreen.opponentId);
+			Assert.Equal(7, ObjectManager.Instance.tileObjects.Count);   // the defender's starting village
+			PopupResultScript result = Fight(screen, 4);
+			Assert.Equal(3, screen.numStars);
+			Assert.All(result.stars, star => Assert.True(star.gameObject.activeSelf));
+			int trophies = int.Parse(result.resultTrophyLabel.text), loot = int.Parse(result.resultGoldLabel.text.Replace(",", ""));
+			Assert.True(trophies > 0 && loot > 0);
+			Player.Click(result.btnReturn);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(Math.Min(gold - UICampaign.matchCost + loot, HUDUser.Instance.GetMaxGoldCapacity()), HUDUser.Instance.GetGold());   // what the storages hold
+			Assert.Equal(trophies, HUDUser.Instance.GetTrophies());
+			Assert.Equal(0, UnitTrainingManager.GetUnit(0));   // the barbarians went into the fight
+			// Kept: the trophies moved, the defender's storages gave the loot, the shield, the battle in both logs.
+			Assert.Equal(trophies, me.Trophies);
+			Assert.Equal(0, defender.Trophies);
+			Assert.True((int)JsonNode.Parse(defender.GameState)["HUD"]["hInfo"][2] < 750);
+			Assert.NotEqual("null", defender.ShieldActiveTime);
+			Assert.Equal(Assert.Single(me.Attacks).ReplayId, Assert.Single(defender.Defenses).ReplayId);
+			return me.Id;
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void AnAttackFindsAnotherVillageWhoseDestructionWinsStarsLootAndTrophiesKeptForBothPlayers()
+	{
+		if (Player.Elsewhere()) return;
+		Attacked("attack");
+	}
+}
