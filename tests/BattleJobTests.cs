@@ -97,4 +97,45 @@ public class BattleJobTests
 		if (Player.Elsewhere()) return;
 		Attacked("attack");
 	}
+
+	// The HUD's mail button, a tab of the inbox (TabBattleLog, TabDefenseLog), and the newest battle's row.
+	static BattleItemScript LogRow(string tab)
+	{
+		Player.Click(MainUI + "BottomLeft/BtnMail", "OpenInbox");
+		Transform inbox = UIInbox.Instance.transform;
+		Player.Click(inbox.Find(tab).GetComponent<UIButtonMessage>());
+		DraggableCameraExtend list = inbox.Find("BattleLogContent").GetComponent<DraggableCameraExtend>();
+		Assert.True(Player.RunUntil(() => list.listRowScripts?.Length > 0 && list.listRowScripts[0].child != null, 300), Player.Log.ToString());
+		return list.listRowScripts[0].child.GetComponent<BattleItemScript>();
+	}
+
+	// At the attacker's next start, the attack log's replay plays the battle back to the result that the server kept.
+	public static string AttackerReplays()
+	{
+		GameServer.Server server = Player.Returning("attacker");
+		try
+		{
+			JsonNode kept = JsonNode.Parse(Assert.Single(Account(server, AccountManager.userId).Attacks).Data);
+			BattleItemScript row = LogRow("TabBattleLog");
+			Assert.Equal(kept["opponentName"].ToString(), row.username.text);
+			Player.Click(row.btnReplay);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && FightScreen.isReplay && Global.isScreenLoaded, 600), Player.Log.ToString());
+			PopupReplayScript result = null;
+			Assert.True(Player.RunUntil(() => (result = UnityEngine.Object.FindObjectOfType<PopupReplayScript>()) != null, 30 * 240), Player.Log.ToString());
+			var screen = (FightScreen)Director.Instance.currentScreen;
+			Assert.Equal((int)kept["numStars"], screen.numStars);
+			Assert.Equal(kept["percentDamage"] + "%", result.percentLabel.text);
+			Assert.Equal((int)kept["numStars"], result.stars.Count(s => s.activeSelf));
+			return "ok";
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void TheAttackLogsReplayPlaysTheBattleBackToItsResult()
+	{
+		if (Player.Elsewhere()) return;
+		Attacked("replay");
+		Assert.Equal("ok", Player.Again(typeof(BattleJobTests), nameof(AttackerReplays)));
+	}
 }

@@ -91,11 +91,9 @@ public class StartTests
 
 	public static string ReturningPlayer()
 	{
-		GameServer.Server server = Player.Start("returning", false);
+		GameServer.Server server = Player.Returning("returning");
 		try
 		{
-			Player.Login();
-			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
 			Assert.False(SFSConnector.Self.IsNewGame());
 			Assert.Equal(1, Player.Exceptions());   // the signature check's
 			return Single(server).Id + " " + Village() + (ChapterManager.IsTutorialCompleted && !ChapterManager.IsRunning ? " tutorial done" : " tutorial not done");
