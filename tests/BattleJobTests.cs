@@ -17,17 +17,30 @@ public class BattleJobTests
 	public static GameServer.Server Attacker(string device, int barbarians)
 	{
 		GameServer.Server server = Player.Village(device);
+		Army(server, barbarians);
+		return server;
+	}
+
+	// A barrack and an army camp bought (what the storages lack paid in gems), this many barbarians trained.
+	static void Army(GameServer.Server server, int barbarians)
+	{
 		var barrack = (BaseBarrack)VillageJobTests.Buy("Army", BARRACK);
+		Pay();
 		Player.Wait(server, TimeSpan.FromSeconds(61));
 		VillageJobTests.Buy("Army", ARMY_CAMP);
+		Pay();
 		Player.Wait(server, TimeSpan.FromSeconds(301));
 		Player.Tap(barrack);
 		Player.Click(VillageJobTests.Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
 		UIButtonMessage barbarian = Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/00_0");
-		for (int i = 0; i < barbarians; i++) Player.Click(barbarian);
+		for (int i = 0; i < barbarians; i++) { Player.Click(barbarian); Pay(); }
 		Player.Click(Player.Popup("PopupTraining/BtnClose"));
 		Player.Wait(server, TimeSpan.FromSeconds(20 * barbarians + 1));
-		return server;
+	}
+
+	static void Pay()
+	{
+		if (UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PURCHASE_RESOURCE)) Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
 	}
 
 	// The HUD's attack button, the campaign's multiplayer search: the fight screen with an opponent's village.
@@ -137,5 +150,80 @@ public class BattleJobTests
 		if (Player.Elsewhere()) return;
 		Attacked("replay");
 		Assert.Equal("ok", Player.Again(typeof(BattleJobTests), nameof(AttackerReplays)));
+	}
+
+	// At the defender's next start: the defence notice, then the defence log's revenge button.
+	public static string DefenderTakesRevenge()
+	{
+		GameServer.Server server = Player.Returning("defender");
+		try
+		{
+			GameServer.Account me = Account(server, AccountManager.userId), attacker = server.Accounts.Values.First(a => a != me);
+			UIPopupDefenseNotice notice = null;
+			Assert.True(Player.RunUntil(() => (notice = UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.DEFENSE_NOTICE) as UIPopupDefenseNotice) != null, 300));
+			Transform row = notice.transform.Find("InfoPanel/Table/00DefenseInfoRow");
+			Assert.Equal(attacker.Name, row.Find("LblName").GetComponent<UILabel>().text);
+			Assert.Equal("-" + attacker.Trophies, row.Find("LblGainedTrophy").GetComponent<UILabel>().text);
+			Assert.Equal(0, HUDUser.Instance.GetTrophies());
+			Player.Click(notice.transform.Find("BtnOK").GetComponent<UIButtonMessage>());
+
+			Engine.Run(240);   // the ruins recover
+			Player.Wait(server, TimeSpan.FromHours(3));   // a fight back needs troops, trained with the elixir collected since
+			Player.Tap(Player.Building(ELIXIR_COLLECTOR));
+			Army(server, 1);
+			BattleItemScript log = LogRow("TabDefenseLog");
+			Assert.Equal(attacker.Name, log.username.text);
+			Player.Click(log.btnRevenge);
+			Player.Click(Player.Popup("PopupRevenge/BtnOK"));   // the shield that the attack gave ends
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(attacker.Id, FightScreen.opponentId);
+			Assert.True(FightScreen.isRevenge);
+			Assert.Equal(JsonNode.Parse(attacker.GameState)["Objects"]["bds"].AsArray().Count, ObjectManager.Instance.tileObjects.Count);   // the attacker's village
+			Assert.False(Assert.Single(me.Defenses).CanRevenge);   // once for each attack
+			return "ok";
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void TheDefenderSeesWhatTheAttackTookAtTheNextStartAndTakesRevengeFromTheDefenceLog()
+	{
+		if (Player.Elsewhere()) return;
+		Attacked("revenge");
+		Assert.Equal("ok", Player.Again(typeof(BattleJobTests), nameof(DefenderTakesRevenge)));
+	}
+
+	// The defence log's row: the attacker's profile, then the profile's visit button shows their village; home again.
+	public static string DefenderVisitsTheAttacker()
+	{
+		GameServer.Server server = Player.Returning("defender");
+		try
+		{
+			GameServer.Account attacker = server.Accounts.Values.First(a => a.Id != AccountManager.userId);
+			Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.DEFENSE_NOTICE), 300));
+			Player.Click(Player.Popup("PopupDefenseNotice/BtnOK"));
+			Player.Click(LogRow("TabDefenseLog").rowBtnMessage);
+			Player.Click(UIInbox.Instance.transform.Find("TipBoxPanel/Tipbox/Table/00_BtnViewProfile").GetComponent<UIButtonMessage>());
+			UIViewProfile profile = null;
+			Assert.True(Player.RunUntil(() => (profile = UIViewProfile.Instance) != null && profile.lblTrophyNum.text == attacker.Trophies.ToString("N0"), 300), Player.Log.ToString());
+			Assert.Equal((attacker.Name, attacker.Level.ToString()), (profile.lblUsername.text, profile.lblLevel.text));
+			Assert.Equal("1", profile.txtAttacksWonLabel.text);
+			Player.Click(profile.btnVisit);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is ViewOtherScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(attacker.Id, ViewOtherScreen.playerId);
+			Assert.Equal(JsonNode.Parse(attacker.GameState)["Objects"]["bds"].AsArray().Count, ObjectManager.Instance.tileObjects.Count);
+			Player.Click(UIManager.Instance.transform.Find("Camera/Anchor/Panel/ViewOtherMainUI/BottomLeft/BtnReturnHome").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600));
+			return "ok";
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void ADefenceLogRowOpensTheAttackersProfileWhoseVisitButtonShowsTheirVillage()
+	{
+		if (Player.Elsewhere()) return;
+		Attacked("visit");
+		Assert.Equal("ok", Player.Again(typeof(BattleJobTests), nameof(DefenderVisitsTheAttacker)));
 	}
 }
