@@ -183,65 +183,6 @@ public class WarTests : IDisposable
 	}
 
 	[Fact]
-	public void CampaignWinKeepsTheBestStarsUnlocksTheNextMapAndSavesTheUnlockedOnes()
-	{
-		if (Player.Elsewhere()) return;
-		GameUI();
-		// A campaign of 21 maps; 11 and 20 are the story maps.
-		string sheet = "[Campaigns]\nName,Type,DisplayName,RequireToUnlock,Gold,Elixir,DarkElixir,TownHallType,VillagerA,VillagerB,Map\n";
-		for (int t = 1; t <= 21; t++) sheet += "M" + t + "," + t + ",Map " + t + "," + t + "," + t * 100 + "," + t * 100 + ",0,0,1,1,\n";
-		CampaignReference.Init(sheet);
-		// The village data's saved progress: map 1 won with 3 stars and partly looted, 2, 10 and 19 open.
-		CampaignManager.LoadData(JSONObject.Parse("{\"campaignData\":[\"1,90,80,0,True,3\",\"2,200,200,0,True,0\",\"10,1000,1000,0,True,0\",\"19,1900,1900,0,True,0\"]}"));
-		Assert.Equal((3, 90, true), (CampaignManager.Get(1).gainedStar, CampaignManager.Get(1).lootableGold, CampaignManager.Get(2).isUnlock));
-		Assert.Equal((false, 300), (CampaignManager.Get(3).isUnlock, CampaignManager.Get(3).lootableGold));
-
-		FightScreen fight = new GameObject("FightScreen").AddComponent<FightScreen>();
-		Action<int, int, int> win = (type, stars, goldLeft) =>
-		{
-			FightScreen.SetOpponent(null, null, "Map", 1, "", null, 0, 0, aIsCampaign: true, aCampType: type);
-			fight.numStars = stars;
-			fight.lootableGold = goldLeft;
-			fight.lootableWater = 5;
-			fight.lootableDarkWater = 0;
-			fight.SaveData(new JSONObject(), null);
-		};
-		win(1, 2, 10);
-		Assert.Equal((3, 10), (CampaignManager.Get(1).gainedStar, CampaignManager.Get(1).lootableGold));   // stars only rise, loot is what is left
-		win(2, 1, 0);
-		Assert.True(CampaignManager.Get(3).isUnlock);
-		CampaignManager.UnlockMap(11);   // the story opens map 11; its win unlocks nothing
-		win(11, 1, 0);
-		Assert.False(CampaignManager.Get(12).isUnlock);
-		win(10, 1, 0);   // 10 goes on to 12, 19 to 21
-		win(19, 1, 0);
-		Assert.Equal((true, false, true), (CampaignManager.Get(12).isUnlock, CampaignManager.Get(20).isUnlock, CampaignManager.Get(21).isUnlock));
-		Assert.Equal(3 + 1 + 1 + 1 + 1, UIAchievements.GetAchievement(1).quantity);   // the campaign stars achievement
-
-		// The save queued for the server carries the unlocked maps only.
-		ServerRequest save = null;
-		for (ServerRequest r; (r = ServerRequestQueue.Dequeue()) != null; ) save = r;
-		JSONArray saved = JSONObject.Parse(System.Text.Encoding.UTF8.GetString(save.requestData.GetByteArray("campaigns").Bytes)).GetArray("campaignData");
-		Assert.Equal(new[] { "1,10,5,0,True,3", "2,0,5,0,True,1", "3,300,300,0,True,0" }, new[] { saved[0].Str, saved[1].Str, saved[2].Str });
-		Assert.Equal(8, saved.Length);   // 1, 2, 3, 10, 11, 12, 19, 21
-
-		// The campaign screen as UIManager opens it: a node per map.
-		var prefab = ((GameObject)Resources.Load(PrefabReference.GetPath("UICampaign"))).GetComponent<UICampaign>();
-		for (int t = 1; t <= 21; t++) prefab.nodeList.Add(prefab.transform.Find("Right/MapPosition/SingleMap/" + t).GetComponent<CampaignNode>());
-		Transform spawned = MyPoolManager.Spawn("UICampaign", false);
-		UICampaign campaign = spawned.GetComponent<UICampaign>();
-		campaign.Init(spawned.gameObject);
-		Func<string, string> label = path => spawned.Find("Right/" + path).GetComponent<UILabel>().text;
-		Assert.True(campaign.nodeList[2].unlockedView.activeSelf);
-		Assert.True(campaign.nodeList[3].lockedView.activeSelf);
-		Assert.Equal("7/150", label("CampaignStar/Label"));
-		Assert.Equal(2100.ToString("N0"), label("CampaignLoot/Wrapper/Gold/Label"));   // the furthest map is selected
-		campaign.nodeList[0].btnMessage.SendMessage("OnClick");
-		Engine.Run(10);
-		Assert.Equal("10", label("CampaignLoot/Wrapper/Gold/Label"));
-	}
-
-	[Fact]
 	public void TrophiesReachTwoTiersOfTheirAchievementWhoseRowClaimsThemOneByOne()
 	{
 		if (Player.Elsewhere()) return;

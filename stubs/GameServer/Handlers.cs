@@ -136,6 +136,9 @@ namespace GameServer {
 				case SaveType.FIGHT:
 					Fight(s, q, r);
 					break;
+				case SaveType.CAMPAIGN:
+					Campaign(s, q, r);
+					break;
 				case SaveType.LAYOUTS_ONLY:
 					ISFSArray layouts = q.GetSFSArray("layouts");
 					for (int i = 0; i < layouts.Size() && i < a.Layouts.Length; i++) {
