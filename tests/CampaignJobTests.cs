@@ -52,7 +52,7 @@ public class CampaignJobTests
 			Assert.Equal(new[] { "1,500,500,0,True,0", "2,0,0,0,True,3", "3,1500,1500,0,True,0" }, KeptMaps(server));
 		}
 		finally { server.Stop(); }
-		Assert.Equal("3 stars, camp open", Player.Again(typeof(CampaignJobTests), nameof(CampaignAgain)));
+		Assert.Equal("3 stars, camp open with 1,500, outpost 0", Player.Again(typeof(CampaignJobTests), nameof(CampaignAgain)));
 	}
 
 	public static string CampaignAgain()
@@ -64,7 +64,97 @@ public class CampaignJobTests
 			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
 			UICampaign map = CampaignMap();
 			Engine.Run(30);
-			return map.nodeList[1].starIcons.Count(s => s.spriteName == "BattleLog_CresentMini") + " stars, camp " + (map.nodeList[2].unlockedView.activeSelf ? "open" : "locked");
+			string seen = map.nodeList[1].starIcons.Count(s => s.spriteName == "BattleLog_CresentMini") + " stars, camp " + (map.nodeList[2].unlockedView.activeSelf ? "open" : "locked") + " with " + Label(map, "CampaignLoot/Wrapper/Gold/Label");
+			Player.Click(map.nodeList[1].btnMessage);   // the outpost again: what loot is left
+			Engine.Run(30);
+			return seen + ", outpost " + Label(map, "CampaignLoot/Wrapper/Gold/Label");
+		}
+		finally { server.Stop(); }
+	}
+
+	const string Loading = "MiscObjects/Director/Container/SplashScreen/Loading/", GameUI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/";
+
+	static bool Shown(string path) { GameObject g = Player.Find(path); return g != null && g.activeInHierarchy; }
+
+	// What a dialogue's label says, if it is there at all.
+	static string Said(string path) { return Player.Find(path)?.GetComponent<UILabel>().text ?? ""; }
+
+	// The chapters' progress as the server stand-in keeps it with the village.
+	static JsonNode KeptChapters(GameServer.Server server) { return JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["ChapterManager"]; }
+
+	[Fact]
+	public void TheFirstStartsComicAndTutorialRunInOrderAsThePlayerTapsAndNotAgainAtTheNextStart()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Start("chapters");
+		try
+		{
+			Player.Login();
+			Player.Click(Loading + "Camera/Anchor/PopupLanguage/Languages/English", "EventSelectLanguage");
+			// The comic on the splash screen: the village waits for its tap.
+			Assert.True(Player.RunUntil(() => Said(Loading + "Dialog/Text") == "Chief, your village is waiting.", 300), Player.Log.ToString());
+			Assert.False(Global.isScreenLoaded);
+			Player.Click(Loading + "Dialog/BtnNext", "SkipAction");
+			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), Player.Log.ToString());
+			// The tutorial: the welcome, then the town hall shown with an arrow over it, each waiting for the tap.
+			Assert.True(Player.RunUntil(() => Shown(GameUI + "Dialog") && Said(GameUI + "Dialog/Text") == "Welcome, chief: this village is yours.", 60));
+			Player.Click(GameUI + "Dialog/BtnNext", "SkipAction");
+			Assert.True(Player.RunUntil(() => Shown(GameUI + "Dialog") && Said(GameUI + "Dialog/Text") == "This is your town hall: keep it safe.", 60));
+			Transform townHall = Player.Building(TileObject.Type.TOWN_HALL).transform;
+			Assert.NotNull(townHall.Find("HintArrow"));
+			Player.Click(GameUI + "Dialog/BtnNext", "SkipAction");
+			Assert.True(Player.RunUntil(() => !ChapterManager.IsRunning, 60));
+			Assert.Null(townHall.Find("HintArrow"));
+			Assert.False(Shown(GameUI + "Dialog"));
+			Player.Wait(server, TimeSpan.FromSeconds(31));   // the village is saved every 30 seconds
+			Assert.True(Player.RunUntil(() => KeptChapters(server)?["tutorial:completed"]?.GetValue<bool>() == true, 30));
+			Assert.True(KeptChapters(server)["Comic01:completed"].GetValue<bool>());
+		}
+		finally { server.Stop(); }
+		Assert.Equal("comic: , tutorial: ", Player.Again(typeof(CampaignJobTests), nameof(ChaptersAgain)));
+	}
+
+	// The next start: the village comes without a tap, no chapter runs.
+	public static string ChaptersAgain()
+	{
+		GameServer.Server server = Player.Start("chapters", false);
+		try
+		{
+			Player.Login();
+			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
+			Engine.Run(60);
+			return "comic: " + Said(Loading + "Dialog/Text") + ", tutorial: " + Said(GameUI + "Dialog/Text") + (ChapterManager.IsRunning ? ", a chapter running" : "");
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void ATutorialLeftAtAStepResumesThereAtTheNextStart()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.NewPlayer("resume");
+		try
+		{
+			Player.Click(GameUI + "Dialog/BtnNext", "SkipAction");   // the welcome
+			Assert.True(Player.RunUntil(() => Said(GameUI + "Dialog/Text").StartsWith("This is"), 60));
+			Player.Wait(server, TimeSpan.FromSeconds(31));   // saved while the town hall's dialogue waits
+			Assert.True(Player.RunUntil(() => KeptChapters(server)?["tutorial:action"]?.GetValue<int>() == 1, 30));
+		}
+		finally { server.Stop(); }
+		Assert.Equal("This is your town hall: keep it safe., done", Player.Again(typeof(CampaignJobTests), nameof(Resumed)));
+	}
+
+	// The next start: the first dialogue shown, and the chapter after one tap on it.
+	public static string Resumed()
+	{
+		GameServer.Server server = Player.Start("resume", false);
+		try
+		{
+			Player.Login();
+			Assert.True(Player.RunUntil(() => Global.isScreenLoaded && Said(GameUI + "Dialog/Text") != "", 600), "no village:\n" + Player.Log);
+			string said = Said(GameUI + "Dialog/Text");
+			Player.Click(GameUI + "Dialog/BtnNext", "SkipAction");
+			return said + (Player.RunUntil(() => !ChapterManager.IsRunning, 60) ? ", done" : ", still running");
 		}
 		finally { server.Stop(); }
 	}

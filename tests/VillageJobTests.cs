@@ -383,7 +383,7 @@ public class VillageJobTests
 			Player.Click(day.GetComponent<UIButtonMessage>());
 			Player.Click(UnityEngine.Object.FindObjectOfType<UIPopupPurchaseSheild>().transform.Find("FinishNowPanel/BtnFinishNow").GetComponent<UIButtonMessage>());
 			Assert.Equal(150, HUDUser.Instance.GetGem());
-			Assert.InRange(UIShopShield.GetSecondsShieldTimeLeft(), 86390, 86400);
+			Assert.InRange(UIShopShield.GetSecondsShieldTimeLeft(), 86390, 86402);   // the frames' clock runs a little ahead of the server's
 
 			// The HUD's gem button opens the treasure shop, whose "fill the storages" fills the gold for 2 gems.
 			Player.Click(MainUI + "TopRight/Table/04_Gem/BtnAddGem", "OpenShopTreasure");
