@@ -22,6 +22,15 @@ public class CampaignJobTests
 		return UIManager.Instance.uiCampaign;
 	}
 
+	// The next start of a player, the same data folder: the village.
+	static GameServer.Server Returning(string folder)
+	{
+		GameServer.Server server = Player.Start(folder, false);
+		Player.Login();
+		Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
+		return server;
+	}
+
 	static string Label(UICampaign map, string path) { return map.campaignPopup.transform.Find("Right/" + path).GetComponent<UILabel>().text; }
 
 	[Fact]
@@ -57,11 +66,9 @@ public class CampaignJobTests
 
 	public static string CampaignAgain()
 	{
-		GameServer.Server server = Player.Start("campaign", false);
+		GameServer.Server server = Returning("campaign");
 		try
 		{
-			Player.Login();
-			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
 			UICampaign map = CampaignMap();
 			Engine.Run(30);
 			string seen = map.nodeList[1].starIcons.Count(s => s.spriteName == "BattleLog_CresentMini") + " stars, camp " + (map.nodeList[2].unlockedView.activeSelf ? "open" : "locked") + " with " + Label(map, "CampaignLoot/Wrapper/Gold/Label");
@@ -117,11 +124,9 @@ public class CampaignJobTests
 	// The next start: the village comes without a tap, no chapter runs.
 	public static string ChaptersAgain()
 	{
-		GameServer.Server server = Player.Start("chapters", false);
+		GameServer.Server server = Returning("chapters");
 		try
 		{
-			Player.Login();
-			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
 			Engine.Run(60);
 			return "comic: " + Said(Loading + "Dialog/Text") + ", tutorial: " + Said(GameUI + "Dialog/Text") + (ChapterManager.IsRunning ? ", a chapter running" : "");
 		}
@@ -147,11 +152,10 @@ public class CampaignJobTests
 	// The next start: the first dialogue shown, and the chapter after one tap on it.
 	public static string Resumed()
 	{
-		GameServer.Server server = Player.Start("resume", false);
+		GameServer.Server server = Returning("resume");
 		try
 		{
-			Player.Login();
-			Assert.True(Player.RunUntil(() => Global.isScreenLoaded && Said(GameUI + "Dialog/Text") != "", 600), "no village:\n" + Player.Log);
+			Assert.True(Player.RunUntil(() => Said(GameUI + "Dialog/Text") != "", 60));
 			string said = Said(GameUI + "Dialog/Text");
 			Player.Click(GameUI + "Dialog/BtnNext", "SkipAction");
 			return said + (Player.RunUntil(() => !ChapterManager.IsRunning, 60) ? ", done" : ", still running");
