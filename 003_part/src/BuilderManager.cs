@@ -121,6 +121,7 @@ public class BuilderManager : MonoBehaviour {
 
 	// Troops donated by clan mates walk into the clan castle.
 	public void AddUnitToClan(int unitType, int unitLevel, Vector3 fromPos) {
+		ClanCastle.AddUnit(unitType, unitLevel);
 		if (clanCastle != null) {
 			clanCastle.AddTroop(unitType, fromPos, clanCastle.transform.position, false);
 		}

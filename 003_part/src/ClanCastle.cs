@@ -79,6 +79,17 @@ public class ClanCastle : BuildingAnimation {
 		UnitTrainingManager.existClanUnits = exist.ToArray();
 	}
 
+	// A troop a clan mate donated, taken in.
+	public static void AddUnit(int type, int level) {
+		Unit unit = units.Find(u => u.unitType == type && u.unitLevel == level);
+		if (unit == null) {
+			units.Add(new Unit(type, level, 1));
+		} else {
+			unit.quantity++;
+		}
+		occupiedCapacity += SoldierReference.GetUnitHouseSpace(type);
+	}
+
 	public static void RemoveUnit(int type, int level) {
 		foreach (Unit u in units) {
 			if (u.unitType == type && u.unitLevel == level && u.quantity > 0) {
@@ -194,6 +205,16 @@ public class ClanCastle : BuildingAnimation {
 		base.AddBuildingData(isReload);
 		if (Global.isOnGameScreen && !Global.isViewingOther) {
 			AccountManager.currentClanCastleLevel = level;
+			clanCapacity = reference.capacity;   // the room for donated troops
+		}
+	}
+
+	// The castle's buttons: its info, the clan, and in a clan the troop request.
+	public override void SetButtonsInfo() {
+		base.SetButtonsInfo();
+		uiObjectInfo.Add(UIObjectInfo.ButtonType.CLAN);
+		if (AccountManager.HasJoinedClan()) {
+			uiObjectInfo.Add(UIObjectInfo.ButtonType.REQUEST_TROOPS);
 		}
 	}
 

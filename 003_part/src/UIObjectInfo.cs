@@ -7,7 +7,8 @@ public class UIObjectInfo : MonoBehaviour
 	public enum ButtonType
 	{
 		INFO, UPGRADE_GOLD, UPGRADE_ELIXIR, UPGRADE_MULTI_WALL_GOLD, UPGRADE_MULTI_WALL_ELIXIR, CANCEL, FINISH_NOW, TRAIN_TROOPS, RESEARCH,
-		COLLECT_GOLD, COLLECT_ELIXIR, COLLECT_DARK_ELIXIR, BOOST, IS_BOOSTING, REMOVE_GOLD, REMOVE_ELIXIR, REMOVE_IN_EDIT_MODE, ROTATE_ROW, SELECT_ROW
+		COLLECT_GOLD, COLLECT_ELIXIR, COLLECT_DARK_ELIXIR, BOOST, IS_BOOSTING, REMOVE_GOLD, REMOVE_ELIXIR, REMOVE_IN_EDIT_MODE, ROTATE_ROW, SELECT_ROW,
+		CLAN, REQUEST_TROOPS
 	}
 
 	public static UIObjectInfo Instance { get; private set; }
@@ -100,6 +101,8 @@ public class UIObjectInfo : MonoBehaviour
 			break;
 		case ButtonType.ROTATE_ROW: ObjectManager.Instance.wallMover.Rotate (); break;
 		case ButtonType.SELECT_ROW: ObjectManager.Instance.wallMover.Capture ((Wall)obj); break;
+		case ButtonType.CLAN: UIManager.Instance.OpenPopupClan (true); break;   // the player's clan, else the search for one
+		case ButtonType.REQUEST_TROOPS: UIPopup.Instance.SetContent (UIPopup.PopupType.REQUEST_TROOPS, null, null); break;
 		}
 	}
 

@@ -12,6 +12,10 @@ namespace GameServer {
 		// defences not yet shown in the defence notice.
 		public System.Collections.Generic.List<Battle> Attacks = new System.Collections.Generic.List<Battle>(), Defenses = new System.Collections.Generic.List<Battle>();
 		public string RecentDefenses = "[]";
+		// The clan's part: troops given and got, the last troop request, the mail (clan invitations and notes, as the inbox's JSON rows).
+		public int TroopsDonated, TroopsReceived;
+		public System.DateTime? TroopRequestTime;
+		public System.Collections.Generic.List<string> Mail = new System.Collections.Generic.List<string>();
 
 		public Account(string id) {
 			Id = id;

@@ -43,6 +43,7 @@ namespace GameServer {
 		// What the server keeps, as its file holds it.
 		class Kept {
 			public List<Account> Accounts = new List<Account>();
+			public List<Clan> Clans = new List<Clan>();
 			public int NextUserId;
 		}
 		static readonly System.Text.Json.JsonSerializerOptions Json = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
@@ -54,6 +55,7 @@ namespace GameServer {
 			if (file != null && File.Exists(file)) {
 				Kept k = System.Text.Json.JsonSerializer.Deserialize<Kept>(File.ReadAllText(file), Json);
 				foreach (Account a in k.Accounts) s.Accounts[a.Id] = a;
+				s.ClanList.AddRange(k.Clans);
 				s.nextUserId = k.NextUserId;
 			}
 			var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -132,7 +134,7 @@ namespace GameServer {
 				else if (s.Account == null) return;
 				else if (request is ExtensionRequest) Extension(s, (ExtensionRequest)request);
 				else if (request is PublicMessageRequest) PublicMessage(s, (PublicMessageRequest)request);
-				if (file != null) File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(new Kept { Accounts = new List<Account>(Accounts.Values), NextUserId = nextUserId }, Json));
+				if (file != null) File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(new Kept { Accounts = new List<Account>(Accounts.Values), Clans = ClanList, NextUserId = nextUserId }, Json));
 			}
 		}
 
@@ -190,6 +192,8 @@ namespace GameServer {
 			handlers[service + "/" + (int)id] = handler;
 		}
 
+		partial void Said(Room room, string message);
+
 		void Join(Session s, string name, string groupId) {
 			Room room;
 			if (!rooms.TryGetValue(name, out room)) rooms[name] = room = new Room(name, groupId);
@@ -200,6 +204,7 @@ namespace GameServer {
 		// Delivered to the room's other users: the sender shows its own message when it sends it.
 		void PublicMessage(Session s, PublicMessageRequest r) {
 			if (r.Room == null || !s.Rooms.Contains(r.Room)) return;
+			Said(r.Room, r.Message);
 			foreach (var o in sessions.Values) {
 				if (o != s && o.Rooms.Contains(r.Room)) o.Client.Dispatch(SFSEvent.PUBLIC_MESSAGE, "room", r.Room, "sender", s.User, "message", r.Message, "data", r.Params ?? new SFSObject());
 			}
