@@ -45,7 +45,7 @@ public class ClanJobTests
 		public readonly List<string> Public = new List<string>();
 		ISFSObject answer;
 
-		public Other(GameServer.Server server, string id = "")
+		public Other(GameServer.Server server, string name = "", string id = "")
 		{
 			sfs.AddEventListener(SFSEvent.LOGIN, e => answer = (ISFSObject)e.Params["data"]);
 			sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, e => answer = (ISFSObject)e.Params["params"]);
@@ -55,6 +55,7 @@ public class ClanJobTests
 			sfs.Send(new LoginRequest(id, ServerConfig.Instance.GetZonePassword(), ServerConfig.Instance.GetZoneName(), new SFSObject()));
 			sfs.ProcessEvents();
 			Id = answer.GetUtfString("userId");
+			if (name != "") server.Accounts[Id].Name = name;
 		}
 
 		// A command with its fields (names and values, strings or ints); the answer's error code.
@@ -198,6 +199,111 @@ public class ClanJobTests
 			Assert.True(Player.RunUntil(() => !AccountManager.HasJoinedClan(), 60));
 			Assert.Equal("", me.ClanId);
 			Assert.Single(server.Accounts.Values, a => a.ClanId == lions.Id);
+		}
+		finally { server.Stop(); }
+	}
+
+	// A member's row of the my-clan tab tapped: the tip box with the actions over them.
+	static Transform Tip(string name)
+	{
+		UIMyClanContent content = UIClan.Instance.GetComponentInChildren<UIMyClanContent>();
+		int i = global::Clan.current.users.FindIndex(u => u.name == name);
+		Player.Click(content.transform.Find("DragContent/" + Utils.GetSortCharacters(i) + "_ViewClanRow").GetComponent<UIButtonMessage>());
+		return content.tipBox.Find("Content/Table");
+	}
+
+	// The leaderboard from the HUD's cup, on a tab.
+	static UILeaderboard Leaderboard(int tab)
+	{
+		Player.Click(MainUI + "BottomLeft/BtnCup", "OpenLeaderboard");
+		Assert.True(Player.RunUntil(() => UILeaderboard.Instance != null && UILeaderboard.Instance.gameObject.activeSelf && !Global.isAnimatingPopup, 60));
+		if (tab != 0) Player.Click(Player.Popup("PopupLeaderboard/Tabs/" + tab));
+		return UILeaderboard.Instance;
+	}
+
+	[Fact]
+	public void ALeaderPromotesDemotesAndKicksMembersAndAnInvitedPlayerAnswersInTheMail()
+	{
+		if (Player.Elsewhere()) return;
+		Player.NewWorld("clan-members");
+		GameServer.Server server = Player.Village("clan-invited");
+		server.Stop();
+		Assert.Equal(AccountManager.userId, Player.Again(typeof(ClanJobTests), nameof(Lead)));
+		Player.Again(typeof(ClanJobTests), nameof(Invited));
+	}
+
+	// The leader of a new clan: a member promoted, demoted and kicked out; the player in no clan invited from the league's row.
+	public static string Lead()
+	{
+		GameServer.Server server = Player.Village("clan-leader");
+		try
+		{
+			Rich();
+			Create("Lions");
+			string lions = AccountManager.clanId, invited = server.Accounts.Values.First(a => a.Id != AccountManager.userId).Id;
+			Other cid = new Other(server, "Cid"), dee = new Other(server, "Dee");
+			Assert.Equal(0, cid.Send(GameServer.Server.CLAN, Cmd.JOIN_CLAN, "clanId", lions));
+			dee.CreateClan("Eagles", ClanPolicy.REQUEST);
+			Assert.Equal(0, dee.Send(GameServer.Server.CLAN, Cmd.INVITE_JOIN_CLAN, "friendId", invited, "clanId", dee.Id));
+			GameServer.Account member = server.Accounts[cid.Id];
+
+			// A tap on the member's row, an action of the tip box, confirmed: the role kept.
+			Player.Click(Player.Popup("PopupClan/BtnClose"));
+			foreach (var (button, popup, role) in new[] { ("04_BtnPromoteElder", UIPopup.PopupType.PROMOTE_TO_CLAN_ELDER, JSONClanRole.Elder), ("05_BtnDemote", UIPopup.PopupType.DEMOTE_TO_CLAN_MEMBER, JSONClanRole.Member) })
+			{
+				Castle(UIObjectInfo.ButtonType.CLAN);
+				MyClan("Lions");
+				Player.Click(Tip("Cid").Find(button).GetComponent<UIButtonMessage>());
+				Confirm(popup);
+				Assert.True(Player.RunUntil(() => member.ClanRole == (int)role, 60), button);
+			}
+			Castle(UIObjectInfo.ButtonType.CLAN);
+			Assert.Equal("PopupClan_ClanContent_MemberType_Member", global::Clan.current.users.Find(u => u.name == "Cid").GetRole());
+			Player.Click(Tip("Cid").Find("07_BtnKickOut").GetComponent<UIButtonMessage>());
+			Type("PopupKickOutClanMember/Input", "Bye");
+			Player.Click(Player.Popup("PopupKickOutClanMember/BtnOK"));
+			Assert.True(Player.RunUntil(() => member.ClanId == "", 60));
+			cid.Read();
+			Assert.Contains(cid.Private, m => m.GetInt("eventId") == (int)ServerPrivateMessageType.NOTICE_KICK_OUT_CLAN && m.GetUtfString("kickedOutMemberId") == cid.Id);
+			Assert.Contains(member.Mail, m => m.Contains("Bye"));
+
+			// The league's row of the player in no clan, the profile's invite button.
+			UILeaderboard board = Leaderboard(0);
+			DraggableCameraExtend league = board.myLeagueContent.GetComponentInChildren<DraggableCameraExtend>();
+			Assert.True(Player.RunUntil(() => league.listRowScripts?.Length == 4, 60));
+			Player.Click(league.listRowScripts.Cast<LeagueDragRow>().First(r => r.rowData.GetString("userId") == invited).child.GetComponent<ViewClanRowScript>().btnRow);
+			Player.Click(board.viewProfile.btnInvite);
+			Assert.True(Player.RunUntil(() => server.Accounts[invited].Mail.Count == 2, 60));
+			return invited;
+		}
+		finally { server.Stop(); }
+	}
+
+	// The invited player's next start: the HUD's mail, its inbox tab: one invitation turned down, the other taken; then the
+	// leader (on another device) kicks the player out, who is told at once.
+	public static void Invited()
+	{
+		GameServer.Server server = Player.Start("clan-invited", false);
+		try
+		{
+			Player.Login();
+			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
+			GameServer.Clan lions = server.ClanList.Find(c => c.Name == "Lions"), eagles = server.ClanList.Find(c => c.Name == "Eagles");
+			Player.Click(MainUI + "BottomLeft/BtnMail", "OpenInbox");
+			Player.Click(UIInbox.Instance.transform.Find("TabInbox").GetComponent<UIButtonMessage>());
+			Transform mail = UIInbox.Instance.transform.Find("InboxContent/DragContent");
+			Assert.True(Player.RunUntil(() => mail.childCount == 2, 60));
+			Assert.Equal("Dee", mail.Find("001/Sender").GetComponent<UILabel>().text);   // the latest first
+			Player.Click(mail.Find("001/BtnReject").GetComponent<UIButtonMessage>());
+			Player.Click(mail.Find("000/BtnAccept").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => AccountManager.clanId == lions.Id, 300), Player.Log.ToString());
+			GameServer.Account me = server.Accounts[AccountManager.userId];
+			Assert.Equal((lions.Id, 0), (me.ClanId, me.Mail.Count));
+
+			Other leader = new Other(server, "", server.Accounts.Values.First(a => a.ClanId == lions.Id && a.ClanRole == (int)JSONClanRole.Leader).Id);
+			Assert.Equal(0, leader.Send(GameServer.Server.CLAN, Cmd.KICK_MEMBER, "clanId", lions.Id, "memberId", me.Id, "message", "Bye"));
+			Assert.True(Player.RunUntil(() => !AccountManager.HasJoinedClan(), 60));
+			Assert.Equal("", me.ClanId);
 		}
 		finally { server.Stop(); }
 	}
