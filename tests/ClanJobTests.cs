@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Sfs2X;
 using Sfs2X.Core;
+using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using UnityEngine;
@@ -40,6 +41,7 @@ public class ClanJobTests
 	public sealed class Other
 	{
 		readonly SmartFox sfs = new SmartFox();
+		readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
 		public readonly string Id;
 		public readonly List<ISFSObject> Private = new List<ISFSObject>();
 		public readonly List<string> Public = new List<string>();
@@ -51,6 +53,7 @@ public class ClanJobTests
 			sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, e => answer = (ISFSObject)e.Params["params"]);
 			sfs.AddEventListener(SFSEvent.PRIVATE_MESSAGE, e => Private.Add((ISFSObject)e.Params["data"]));
 			sfs.AddEventListener(SFSEvent.PUBLIC_MESSAGE, e => Public.Add((string)e.Params["message"]));
+			sfs.AddEventListener(SFSEvent.ROOM_JOIN, e => rooms[((Room)e.Params["room"]).GroupId] = (Room)e.Params["room"]);
 			sfs.Connect(GameServer.Server.Host, server.Port);
 			sfs.Send(new LoginRequest(id, ServerConfig.Instance.GetZonePassword(), ServerConfig.Instance.GetZoneName(), new SFSObject()));
 			sfs.ProcessEvents();
@@ -65,13 +68,22 @@ public class ClanJobTests
 			q.PutInt("commandId", (int)command);
 			q.PutLong("timeStamp", 0);
 			for (int i = 0; i < fields.Length; i += 2)
-				if (fields[i + 1] is int n) q.PutInt((string)fields[i], n); else q.PutUtfString((string)fields[i], (string)fields[i + 1]);
+				if (fields[i + 1] is int n) q.PutInt((string)fields[i], n);
+				else if (fields[i + 1] is bool b) q.PutBool((string)fields[i], b);
+				else q.PutUtfString((string)fields[i], (string)fields[i + 1]);
 			sfs.Send(new ExtensionRequest(service, q));
 			sfs.ProcessEvents();
 			return answer.GetInt("errorCode");
 		}
 
 		public void Read() { sfs.ProcessEvents(); }
+
+		// A chat message in the room of this group ("clan", "freeclan"), as ClanMessage writes it.
+		public void Say(string group, string name, string text)
+		{
+			sfs.Send(new PublicMessageRequest("{\"type\":0,\"clanGroupId\":\"" + group + "\",\"senderId\":\"" + Id + "\",\"senderName\":\"" + name + "\",\"text\":\"" + text
+				+ "eom\",\"serverTime\":\"" + DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss") + "\"}", null, rooms[group]));
+		}
 
 		public int CreateClan(string name, int policy) { return Send(GameServer.Server.CLAN, Cmd.CREATE_CLAN, "name", name, "description", "", "symbol", 1, "joinPolicy", policy, "requiredTrophies", 0); }
 	}
@@ -304,6 +316,73 @@ public class ClanJobTests
 			Assert.Equal(0, leader.Send(GameServer.Server.CLAN, Cmd.KICK_MEMBER, "clanId", lions.Id, "memberId", me.Id, "message", "Bye"));
 			Assert.True(Player.RunUntil(() => !AccountManager.HasJoinedClan(), 60));
 			Assert.Equal("", me.ClanId);
+		}
+		finally { server.Stop(); }
+	}
+
+	const string Chat = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/PanelChat/LeftCenter/";
+
+	// A tap on the chat panel's handle opens it (or closes it), as NGUI delivers a tap.
+	static void ToggleChat()
+	{
+		GameObject handle = Player.Find(Chat + "Drag");
+		handle.SendMessage("OnPress", true);
+		handle.SendMessage("OnPress", false);
+		Engine.Run(10);
+	}
+
+	// A message typed into the open chat panel and sent.
+	static void Send(string text)
+	{
+		Player.Find(Chat + "Container/Input").GetComponent<UIInput>().text = text;
+		Player.Click(Player.Find(Chat + "Container/BtnSend").GetComponent<UIButtonMessage>());
+	}
+
+	// The texts that the open chat's rows show.
+	static string Shown() { return string.Join("|", UIClanChat.Instance.GetComponentsInChildren<UIClanChatData>().Select(d => d.messageLabel.text)); }
+
+	[Fact]
+	public void ClanAndFreeChatReachTheOtherPlayersAndTheClanChatIsThereAtTheNextStart()
+	{
+		if (Player.Elsewhere()) return;
+		Player.NewWorld("clan-chat");
+		GameServer.Server server = Player.Village("clan-chatter");
+		try
+		{
+			Rich();
+			Create("Lions");
+			Player.Click(Player.Popup("PopupClan/BtnClose"));
+			Other bob = new Other(server, "Bob");
+			bob.Send(GameServer.Server.CLAN, Cmd.LOGIN_CLAN, "languageType", Localization.GetLanguageCode(), "hasJoined", false, "hasJoinedClan", false);
+			bob.Send(GameServer.Server.CLAN, Cmd.JOIN_CLAN, "clanId", AccountManager.clanId);
+			ToggleChat();
+			Send("Hello clan");
+			Player.Click(Player.Find(Chat + "Container/TabGlobal").GetComponent<UIButtonMessage>());
+			Send("Hello all");
+			bob.Read();
+			Assert.Contains(bob.Public, m => m.Contains("Hello clan") && m.Contains("\"clanGroupId\":\"clan\""));
+			Assert.Contains(bob.Public, m => m.Contains("Hello all") && m.Contains("\"clanGroupId\":\"freeclan\""));
+			bob.Say("clan", "Bob", "Hi there");
+			Player.Click(Player.Find(Chat + "Container/TabClan").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => Shown().Contains("Hi there"), 30), Shown());
+			GameServer.Clan lions = Assert.Single(server.ClanList);
+			Assert.Equal(3, lions.Messages.Count(m => m.Contains("Hello clan") || m.Contains("Hi there") || m.Contains("\"eventType\":" + (int)ClanMessage.EventType.JOIN_CLAN)));
+		}
+		finally { server.Stop(); }
+		Assert.Equal("Hello clan|Hi there", Player.Again(typeof(ClanJobTests), nameof(ChatAgain)));
+	}
+
+	// The next start: the clan chat as the server kept it.
+	public static string ChatAgain()
+	{
+		GameServer.Server server = Player.Start("clan-chatter", false);
+		try
+		{
+			Player.Login();
+			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
+			ToggleChat();
+			Assert.True(Player.RunUntil(() => Shown().Contains("Hi there"), 60), Shown() + Player.Log);
+			return string.Join("|", Shown().Split('|').Where(t => t.StartsWith("H")));
 		}
 		finally { server.Stop(); }
 	}

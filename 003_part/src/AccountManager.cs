@@ -167,16 +167,16 @@ public class AccountManager : MonoBehaviour
 		CheckClan ();
 	}
 
+	// Then the chat rooms are joined: the free chat's, and the clan's.
 	void CheckClanCallback (string serverClanId)
 	{
 		if (serverClanId == null) serverClanId = string.Empty;
-		if (serverClanId == clanId) return;
 		if (serverClanId == string.Empty) {
-			ResetClan ();
-		} else {
+			if (clanId != string.Empty) ResetClan ();
+		} else if (serverClanId != clanId) {
 			SetClanInfo (serverClanId, 0, true);
-			LoginClan ();
 		}
+		LoginClan ();
 	}
 
 	void CheckClanError (int error)
@@ -186,16 +186,18 @@ public class AccountManager : MonoBehaviour
 
 	public void LoginClan ()
 	{
-		if (HasJoinedClan ()) SFSConnector.Self.LoginClan (clanId, gameObject, "LoginClanCallback", "LoginClanError");
+		SFSConnector.Self.LoginClan (clanId, gameObject, "LoginClanCallback", "LoginClanError");
 	}
 
 	public void LoginClanImmediate ()
 	{
-		if (HasJoinedClan ()) SFSConnector.Self.LoginClanImmediate (clanId, gameObject, "LoginClanCallback", "LoginClanError");
+		SFSConnector.Self.LoginClanImmediate (clanId, gameObject, "LoginClanCallback", "LoginClanError");
 	}
 
+	// In the clan's room, the clan chat is loaded.
 	void LoginClanCallback (ISFSObject data)
 	{
+		LoadClanMessages ();
 		if (showFlyingText) {
 			showFlyingText = false;
 			HUDRoot.Instance.AddFlyText (Vector3.zero, StringProcessor.GetProcessString ("FlyText_InClan", new string[] { "clanName" }, new string[] { clanName }), Color.white);
@@ -214,6 +216,7 @@ public class AccountManager : MonoBehaviour
 
 	void LoadClanMessagesCallback (ISFSObject data)
 	{
+		if (UIClanChat.Instance != null) UIClanChat.Instance.LoadClanMessages (JSONArray.Parse (data.GetUtfString ("messages")));
 	}
 
 	void LoadClanMessagesError (int error)

@@ -120,6 +120,14 @@ public class UIClanChat : MonoBehaviour
 		table.repositionNow = true;
 	}
 
+	// The clan chat as the server keeps it, shown at once where it is open.
+	public void LoadClanMessages (JSONArray list)
+	{
+		clanMessages.Clear ();
+		for (int i = 0; list != null && i < list.Length; i++) clanMessages.Add (ClanMessage.Handle (list [i].Obj));
+		if (isOpen && currentChat == ChatType.CLAN_CHAT) Rebuild ();
+	}
+
 	void EventDonate (UIButtonMessage button)
 	{
 		UIManager.Instance.OpenPopupDonateTroops (button.transform.position, (JSONObject)button.inputParams [0]);

@@ -108,9 +108,11 @@ namespace GameServer {
 			r.PutInt("trophies", a.Trophies);
 			r.PutInt("leagueLevel", a.LeagueLevel);
 			r.PutUtfString("clanId", a.ClanId);
-			r.PutUtfString("clanName", "");
-			r.PutInt("clanSymbol", 0);
+			r.PutUtfString("clanName", ClanOf(a)?.Name ?? "");
+			r.PutInt("clanSymbol", ClanOf(a)?.Symbol ?? 0);
 			r.PutInt("clanRole", a.ClanRole);
+			r.PutInt("troopsDonated", a.TroopsDonated);
+			r.PutInt("troopsReceived", a.TroopsReceived);
 			r.PutUtfString("blevel", System.Text.Json.JsonSerializer.Serialize(levels));
 			r.PutUtfString("ulevel", state["Units"]?["levels"]?.ToJsonString() ?? "[]");
 			r.PutInt("attacksWon", a.Attacks.FindAll(b => JsonNode.Parse(b.Data)["numStars"].GetValue<int>() > 0).Count);

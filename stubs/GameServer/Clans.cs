@@ -101,7 +101,12 @@ namespace GameServer {
 			if (c == null || !Over(s.Account, Role.Elder)) { r.PutInt("errorCode", ServerError.NOT_CLAN_OWNER); return; }
 			Edit(c, q);
 			r.PutInt("joinPolicy", c.Policy);
-			Push(c, new JsonObject { ["type"] = (int)ClanMessage.Type.CLAN_INFO_UPDATE, ["name"] = c.Name, ["symbol"] = c.Symbol, ["joinPolicy"] = c.Policy }, false);
+			Info(c);
+		}
+
+		// The clan's name, symbol and policy to its members online (or to one session, at its clan login).
+		void Info(Clan c, Session to = null) {
+			Push(c, new JsonObject { ["type"] = (int)ClanMessage.Type.CLAN_INFO_UPDATE, ["name"] = c.Name, ["symbol"] = c.Symbol, ["joinPolicy"] = c.Policy }, false, to);
 		}
 
 		// Member 0, elder 1, co-leader 2, leader 3.
@@ -245,11 +250,11 @@ namespace GameServer {
 		}
 
 		// A message to the clan's room (every member online), kept in the clan chat when it is one.
-		void Push(Clan c, JsonObject message, bool keep) {
+		void Push(Clan c, JsonObject message, bool keep, Session to = null) {
 			if (keep) Keep(c, message.ToJsonString());
 			Room room;
 			if (!rooms.TryGetValue("clan" + c.Id, out room)) return;
-			foreach (var o in sessions.Values.Where(o => o.Rooms.Contains(room)).ToList())
+			foreach (var o in sessions.Values.Where(o => o.Rooms.Contains(room) && (to == null || o == to)).ToList())
 				o.Client.Dispatch(SFSEvent.PUBLIC_MESSAGE, "room", room, "sender", o.User, "message", message.ToJsonString(), "data", new SFSObject());
 		}
 

@@ -170,6 +170,7 @@ namespace GameServer {
 		void LoginClan(Session s, ISFSObject q, ISFSObject r) {
 			if (!q.GetBool("hasJoined")) Join(s, "free" + q.GetInt("languageType"), "freeclan");
 			if (s.Account.ClanId != "" && !q.GetBool("hasJoinedClan")) Join(s, "clan" + s.Account.ClanId, "clan");
+			if (ClanOf(s.Account) != null) Info(ClanOf(s.Account), s);
 		}
 	}
 }
