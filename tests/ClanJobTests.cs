@@ -386,4 +386,94 @@ public class ClanJobTests
 		}
 		finally { server.Stop(); }
 	}
+
+	// The clan castle's troop request button, a message and the send button.
+	static void Request(string message)
+	{
+		Castle(UIObjectInfo.ButtonType.REQUEST_TROOPS);
+		Type("PopupRequestTroop/Input", message);
+		Player.Click(Player.Popup("PopupRequestTroop/BtnSend"));
+	}
+
+	static System.Text.Json.Nodes.JsonNode CastleKept(GameServer.Account a) { return System.Text.Json.Nodes.JsonNode.Parse(a.GameState)["clanUnits"]; }
+
+	[Fact]
+	public void TroopsRequestedFromTheCastleAgainForGemsAreDonatedFromTheChatIntoTheRequestersCastle()
+	{
+		if (Player.Elsewhere()) return;
+		Player.NewWorld("clan-troops");
+		GameServer.Server server = Player.Village("clan-requester");
+		try
+		{
+			Rich();
+			Create("Lions", 0);
+			Player.Click(Player.Popup("PopupClan/BtnClose"));
+			Request("Giants please");
+			Assert.True(Player.RunUntil(() => Player.Logged("FlyText: FlyText_TroopRequestSent"), 60));
+			GameServer.Clan lions = Assert.Single(server.ClanList);
+			Assert.Contains(lions.Messages, m => m.Contains("Giants please") && m.Contains("\"clanCapacity\":10"));
+
+			// At once again: the wait is paid for in gems, then the request goes out.
+			int gems = HUDUser.Instance.GetGem();
+			Request("");
+			UIPopupRequestNow now = null;
+			Assert.True(Player.RunUntil(() => (now = UIPopup.Instance.popupParent.GetComponentInChildren<UIPopupRequestNow>()) != null, 60));
+			int price = int.Parse(now.finishNowBtnLabel.text);
+			Player.Click(now.transform.Find("FinishNowPanel/BtnFinishNow").GetComponent<UIButtonMessage>());
+			Assert.Equal("Giants please", Player.Popup("PopupRequestTroop/Input").GetComponent<UIInput>().text);   // the last request's message
+			Type("PopupRequestTroop/Input", "Archers please");
+			Player.Click(Player.Popup("PopupRequestTroop/BtnSend"));
+			Assert.True(Player.RunUntil(() => lions.Messages.Any(m => m.Contains("Archers please")), 60));
+			Assert.Equal((gems - price, 1), (HUDUser.Instance.GetGem(), lions.Messages.Count(m => m.Contains("\"type\":" + (int)ClanMessage.Type.ASK_FOR_DONATE))));
+			Assert.True(price > 0);
+		}
+		finally { server.Stop(); }
+		Player.Again(typeof(ClanJobTests), nameof(Donor));
+		Player.Again(typeof(ClanJobTests), nameof(Requester));
+	}
+
+	// A player with two barbarians joins the clan and gives one from the request's row of the clan chat.
+	public static void Donor()
+	{
+		GameServer.Server server = BattleJobTests.Attacker("clan-donor", 2);
+		try
+		{
+			GameServer.Account requester = server.Accounts.Values.First(a => a.ClanId != "");
+			Other online = new Other(server, "", requester.Id);   // the requester, on another device
+			Castle(UIObjectInfo.ButtonType.CLAN);
+			Player.Click(View(Search("Lions"), 0, "Lions"));
+			Assert.True(Player.RunUntil(() => AccountManager.clanId == requester.ClanId, 300));
+			ToggleChat();
+			DragRowGlobalChatExtend row = null;
+			Assert.True(Player.RunUntil(() => (row = UIClanChat.Instance.GetComponentsInChildren<DragRowGlobalChatExtend>().FirstOrDefault(r => r.rowData.GetInt("type") == (int)ClanMessage.Type.ASK_FOR_DONATE)) != null, 60));
+			Player.Click(row.transform.Find("BtnDonate").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => UIPopupDonateTroops.Instance != null, 60));
+			Player.Click(UIPopupDonateTroops.Instance.transform.Find("Table/0").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => UnitTrainingManager.GetUnit(0) == 1, 60));
+			Assert.Equal("1", UIPopupDonateTroops.Instance.transform.Find("Table/0/DonateUnit/Number").GetComponent<UILabel>().text);
+			Assert.Equal((1, 1), (requester.TroopsReceived, server.Accounts[AccountManager.userId].TroopsDonated));
+			Assert.Equal(1, (int)CastleKept(requester)["units"][0]["num"]);
+			online.Read();
+			Assert.Contains(online.Private, m => m.GetInt("eventId") == (int)ServerPrivateMessageType.DONATE_TROOPS && m.GetUtfString("donateTroopMessage").Contains(requester.Id));
+		}
+		finally { server.Stop(); }
+	}
+
+	// The requester's next start: the castle holds the barbarian; a second one given meanwhile comes in at once.
+	public static void Requester()
+	{
+		GameServer.Server server = Player.Start("clan-requester", false);
+		try
+		{
+			Player.Login();
+			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
+			Assert.Equal(1, ClanCastle.units.Sum(u => u.quantity));
+			GameServer.Account donor = server.Accounts.Values.First(a => a.TroopsDonated > 0);
+			Other online = new Other(server, "", donor.Id);
+			Assert.Equal(0, online.Send(GameServer.Server.CLAN, Cmd.DONATE_CLAN_TROOP, "memberId", AccountManager.userId, "unitType", 0, "unitLevel", 1, "unitSpace", 1, "clanId", AccountManager.clanId));
+			Assert.True(Player.RunUntil(() => ClanCastle.units.Sum(u => u.quantity) == 2, 60));
+			Assert.True(Player.Logged("FlyText: FlyText_GetTroop"));
+		}
+		finally { server.Stop(); }
+	}
 }
