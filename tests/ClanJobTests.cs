@@ -476,4 +476,48 @@ public class ClanJobTests
 		}
 		finally { server.Stop(); }
 	}
+
+	[Fact]
+	public void LeaderboardsRankThePlayersAndClansByTheirTrophiesAndARowOpensThePlayerOrTheClan()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("clan-boards");
+		try
+		{
+			Other ann = new Other(server, "Ann"), bob = new Other(server, "Bob"), cid = new Other(server, "Cid");
+			ann.CreateClan("Eagles", ClanPolicy.ANYONE);
+			bob.CreateClan("Owls", ClanPolicy.ANYONE);
+			cid.Send(GameServer.Server.CLAN, Cmd.JOIN_CLAN, "clanId", server.ClanList[1].Id);
+			foreach (var (who, trophies) in new[] { (ann, 900), (bob, 500), (cid, 450) }) server.Accounts[who.Id].Trophies = trophies;
+
+			// The league: the players of the player's league, the most trophies first; a row opens the profile.
+			UILeaderboard board = Leaderboard(0);
+			DraggableCameraExtend league = board.myLeagueContent.GetComponentInChildren<DraggableCameraExtend>();
+			Assert.True(Player.RunUntil(() => league.listRowScripts?.Length == 4, 60));
+			ViewClanRowScript[] rows = league.listRowScripts.Select(r => r.child.GetComponent<ViewClanRowScript>()).ToArray();
+			Assert.Equal("1.Ann 2.Bob 3.Cid 4." + AccountManager.username, string.Join(" ", rows.Select(r => r.lblIndex.text + r.lblUsername.text)));
+			Assert.Equal("Eagles", rows[0].lblClanStatus.text);
+			Player.Click(rows[1].btnRow);
+			Assert.True(Player.RunUntil(() => board.viewProfile.lblUsername.text == "Bob", 60));
+			Assert.Equal(("500", "Owls"), (board.viewProfile.lblTrophyNum.text, board.viewProfile.lblClanName.text));
+
+			// The top players, from their tab.
+			Player.Click(Player.Popup("PopupLeaderboard/Tabs/2"));
+			TopPlayerRowScript[] top = null;
+			Assert.True(Player.RunUntil(() => (top = board.GetComponentsInChildren<TopPlayerRowScript>()).Length == 4, 60));
+			Assert.Equal("Ann:900 Bob:500 Cid:450", string.Join(" ", top.Take(3).Select(r => r.lblClan.text + ":" + r.trophyNumb.text)));
+			Player.Click(top[2].btnRow);
+			Assert.True(Player.RunUntil(() => board.viewProfile.lblUsername.text == "Cid", 60));
+
+			// The top clans, by their members' trophies; a row opens the clan.
+			Player.Click(Player.Popup("PopupLeaderboard/Tabs/1"));
+			DraggableCameraExtend clans = board.transform.Find("TopClansContent").GetComponentInChildren<DraggableCameraExtend>();
+			Assert.True(Player.RunUntil(() => clans.listRowScripts?.Length == 2, 60));
+			TopClanScript[] ranked = clans.listRowScripts.Select(r => r.child.GetComponent<TopClanScript>()).ToArray();
+			Assert.Equal("1 Owls 950 2/50, 2 Eagles 900 1/50", string.Join(", ", ranked.Select(r => r.lblRank.text + " " + r.lblClan.text + " " + r.trophyNumb.text + " " + r.lblMemberValue.text)));
+			Player.Click(ranked[0].rowBtnMessage);
+			Assert.True(Player.RunUntil(() => global::Clan.current?.name == "Owls" && global::Clan.current.users.Count == 2, 60));
+		}
+		finally { server.Stop(); }
+	}
 }

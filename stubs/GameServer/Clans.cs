@@ -70,12 +70,14 @@ namespace GameServer {
 			return o;
 		}
 
-		// Players by their trophies, as the leaderboard's rows read them.
+		// Players by their trophies, as the leaderboard's rows read them (battles won in the league: all of them here).
 		string Players(IEnumerable<Account> players) {
 			return new JsonArray(Ranked(players, a => a.Trophies).Select(a => (JsonNode)new JsonObject { ["userId"] = a.Id, ["name"] = a.Name, ["level"] = a.Level, ["trophies"] = a.Trophies,
 				["leagueLevel"] = a.LeagueLevel, ["clanId"] = a.ClanId, ["clanName"] = ClanOf(a)?.Name ?? "", ["clanSymbol"] = ClanOf(a)?.Symbol ?? 0, ["rankChanged"] = 0,
-				["attacksWon"] = a.Attacks.Count(b => (int)JsonNode.Parse(b.Data)["numStars"] > 0), ["defensesWon"] = a.Defenses.Count(b => (int)JsonNode.Parse(b.Data)["numStars"] == 0) }).ToArray()).ToJsonString();
+				["attacksWon"] = Won(a.Attacks, true), ["defensesWon"] = Won(a.Defenses, false), ["attackWonLeague"] = Won(a.Attacks, true), ["defensesWonLeague"] = Won(a.Defenses, false) }).ToArray()).ToJsonString();
 		}
+
+		static int Won(List<Battle> battles, bool attacks) { return battles.Count(b => ((int)JsonNode.Parse(b.Data)["numStars"] > 0) == attacks); }
 
 		void CreateClan(Session s, ISFSObject q, ISFSObject r) {
 			if (s.Account.ClanId != "") { r.PutInt("errorCode", ServerError.CLAN_ALREADY_JOINED); return; }
