@@ -85,7 +85,7 @@ public class ClanJobTests
 				+ "eom\",\"serverTime\":\"" + DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss") + "\"}", null, rooms[group]));
 		}
 
-		public int CreateClan(string name, int policy) { return Send(GameServer.Server.CLAN, Cmd.CREATE_CLAN, "name", name, "description", "", "symbol", 1, "joinPolicy", policy, "requiredTrophies", 0); }
+		public int CreateClan(string name, int policy, int trophies = 0) { return Send(GameServer.Server.CLAN, Cmd.CREATE_CLAN, "name", name, "description", "", "symbol", 1, "joinPolicy", policy, "requiredTrophies", trophies); }
 	}
 
 	// The OK of an open confirm popup.
@@ -158,7 +158,7 @@ public class ClanJobTests
 	{
 		Type("PopupClan/SearchClanContent/SearchBox/TxtSearchBox", text);
 		Player.Click(Player.Popup("PopupClan/SearchClanContent/SearchBox/BtnSearch"));
-		Assert.True(Player.RunUntil(() => global::Clan.searchedClans.Count > 0, 60));
+		Assert.True(Player.RunUntil(() => global::Clan.searchedClans.Count > 0 && global::Clan.searchedClans.All(c => c.name.ToLower().Contains(text)), 60));
 		return UIClan.Instance.transform.Find("SearchClanContent/DragContent");
 	}
 
@@ -177,9 +177,10 @@ public class ClanJobTests
 		GameServer.Server server = Player.Village("clan-join");
 		try
 		{
-			Other ann = new Other(server), bob = new Other(server);
+			Other ann = new Other(server), bob = new Other(server), cid = new Other(server);
 			ann.CreateClan("Lions", ClanPolicy.ANYONE);
 			bob.CreateClan("Lionesses", ClanPolicy.REQUEST);
+			cid.CreateClan("Lynx", ClanPolicy.ANYONE, 500);
 			GameServer.Account me = server.Accounts[AccountManager.userId];
 			GameServer.Clan lions = server.ClanList[0], lionesses = server.ClanList[1];
 
@@ -193,6 +194,12 @@ public class ClanJobTests
 			Assert.True(Player.RunUntil(() => lionesses.Requests.Contains(me.Id), 60));
 			bob.Read();
 			Assert.Contains(bob.Public, m => m.Contains("\"type\":" + (int)ClanMessage.Type.ASK_TO_JOIN_CLAN) && m.Contains(me.Id));   // the leader sees the request
+			Assert.Equal("", me.ClanId);
+
+			// A clan that asks for more trophies than the player has: refused.
+			Player.Click(Player.Popup("PopupClan/BtnBack"));
+			Player.Click(View(Search("lynx"), 0, "Lynx"));
+			Assert.True(Player.Logged("FlyText: Error_NOT_ENOUGH_TROPHIES_TO_JOIN_CLAN"));
 			Assert.Equal("", me.ClanId);
 
 			// The open clan takes the player at once.

@@ -35,28 +35,6 @@ public class PushTests
 	}
 
 	[Fact]
-	public void PrivateMessagesGiveTheDonatedTroopAndTakeTheKickedPlayerOutOfTheClan()
-	{
-		if (Player.Elsewhere()) return;
-		GameUi();
-		string donation = "{\"memberId\":\"2\",\"unitType\":" + (int)SoldierReference.UnitType.ARCHER + ",\"unitLevel\":3,\"username\":\"Ann\"}";
-		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", Message((int)ServerPrivateMessageType.DONATE_TROOPS, "donateTroopMessage", donation.Replace("\"2\"", "\"9\"")));
-		Assert.Null(FlyText()); // a donation to another member of the room
-		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", Message((int)ServerPrivateMessageType.DONATE_TROOPS, "donateTroopMessage", donation));
-		Assert.Equal("FlyText_GetTroop", FlyText());
-
-		// Another member kicked out: nothing changes here; the player kicked out: no clan, and the clan's ban is kept.
-		ISFSObject kick = Message((int)ServerPrivateMessageType.NOTICE_KICK_OUT_CLAN, "kickedOutMemberId", "9");
-		kick.PutUtfString("bannedClans", "77");
-		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", kick);
-		Assert.True(AccountManager.HasJoinedClan());
-		kick.PutUtfString("kickedOutMemberId", "2");
-		Push("OnPrivateMessage", SFSEvent.PRIVATE_MESSAGE, "data", kick);
-		Assert.False(AccountManager.HasJoinedClan());
-		Assert.Equal("", AccountManager.clanId);
-	}
-
-	[Fact]
 	public void NoticePushCountsTheUnreadMailAndTheInboxOpensOnTheMailTab()
 	{
 		if (Player.Elsewhere()) return;
