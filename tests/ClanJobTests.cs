@@ -27,13 +27,6 @@ public class ClanJobTests
 	// Text typed into an input of the open popup.
 	static void Type(string path, string text) { Player.Popup(path).GetComponent<UIInput>().text = text; }
 
-	static string Label(string path)
-	{
-		UILabel label = null;
-		Assert.True(Player.RunUntil(() => (label = Player.Find(path)?.GetComponent<UILabel>()) != null && label.gameObject.activeInHierarchy, 300), "no label " + path);
-		return label.text;
-	}
-
 	const string Title = "DragContent/00_0TitleBox/Child/";
 
 	// Another player without a device, on a client of its own: its commands reach the server stand-in as the game sends
@@ -158,7 +151,7 @@ public class ClanJobTests
 	{
 		Type("PopupClan/SearchClanContent/SearchBox/TxtSearchBox", text);
 		Player.Click(Player.Popup("PopupClan/SearchClanContent/SearchBox/BtnSearch"));
-		Assert.True(Player.RunUntil(() => global::Clan.searchedClans.Count > 0 && global::Clan.searchedClans.All(c => c.name.ToLower().Contains(text)), 60));
+		Assert.True(Player.RunUntil(() => global::Clan.searchedClans.Count > 0 && global::Clan.searchedClans.All(c => c.name.ToLower().Contains(text.ToLower())), 60));
 		return UIClan.Instance.transform.Find("SearchClanContent/DragContent");
 	}
 

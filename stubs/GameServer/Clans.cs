@@ -151,7 +151,7 @@ namespace GameServer {
 			bool leader = a.ClanRole == (int)Role.Leader;
 			a.ClanId = "";
 			a.ClanRole = 0;
-			lock (sessions) foreach (Session o in Online(a)) o.Rooms.RemoveAll(room => room.Name == "clan" + c.Id);
+			foreach (Session o in Online(a)) o.Rooms.RemoveAll(room => room.Name == "clan" + c.Id);
 			Account next = Members(c).OrderByDescending(m => Rank(m.ClanRole)).FirstOrDefault();
 			if (next == null) ClanList.Remove(c);
 			else if (leader) next.ClanRole = (int)Role.Leader;
@@ -187,12 +187,7 @@ namespace GameServer {
 			if (m == null) return;
 			if (!Over(s.Account, Role.Member)) { r.PutInt("errorCode", ServerError.CLAN_PERMISSION_LOWER_ROLE); return; }
 			Clan c = ClanOf(m);
-			var push = new SFSObject();
-			push.PutInt("errorCode", OK);
-			push.PutInt("eventId", (int)ServerPrivateMessageType.NOTICE_KICK_OUT_CLAN);
-			push.PutUtfString("kickedOutMemberId", m.Id);
-			push.PutUtfString("bannedClans", "");
-			foreach (Account a in Members(c)) foreach (Session o in Online(a)) o.Client.Dispatch(SFSEvent.PRIVATE_MESSAGE, "data", push);
+			Tell(c, ServerPrivateMessageType.NOTICE_KICK_OUT_CLAN, "kickedOutMemberId", m.Id, "bannedClans", "");
 			Event(c, m, ClanMessage.EventType.KICKED_MEMBER_OUT_OF_CLAN);
 			Leave(m);
 			m.Mail.Add(Mail(s.Account, ClanMessage.Type.CLAN_LEADER_INBOX, c.Id, q.GetUtfString("message")).ToJsonString());
@@ -319,11 +314,16 @@ namespace GameServer {
 			m.GameState = state.ToJsonString();
 			a.TroopsDonated++;
 			m.TroopsReceived++;
+			Tell(c, ServerPrivateMessageType.DONATE_TROOPS, "donateTroopMessage", new JsonObject { ["memberId"] = m.Id, ["unitType"] = type, ["unitLevel"] = level, ["username"] = a.Name }.ToJsonString());
+		}
+
+		// A private message to each member online (each game sees whether it is meant): its fields, names and texts.
+		void Tell(Clan c, ServerPrivateMessageType type, params string[] fields) {
 			var push = new SFSObject();
 			push.PutInt("errorCode", OK);
-			push.PutInt("eventId", (int)ServerPrivateMessageType.DONATE_TROOPS);
-			push.PutUtfString("donateTroopMessage", new JsonObject { ["memberId"] = m.Id, ["unitType"] = type, ["unitLevel"] = level, ["username"] = a.Name }.ToJsonString());
-			foreach (Account x in Members(c)) foreach (Session o in Online(x)) o.Client.Dispatch(SFSEvent.PRIVATE_MESSAGE, "data", push);
+			push.PutInt("eventId", (int)type);
+			for (int i = 0; i < fields.Length; i += 2) push.PutUtfString(fields[i], fields[i + 1]);
+			foreach (Account a in Members(c)) foreach (Session o in Online(a)) o.Client.Dispatch(SFSEvent.PRIVATE_MESSAGE, "data", push);
 		}
 	}
 }

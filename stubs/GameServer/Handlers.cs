@@ -75,8 +75,8 @@ namespace GameServer {
 			r.PutInt("leagueLevel", a.LeagueLevel);
 			r.PutUtfString("name", a.Name);
 			r.PutUtfString("clanId", a.ClanId);
-			r.PutUtfString("clanName", "");
-			r.PutInt("clanSymbol", 0);
+			r.PutUtfString("clanName", ClanOf(a)?.Name ?? "");
+			r.PutInt("clanSymbol", ClanOf(a)?.Symbol ?? 0);
 		}
 
 		// An opponent to attack: another player without a shield, one not loaded yet in this search (previousOpponentId lists
@@ -104,9 +104,9 @@ namespace GameServer {
 			r.PutByteArray("gameState", Bytes(o.GameState));
 			r.PutUtfString("opponentId", o.Id);
 			r.PutUtfString("opponentName", o.Name);
-			r.PutUtfString("opponentClanName", "");
+			r.PutUtfString("opponentClanName", ClanOf(o)?.Name ?? "");
 			r.PutUtfString("opponentClanId", o.ClanId);
-			r.PutInt("opponentClanSymbol", 0);
+			r.PutInt("opponentClanSymbol", ClanOf(o)?.Symbol ?? 0);
 			r.PutInt("opponentLevel", o.Level);
 			r.PutInt("opponentTrophies", o.Trophies);
 			r.PutIntArray("battleTrophies", new[] { (win + 2) / 3, (2 * win + 2) / 3, win, -(60 - win) / 2 });
