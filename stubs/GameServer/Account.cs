@@ -12,6 +12,11 @@ namespace GameServer {
 		// defences not yet shown in the defence notice.
 		public System.Collections.Generic.List<Battle> Attacks = new System.Collections.Generic.List<Battle>(), Defenses = new System.Collections.Generic.List<Battle>();
 		public string RecentDefenses = "[]";
+		// The account's sign-ins: the email's password as the client sends it, a reset code asked for, a device's link code
+		// and when it expires, the game service id linked; the purchase orders credited; the unread notices by type.
+		public string Password = "", ResetCode = "", LinkCode = "", LinkCodeExpires = "", GameServiceId = "";
+		public System.Collections.Generic.List<string> Orders = new System.Collections.Generic.List<string>();
+		public System.Collections.Generic.Dictionary<int, int> Notices = new System.Collections.Generic.Dictionary<int, int>();
 
 		public Account(string id) {
 			Id = id;

@@ -13,9 +13,6 @@ namespace GameServer {
 			On(USER, Cmd.LOAD_USER_DATA, FindOpponent);
 			On(USER, Cmd.SAVE, Save);
 			On(USER, Cmd.GET_CLAN, (s, q, r) => r.PutUtfString("clanId", s.Account.ClanId));
-			On(USER, Cmd.NOTICE, (s, q, r) => r.PutUtfString("notices", "{\"list\":[]}"));
-			On(USER, Cmd.MARK_NOTICE, (s, q, r) => r.PutUtfString("notices", "{\"list\":[]}"));
-			On(USER, Cmd.GET_NEWS, (s, q, r) => r.PutUtfString("news", "[]"));
 			On(USER, Cmd.CHECK_UNIQUE_USERNAME, CheckUsername);
 			On(USER, Cmd.PING, (s, q, r) => { });
 			On(USER, Cmd.SEND_DAU, (s, q, r) => { });

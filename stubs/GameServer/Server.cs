@@ -43,6 +43,7 @@ namespace GameServer {
 		// What the server keeps, as its file holds it.
 		class Kept {
 			public List<Account> Accounts = new List<Account>();
+			public List<News> News = new List<News>();
 			public int NextUserId;
 		}
 		static readonly System.Text.Json.JsonSerializerOptions Json = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
@@ -55,6 +56,7 @@ namespace GameServer {
 				Kept k = System.Text.Json.JsonSerializer.Deserialize<Kept>(File.ReadAllText(file), Json);
 				foreach (Account a in k.Accounts) s.Accounts[a.Id] = a;
 				s.nextUserId = k.NextUserId;
+				s.News = k.News;
 			}
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -132,7 +134,7 @@ namespace GameServer {
 				else if (s.Account == null) return;
 				else if (request is ExtensionRequest) Extension(s, (ExtensionRequest)request);
 				else if (request is PublicMessageRequest) PublicMessage(s, (PublicMessageRequest)request);
-				if (file != null) File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(new Kept { Accounts = new List<Account>(Accounts.Values), NextUserId = nextUserId }, Json));
+				if (file != null) File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(new Kept { Accounts = new List<Account>(Accounts.Values), News = News, NextUserId = nextUserId }, Json));
 			}
 		}
 

@@ -18,18 +18,35 @@ public static class GoogleIAB
 {
 	// For tests only: a test sets this to make purchases succeed. Nothing else sets it.
 	public static bool testPurchaseSucceeds;
-	static List<GooglePurchase> owned = new List<GooglePurchase>();
+	static List<GooglePurchase> owned = new List<GooglePurchase>(), completed = new List<GooglePurchase>();
 	static int orders;
+
+	// The store's record of the orders it completed (the game server stand-in checks a receipt against it).
+	public static bool Completed(string orderId, string productId)
+	{
+		return completed.Exists(p => p.orderId == orderId && p.productId == productId);
+	}
 
 	public static void init(string publicKey)
 	{
 		GoogleIABManager.Raise(() => GoogleIABManager.billingSupportedEvent?.Invoke());
 	}
 
+	// The store's catalogue: each pack's price in US dollars (micros), by the size in its product id.
+	static readonly Dictionary<string, long> prices = new Dictionary<string, long> {
+		{ "starter", 990000 }, { "xsmall", 4990000 }, { "small", 9990000 }, { "medium", 19990000 }, { "large", 49990000 }, { "xlarge", 99990000 }, { "vipdecorationpromo", 990000 } };
+
+	// The purchases owned, and the details of the products asked for that the catalogue has.
 	public static void queryInventory(string[] skus)
 	{
 		List<GooglePurchase> p = new List<GooglePurchase>(owned);
-		GoogleIABManager.Raise(() => GoogleIABManager.queryInventorySucceededEvent?.Invoke(p, new List<GoogleSkuInfo>()));
+		List<GoogleSkuInfo> details = new List<GoogleSkuInfo>();
+		foreach (string sku in skus) {
+			string[] parts = sku.Split('.');
+			if (parts.Length > 1 && prices.TryGetValue(parts[parts.Length - 2], out long micros))
+				details.Add(new GoogleSkuInfo { productId = sku, priceAmountMicros = micros, priceCurrencyCode = "USD", price = "$" + (micros / 1000000.0).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) });
+		}
+		GoogleIABManager.Raise(() => GoogleIABManager.queryInventorySucceededEvent?.Invoke(p, details));
 	}
 
 	public static void purchaseProduct(string sku)
@@ -42,6 +59,7 @@ public static class GoogleIAB
 		GooglePurchase p = new GooglePurchase { orderId = id, productId = sku, signature = string.Empty,
 			originalJson = "{\"orderId\":\"" + id + "\",\"productId\":\"" + sku + "\",\"purchaseState\":0}" };
 		owned.Add(p);
+		completed.Add(p);
 		GoogleIABManager.Raise(() => GoogleIABManager.purchaseSucceededEvent?.Invoke(p));
 	}
 
