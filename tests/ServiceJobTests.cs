@@ -43,4 +43,90 @@ public class ServiceJobTests
 		}
 		finally { server.Stop(); }
 	}
+
+	// What a user types into an input of the settings popup.
+	static void Type(UIPopupSetting setting, string input, string text) { setting.transform.Find("Email/Popup/" + input).GetComponent<UIInput>().text = text; }
+
+	// A click on a button that shows a part of the popup.
+	static void Press(UIPopupSetting setting, string button)
+	{
+		GameObject b = setting.transform.Find(button).gameObject;
+		Assert.True(Player.RunUntil(() => b.activeInHierarchy && !Global.isAnimatingPopup, 60), "button not shown: " + button);
+		b.SendMessage("OnClick");
+		Engine.Run(2);
+	}
+
+	static UIPopupSetting Settings()
+	{
+		Player.Click(MainUI + "BottomRight/BtnSetting", "OpenSetting");
+		return (UIPopupSetting)UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.SETTINGS);
+	}
+
+	static bool Shown(UIPopupSetting setting, string part) { return setting.transform.Find("Email/Popup/" + part).gameObject.activeSelf; }
+
+	// The first device: an email and a password added to the account in the settings, and a reset of it asked for.
+	public static string AddEmail()
+	{
+		GameServer.Server server = Player.Village("account-first");
+		try
+		{
+			UIPopupSetting setting = Settings();
+			Press(setting, "Email/BtnAddEmail");
+			Type(setting, "AddEmailPopUp/EmailInput", " Ann@Example.com");
+			Type(setting, "AddEmailPopUp/PasswordInput", "secret");
+			Type(setting, "AddEmailPopUp/ConfirmPasswordInput", "secret");
+			Player.Click(setting.transform.Find("Email/Popup/AddEmailPopUp/BtnOK").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => !Shown(setting, "AddEmailPopUp"), 60));
+			Assert.Equal("Settings_ChangeEmail", setting.transform.Find("Email/BtnAddEmail/Label").GetComponent<UILocalize>().key);
+			GameServer.Account me = server.Accounts[AccountManager.userId];
+			Assert.Equal(("ann@example.com", "secret"), (me.Email, me.Password));
+
+			Press(setting, "Email/BtnResetPassword");
+			Type(setting, "ResetCodePopup/EmailInput", "ann@example.com");
+			Player.Click(setting.transform.Find("Email/Popup/ResetCodePopup/BtnOK").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => Shown(setting, "ResetPasswordSucceededPopup"), 60));
+			Assert.Equal("ann@example.com", setting.transform.Find("Email/Popup/ResetPasswordSucceededPopup/Email").GetComponent<UILabel>().text);
+			Assert.Matches("^[0-9]{6}$", me.ResetCode);
+			return me.Id;
+		}
+		finally { server.Stop(); }
+	}
+
+	// The second device: not signed in to the game service, its village by email is refused; a wrong password is refused;
+	// the right one loads the first device's village, and the game starts again as that player.
+	public static string LoadByEmail()
+	{
+		GameServer.Server server = Player.Village("account-second");
+		try
+		{
+			UIPopupSetting setting = Settings();
+			Player.Click(setting.btnAccount);
+			Assert.Equal(Localization.instance.Get("Settings_LoginToGooglePlayText"), GameTest.FlyText());
+			Assert.Null(UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.LOAD_VILLAGE_BY_EMAIL));
+
+			Player.Click(setting.transform.Find("Email/BtnLoadEmail").GetComponent<UIButtonMessage>());
+			Type(setting, "LoadEmailPopUp/EmailInput", "ann@example.com");
+			Type(setting, "LoadEmailPopUp/PasswordInput", "guess");
+			UIButtonMessage load = setting.transform.Find("Email/Popup/LoadEmailPopUp/BtnOK").GetComponent<UIButtonMessage>();
+			Player.Click(load);
+			Assert.True(Player.RunUntil(() => Shown(setting, "InvalidLoadEmailPopup"), 60));
+			string second = AccountManager.userId;
+
+			Type(setting, "LoadEmailPopUp/PasswordInput", "secret");
+			Player.Click(load);
+			Player.Relogin();
+			Assert.NotEqual(second, AccountManager.userId);
+			return AccountManager.userId;
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void AnEmailAndPasswordAddedInTheSettingsLoadTheVillageOnAnotherDeviceButAWrongPasswordIsRefused()
+	{
+		if (Player.Elsewhere()) return;
+		Player.NewWorld("account");
+		string first = (string)Player.Again(typeof(ServiceJobTests), nameof(AddEmail));
+		Assert.Equal(first, (string)Player.Again(typeof(ServiceJobTests), nameof(LoadByEmail)));
+	}
 }

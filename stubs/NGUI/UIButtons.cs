@@ -1,4 +1,4 @@
-// Stand-in for NGUI's input parts (UIButtonMessage, UIButton, UIButtonScale, UIPlaySound, UIForwardEvents, UIInput, UISlider, UIProgressBar, UILocalize): clicks reach their targets and values are kept.
+// Stand-in for NGUI's input parts (UIButtonMessage, UIButton, UIButtonScale, UIPlaySound, UIForwardEvents, UIInput, UIButtonActivate, UISlider, UIProgressBar, UILocalize): clicks reach their targets and values are kept.
 using System.Reflection;
 using UnityEngine;
 
@@ -55,11 +55,21 @@ public class UIForwardEvents : MonoBehaviour
 	void OnDrag(Vector2 delta) { if (target != null) target.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver); }
 }
 
+// What is typed shows on its label.
 public class UIInput : MonoBehaviour
 {
 	public string defaultText = "";
+	public UILabel label;
 	string mValue = "";
-	public string text { get { return mValue; } set { mValue = value ?? ""; } }
+	public string text { get { return mValue; } set { mValue = value ?? ""; if (label != null) label.text = mValue; } }
+}
+
+// Shows (or hides) its target when clicked.
+public class UIButtonActivate : MonoBehaviour
+{
+	public GameObject target;
+	public bool state = true;
+	void OnClick() { if (target != null) NGUITools.SetActive(target, state); }
 }
 
 public class UIProgressBar : MonoBehaviour

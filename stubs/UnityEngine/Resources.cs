@@ -44,7 +44,7 @@ namespace UnityEngine
 		// or on a child ("child/path: ..."): the transform's "rotation x y z" (Euler angles) or "position x y z", or a script
 		// that the game finds by a search (GetComponentInChildren) or that the editor set up, "Type field=value ...", where
 		// a value for an object field is a path from the root ("." for the root itself), and "null" leaves it empty (the game
-		// makes it when it needs it).
+		// makes it when it needs it); "inactive" starts the object hidden.
 		static GameObject Placeholder(string path, string name)
 		{
 			var g = new GameObject(name, true) { placeholder = true };
@@ -55,6 +55,7 @@ namespace UnityEngine
 					int i = line.LastIndexOf(':');
 					Transform t = i < 0 ? g.transform : g.transform.Find(line.Substring(0, i).Trim());
 					string[] w = line.Substring(i + 1).Trim().Split(' ');
+					if (w[0] == "inactive") { t.gameObject.SetActive(false); continue; }   // shown only when the game or a button shows it
 					if (w[0] == "rotation" || w[0] == "position")
 					{
 						var v = new Vector3(float.Parse(w[1]), float.Parse(w[2]), float.Parse(w[3]));
