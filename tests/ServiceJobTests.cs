@@ -129,4 +129,52 @@ public class ServiceJobTests
 		string first = (string)Player.Again(typeof(ServiceJobTests), nameof(AddEmail));
 		Assert.Equal(first, (string)Player.Again(typeof(ServiceJobTests), nameof(LoadByEmail)));
 	}
+
+	// The first device: the settings' link-device button shows this account's code.
+	public static string ShowLinkCode()
+	{
+		GameServer.Server server = Player.Village("link-first");
+		try
+		{
+			Player.Click(Settings().btnLinkDevice);
+			Transform code = Player.Popup("PopupLinkDevice/Code").transform;
+			Assert.True(Player.RunUntil(() => code.GetComponent<UILabel>().text != "", 60));
+			Assert.False(code.parent.Find("Input").gameObject.activeSelf);
+			Assert.Equal(server.Accounts[AccountManager.userId].LinkCode, code.GetComponent<UILabel>().text);
+			return AccountManager.userId + " " + code.GetComponent<UILabel>().text;
+		}
+		finally { server.Stop(); }
+	}
+
+	// The second device: the settings' sign-in button, a wrong code refused with the game's message, the right one loads
+	// the first device's village.
+	public static string EnterLinkCode()
+	{
+		GameServer.Server server = Player.Village("link-second");
+		try
+		{
+			string code = Environment.GetEnvironmentVariable("LINK_CODE");   // read off the first device's screen
+			Player.Click(Settings().transform.Find("ContentSetting/BtnSignIn").GetComponent<UIButtonMessage>());
+			UIInput input = Player.Popup("PopupLinkDevice/Input").GetComponent<UIInput>();
+			input.text = code == "123456" ? "654321" : "123456";
+			Player.Click(Player.Popup("PopupLinkDevice/BtnLoad"));
+			Assert.True(Player.RunUntil(() => GameTest.FlyText() == ServerError.ToString(ServerError.DATA_NOT_FOUND), 60));
+			input.text = code;
+			Player.Click(Player.Popup("PopupLinkDevice/BtnLoad"));
+			Player.Relogin();
+			Assert.Equal("", server.Accounts[AccountManager.userId].LinkCode);   // used once
+			return AccountManager.userId;
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void ACodeShownOnOneDeviceAndTypedOnAnotherLoadsTheVillageButAWrongCodeIsRefused()
+	{
+		if (Player.Elsewhere()) return;
+		Player.NewWorld("link");
+		string[] first = ((string)Player.Again(typeof(ServiceJobTests), nameof(ShowLinkCode))).Split(' ');
+		Environment.SetEnvironmentVariable("LINK_CODE", first[1]);
+		Assert.Equal(first[0], (string)Player.Again(typeof(ServiceJobTests), nameof(EnterLinkCode)));
+	}
 }
