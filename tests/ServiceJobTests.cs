@@ -177,4 +177,37 @@ public class ServiceJobTests
 		Environment.SetEnvironmentVariable("LINK_CODE", first[1]);
 		Assert.Equal(first[0], (string)Player.Again(typeof(ServiceJobTests), nameof(EnterLinkCode)));
 	}
+
+	// Not signed in to the game service (its stand-in never connects): the settings' sign-in button stays "sign in" and the
+	// popup closes. A rock removed reaches the first tier of its achievement: the HUD's achievements button lists it, whose
+	// row claims its reward and starts the next tier, kept by the server.
+	[Fact]
+	public void WithoutTheGameServiceAnAchievementReachedInTheVillageIsClaimedInItsRow()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("achievements");
+		try
+		{
+			UIPopupSetting setting = Settings();
+			Player.Click(setting.btnGooglePlay);
+			Assert.Equal((Localization.instance.Get("GoogleAchivement_Sign_In"), true), (setting.lblGooglePlay.text, setting.canClose));
+			Player.Click(setting.transform.Find("BtnClose").GetComponent<UIButtonMessage>());
+			Assert.Equal("", server.Accounts[AccountManager.userId].GameServiceId);
+
+			Player.Tap(Player.Building(TileObject.Type.SMALL_STONE1));
+			Player.Click(VillageJobTests.Action(UIObjectInfo.ButtonType.REMOVE_GOLD));
+			Player.Wait(server, TimeSpan.FromSeconds(11));
+			int gems = HUDUser.Instance.GetGem();
+			Player.Click(MainUI + "TopLeft/BtnAchievements", "OpenAchievements");
+			AchievementRow row = UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.ACHIEVEMENTS).transform.Find("ScrollView/Table/" + Utils.GetSortCharacters(3) + "_AchievementRowSmall").GetComponent<AchievementRow>();
+			Assert.Equal(("Icon_Cresent", "BattleEnd_Cresent_Slot"), (row.stars[0].spriteName, row.stars[1].spriteName));
+			Player.Click(row.claimRewardMsg);
+			Assert.Equal(gems + 5, HUDUser.Instance.GetGem());
+			Assert.False(row.claimRewardMsg.gameObject.activeSelf);
+			Assert.Equal(0.2f, row.progressBar.sliderValue, 3);   // 1 of the next tier's 5
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => server.Accounts[AccountManager.userId].Achievements.Contains("{\"type\":3,\"quantity\":1,\"level\":2,\"state\":0}"), 30), server.Accounts[AccountManager.userId].Achievements);
+		}
+		finally { server.Stop(); }
+	}
 }

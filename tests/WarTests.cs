@@ -242,38 +242,6 @@ public class WarTests : IDisposable
 	}
 
 	[Fact]
-	public void TrophiesReachTwoTiersOfTheirAchievementWhoseRowClaimsThemOneByOne()
-	{
-		if (Player.Elsewhere()) return;
-		GameUI(800);   // UIManager counts the trophies: 75 and 750 reached, 1250 not
-		var rowPrefab = ((GameObject)Resources.Load(Global.uiPrefabPath + "Popup/AchievementRow")).GetComponent<AchievementRow>();
-		rowPrefab.stars = new[] { rowPrefab.transform.Find("Star0").GetComponent<UISprite>(), rowPrefab.transform.Find("Star1").GetComponent<UISprite>(), rowPrefab.transform.Find("Star2").GetComponent<UISprite>() };
-		UIPopup.Instance.SetContent(UIPopup.PopupType.ACHIEVEMENTS);
-		AchievementRow row = UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.ACHIEVEMENTS).transform.Find("ScrollView/Table/" + Utils.GetSortCharacters(7) + "_AchievementRowSmall").GetComponent<AchievementRow>();
-		Func<string> stars = () => string.Join(",", Array.ConvertAll(row.stars, s => s.spriteName == "Icon_Cresent" ? "*" : "-"));
-		Assert.True(row.claimRewardMsg.gameObject.activeSelf);
-		Assert.Equal(new object[] { 7 }, row.claimRewardMsg.inputParams);
-		Assert.Equal("*,*,-", stars());
-
-		int gems = HUDUser.Instance.GetGem();
-		row.claimRewardMsg.SendMessage("OnClick");
-		Assert.Equal(gems + 5, HUDUser.Instance.GetGem());
-		Assert.True(row.claimRewardMsg.gameObject.activeSelf);   // tier 2 was reached too
-		row.claimRewardMsg.SendMessage("OnClick");
-		Assert.Equal(gems + 15, HUDUser.Instance.GetGem());
-		Assert.False(row.claimRewardMsg.gameObject.activeSelf);
-		Assert.True(row.barPanel.activeSelf);
-		Assert.Equal(0.64f, row.progressBar.sliderValue, 3);   // 800 of 1250
-		Assert.Equal("*,*,-", stars());
-		row.claimRewardMsg.SendMessage("OnClick");   // nothing to claim
-		Assert.Equal(gems + 15, HUDUser.Instance.GetGem());
-
-		// Not signed in to Google Play: the tiers done wait for the server only.
-		JSONArray done = UIAchievements.SaveFinishedAchievements();
-		Assert.Equal("[{\"type\":7,\"level\":1},{\"type\":7,\"level\":2}]", done.ToString().Replace(" ", ""));
-	}
-
-	[Fact]
 	public void LanguageChosenOnTheSplashGivesItsTextsFromTheBalancersFilesAndShapesArabic()
 	{
 		if (Player.Elsewhere()) return;
