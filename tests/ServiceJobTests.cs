@@ -210,4 +210,38 @@ public class ServiceJobTests
 		}
 		finally { server.Stop(); }
 	}
+
+	// The connection is lost: the game's alert, whose button restarts the game to the login and the village. News published
+	// meanwhile come with the village's notices: the news mark; the settings open on the news tab, which lists them and
+	// marks them read for the server too.
+	[Fact]
+	public void ALostConnectionReloadsTheGameAndTheServersNewsAreMarkedAndListed()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("server-link");
+		try
+		{
+			string me = AccountManager.userId;
+			Assert.True(Player.RunUntil(() => !BundleManager.downloadingBundles, 300));   // a drop while bundles download waits for them
+			var sfs = (Sfs2X.SmartFox)typeof(SFSConnector).GetField("sfs", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(SFSConnector.Self);
+			sfs.Drop("unknown");
+			Assert.True(Player.RunUntil(() => Player.Logged("Alert: " + Localization.instance.Get("ConnectionLost_Title")), 30), Player.Log.ToString());
+			Assert.False(SFSConnector.Self.IsConnected());
+			server.Publish("Update", "New walls");
+			// The alert's button, as the device's alert sends it.
+			GameObject.Find("CustomAlertManager").SendMessage("alertViewClickedButton", Localization.instance.Get("TextYes"));
+			Player.Relogin();
+			Assert.Equal(me, AccountManager.userId);
+
+			Assert.True(Player.RunUntil(() => UIManager.Instance.newNewsNotices == 1, 30));
+			Assert.True(UIManager.Instance.helpShiftNotice.activeSelf);
+			UIPopupSetting setting = Settings();
+			Transform news = setting.transform.Find("ContentNews/DragContent");
+			Assert.True(Player.RunUntil(() => news.childCount == 1, 30), Player.Log.ToString());
+			Assert.Equal(("Update", "New walls"), (news.GetChild(0).Find("Title").GetComponent<UILabel>().text, news.GetChild(0).Find("Content").GetComponent<UILabel>().text));
+			Assert.False(UIManager.Instance.helpShiftNotice.activeSelf);
+			Assert.Equal(0, server.Accounts[me].Notices[(int)NoticeReference.Type.NEWS]);
+		}
+		finally { server.Stop(); }
+	}
 }

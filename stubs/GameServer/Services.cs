@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
-using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using Cmd = ClientUserRequestCommandId;
 
@@ -135,19 +134,11 @@ namespace GameServer {
 			r.PutUtfString("news", list.ToJsonString());
 		}
 
-		// News published: new for each player; the players online get their notices at once (as the admin's notice message).
+		// News published: new for each player (the count comes with the player's notices).
 		public void Publish(string title, string content) {
 			lock (sessions) {
 				News.Add(new News { Title = title, Content = content, Time = Now() });
 				foreach (var a in Accounts.Values) a.Notices[(int)NoticeReference.Type.NEWS] = a.Notices.GetValueOrDefault((int)NoticeReference.Type.NEWS) + 1;
-				foreach (var s in sessions.Values) {
-					if (s.Account == null) continue;
-					var d = new SFSObject();
-					d.PutInt("errorCode", OK);
-					d.PutInt("eventId", (int)ServerModeratorMessageType.ADMIN_MESSAGE_NOTICE);
-					Notices(s.Account, d);
-					s.Client.Dispatch(SFSEvent.MODERATOR_MESSAGE, "data", d);
-				}
 			}
 		}
 	}
