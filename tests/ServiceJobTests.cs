@@ -244,4 +244,51 @@ public class ServiceJobTests
 		}
 		finally { server.Stop(); }
 	}
+
+	// Half an hour in the village, the game asks whether the player is still there; unanswered ten minutes more, the village
+	// is saved and the take-a-break alert's reload starts the game again.
+	public static string PlayLong()
+	{
+		GameServer.Server server = Player.Village("reminders");
+		try
+		{
+			Assert.False(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.SIGN_IN_REMINDER));   // not while the tutorial runs
+			Player.Wait(server, TimeSpan.FromMinutes(31));
+			Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PLAY_LONG_TIME), 200));
+			Player.Wait(server, TimeSpan.FromSeconds(601));
+			Assert.True(Player.RunUntil(() => Player.Logged("Alert: " + Localization.instance.Get("TextTakeBreak")), 60), Player.Log.ToString());
+			Assert.False(SFSConnector.Self.IsConnected());
+			GameObject.Find("CustomAlertManager").SendMessage("alertViewClickedButton", Localization.instance.Get("BtnReload"));
+			Player.Relogin();
+			return AccountManager.userId;
+		}
+		finally { server.Stop(); }
+	}
+
+	// The next start, in its first minute: the village shows the sign-in reminder (counted on the device), whose sign-in
+	// does not connect (the sign-in stand-in never does) and closes it.
+	public static string NextStart()
+	{
+		GameServer.Server server = Player.Start("reminders", false);
+		try
+		{
+			Player.Login();
+			Assert.True(Player.RunUntil(() => UIPopup.Instance != null && UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.SIGN_IN_REMINDER), 600), Player.Log.ToString());
+			Assert.Equal(1, PlayerPrefs.GetInt(GoogleAchievement.GoogleSignInReminderKey));
+			Player.Click(Player.Popup("PopupSignInReminder/btnSignIn"));
+			Assert.True(Player.RunUntil(() => !UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.SIGN_IN_REMINDER), 60));
+			Assert.False(MyGooglePlay.IsConnectedToGooglePlay());
+			return AccountManager.userId;
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void ALongVisitAsksForTheBreakAndTheNextStartRemindsToSignIn()
+	{
+		if (Player.Elsewhere()) return;
+		Player.NewWorld("reminders");
+		string id = (string)Player.Again(typeof(ServiceJobTests), nameof(PlayLong));
+		Assert.Equal(id, (string)Player.Again(typeof(ServiceJobTests), nameof(NextStart)));
+	}
 }
