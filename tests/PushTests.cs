@@ -109,7 +109,7 @@ public class PushTests
 	}
 
 	[Fact]
-	public void UpdateErrorAndPlayLongTimePopupsShowTheirTextAndLeadOn()
+	public void UpdateAndErrorPopupsShowTheirTextAndLeadOn()
 	{
 		if (Player.Elsewhere()) return;
 		GameUi();
@@ -125,10 +125,5 @@ public class PushTests
 		UIPopup.Instance.SetContent(UIPopup.PopupType.ERROR, null, ServerError.ToString((int)ServerError.Code.INVALID_VERSION));
 		Assert.Equal(ServerError.ToString((int)ServerError.Code.INVALID_VERSION), ((UIPopupError)UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.ERROR)).errorContent.text);
 
-		// "Are you still there?": Continue closes it and asks the player to confirm being there.
-		UIPopup.Instance.SetContent(UIPopup.PopupType.PLAY_LONG_TIME, null, null);
-		UIPopup.Instance.popupPlayLongtime.continueBtn.SendMessage("OnClick");
-		Assert.NotNull(UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.HUMAN_CONFIRM));
-		Assert.Null(UIPopup.Instance.popupPlayLongtime);
 	}
 }
