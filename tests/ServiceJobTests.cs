@@ -291,4 +291,29 @@ public class ServiceJobTests
 		string id = (string)Player.Again(typeof(ServiceJobTests), nameof(PlayLong));
 		Assert.Equal(id, (string)Player.Again(typeof(ServiceJobTests), nameof(NextStart)));
 	}
+
+	// A promo code redeemed in the store's app: the store's next look at what the player owns (after a pack bought) replays
+	// it to the server, which answers it as a promo; the game's promo popup leads to the decorations.
+	[Fact]
+	public void APromoCodeRedeemedInTheStoreShowsThePromoPopupWhichLeadsToTheDecorations()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("promo");
+		try
+		{
+			GoogleIAB.testRedeemPromoCode("ba.lum.tribalrivals.pearls.vipdecorationpromo.ar");
+			Player.Click(MainUI + "TopRight/Table/04_Gem/BtnAddGem", "OpenShopTreasure");
+			Transform pack = UIManager.Instance.uiShop.uiShopTreasure.table.children.Find(t => t.Find("Child/Icon").GetComponent<UISprite>().spriteName == "Store_Icon_Pearl00");
+			GoogleIAB.testPurchaseSucceeds = true;
+			try { Player.Click(pack.GetComponent<UIButtonMessage>()); }
+			finally { GoogleIAB.testPurchaseSucceeds = false; }
+			Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PROMO_DECORATION_ANDROID_SUCCESS), 300), Player.Log.ToString());
+			Assert.True(Global.isRedeemDecor);
+			Assert.Equal(250 + 80, HUDUser.Instance.GetGem());   // the starter pack's gems; the promo gives none
+			Assert.Equal(2, server.Accounts[AccountManager.userId].Orders.Count);
+			Player.Click(UIPopup.Instance.popupPromoDecorationAndroid.btnOK);
+			Assert.True(Player.RunUntil(() => UIManager.Instance.uiShop.uiShopDecorations != null && UIManager.Instance.uiShop.uiShopDecorations.gameObject.activeSelf, 60));
+		}
+		finally { server.Stop(); }
+	}
 }

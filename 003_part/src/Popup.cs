@@ -84,6 +84,7 @@ public class Popup : MonoBehaviour
 			return;
 		}
 		StopAllCoroutines ();
+		UIPopup.listOpeningPopup.Remove (this);   // closing, no longer open: a close that opens another screen closes all but this again
 		Global.isAnimatingPopup = Global.isClosingPopup = true;
 		StartCoroutine (Scale (thisTransform.localScale.x, 0.5f, false));
 	}

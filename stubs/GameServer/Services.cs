@@ -91,7 +91,7 @@ namespace GameServer {
 		static readonly string[] Packs = { "xsmall", "small", "medium", "large", "xlarge", "starter" };
 
 		// A receipt: credited once, only for an order that the billing stand-in completed for that product; the pack's gems
-		// go into the kept village and the answer.
+		// go into the kept village and the answer (a promo code's order is answered as one).
 		void Purchase(Session s, ISFSObject q, ISFSObject r) {
 			string transaction = Text(q.GetByteArray("transaction"));
 			JsonNode receipt = JsonNode.Parse(transaction);
@@ -101,14 +101,15 @@ namespace GameServer {
 			r.PutUtfString("signature", Text(q.GetByteArray("signature")));
 			r.PutFloat("price", q.GetFloat("price"));
 			r.PutUtfString("currencyCode", q.GetUtfString("currencyCode"));
-			if (!GoogleIAB.Completed(order, product) || s.Account.Orders.Contains(order) || pack < 0) { r.PutInt("errorCode", ServerError.INVALID_PURCHASE); return; }
-			int gems = (product.EndsWith(".us") ? GameConstants.ENGLISH_PURCHASE_GEMS : GameConstants.ARABIC_PURCHASE_GEMS)[pack];
+			bool promo = GoogleIAB.Promo(order);   // a promo code's product (the decoration) gives no gems
+			if (!GoogleIAB.Completed(order, product) || s.Account.Orders.Contains(order) || pack < 0 && !promo) { r.PutInt("errorCode", ServerError.INVALID_PURCHASE); return; }
+			int gems = promo ? 0 : (product.EndsWith(".us") ? GameConstants.ENGLISH_PURCHASE_GEMS : GameConstants.ARABIC_PURCHASE_GEMS)[pack];
 			s.Account.Orders.Add(order);
 			var state = JsonNode.Parse(s.Account.GameState);
 			state["HUD"]["hInfo"][5] = (int)state["HUD"]["hInfo"][5] + gems;
 			s.Account.GameState = state.ToJsonString();
 			r.PutInt("productValue", gems);
-			r.PutInt("isPromoCode", 0);
+			r.PutInt("isPromoCode", promo ? 1 : 0);
 		}
 
 		// The notices of a player by type (NoticeReference.Type: defences, inbox, clan, news, clan war) and their counts.

@@ -27,6 +27,18 @@ public static class GoogleIAB
 		return completed.Exists(p => p.orderId == orderId && p.productId == productId);
 	}
 
+	public static bool Promo(string orderId) { return orderId.StartsWith("PROMO."); }
+
+	// For tests only: a promo code redeemed in the store's own app: the product is owned, its order completed as a promo.
+	public static void testRedeemPromoCode(string sku)
+	{
+		string id = "PROMO." + ++orders;
+		GooglePurchase p = new GooglePurchase { orderId = id, productId = sku, signature = string.Empty,
+			originalJson = "{\"orderId\":\"" + id + "\",\"productId\":\"" + sku + "\",\"purchaseState\":0}" };
+		owned.Add(p);
+		completed.Add(p);
+	}
+
 	public static void init(string publicKey)
 	{
 		GoogleIABManager.Raise(() => GoogleIABManager.billingSupportedEvent?.Invoke());
