@@ -69,6 +69,8 @@ public class BattleJobTests
 		Player.NewWorld(world);
 		GameServer.Server server = Player.Village("defender");
 		string defender = AccountManager.userId;
+		Player.Wait(server, TimeSpan.FromSeconds(31));   // the village, its tutorial done, is saved every 30 seconds
+		Assert.True(Player.RunUntil(() => Account(server, defender).GameState.Contains("\"tutorial:completed\":true"), 30));
 		server.Stop();
 		return new[] { defender, (string)Player.Again(typeof(BattleJobTests), nameof(Attack)) };
 	}
@@ -169,6 +171,7 @@ public class BattleJobTests
 
 			Engine.Run(240);   // the ruins recover
 			Player.Wait(server, TimeSpan.FromHours(3));   // a fight back needs troops, trained with the elixir collected since
+			Player.StillThere();
 			Player.Tap(Player.Building(ELIXIR_COLLECTOR));
 			Army(server, 1);
 			BattleItemScript log = LogRow("TabDefenseLog");

@@ -22,15 +22,6 @@ public class CampaignJobTests
 		return UIManager.Instance.uiCampaign;
 	}
 
-	// The next start of a player, the same data folder: the village.
-	static GameServer.Server Returning(string folder)
-	{
-		GameServer.Server server = Player.Start(folder, false);
-		Player.Login();
-		Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
-		return server;
-	}
-
 	static string Label(UICampaign map, string path) { return map.campaignPopup.transform.Find("Right/" + path).GetComponent<UILabel>().text; }
 
 	[Fact]
@@ -66,7 +57,7 @@ public class CampaignJobTests
 
 	public static string CampaignAgain()
 	{
-		GameServer.Server server = Returning("campaign");
+		GameServer.Server server = Player.Returning("campaign");
 		try
 		{
 			UICampaign map = CampaignMap();
@@ -124,7 +115,7 @@ public class CampaignJobTests
 	// The next start: the village comes without a tap, no chapter runs.
 	public static string ChaptersAgain()
 	{
-		GameServer.Server server = Returning("chapters");
+		GameServer.Server server = Player.Returning("chapters");
 		try
 		{
 			Engine.Run(60);
@@ -152,7 +143,7 @@ public class CampaignJobTests
 	// The next start: the first dialogue shown, and the chapter after one tap on it.
 	public static string Resumed()
 	{
-		GameServer.Server server = Returning("resume");
+		GameServer.Server server = Player.Returning("resume");
 		try
 		{
 			Assert.True(Player.RunUntil(() => Said(GameUI + "Dialog/Text") != "", 60));

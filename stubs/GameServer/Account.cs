@@ -16,6 +16,11 @@ namespace GameServer {
 		public int TroopsDonated, TroopsReceived;
 		public System.DateTime? TroopRequestTime;
 		public System.Collections.Generic.List<string> Mail = new System.Collections.Generic.List<string>();
+		// The account's sign-ins: the email's password as the client sends it, a reset code asked for, a device's link code
+		// and when it expires, the game service id linked; the purchase orders credited; the unread notices by type.
+		public string Password = "", ResetCode = "", LinkCode = "", LinkCodeExpires = "", GameServiceId = "";
+		public System.Collections.Generic.List<string> Orders = new System.Collections.Generic.List<string>();
+		public System.Collections.Generic.Dictionary<int, int> Notices = new System.Collections.Generic.Dictionary<int, int>();
 
 		public Account(string id) {
 			Id = id;

@@ -44,6 +44,7 @@ namespace GameServer {
 		class Kept {
 			public List<Account> Accounts = new List<Account>();
 			public List<Clan> Clans = new List<Clan>();
+			public List<News> News = new List<News>();
 			public int NextUserId;
 		}
 		static readonly System.Text.Json.JsonSerializerOptions Json = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
@@ -57,6 +58,7 @@ namespace GameServer {
 				foreach (Account a in k.Accounts) s.Accounts[a.Id] = a;
 				s.ClanList.AddRange(k.Clans);
 				s.nextUserId = k.NextUserId;
+				s.News = k.News;
 			}
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -134,7 +136,7 @@ namespace GameServer {
 				else if (s.Account == null) return;
 				else if (request is ExtensionRequest) Extension(s, (ExtensionRequest)request);
 				else if (request is PublicMessageRequest) PublicMessage(s, (PublicMessageRequest)request);
-				if (file != null) File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(new Kept { Accounts = new List<Account>(Accounts.Values), Clans = ClanList, NextUserId = nextUserId }, Json));
+				if (file != null) File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(new Kept { Accounts = new List<Account>(Accounts.Values), Clans = ClanList, News = News, NextUserId = nextUserId }, Json));
 			}
 		}
 
