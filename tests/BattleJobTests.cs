@@ -63,6 +63,26 @@ public class BattleJobTests
 		return result;
 	}
 
+	[Fact]
+	public void TheNextButtonLoadsAnotherOpponentForItsGold()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Attacker("next", 1);
+		try
+		{
+			string[] others = { Player.Other(server), Player.Other(server) };
+			int gold = HUDUser.Instance.GetGold();
+			Search();
+			string first = FightScreen.opponentId;
+			Player.Click(UnityEngine.Object.FindObjectOfType<SetFightScript>().nextButton);
+			Assert.True(Player.RunUntil(() => FightScreen.opponentId != first && Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(others.OrderBy(o => o), new[] { first, FightScreen.opponentId }.OrderBy(o => o));
+			Assert.Equal(gold - 2 * UICampaign.matchCost, HUDUser.Instance.GetGold());
+			Assert.Equal(gold - 2 * UICampaign.matchCost, (int)JsonNode.Parse(Account(server, AccountManager.userId).GameState)["HUD"]["hInfo"][2]);   // the next one paid on the server
+		}
+		finally { server.Stop(); }
+	}
+
 	// The defender's village, then the attacker's fight against it (in a load context of its own): its ids.
 	static string[] Attacked(string world)
 	{
