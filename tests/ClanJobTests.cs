@@ -89,7 +89,7 @@ public class ClanJobTests
 	}
 
 	// The player's gold as a rich village has it (a clan costs 40000).
-	static void Rich()
+	public static void Rich()
 	{
 		HUDUser.Instance.SetMaxGoldCapacity(100000);
 		HUDUser.Instance.AddResource(HUDUser.UseResource.GOLD, 50000, false);
@@ -233,6 +233,16 @@ public class ClanJobTests
 		return UILeaderboard.Instance;
 	}
 
+	// The league's row of this player (of so many rows), tapped: the profile.
+	public static UIViewProfile LeagueProfile(string userId, int rows)
+	{
+		UILeaderboard board = Leaderboard(0);
+		DraggableCameraExtend league = board.myLeagueContent.GetComponentInChildren<DraggableCameraExtend>();
+		Assert.True(Player.RunUntil(() => league.listRowScripts?.Length == rows, 60));
+		Player.Click(league.listRowScripts.Cast<LeagueDragRow>().First(r => r.rowData.GetString("userId") == userId).child.GetComponent<ViewClanRowScript>().btnRow);
+		return board.viewProfile;
+	}
+
 	[Fact]
 	public void ALeaderPromotesDemotesAndKicksMembersAndAnInvitedPlayerAnswersInTheMail()
 	{
@@ -280,11 +290,7 @@ public class ClanJobTests
 			Assert.Contains(member.Mail, m => m.Contains("Bye"));
 
 			// The league's row of the player in no clan, the profile's invite button.
-			UILeaderboard board = Leaderboard(0);
-			DraggableCameraExtend league = board.myLeagueContent.GetComponentInChildren<DraggableCameraExtend>();
-			Assert.True(Player.RunUntil(() => league.listRowScripts?.Length == 4, 60));
-			Player.Click(league.listRowScripts.Cast<LeagueDragRow>().First(r => r.rowData.GetString("userId") == invited).child.GetComponent<ViewClanRowScript>().btnRow);
-			Player.Click(board.viewProfile.btnInvite);
+			Player.Click(LeagueProfile(invited, 4).btnInvite);
 			Assert.True(Player.RunUntil(() => server.Accounts[invited].Mail.Count == 2, 60));
 			return invited;
 		}

@@ -87,21 +87,11 @@ public class PushTests
 	}
 
 	[Fact]
-	public void UpdateAndErrorPopupsShowTheirTextAndLeadOn()
+	public void TheErrorPopupShowsItsText()
 	{
 		if (Player.Elsewhere()) return;
 		GameUi();
-		UIPopup.Instance.SetContent(UIPopup.PopupType.UPDATE_GAME, null, UIPopupUpdateGame.Type.UPDATE_GAME);
-		UIPopupUpdateGame update = UIPopup.Instance.popupUpdateGame;
-		Assert.Equal(("NotEnough_Label_Interact_Higher_Version", true), (update.contentLabel.key, update.btnUpdate.gameObject.activeSelf));
-		update.btnUpdate.SendMessage("OnClick");
-		Engine.Run(60);
-		Assert.Null(UIPopup.Instance.popupUpdateGame);
-		UIPopup.Instance.SetContent(UIPopup.PopupType.UPDATE_GAME, null, UIPopupUpdateGame.Type.NOT_UPDATE_GAME);
-		Assert.Equal(("NotEnough_Label_Interact_Lower_Version", false), (UIPopup.Instance.popupUpdateGame.contentLabel.key, UIPopup.Instance.popupUpdateGame.btnUpdate.gameObject.activeSelf));
-
 		UIPopup.Instance.SetContent(UIPopup.PopupType.ERROR, null, ServerError.ToString((int)ServerError.Code.INVALID_VERSION));
 		Assert.Equal(ServerError.ToString((int)ServerError.Code.INVALID_VERSION), ((UIPopupError)UIPopup.Instance.GetOpeningPopup(UIPopup.PopupType.ERROR)).errorContent.text);
-
 	}
 }

@@ -316,4 +316,94 @@ public class ServiceJobTests
 		}
 		finally { server.Stop(); }
 	}
+
+	// A server that serves no client older than its lowest version: from a league row's profile, a visit to a player whose
+	// client is older shows the update popup without its update button; once this client is older too, a clan invitation
+	// shows it with the button, which opens the store.
+	[Fact]
+	public void AVisitOrInvitationFromOrToAClientOlderThanTheServerServesShowsTheUpdatePopup()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("update-game");
+		try
+		{
+			string ann = new ClanJobTests.Other(server, "Ann").Id;   // its client sent no version
+			ClanJobTests.Rich();
+			ClanJobTests.Create("Lions");
+			Player.Click(Player.Popup("PopupClan/BtnClose"));
+			UIViewProfile profile = ClanJobTests.LeagueProfile(ann, 2);
+			Assert.True(Player.RunUntil(() => profile.lblUsername.text == "Ann", 60));
+			foreach (var (lowest, button, text, update) in new[] { (ServerConfig.Instance.GetBuildNumber(), profile.btnVisit, "Lower", false), ("99.0", profile.btnInvite, "Higher", true) })
+			{
+				server.LowestVersion = lowest;
+				Player.Click(button);
+				Assert.True(Player.RunUntil(() => UIPopup.Instance.popupUpdateGame != null, 60), Player.Log.ToString());
+				UIPopupUpdateGame popup = UIPopup.Instance.popupUpdateGame;
+				Assert.Equal(("NotEnough_Label_Interact_" + text + "_Version", update), (popup.contentLabel.key, popup.btnUpdate.gameObject.activeSelf));
+				Player.Click(update ? popup.btnUpdate : Player.Popup("PopupUpdateGame/Camera/BtnClose"));
+				Assert.True(Player.RunUntil(() => UIPopup.Instance.popupUpdateGame == null, 60));
+			}
+			Assert.True(Player.Logged("Open URL: " + ServerConfig.Instance.GetAppStoreUrl()));
+			Assert.Empty(server.Accounts[ann].Mail);
+			Assert.True(Director.Instance.currentScreen is GameScreen);
+		}
+		finally { server.Stop(); }
+	}
+
+	// The first start: a barrack, an army camp and four barbarians, saved.
+	public static string Army()
+	{
+		GameServer.Server server = BattleJobTests.Attacker("rate", 4);
+		try
+		{
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => server.Accounts[AccountManager.userId].GameState.Contains("\"units\":[4"), 30));
+			return AccountManager.userId;
+		}
+		finally { server.Stop(); }
+	}
+
+	// The next start, the town hall at level 4 with the gold for its next (as the village's save would have it): its upgrade,
+	// a won attack, and back home the upgrade done: the game hands the rate popup on to the help desk, once, and the village
+	// keeps that it did.
+	public static string RateAfterTheUpgrade()
+	{
+		GameServer.Server server = Player.Start("rate", false);
+		try
+		{
+			GameServer.Account me = server.Accounts.Values.Single();
+			JsonNode state = JsonNode.Parse(me.GameState);
+			state["Objects"]["bds"].AsArray().First(b => (int)b["ty"] == (int)TileObject.Type.TOWN_HALL)["ti"][3] = 4;
+			(state["HUD"]["hInfo"][2], state["HUD"]["hInfo"][7]) = (15000, 4);
+			state["ChapterManager"]["dialogue04:completed"] = true;   // a town hall's level 3 showed it
+			me.GameState = state.ToJsonString();
+			Player.Other(server);   // an opponent
+			Player.Login();
+			Assert.True(Player.RunUntil(() => UIPopup.Instance != null && UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.SIGN_IN_REMINDER), 600), Player.Log.ToString());
+			Player.Click(Player.Popup("PopupSignInReminder/btnSignIn"));
+
+			VillageJobTests.Upgrade(Player.Building(TileObject.Type.TOWN_HALL), UIObjectInfo.ButtonType.UPGRADE_GOLD);
+			FightScreen screen = BattleJobTests.Search();
+			PopupResultScript result = BattleJobTests.Fight(screen, 4);
+			Assert.True(screen.numStars > 0);
+			Player.Wait(server, TimeSpan.FromSeconds(601));
+			Player.Click(result.btnReturn);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(5, Player.Building(TileObject.Type.TOWN_HALL).level);
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(Player.Log.ToString(), "Helpshift rate popup: no help desk here"));
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => (bool)JsonNode.Parse(me.GameState)["ChapterManager"]["showrate"], 30), me.GameState);
+			return me.Id;
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void AWonAttackAndATownHallUpgradedToLevelFiveHandTheRatePopupOnOnce()
+	{
+		if (Player.Elsewhere()) return;
+		Player.NewWorld("rate");
+		string id = (string)Player.Again(typeof(ServiceJobTests), nameof(Army));
+		Assert.Equal(id, (string)Player.Again(typeof(ServiceJobTests), nameof(RateAfterTheUpgrade)));
+	}
 }

@@ -117,7 +117,7 @@ public class VillageJobTests
 	}
 
 	// A tap on the building, its upgrade button, then the upgrade popup's button.
-	static void Upgrade(TileObject building, UIObjectInfo.ButtonType button)
+	public static void Upgrade(TileObject building, UIObjectInfo.ButtonType button)
 	{
 		Player.Tap(building);
 		Player.Click(Action(button));

@@ -21,6 +21,8 @@ namespace GameServer {
 		public string Password = "", ResetCode = "", LinkCode = "", LinkCodeExpires = "", GameServiceId = "";
 		public System.Collections.Generic.List<string> Orders = new System.Collections.Generic.List<string>();
 		public System.Collections.Generic.Dictionary<int, int> Notices = new System.Collections.Generic.Dictionary<int, int>();
+		// The client version of its last login (ServerConfig's build number).
+		public string Version;
 
 		public Account(string id) {
 			Id = id;

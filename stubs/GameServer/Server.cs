@@ -159,6 +159,7 @@ namespace GameServer {
 				}
 			}
 			s.Account = a;
+			a.Version = r.Params?.GetUtfString("version");
 			s.User = new User(++nextSfsId, a.Id);
 			var d = new SFSObject();
 			d.PutInt("errorCode", OK);

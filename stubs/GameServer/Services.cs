@@ -1,6 +1,6 @@
 // Part of the game server stand-in: accounts (an email and password, a reset asked for, a village loaded by email or by a
 // device's link code), game service ids, purchases (credited only for an order that the billing stand-in completed), and
-// the notices and news.
+// the notices and news, and the lowest client version served.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -15,6 +15,8 @@ namespace GameServer {
 	public partial class Server {
 		public List<News> News = new List<News>();
 		readonly Random codes = new Random();
+		X
+		public string LowestVersion;
 
 		partial void Services() {
 			On(USER, Cmd.ADD_EMAIL, AddEmail);
@@ -29,6 +31,23 @@ namespace GameServer {
 			On(USER, Cmd.NOTICE, (s, q, r) => Notices(s.Account, r));
 			On(USER, Cmd.MARK_NOTICE, MarkNotice);
 			On(USER, Cmd.GET_NEWS, GetNews);
+			// The requests whose errors the game answers with its update popup (a visit, a revenge, a clan invitation), and the
+			// field naming the other player: from a client older than the lowest served, INTERACT_HIGHER_VERSION (update the game);
+			// towards a player whose client is older, INTERACT_LOWER_VERSION.
+			foreach (var (service, cmd, other) in new[] { (USER, Cmd.PRELOAD_OTHER_USER_DATA, "accountId"), (USER, Cmd.LOAD_REVENGE_USER_DATA, "opponentId"), (CLAN, Cmd.INVITE_JOIN_CLAN, "friendId") }) {
+				var handler = handlers[service + "/" + (int)cmd];
+				On(service, cmd, (s, q, r) => {
+					int error = Older(s.Account) ? ServerError.INTERACT_HIGHER_VERSION : Older(Find(q.GetUtfString(other))) ? ServerError.INTERACT_LOWER_VERSION : OK;
+					if (error != OK) r.PutInt("errorCode", error);
+					else handler(s, q, r);
+				});
+			}
+		}
+
+		// The client of the account's last login is older than the lowest served (one that sent no version is older than any).
+		bool Older(Account a) {
+			Version v;
+			return LowestVersion != null && a != null && (!Version.TryParse(a.Version, out v) || v < Version.Parse(LowestVersion));
 		}
 
 		Account ByEmail(string email) {

@@ -30,7 +30,7 @@ namespace UnityEngine
 		public static void LoadLevel(string name) { Engine.LoadLevel(name, null); }
 		public static AsyncOperation LoadLevelAsync(string name) { var op = new AsyncOperation(); return Engine.LoadLevel(name, op) ? op : null; }
 		public static void Quit() { Engine.Quit(); }
-		public static void OpenURL(string url) { }
+		public static void OpenURL(string url) { Console.WriteLine("Open URL: " + url); }
 		public static void RegisterLogCallback(LogCallback handler) { callbacks = handler; }
 	}
 
