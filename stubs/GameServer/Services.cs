@@ -15,7 +15,7 @@ namespace GameServer {
 	public partial class Server {
 		public List<News> News = new List<News>();
 		readonly Random codes = new Random();
-		X
+		// The lowest client version served, written as ServerConfig's build number (null: any).
 		public string LowestVersion;
 
 		partial void Services() {
