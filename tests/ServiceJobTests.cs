@@ -375,12 +375,12 @@ public class ServiceJobTests
 			JsonNode state = JsonNode.Parse(me.GameState);
 			state["Objects"]["bds"].AsArray().First(b => (int)b["ty"] == (int)TileObject.Type.TOWN_HALL)["ti"][3] = 4;
 			(state["HUD"]["hInfo"][2], state["HUD"]["hInfo"][7]) = (15000, 4);
-			state["ChapterManager"]["dialogue04:completed"] = true;   // a town hall's level 3 showed it
 			me.GameState = state.ToJsonString();
 			Player.Other(server);   // an opponent
 			Player.Login();
 			Assert.True(Player.RunUntil(() => UIPopup.Instance != null && UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.SIGN_IN_REMINDER), 600), Player.Log.ToString());
 			Player.Click(Player.Popup("PopupSignInReminder/btnSignIn"));
+			Player.Dialogues();   // the town hall's level brings its dialogue
 
 			VillageJobTests.Upgrade(Player.Building(TileObject.Type.TOWN_HALL), UIObjectInfo.ButtonType.UPGRADE_GOLD);
 			FightScreen screen = BattleJobTests.Search();
@@ -393,6 +393,7 @@ public class ServiceJobTests
 			Assert.Single(System.Text.RegularExpressions.Regex.Matches(Player.Log.ToString(), "Helpshift rate popup: no help desk here"));
 			Player.Wait(server, TimeSpan.FromSeconds(31));
 			Assert.True(Player.RunUntil(() => (bool)JsonNode.Parse(me.GameState)["ChapterManager"]["showrate"], 30), me.GameState);
+			Assert.True((bool)JsonNode.Parse(me.GameState)["ChapterManager"]["dialogue04:completed"]);
 			return me.Id;
 		}
 		finally { server.Stop(); }
