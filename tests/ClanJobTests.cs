@@ -82,14 +82,14 @@ public class ClanJobTests
 	}
 
 	// The OK of an open confirm popup.
-	static void Confirm(UIPopup.PopupType type)
+	public static void Confirm(UIPopup.PopupType type)
 	{
 		Assert.True(Player.RunUntil(() => UIPopup.Instance.GetOpeningPopup(type) != null, 60), "no popup " + type);
 		Player.Click(UIPopup.Instance.GetOpeningPopup(type).transform.Find("BtnOK").GetComponent<UIButtonMessage>());
 	}
 
 	// The player's gold as a rich village has it (a clan costs 40000).
-	static void Rich()
+	public static void Rich()
 	{
 		HUDUser.Instance.SetMaxGoldCapacity(100000);
 		HUDUser.Instance.AddResource(HUDUser.UseResource.GOLD, 50000, false);

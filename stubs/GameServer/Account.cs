@@ -16,6 +16,7 @@ namespace GameServer {
 		public int TroopsDonated, TroopsReceived;
 		public System.DateTime? TroopRequestTime;
 		public System.Collections.Generic.List<string> Mail = new System.Collections.Generic.List<string>();
+		public bool InClanWar = true;   // the player's own choice to take part in the clan's wars
 		// The account's sign-ins: the email's password as the client sends it, a reset code asked for, a device's link code
 		// and when it expires, the game service id linked; the purchase orders credited; the unread notices by type.
 		public string Password = "", ResetCode = "", LinkCode = "", LinkCodeExpires = "", GameServiceId = "";

@@ -31,14 +31,7 @@ namespace GameServer {
 		// is the attacker's village, as a load of it.
 		void Fight(Session s, ISFSObject q, ISFSObject r) {
 			Account a = s.Account, o = Find(q.GetUtfString("opponentId"));
-			JsonNode me = JsonNode.Parse(a.GameState), hud = JsonNode.Parse(Text(q.GetByteArray("hud")));
-			me["HUD"]["hInfo"] = hud["hInfo"].DeepClone();
-			me["Units"] = JsonNode.Parse(Text(q.GetByteArray("units")));
-			me["clanUnits"] = JsonNode.Parse(Text(q.GetByteArray("clanUnits")));
-			a.GameState = me.ToJsonString();
-			a.Achievements = Text(q.GetByteArray("achievements")) ?? "";
-			a.Trophies = (int)hud["hInfo"][6];
-			a.TotalBattles++;
+			Fought(a, q);
 			if (o != null) {
 				JsonNode them = JsonNode.Parse(o.GameState);
 				JsonArray h = them["HUD"]["hInfo"].AsArray(), deduct = JsonNode.Parse(q.GetUtfString("opponentDeductResources")).AsArray();
@@ -61,6 +54,18 @@ namespace GameServer {
 			load.PutBool("isYourself", true);
 			load.PutInt("layoutFlags", q.GetInt("layoutFlags"));
 			Preload(s, load, r);
+		}
+
+		// What the attacker keeps of a fight: the HUD (the loot, the trophies), troops and clan troops as they came out.
+		void Fought(Account a, ISFSObject q) {
+			JsonNode me = JsonNode.Parse(a.GameState), hud = JsonNode.Parse(Text(q.GetByteArray("hud")));
+			me["HUD"]["hInfo"] = hud["hInfo"].DeepClone();
+			me["Units"] = JsonNode.Parse(Text(q.GetByteArray("units")));
+			me["clanUnits"] = JsonNode.Parse(Text(q.GetByteArray("clanUnits")));
+			a.GameState = me.ToJsonString();
+			a.Achievements = Text(q.GetByteArray("achievements")) ?? "";
+			a.Trophies = (int)hud["hInfo"][6];
+			a.TotalBattles++;
 		}
 
 		// The player's attacks and defences, oldest first, as rows of the inbox's logs.
@@ -118,7 +123,7 @@ namespace GameServer {
 			r.PutInt("attacksWon", a.Attacks.FindAll(b => JsonNode.Parse(b.Data)["numStars"].GetValue<int>() > 0).Count);
 			r.PutInt("defensesWon", a.Defenses.FindAll(b => JsonNode.Parse(b.Data)["numStars"].GetValue<int>() == 0).Count);
 			r.PutUtfString("achievements", a.Achievements == "" ? "[]" : a.Achievements);
-			r.PutBool("inClanWar", false);
+			r.PutBool("inClanWar", a.InClanWar);
 		}
 	}
 }

@@ -246,13 +246,13 @@ namespace GameServer {
 			Push(c, m, true);
 		}
 
-		// A message to the clan's room (every member online), kept in the clan chat when it is one.
-		void Push(Clan c, JsonObject message, bool keep, Session to = null) {
+		// A message to the clan's room (every member online, or one session), kept in the clan chat when it is one; data goes with it (a war battle's log).
+		void Push(Clan c, JsonObject message, bool keep, Session to = null, ISFSObject data = null) {
 			if (keep) Keep(c, message.ToJsonString());
 			Room room;
 			if (!rooms.TryGetValue("clan" + c.Id, out room)) return;
 			foreach (var o in sessions.Values.Where(o => o.Rooms.Contains(room) && (to == null || o == to)).ToList())
-				o.Client.Dispatch(SFSEvent.PUBLIC_MESSAGE, "room", room, "sender", o.User, "message", message.ToJsonString(), "data", new SFSObject());
+				o.Client.Dispatch(SFSEvent.PUBLIC_MESSAGE, "room", room, "sender", o.User, "message", message.ToJsonString(), "data", data ?? new SFSObject());
 		}
 
 		void Keep(Clan c, string message) {

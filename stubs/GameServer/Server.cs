@@ -45,6 +45,7 @@ namespace GameServer {
 			public List<Account> Accounts = new List<Account>();
 			public List<Clan> Clans = new List<Clan>();
 			public List<News> News = new List<News>();
+			public List<War> Wars = new List<War>();
 			public int NextUserId;
 		}
 		static readonly System.Text.Json.JsonSerializerOptions Json = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
@@ -59,6 +60,7 @@ namespace GameServer {
 				s.ClanList.AddRange(k.Clans);
 				s.nextUserId = k.NextUserId;
 				s.News = k.News;
+				s.WarList = k.Wars;
 			}
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -136,7 +138,7 @@ namespace GameServer {
 				else if (s.Account == null) return;
 				else if (request is ExtensionRequest) Extension(s, (ExtensionRequest)request);
 				else if (request is PublicMessageRequest) PublicMessage(s, (PublicMessageRequest)request);
-				if (file != null) File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(new Kept { Accounts = new List<Account>(Accounts.Values), Clans = ClanList, News = News, NextUserId = nextUserId }, Json));
+				if (file != null) File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(new Kept { Accounts = new List<Account>(Accounts.Values), Clans = ClanList, News = News, Wars = WarList, NextUserId = nextUserId }, Json));
 			}
 		}
 
@@ -175,6 +177,7 @@ namespace GameServer {
 
 		// Routes by service and command id; each answer carries the command id, errorCode, ServerTime and the request's timeStamp.
 		void Extension(Session s, ExtensionRequest r) {
+			Tick();
 			ISFSObject q = r.Params, res = new SFSObject();
 			int cmd = q.GetInt("commandId");
 			res.PutInt("commandId", cmd);
@@ -195,6 +198,9 @@ namespace GameServer {
 		}
 
 		partial void Said(Room room, string message);
+
+		// What the server's clock brings at a request (the clan wars' next days).
+		partial void Tick();
 
 		void Join(Session s, string name, string groupId) {
 			Room room;

@@ -64,6 +64,7 @@ namespace Sfs2X.Entities.Data {
 		public ISFSObject GetSFSObject(int index) { return (ISFSObject)data[index]; }
 		public void AddByteArray(ByteArray val) { data.Add(val); }
 		public void AddNull() { data.Add(null); }
+		public void AddSFSObject(ISFSObject val) { data.Add(val); }
 	}
 }
 
