@@ -37,6 +37,75 @@ public class WarJobTests
 		return Enumerable.Range(0, 5).Select(i => table.GetChild(i).GetComponent<WarParticipantRow>()).ToArray();
 	}
 
+	// The player's clan and the other one at war, matched at the queue's scan after both searched at the size of five; the
+	// war map opened on the preparation day. The other clan's members.
+	static Other[] AtWar(GameServer.Server server)
+	{
+		Other[] tigers = Clans(server);
+		OpenWar();
+		Participants(5);
+		Search(server, tigers);
+		return tigers;
+	}
+
+	// The participant choice's start button: the search shows; the other clan searches at the same size: at the queue's next
+	// scan the two are matched, and the search shows the war map.
+	static void Search(GameServer.Server server, Other[] tigers)
+	{
+		Player.Click(Player.Popup("PopupTribeWarSelectParticipant/BtnStart"));
+		Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.TRIBE_WAR_SEARCH), 60));
+		Assert.Equal(0, tigers[0].Send(GameServer.Server.WAR, Cmd.ENTER_TRIBE_WAR_QUEUE, "userIds", string.Join(",", tigers.Select(t => t.Id)), "isReduceSize", false));
+		Player.Wait(server, TimeSpan.FromSeconds(61));
+		Assert.True(Player.RunUntil(() => UITribeWarInfo.Instance?.enemyTribeName.text == "Tigers" && UITribeWarMap.Instance.IsOpen(), 600), Player.Log.ToString());
+	}
+
+	[Fact]
+	public void TheWarTutorialsShowAtTheFirstWarMapAndAfterIt()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("war-tutorial");
+		try
+		{
+			AtWar(server);
+			Assert.True(Player.RunUntil(() => TribeWarTutorial.isRunning, 60));
+			TribeWarTutorial tutorial = TribeWarTutorial.Instance;
+			UIButtonMessage next = tutorial.GetComponentsInChildren<UIButtonMessage>(true).Single(b => b.functionName == "PlayNextTutorialStep");
+			UITribeWarMap map = UITribeWarMap.Instance;
+			foreach (int text in new[] { 1, 2, 3, 0, 4, 5, 6, 0, 7, 8, 9 })
+			{
+				if (text == 0) { Player.Click(map.IsHome() ? map.btnEnemy : map.btnHome); continue; }   // the arrow's button: the other map
+				Assert.True(Player.RunUntil(() => tutorial.TextBubbleMessage.text == "TribeWar_Tutorial_Text0" + text, 60), "text " + text + ": " + tutorial.TextBubbleMessage.text);
+				Player.Click(next);
+			}
+			// The arrow on the info button: the war's overview, closed; then on the return-home button.
+			Player.Click(map.bottomLeft.transform.Find("ButtonInfo").GetComponent<UIButtonMessage>());
+			Player.Click(Player.Popup("PopupConfirm/BtnOK"));
+			Assert.Equal(TribeWarTutorialSteps.HOME_BUTTON, (TribeWarTutorialSteps)tutorial.currentTutorialStep);
+			Player.Click(map.bottomLeft.transform.Find("ButtonReturnHome").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => TribeWarTutorial.isTutorialCompleted && !map.IsOpen() && TribeWarInOutTutorial.isRunning, 60));
+
+			// The second, on the village: the arrow on the HUD's info button opens the profile, then on its tribe war button.
+			TribeWarInOutTutorial inOut = TribeWarInOutTutorial.Instance;
+			Assert.Equal("TribeWar_Tutorial_Text10", inOut.TextBubbleMessage.text);
+			Player.Click(inOut.FakeInfoButton);
+			Assert.Equal("TribeWar_Tutorial_Text11", inOut.TextBubbleMessage.text);
+			Player.Click(inOut.FakeTribeWarButton);
+			ClanJobTests.Confirm(UIPopup.PopupType.TRIBE_WAR_PREFERENCE);
+			GameServer.Account me = server.Accounts[AccountManager.userId];
+			Assert.True(Player.RunUntil(() => me.GameState.Contains("\"tribeWarInOutTutorial\":{\"isCompleted\":true}"), 60));
+			Assert.Contains("\"tribeWarTutorial\":{\"isCompleted\":true}", me.GameState);
+			Assert.True(me.InClanWar);
+
+			// The war map again: no tutorial.
+			Player.Click(Player.Popup("PopupViewProfile/BtnClose"));
+			OpenWar();
+			Assert.True(Player.RunUntil(() => map.IsOpen() && UITribeWarInfo.Instance.statusLabel.text == "Preparation_Day", 60));
+			Engine.Run(10);
+			Assert.False(TribeWarTutorial.isRunning);
+		}
+		finally { server.Stop(); }
+	}
+
 	[Fact]
 	public void ALeaderChoosesTheParticipantsAndSearchesAndTwoClansOfTheSameSizeAreMatched()
 	{
@@ -74,14 +143,9 @@ public class WarJobTests
 			Assert.NotEqual("", Player.Popup("PopupTribeWarSearch/Time").GetComponent<UILabel>().text);
 			Player.Click(Player.Popup("PopupTribeWarSearch/BtnCancel"));
 			Assert.Null(War(server));
-			// Searching again (the map shows the choice again); the other clan searches at the same size: at the queue's next
-			// scan the two are matched.
+			// Searching again (the map shows the choice again), matched with the other clan: the preparation day.
 			Player.Click(Participants(4).Single(r => r.userBackground.gameObject.activeSelf).btnIn);
-			Player.Click(Player.Popup("PopupTribeWarSelectParticipant/BtnStart"));
-			Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.TRIBE_WAR_SEARCH), 60));
-			Assert.Equal(0, tigers[0].Send(GameServer.Server.WAR, Cmd.ENTER_TRIBE_WAR_QUEUE, "userIds", string.Join(",", tigers.Select(t => t.Id)), "isReduceSize", false));
-			Player.Wait(server, TimeSpan.FromSeconds(61));
-			Assert.True(Player.RunUntil(() => UITribeWarInfo.Instance?.enemyTribeName.text == "Tigers" && UITribeWarMap.Instance.IsOpen(), 600), Player.Log.ToString());
+			Search(server, tigers);
 			Assert.Equal("Preparation_Day", UITribeWarInfo.Instance.statusLabel.text);
 			GameServer.War war = War(server);
 			Assert.Equal((5, server.ClanList[1].Id), (war.Size, war.Clans[1]));

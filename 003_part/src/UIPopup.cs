@@ -241,6 +241,7 @@ public class UIPopup : MonoBehaviour
 		if (type == PopupType.ADD_GAME_SERVICE_TO_VILLAGE) GoogleAchievement.isAddGameServiceToAccountPopupShowing = false;
 		if (type == PopupType.TRIBE_WAR_CONFIRM_ATTACK) popupConfirmWarAttack = null;
 		((Popup)button.inputParams [1]).ClosePopup ();
+		if (type == PopupType.TRIBE_WAR_OVERVIEW && TribeWarTutorial.isRunning) TribeWarTutorial.Instance.ClosePopupInfo ();   // the war tutorial goes on to its last step
 	}
 
 	// OK of a confirm popup: the popup closes and what it asked about is done.
