@@ -12,7 +12,7 @@ public class WarJobTests
 	const string MainUI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/Camera/Anchor/Panel/MainUI/";
 
 	// The player's new clan "Lions" with four members, and the clan "Tigers" of five others, whose leader comes first.
-	static Other[] Clans(GameServer.Server server)
+	static (Other[] mates, Other[] tigers) Clans(GameServer.Server server)
 	{
 		ClanJobTests.Rich();
 		ClanJobTests.Create("Lions");
@@ -20,13 +20,17 @@ public class WarJobTests
 		var others = Enumerable.Range(0, 9).Select(i => new Other(server, (i < 4 ? "Mate" : "Tiger") + i)).ToArray();
 		others[4].CreateClan("Tigers", ClanPolicy.ANYONE);
 		for (int i = 0; i < 9; i++) if (i != 4) Assert.Equal(0, others[i].Send(GameServer.Server.CLAN, Cmd.JOIN_CLAN, "clanId", i < 4 ? AccountManager.clanId : server.ClanList[1].Id));
-		return others.Skip(4).ToArray();
+		return (others.Take(4).ToArray(), others.Skip(4).ToArray());
 	}
 
 	static GameServer.War War(GameServer.Server server) { return server.WarList.LastOrDefault(w => w.Clans.Contains(AccountManager.clanId)); }
 
-	// The HUD's clan-war button: the map, or the participant choice of a clan at no war.
-	static void OpenWar() { Player.Click(MainUI + "BottomLeft/BtnClanWar", "OpenClanWar"); }
+	// The HUD's clan-war button: the map (opened once its popups are closed), or the participant choice of a clan at no war.
+	static void OpenWar()
+	{
+		Player.Click(MainUI + "BottomLeft/BtnClanWar", "OpenClanWar");
+		Engine.Run(10);
+	}
 
 	// The participant choice's rows, once the members are listed (this many of them in).
 	static WarParticipantRow[] Participants(int inWar)
@@ -38,14 +42,14 @@ public class WarJobTests
 	}
 
 	// The player's clan and the other one at war, matched at the queue's scan after both searched at the size of five; the
-	// war map opened on the preparation day. The other clan's members.
-	static Other[] AtWar(GameServer.Server server)
+	// war map opened on the preparation day. The player's clan mates and the other clan's members.
+	static (Other[] mates, Other[] tigers) AtWar(GameServer.Server server)
 	{
-		Other[] tigers = Clans(server);
+		var clans = Clans(server);
 		OpenWar();
 		Participants(5);
-		Search(server, tigers);
-		return tigers;
+		Search(server, clans.tigers);
+		return clans;
 	}
 
 	// The participant choice's start button: the search shows; the other clan searches at the same size: at the queue's next
@@ -59,6 +63,38 @@ public class WarJobTests
 		Assert.True(Player.RunUntil(() => UITribeWarInfo.Instance?.enemyTribeName.text == "Tigers" && UITribeWarMap.Instance.IsOpen(), 600), Player.Log.ToString());
 	}
 
+	// The war map's tutorial at its first showing, tapped through to the return-home button; then the village's, which
+	// leads to the profile's war button (confirmed: in).
+	static void Tutorials()
+	{
+		Assert.True(Player.RunUntil(() => TribeWarTutorial.isRunning, 60));
+		TribeWarTutorial tutorial = TribeWarTutorial.Instance;
+		UIButtonMessage next = tutorial.GetComponentsInChildren<UIButtonMessage>(true).Single(b => b.functionName == "PlayNextTutorialStep");
+		UITribeWarMap map = UITribeWarMap.Instance;
+		foreach (int text in new[] { 1, 2, 3, 0, 4, 5, 6, 0, 7, 8, 9 })
+		{
+			if (text == 0) { Player.Click(map.IsHome() ? map.btnEnemy : map.btnHome); continue; }   // the arrow's button: the other map
+			Assert.True(Player.RunUntil(() => tutorial.TextBubbleMessage.text == "TribeWar_Tutorial_Text0" + text, 60), "text " + text + ": " + tutorial.TextBubbleMessage.text);
+			Player.Click(next);
+		}
+		// The arrow on the info button: the war's overview, closed; then on the return-home button.
+		Player.Click(map.bottomLeft.transform.Find("ButtonInfo").GetComponent<UIButtonMessage>());
+		Player.Click(Player.Popup("PopupConfirm/BtnOK"));
+		Assert.Equal(TribeWarTutorialSteps.HOME_BUTTON, (TribeWarTutorialSteps)tutorial.currentTutorialStep);
+		Player.Click(map.bottomLeft.transform.Find("ButtonReturnHome").GetComponent<UIButtonMessage>());
+		Assert.True(Player.RunUntil(() => TribeWarTutorial.isTutorialCompleted && !map.IsOpen() && TribeWarInOutTutorial.isRunning, 60));
+
+		// The second, on the village: the arrow on the HUD's info button opens the profile, then on its tribe war button.
+		TribeWarInOutTutorial inOut = TribeWarInOutTutorial.Instance;
+		Assert.Equal("TribeWar_Tutorial_Text10", inOut.TextBubbleMessage.text);
+		Player.Click(inOut.FakeInfoButton);
+		Assert.Equal("TribeWar_Tutorial_Text11", inOut.TextBubbleMessage.text);
+		Player.Click(inOut.FakeTribeWarButton);
+		ClanJobTests.Confirm(UIPopup.PopupType.TRIBE_WAR_PREFERENCE);
+		Assert.True(Player.RunUntil(() => TribeWarInOutTutorial.isTutorial2Completed && !TribeWarInOutTutorial.isRunning, 60));
+		Player.Click(Player.Popup("PopupViewProfile/BtnClose"));
+	}
+
 	[Fact]
 	public void TheWarTutorialsShowAtTheFirstWarMapAndAfterIt()
 	{
@@ -67,41 +103,99 @@ public class WarJobTests
 		try
 		{
 			AtWar(server);
-			Assert.True(Player.RunUntil(() => TribeWarTutorial.isRunning, 60));
-			TribeWarTutorial tutorial = TribeWarTutorial.Instance;
-			UIButtonMessage next = tutorial.GetComponentsInChildren<UIButtonMessage>(true).Single(b => b.functionName == "PlayNextTutorialStep");
-			UITribeWarMap map = UITribeWarMap.Instance;
-			foreach (int text in new[] { 1, 2, 3, 0, 4, 5, 6, 0, 7, 8, 9 })
-			{
-				if (text == 0) { Player.Click(map.IsHome() ? map.btnEnemy : map.btnHome); continue; }   // the arrow's button: the other map
-				Assert.True(Player.RunUntil(() => tutorial.TextBubbleMessage.text == "TribeWar_Tutorial_Text0" + text, 60), "text " + text + ": " + tutorial.TextBubbleMessage.text);
-				Player.Click(next);
-			}
-			// The arrow on the info button: the war's overview, closed; then on the return-home button.
-			Player.Click(map.bottomLeft.transform.Find("ButtonInfo").GetComponent<UIButtonMessage>());
-			Player.Click(Player.Popup("PopupConfirm/BtnOK"));
-			Assert.Equal(TribeWarTutorialSteps.HOME_BUTTON, (TribeWarTutorialSteps)tutorial.currentTutorialStep);
-			Player.Click(map.bottomLeft.transform.Find("ButtonReturnHome").GetComponent<UIButtonMessage>());
-			Assert.True(Player.RunUntil(() => TribeWarTutorial.isTutorialCompleted && !map.IsOpen() && TribeWarInOutTutorial.isRunning, 60));
-
-			// The second, on the village: the arrow on the HUD's info button opens the profile, then on its tribe war button.
-			TribeWarInOutTutorial inOut = TribeWarInOutTutorial.Instance;
-			Assert.Equal("TribeWar_Tutorial_Text10", inOut.TextBubbleMessage.text);
-			Player.Click(inOut.FakeInfoButton);
-			Assert.Equal("TribeWar_Tutorial_Text11", inOut.TextBubbleMessage.text);
-			Player.Click(inOut.FakeTribeWarButton);
-			ClanJobTests.Confirm(UIPopup.PopupType.TRIBE_WAR_PREFERENCE);
+			Tutorials();
 			GameServer.Account me = server.Accounts[AccountManager.userId];
 			Assert.True(Player.RunUntil(() => me.GameState.Contains("\"tribeWarInOutTutorial\":{\"isCompleted\":true}"), 60));
 			Assert.Contains("\"tribeWarTutorial\":{\"isCompleted\":true}", me.GameState);
 			Assert.True(me.InClanWar);
 
 			// The war map again: no tutorial.
-			Player.Click(Player.Popup("PopupViewProfile/BtnClose"));
 			OpenWar();
-			Assert.True(Player.RunUntil(() => map.IsOpen() && UITribeWarInfo.Instance.statusLabel.text == "Preparation_Day", 60));
+			Assert.True(Player.RunUntil(() => UITribeWarMap.Instance.IsOpen() && UITribeWarInfo.Instance.statusLabel.text == "Preparation_Day", 60));
 			Engine.Run(10);
 			Assert.False(TribeWarTutorial.isRunning);
+		}
+		finally { server.Stop(); }
+	}
+
+	// The war map's village of this member, on its side.
+	static TownhallNode Node(bool enemy, string id)
+	{
+		UITribeWarMap map = UITribeWarMap.Instance;
+		return (enemy ? map.listTownHallEnemy : map.listTownHallHome).Single(n => n.IsThisUser(id));
+	}
+
+	[Fact]
+	public void TheWarMapShowsBothClansInOrderAndItsVillagesAreScoutedAndTheirWarCastlesGetTroops()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = BattleJobTests.Attacker("war-map", 2);
+		try
+		{
+			var (mates, tigers) = AtWar(server);
+			Tutorials();
+			OpenWar();
+			UITribeWarMap map = UITribeWarMap.Instance;
+			UITribeWarInfo info = UITribeWarInfo.Instance;
+			Assert.True(Player.RunUntil(() => map.IsOpen() && info.statusLabel.text == "Preparation_Day", 60));
+			GameServer.War war = War(server);
+			Func<TownhallNode, string> label = n => n.transform.Find("Index").GetComponent<UILabel>().text + "." + n.transform.Find("Name").GetComponent<UILabel>().text;
+			Assert.Equal("1.Tiger4 2.Tiger5 3.Tiger6 4.Tiger7 5.Tiger8", string.Join(" ", map.listTownHallEnemy.Select(label)));
+			Assert.Equal(new[] { "1", "2", "3", "4", "5" }, war.Sides[0].Select(id => label(Node(false, id)).Split('.')[0]));   // in the kept order
+			Assert.Equal(("Lions", "Tigers", "22h 59m"), (info.myTribeName.text, info.enemyTribeName.text, info.prepareTimeLabel.text));
+
+			// The player's own village: the panel's request button, a message sent; a clan mate gives a troop to its war castle.
+			TownhallNode mine = Node(false, AccountManager.userId);
+			Player.Click(mine.townhallBtn);
+			Transform panel = map.uiTribeWarSelectFriendly.transform;
+			Assert.False(panel.Find("BtnDonate").gameObject.activeSelf);
+			Player.Click(panel.Find("BtnRequestTroop").GetComponent<UIButtonMessage>());
+			Transform request = UIPopupTribeWarRequestTroop.Instance.transform;
+			request.Find("Input").GetComponent<UIInput>().text = "Archers please";
+			Player.Click(request.Find("BtnSend").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => panel.Find("DonateMessage").GetComponent<UILabel>().text == "Archers please", 60));
+			Assert.Equal("Archers please", war.Bases[AccountManager.userId].Message);
+			Assert.Equal(0, mates[0].Send(GameServer.Server.WAR, Cmd.DONATE_TROOP_WAR, "clanId", AccountManager.clanId, "memberId", AccountManager.userId, "unitType", 1, "unitLevel", 1, "unitSpace", 1));
+			Assert.True(Player.RunUntil(() => panel.Find("Troops").GetComponent<UILabel>().text == "1/10", 60), panel.Find("Troops").GetComponent<UILabel>().text);
+
+			// A clan mate's village: the panel's donate button, a barbarian tapped: it goes to the mate's war castle.
+			Player.Click(Node(false, mates[1].Id).townhallBtn);
+			Player.Click(panel.Find("BtnDonate").GetComponent<UIButtonMessage>());
+			Transform donate = UITribeWarDonate.Instance.transform;
+			Assert.Equal("10", donate.Find("SpaceLeft").GetComponent<UILabel>().text);
+			Player.Click(donate.Find("Units/0").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => donate.Find("SpaceLeft").GetComponent<UILabel>().text == "9", 60));
+			Assert.Equal((1, 1), (UnitTrainingManager.GetUnit(0), war.Bases[mates[1].Id].Space));
+			Player.Click(donate.Find("BtnClose").GetComponent<UIButtonMessage>());
+
+			// Scouting an enemy village: the enemy map's button, a tap on the village, the panel's scout button: the village,
+			// its place; the scout panel's button leads back to the map.
+			Player.Click(map.btnEnemy);
+			Player.Click(Node(true, tigers[2].Id).townhallBtn);
+			Player.Click(panel.Find("BtnScout").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is ViewOtherScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			WarScoutPanelScript scout = UIManager.Instance.transform.Find("Camera/Anchor/Panel/ViewOtherMainUI/WarScoutPanel").GetComponent<WarScoutPanelScript>();
+			Assert.Equal(("Tiger6", "3/5", "Enemy_Village_Text"), (scout.username.text, scout.villagePositionText.text, scout.enemyText.text));
+			Assert.Equal(System.Text.Json.Nodes.JsonNode.Parse(server.Accounts[tigers[2].Id].GameState)["Objects"]["bds"].AsArray().Count, ObjectManager.Instance.tileObjects.Count);
+			Player.Click(scout.btnReturnToWarMap);
+			Assert.True(Player.RunUntil(() => !(Director.Instance.currentScreen is ViewOtherScreen) && Global.isScreenLoaded && UITribeWarMap.Instance?.IsOpen() == true, 600), Player.Log.ToString());
+			Engine.Run(10);
+			(map, info) = (UITribeWarMap.Instance, UITribeWarInfo.Instance);   // the village's screen anew
+
+			// The war's stats, the enemy clan's tab: the clan as the server keeps it.
+			Player.Click(info.btnWarStats);
+			Player.Click(Player.Popup("PopupTribeWar/Tabs/2"));
+			TribeWarDraggableCameraExtend enemy = UITribeWar.Instance.transform.Find("EnemyContent").GetComponent<TribeWarDraggableCameraExtend>();
+			Assert.True(Player.RunUntil(() => enemy.clanName.text == "Tigers", 60), Player.Log.ToString());
+			Assert.Equal("5/50", enemy.lblMembers.text);
+			Player.Click(Player.Popup("PopupTribeWar/BtnClose"));
+
+			// The preparation's time passes: battle day, the map on the enemy's side.
+			Player.Wait(server, TimeSpan.FromHours(23));
+			Player.StillThere();
+			Assert.True(Player.RunUntil(() => info.statusLabel.text == "Battle_Day" && !map.IsHome(), 300), Player.Log.ToString());
+			Assert.Equal(("23h 59m", "Attack_Remain"), (info.prepareTimeLabel.text, info.playerStatus.text));   // to the war's end; attacks left
+			Assert.Equal(TribeWarStatus.BATTLE, war.Announced);
 		}
 		finally { server.Stop(); }
 	}
@@ -113,7 +207,7 @@ public class WarJobTests
 		GameServer.Server server = Player.Village("war-search");
 		try
 		{
-			Other[] tigers = Clans(server);
+			Other[] tigers = Clans(server).tigers;
 			GameServer.Account me = server.Accounts[AccountManager.userId];
 
 			// The player's own choice, on their profile from the HUD: the tribe war button, confirmed, takes them out.
