@@ -200,6 +200,68 @@ public class WarJobTests
 		finally { server.Stop(); }
 	}
 
+	// An enemy village scouted from the map (its village, the panel's scout button): the scout panel.
+	static WarScoutPanelScript Scout(string id)
+	{
+		UITribeWarMap map = UITribeWarMap.Instance;
+		if (map.IsHome()) Player.Click(map.btnEnemy);
+		Player.Click(Node(true, id).townhallBtn);
+		Player.Click(map.uiTribeWarSelectFriendly.transform.Find("BtnScout").GetComponent<UIButtonMessage>());
+		Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is ViewOtherScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+		return UIManager.Instance.transform.Find("Camera/Anchor/Panel/ViewOtherMainUI/WarScoutPanel").GetComponent<WarScoutPanelScript>();
+	}
+
+	[Fact]
+	public void OnBattleDayAnEnemyVillageIsAttackedItsStarsShowOnTheMapAndItsReplayPlays()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = BattleJobTests.Attacker("war-attack", 4);
+		try
+		{
+			var (mates, tigers) = AtWar(server);
+			Tutorials();
+			Player.Wait(server, TimeSpan.FromHours(23));
+			Player.StillThere();
+			OpenWar();
+			Assert.True(Player.RunUntil(() => UITribeWarMap.Instance.IsOpen() && UITribeWarInfo.Instance.statusLabel.text == "Battle_Day", 300), Player.Log.ToString());
+
+			// The scouted village's attack button, confirmed: the fight, its result.
+			Player.Click(Scout(tigers[1].Id).btnAttack);
+			ClanJobTests.Confirm(UIPopup.PopupType.TRIBE_WAR_CONFIRM_ATTACK);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Engine.Run(60);   // the clouds open and the scouting time starts
+			var screen = (FightScreen)Director.Instance.currentScreen;
+			Assert.True(FightScreen.isWar);
+			Assert.Equal(tigers[1].Id, FightScreen.opponentId);
+			PopupResultScript result = BattleJobTests.Fight(screen, 4);
+			Assert.Equal(3, screen.numStars);
+			Player.Click(result.btnReturn);
+
+			// Back on the map: the village's three stars, the clan's stars and attacks; kept, and told to the other clan.
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded && UITribeWarMap.Instance?.IsOpen() == true, 600), Player.Log.ToString());
+			Engine.Run(10);
+			GameServer.WarAttack attack = Assert.Single(War(server).Attacks);
+			Assert.Equal((AccountManager.userId, tigers[1].Id, 3, 100), (attack.Attacker, attack.Defender, attack.Star, attack.Percent));
+			Assert.All(new[] { 0, 1, 2 }, i => Assert.True(Node(true, tigers[1].Id).transform.Find("Stars/" + i).gameObject.activeSelf));
+			UITribeWarInfo info = UITribeWarInfo.Instance;
+			Assert.Equal(("3", "0", "1/10"), (info.homeStarNumber.text, info.enemyStarNumber.text, info.homeBattleNumber.text));
+			Assert.Equal(0, UnitTrainingManager.GetUnit(0));   // the barbarians went into the fight
+			tigers[1].Read();
+			Assert.Contains(tigers[1].Public, m => m.Contains("\"eventType\":" + (int)ClanMessage.EventType.UPDATE_AFTER_BATTLE));
+
+			// The village scouted again: the best attack on it, whose replay plays the fight back.
+			WarScoutPanelScript scout = Scout(tigers[1].Id);
+			Assert.Equal(("100%", "BattleEnd_Cresent"), (scout.labelPercent.text, scout.star3.spriteName));
+			Player.Click(scout.btnReplayWar);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && FightScreen.isWarReplay && Global.isScreenLoaded, 600), Player.Log.ToString());
+			PopupReplayScript replay = null;
+			Assert.True(Player.RunUntil(() => (replay = UnityEngine.Object.FindObjectOfType<PopupReplayScript>()) != null, 30 * 240), Player.Log.ToString());
+			Assert.Equal(3, ((FightScreen)Director.Instance.currentScreen).numStars);
+			Assert.Equal("100%", replay.percentLabel.text);
+		}
+		finally { server.Stop(); }
+	}
+
 	[Fact]
 	public void ALeaderChoosesTheParticipantsAndSearchesAndTwoClansOfTheSameSizeAreMatched()
 	{

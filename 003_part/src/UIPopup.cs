@@ -60,6 +60,7 @@ public class UIPopup : MonoBehaviour
 	{
 		Instance = this;
 		listOpeningPopup.Clear ();
+		Global.isAnimatingPopup = Global.isClosingPopup = false;   // a popup that was closing as the screen changed went with it
 		if (popupParent == null) popupParent = gameObject;
 		Transform t = transform.Find ("DimBackground");
 		if (t != null) {
