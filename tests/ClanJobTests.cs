@@ -54,7 +54,7 @@ public class ClanJobTests
 			if (name != "") server.Accounts[Id].Name = name;
 		}
 
-		// A command with its fields (names and values, strings or ints); the answer's error code.
+		// A command with its fields (names and values: strings, ints, bools or bytes); the answer's error code.
 		public int Send(string service, Cmd command, params object[] fields)
 		{
 			var q = new SFSObject();
@@ -63,6 +63,7 @@ public class ClanJobTests
 			for (int i = 0; i < fields.Length; i += 2)
 				if (fields[i + 1] is int n) q.PutInt((string)fields[i], n);
 				else if (fields[i + 1] is bool b) q.PutBool((string)fields[i], b);
+				else if (fields[i + 1] is byte[] bytes) q.PutByteArray((string)fields[i], new Sfs2X.Util.ByteArray(bytes));
 				else q.PutUtfString((string)fields[i], (string)fields[i + 1]);
 			sfs.Send(new ExtensionRequest(service, q));
 			sfs.ProcessEvents();

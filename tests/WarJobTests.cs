@@ -33,12 +33,12 @@ public class WarJobTests
 	}
 
 	// The participant choice's rows, once the members are listed (this many of them in).
-	static WarParticipantRow[] Participants(int inWar)
+	static WarParticipantRow[] Participants(int inWar, int members = 5)
 	{
 		Transform table = null;
 		Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.START_WAR) && UIPopupTribeWarSelectParticipant.Instance.GetWarSize() == inWar
-			&& (table = UIPopupTribeWarSelectParticipant.Instance.transform.Find("ScrollView/Table")).childCount == 5, 300), Player.Log.ToString());
-		return Enumerable.Range(0, 5).Select(i => table.GetChild(i).GetComponent<WarParticipantRow>()).ToArray();
+			&& (table = UIPopupTribeWarSelectParticipant.Instance.transform.Find("ScrollView/Table")).childCount == members, 300), Player.Log.ToString());
+		return Enumerable.Range(0, members).Select(i => table.GetChild(i).GetComponent<WarParticipantRow>()).ToArray();
 	}
 
 	// The player's clan and the other one at war, matched at the queue's scan after both searched at the size of five; the
@@ -218,7 +218,7 @@ public class WarJobTests
 		GameServer.Server server = BattleJobTests.Attacker("war-attack", 4);
 		try
 		{
-			var (mates, tigers) = AtWar(server);
+			Other[] tigers = AtWar(server).tigers;
 			Tutorials();
 			Player.Wait(server, TimeSpan.FromHours(23));
 			Player.StillThere();
@@ -258,6 +258,128 @@ public class WarJobTests
 			Assert.True(Player.RunUntil(() => (replay = UnityEngine.Object.FindObjectOfType<PopupReplayScript>()) != null, 30 * 240), Player.Log.ToString());
 			Assert.Equal(3, ((FightScreen)Director.Instance.currentScreen).numStars);
 			Assert.Equal("100%", replay.percentLabel.text);
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void AtTheWarsEndTheMapShowsItsResultAndTheClansWarLogOpensItsMap()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("war-end");
+		try
+		{
+			Other[] tigers = AtWar(server).tigers;
+			Tutorials();
+			GameServer.War war = War(server);
+
+			// Both days pass: the war is over; the map shows its end and its result.
+			Player.Wait(server, TimeSpan.FromHours(47));
+			Player.StillThere();
+			OpenWar();
+			Assert.True(Player.RunUntil(() => UITribeWarMap.Instance.IsOpen() && UITribeWarInfo.Instance.statusLabel.text == "War_End", 300), Player.Log.ToString());
+			Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.TRIBE_WAR_RESULT));
+			Assert.Equal(TribeWarStatus.OVERDUE, war.Announced);
+			Player.Click(Player.Popup("PopupConfirm/BtnOK"));
+			Player.Click(UITribeWarMap.Instance.bottomLeft.transform.Find("ButtonReturnHome").GetComponent<UIButtonMessage>());
+
+			// The other clan's leader takes the ended war off its map.
+			Assert.Equal(0, tigers[0].Send(GameServer.Server.WAR, Cmd.END_CLAN_WAR, "clanId", war.Clans[1], "warId", war.Id));
+			Assert.Equal(new[] { war.Clans[1] }, war.Closed);
+
+			// The clan castle's clan button, the my-clan tab's war log: the war, its stars and result; a tap opens its map.
+			Player.Tap(Player.Building(TileObject.Type.CLAN_CASTLE));
+			Player.Click(VillageJobTests.Action(UIObjectInfo.ButtonType.CLAN));
+			Transform title = null;
+			Assert.True(Player.RunUntil(() => (title = UIPopup.Instance.popupClan?.transform.Find("MyClanContent/DragContent"))?.childCount > 0, 300));
+			Player.Click(title.Find("00_0TitleBox/Child/ButtonGrid/01_BtnWarLog").GetComponent<UIButtonMessage>());
+			Transform rows = UIClan.Instance.warLog.transform.Find("DragContent");
+			Assert.True(Player.RunUntil(() => rows.childCount == 1 && UIClan.Instance.warLog.gameObject.activeInHierarchy, 60), Player.Log.ToString());
+			Func<string, string> text = path => rows.Find("000/" + path).GetComponent<UILabel>().text;
+			Assert.Equal(("Tigers", "0", "0", "War_Lost"), (text("EnemyName"), text("HomeStars"), text("EnemyStars"), text("Result")));
+			Player.Click(rows.Find("000").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => UITribeWarMap.Instance.IsOpen() && TribeWarManager.Instance.isViewingOldWar && TribeWarManager.Instance.warId == war.Id, 300), Player.Log.ToString());
+			Engine.Run(10);
+			Assert.Equal(("Tigers", "War_End"), (UITribeWarInfo.Instance.enemyTribeName.text, UITribeWarInfo.Instance.statusLabel.text));
+		}
+		finally { server.Stop(); }
+	}
+
+	// A war fight of a player without a device, saved as the game saves it: its stars and damage.
+	static void Attack(Other attacker, string defender, int stars, int percent)
+	{
+		Func<string, byte[]> json = System.Text.Encoding.UTF8.GetBytes;
+		Assert.Equal(0, attacker.Send(GameServer.Server.WAR, Cmd.SAVE_WAR_BATTLE, "opponentId", defender, "numStars", stars, "hud", json("{\"hInfo\":[1,0,750,750,0,250,0,1]}"),
+			"units", json("{}"), "clanUnits", json("{}"), "battleData", json("{\"percentDamage\":" + percent + "}"), "battleReplayByte", new byte[0]));
+	}
+
+	[Fact]
+	public void EachEnemyVillageCountsItsBestAttackOnceForTheStarsAndTheWinBonusAndTheStatsListTheBattles()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("war-stars");
+		try
+		{
+			var (mates, tigers) = AtWar(server);
+			Tutorials();
+			Player.Wait(server, TimeSpan.FromHours(23));
+			Player.StillThere();
+			Attack(mates[0], tigers[0].Id, 1, 40);
+			Attack(mates[1], tigers[0].Id, 2, 70);
+			Attack(tigers[1], AccountManager.userId, 3, 100);
+			OpenWar();
+			UITribeWarInfo info = UITribeWarInfo.Instance;
+			Assert.True(Player.RunUntil(() => UITribeWarMap.Instance.IsOpen() && info.statusLabel.text == "Battle_Day", 300), Player.Log.ToString());
+
+			// The first enemy village gave two stars, not one and two; the win bonus is two thirds of its war loot.
+			Assert.Equal(("2", "3"), (info.homeStarNumber.text, info.enemyStarNumber.text));
+			Assert.Equal(2f / 15, info.homeStarProgressBar.value, 4);
+			Assert.Equal(("2/10", "1/10"), (info.homeBattleNumber.text, info.enemyBattleNumber.text));
+			Assert.Equal(666.ToString("N0"), info.lblGoldBonusValue.text);   // of its castle's 1000 gold
+
+			// The war stats list the battles, the latest first, from the player's side.
+			Player.Click(info.btnWarStats);
+			Transform rows = UITribeWar.Instance.transform.Find("EventsContent/Table");
+			Assert.True(Player.RunUntil(() => rows.childCount == 3, 60));
+			TribeWarEventRow defended = rows.GetChild(0).GetComponent<TribeWarEventRow>(), first = rows.GetChild(2).GetComponent<TribeWarEventRow>();
+			Assert.Equal(("ChatPanel_You", "Tiger5", "100%"), (defended.homeName.text, defended.enemyName.text, defended.enemyPercentLbl.text));
+			Assert.Equal(("Icon_War_DefenseLost", "Icon_War_AttackWon"), (defended.homeBattleIcon.spriteName, defended.enemyBattleIcon.spriteName));
+			Assert.Equal(("Mate0", "Tiger4", "40%"), (first.homeName.text, first.enemyName.text, first.homePercentLbl.text));
+		}
+		finally { server.Stop(); }
+	}
+
+	[Fact]
+	public void AMemberWhoLeftAClanAtWarStaysOutOfTheParticipantsUntilThatWarEnds()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Player.Village("war-cooldown");
+		try
+		{
+			// The other clan at war with a third one; one of its fighters then joins the player's clan.
+			Other[] tigers = Clans(server).tigers, eagles = Enumerable.Range(0, 5).Select(i => new Other(server, "Eagle" + i)).ToArray();
+			eagles[0].CreateClan("Eagles", ClanPolicy.ANYONE);
+			foreach (Other eagle in eagles.Skip(1)) Assert.Equal(0, eagle.Send(GameServer.Server.CLAN, Cmd.JOIN_CLAN, "clanId", server.ClanList[2].Id));
+			foreach (Other[] clan in new[] { tigers, eagles }) Assert.Equal(0, clan[0].Send(GameServer.Server.WAR, Cmd.ENTER_TRIBE_WAR_QUEUE, "userIds", string.Join(",", clan.Select(t => t.Id)), "isReduceSize", false));
+			Player.Wait(server, TimeSpan.FromSeconds(61));
+			Assert.Equal(0, tigers[1].Send(GameServer.Server.CLAN, Cmd.LEAVE_CLAN));
+			Assert.Equal(0, tigers[1].Send(GameServer.Server.CLAN, Cmd.JOIN_CLAN, "clanId", AccountManager.clanId));
+			Assert.NotNull(server.WarList.Single().Clans[1]);   // matched
+
+			// The participant choice: that member's row is out and its In button only warns; the war is of the five others.
+			OpenWar();
+			WarParticipantRow row = Participants(5, 6).Single(r => r.memberName.text == "Tiger5");
+			Assert.True(row.disableBackground.gameObject.activeSelf);
+			Player.Click(row.btnIn);
+			Assert.True(Player.Logged("FlyText: FlyText_This_Player_Is_Not_Yet_Eligible_For_War"));
+			Assert.Equal(5, UIPopupTribeWarSelectParticipant.Instance.GetWarSize());
+
+			// Once that war is over, the member may go.
+			Player.Click(UITribeWarMap.Instance.bottomLeft.transform.Find("ButtonReturnHome").GetComponent<UIButtonMessage>());
+			Player.Wait(server, TimeSpan.FromHours(47));
+			Player.StillThere();
+			OpenWar();
+			Assert.False(Participants(6, 6).Single(r => r.memberName.text == "Tiger5").disableBackground.gameObject.activeSelf);
 		}
 		finally { server.Stop(); }
 	}

@@ -77,6 +77,7 @@ public class UIClan : Popup
 			ccViewProfile.isUIClan = true;
 			ccViewProfile.Init ();
 			warLog = Content<UIWarLogContent> ("Clan/WarLogContent", "WarLogContent");
+			ccMyClan.uiWarLogContent = warLog;   // the my-clan tab's war log button fills and shows this one
 		}
 		bool showJoinClan = data.Length > 0 && data [0] is bool && (bool)data [0];
 		TabType type = data.Length > 1 && data [1] is TabType ? (TabType)data [1]

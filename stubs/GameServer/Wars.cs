@@ -32,7 +32,7 @@ namespace GameServer {
 
 	// An attack of the war: its stars and damage, and its replay (the fight's data, the defender's buildings, the events).
 	public class WarAttack {
-		public string Attacker, Defender, AttackerName, DefenderName, Data, Building;
+		public string Attacker, Defender, AttackerName, DefenderName, Data, Building, FightTime;
 		public int Star, Percent;
 		public long ReplayId;
 		public byte[] Events;
@@ -230,6 +230,7 @@ namespace GameServer {
 			o.PutInt("star", b.Star);
 			o.PutInt("percent", b.Percent);
 			o.PutLong("replayId", b.ReplayId);
+			o.PutUtfString("fightTime", b.FightTime);
 			return o;
 		}
 
@@ -284,7 +285,7 @@ namespace GameServer {
 			Fought(s.Account, q);
 			string data = Text(q.GetByteArray("battleData"));
 			var b = new WarAttack { Attacker = s.Account.Id, Defender = o.Id, AttackerName = s.Account.Name, DefenderName = o.Name, Data = data, Star = q.GetInt("numStars"),
-				Percent = (int)JsonNode.Parse(data)["percentDamage"], ReplayId = w.Attacks.Count + 1 + 1000L * w.Id, Building = JsonNode.Parse(o.GameState)["Objects"].ToJsonString(), Events = q.GetByteArray("battleReplayByte").Bytes };
+				Percent = (int)JsonNode.Parse(data)["percentDamage"], ReplayId = w.Attacks.Count + 1 + 1000L * w.Id, Building = JsonNode.Parse(o.GameState)["Objects"].ToJsonString(), Events = q.GetByteArray("battleReplayByte").Bytes, FightTime = Now() };
 			w.Attacks.Add(b);
 			for (int i = 0; i < 2; i++) Announce(w, i, ClanMessage.EventType.UPDATE_AFTER_BATTLE, Log(b));
 			var load = new SFSObject();
