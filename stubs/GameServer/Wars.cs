@@ -112,8 +112,12 @@ namespace GameServer {
 			});
 		}
 
-		// The clan's war on its map: the last one it has not taken off.
-		War Current(string clanId) { return WarList.FindLast(w => w.Clans.Contains(clanId) && clanId != "" && !w.Closed.Contains(clanId)); }
+		// The clan's war on its map: the last one it has not taken off, an ended one for a day after its end (then the clan
+		// may search again).
+		War Current(string clanId) {
+			return WarList.FindLast(w => w.Clans.Contains(clanId) && clanId != "" && !w.Closed.Contains(clanId)
+				&& (w.Clans[1] == null || (Clock - Time(w.Matched)).TotalSeconds < PreparationSeconds + BattleDaySeconds + 86400));
+		}
 
 		IEnumerable<War> Ended(string clanId) { return WarList.Where(w => w.Clans.Contains(clanId) && Status(w) == TribeWarStatus.OVERDUE); }
 
