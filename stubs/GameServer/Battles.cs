@@ -36,7 +36,7 @@ namespace GameServer {
 				JsonNode them = JsonNode.Parse(o.GameState);
 				JsonArray h = them["HUD"]["hInfo"].AsArray(), deduct = JsonNode.Parse(q.GetUtfString("opponentDeductResources")).AsArray();
 				var battle = new Battle { Data = Text(q.GetByteArray("battleData")), ReplayId = Guid.NewGuid().ToString("N"), ServerTime = Now(),
-					Building = them["Objects"].ToJsonString(), Events = q.GetByteArray("battleReplayByte").Bytes };
+					Building = them["Objects"].ToJsonString(), Events = q.GetByteArray("battleReplayByte").Bytes, CanRevenge = true };
 				for (int i = 0; i < 3; i++) h[2 + i] = Math.Max(0, (int)h[2 + i] - (int)deduct[i]);
 				o.Trophies = Math.Max(0, o.Trophies - q.GetInt("gainedTrophy"));
 				h[6] = o.Trophies;
@@ -44,16 +44,13 @@ namespace GameServer {
 				them["clanUnits"] = JsonNode.Parse(Text(q.GetByteArray("opponentClanUnits")));
 				o.GameState = them.ToJsonString();
 				if (q.GetBool("isWin")) o.ShieldActiveTime = q.GetUtfString("shieldActiveTime");
-				a.Attacks.Add(battle);
-				o.Defenses.Add(new Battle { Data = battle.Data, ReplayId = battle.ReplayId, ServerTime = battle.ServerTime, Building = battle.Building, Events = battle.Events, CanRevenge = true });
+				a.Attacks.Add(battle);   // the attack log's rows do not read CanRevenge
+				o.Defenses.Add(battle);
 				JsonArray notice = JsonNode.Parse(o.RecentDefenses).AsArray();
 				notice.Add(new JsonObject { ["gainedTrophies"] = q.GetInt("gainedTrophy"), ["level"] = a.Level, ["username"] = a.Name, ["serverTime"] = battle.ServerTime });
 				o.RecentDefenses = notice.ToJsonString();
 			}
-			var load = new SFSObject();
-			load.PutBool("isYourself", true);
-			load.PutInt("layoutFlags", q.GetInt("layoutFlags"));
-			Preload(s, load, r);
+			Reload(s, q, r);
 		}
 
 		// What the attacker keeps of a fight: the HUD (the loot, the trophies), troops and clan troops as they came out.

@@ -65,6 +65,14 @@ namespace GameServer {
 			r.PutUtfString("currency", a.Currency);
 		}
 
+		// The player's own village as a load: the answer to a save that reloads it (with the layouts it asks for).
+		void Reload(Session s, ISFSObject q, ISFSObject r) {
+			var load = new SFSObject();
+			load.PutBool("isYourself", true);
+			if (q.ContainsKey("layoutFlags")) load.PutInt("layoutFlags", q.GetInt("layoutFlags"));
+			Preload(s, load, r);
+		}
+
 		void PreloadOther(Session s, ISFSObject q, ISFSObject r) {
 			Account a = Find(q.GetUtfString("accountId"));
 			if (a == null) { r.PutInt("errorCode", ServerError.USER_NOT_FOUND); return; }

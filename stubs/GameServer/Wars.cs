@@ -56,9 +56,7 @@ namespace GameServer {
 			me["ChapterManager"] = JsonNode.Parse(Text(q.GetByteArray("ChapterManager")));
 			a.GameState = me.ToJsonString();
 			a.Achievements = Text(q.GetByteArray("achievements")) ?? "";
-			var load = new SFSObject();
-			load.PutBool("isYourself", true);
-			Preload(s, load, r);
+			Reload(s, q, r);
 		}
 
 		partial void Wars() {
@@ -292,10 +290,7 @@ namespace GameServer {
 				Percent = (int)JsonNode.Parse(data)["percentDamage"], ReplayId = w.Attacks.Count + 1 + 1000L * w.Id, Building = JsonNode.Parse(o.GameState)["Objects"].ToJsonString(), Events = q.GetByteArray("battleReplayByte").Bytes, FightTime = Now() };
 			w.Attacks.Add(b);
 			for (int i = 0; i < 2; i++) Announce(w, i, ClanMessage.EventType.UPDATE_AFTER_BATTLE, Log(b));
-			var load = new SFSObject();
-			load.PutBool("isYourself", true);
-			load.PutInt("layoutFlags", q.GetInt("layoutFlags"));
-			Preload(s, load, r);
+			Reload(s, q, r);
 		}
 	}
 }
