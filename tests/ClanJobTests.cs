@@ -302,11 +302,9 @@ public class ClanJobTests
 	// leader (on another device) kicks the player out, who is told at once.
 	public static void Invited()
 	{
-		GameServer.Server server = Player.Start("clan-invited", false);
+		GameServer.Server server = Player.Returning("clan-invited");
 		try
 		{
-			Player.Login();
-			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
 			GameServer.Clan lions = server.ClanList.Find(c => c.Name == "Lions"), eagles = server.ClanList.Find(c => c.Name == "Eagles");
 			Player.Click(MainUI + "BottomLeft/BtnMail", "OpenInbox");
 			Player.Click(UIInbox.Instance.transform.Find("TabInbox").GetComponent<UIButtonMessage>());
@@ -382,11 +380,9 @@ public class ClanJobTests
 	// The next start: the clan chat as the server kept it.
 	public static string ChatAgain()
 	{
-		GameServer.Server server = Player.Start("clan-chatter", false);
+		GameServer.Server server = Player.Returning("clan-chatter");
 		try
 		{
-			Player.Login();
-			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
 			ToggleChat();
 			Assert.True(Player.RunUntil(() => Shown().Contains("Hi there"), 60), Shown() + Player.Log);
 			return string.Join("|", Shown().Split('|').Where(t => t.StartsWith("H")));
@@ -469,11 +465,9 @@ public class ClanJobTests
 	// The requester's next start: the castle holds the barbarian; a second one given meanwhile comes in at once.
 	public static void Requester()
 	{
-		GameServer.Server server = Player.Start("clan-requester", false);
+		GameServer.Server server = Player.Returning("clan-requester");
 		try
 		{
-			Player.Login();
-			Assert.True(Player.RunUntil(() => Global.isScreenLoaded, 600), "no village:\n" + Player.Log);
 			Assert.Equal(1, ClanCastle.units.Sum(u => u.quantity));
 			GameServer.Account donor = server.Accounts.Values.First(a => a.TroopsDonated > 0);
 			Other online = new Other(server, "", donor.Id);

@@ -86,7 +86,7 @@ namespace GameServer {
 		// The village of a player who attacked this one, for a fight back, once for each attack.
 		void Revenge(Session s, ISFSObject q, ISFSObject r) {
 			Account o = Find(q.GetUtfString("opponentId"));
-			Battle b = s.Account.Defenses.FindLast(x => x.CanRevenge && o != null && x.Data.Contains("\"userId\":\"" + o.Id + "\""));
+			Battle b = s.Account.Defenses.FindLast(x => x.CanRevenge && o != null && (string)JsonNode.Parse(x.Data)["userId"] == o.Id);
 			if (b == null) { r.PutInt("errorCode", ServerError.USER_NOT_FOUND); return; }
 			b.CanRevenge = false;
 			Opponent(s.Account, o, r);
