@@ -134,6 +134,7 @@ public class ClanJobTests
 			GameServer.Account me = server.Accounts[AccountManager.userId];
 			GameServer.Clan kept = Assert.Single(server.ClanList);
 			Assert.Equal(("Lions", ClanPolicy.REQUEST, kept.Id, (int)JSONClanRole.Leader), (kept.Name, kept.Policy, me.ClanId, me.ClanRole));
+			Assert.True(Player.RunUntil(() => Player.Find(Chat + "Container/ClanInfo/Name").GetComponent<UILabel>().text == "Lions", 60));   // over the chat
 
 			// The leader's edit button: a new description and the trophies asked for.
 			Player.Click(title.Find("ButtonGrid/02_BtnEdit").GetComponent<UIButtonMessage>());

@@ -1561,6 +1561,7 @@ public class SFSConnector : MonoBehaviour
                         if (ObjectManager.Instance != null && ObjectManager.Instance.clanCastle != null && Director.Instance.IsGameScreen() && !Global.isViewingOther)
                         {
                             ObjectManager.Instance.clanCastle.ShowClanInfo(AccountManager.clanSymbol);
+                            UIClanChat.Instance.ShowClanInfoOnChat();
                         }
                         break;
                     }
