@@ -118,7 +118,7 @@ public class ClanJobTests
 	}
 
 	[Fact]
-	public void AClanIsCreatedForItsGoldFromTheCastleAndItsLeaderEditsIt()
+	public void AClanIsCreatedForItsGoldFromTheCastleAndItsLeaderEditsItAndAnswersJoinRequestsFromTheChat()
 	{
 		if (Player.Elsewhere()) return;
 		GameServer.Server server = Player.Village("clan-create");
@@ -144,6 +144,25 @@ public class ClanJobTests
 			Player.Click(Player.Popup("PopupClan/ClanContent/BtnSave"));
 			Assert.True(Player.RunUntil(() => kept.Description == "We win more", 60));
 			Assert.Equal((100, "Lions"), (kept.RequiredTrophies, AccountManager.clanName));
+
+			// Two players ask to join; from their rows of the clan chat the leader accepts one and rejects the other.
+			Other ann = new Other(server, "Ann"), bob = new Other(server, "Bob");
+			foreach (Other o in new[] { ann, bob })
+			{
+				server.Accounts[o.Id].Trophies = 100;
+				Assert.Equal(0, o.Send(GameServer.Server.CLAN, Cmd.JOIN_CLAN, "clanId", kept.Id, "message", "Let me in"));
+			}
+			Player.Click(Player.Popup("PopupClan/BtnClose"));
+			ToggleChat();
+			foreach (var (who, button) in new[] { (ann, "BtnAccept"), (bob, "BtnReject") })
+			{
+				DragRowGlobalChatExtend row = null;
+				Assert.True(Player.RunUntil(() => (row = Asked().FirstOrDefault(r => r.rowData.GetString("senderId") == who.Id)) != null, 60));
+				Player.Click(row.transform.Find(button).GetComponent<UIButtonMessage>());
+				Assert.True(Player.RunUntil(() => !kept.Requests.Contains(who.Id) && Asked().All(r => r.rowData.GetString("senderId") != who.Id), 60), Player.Log.ToString());
+			}
+			Assert.Equal((kept.Id, ""), (server.Accounts[ann.Id].ClanId, server.Accounts[bob.Id].ClanId));
+			Assert.DoesNotContain(kept.Messages, m => m.Contains("Let me in"));
 		}
 		finally { server.Stop(); }
 	}
@@ -343,6 +362,9 @@ public class ClanJobTests
 		Player.Find(Chat + "Container/Input").GetComponent<UIInput>().text = text;
 		Player.Click(Player.Find(Chat + "Container/BtnSend").GetComponent<UIButtonMessage>());
 	}
+
+	// The open chat's rows of join requests.
+	static IEnumerable<DragRowGlobalChatExtend> Asked() { return UIClanChat.Instance.GetComponentsInChildren<DragRowGlobalChatExtend>().Where(r => r.rowData.GetInt("type") == (int)ClanMessage.Type.ASK_TO_JOIN_CLAN); }
 
 	// The texts that the open chat's rows show.
 	static string Shown() { return string.Join("|", UIClanChat.Instance.GetComponentsInChildren<UIClanChatData>().Select(d => d.messageLabel.text)); }

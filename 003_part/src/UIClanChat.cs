@@ -31,15 +31,16 @@ public class UIClanChat : MonoBehaviour
 	string tipBoxUserId;
 	int unread;
 
-	T Find<T> (string path) where T : Component
+	T Find<T> (string path, Transform root = null) where T : Component
 	{
-		Transform t = transform.Find (path);
+		Transform t = (root != null ? root : transform).Find (path);
 		return t != null ? t.GetComponent<T> () : null;
 	}
 
-	void Wire (string path, string function, object param)
+	// A button of the panel (or of a row) wired to a handler here.
+	void Wire (string path, string function, object param, Transform root = null)
 	{
-		UIButtonMessage btn = Find<UIButtonMessage> (path);
+		UIButtonMessage btn = Find<UIButtonMessage> (path, root);
 		if (btn == null) return;
 		btn.target = gameObject;
 		btn.functionName = function;
@@ -105,16 +106,12 @@ public class UIClanChat : MonoBehaviour
 		script.child = NGUITools.AddChild (row, Resources.Load (Global.uiPrefabPath + "Chat/ChatMessage", typeof(GameObject)) as GameObject);
 		script.Init (panel, data);
 		script.UpdateRowData (index, gameObject);
+		ClanMessage.Type type = (ClanMessage.Type)data.GetInt ("type");
 		// A clan mate's request for troops: its donate button opens the donate popup.
-		if ((ClanMessage.Type)data.GetInt ("type") == ClanMessage.Type.ASK_FOR_DONATE) {
-			Transform t = row.transform.Find ("BtnDonate");
-			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
-			if (btn != null) {
-				btn.target = gameObject;
-				btn.functionName = "EventDonate";
-				btn.inputParams = new object[] { data };
-			}
-		}
+		if (type == ClanMessage.Type.ASK_FOR_DONATE) Wire ("BtnDonate", "EventDonate", data, row.transform);
+		// A player's request to join: a leader or elder accepts or rejects it.
+		if (type == ClanMessage.Type.ASK_TO_JOIN_CLAN && AccountManager.IsClanElder ())
+			foreach (string button in new[] { "BtnAccept", "BtnReject" }) Wire (button, "EventAnswerJoin", data, row.transform);
 		List<Transform> rows = table.children;
 		if (rows.Count > MAX_MESSAGES) Destroy (rows [0].gameObject);
 		table.repositionNow = true;
@@ -132,6 +129,22 @@ public class UIClanChat : MonoBehaviour
 	{
 		UIManager.Instance.OpenPopupDonateTroops (button.transform.position, (JSONObject)button.inputParams [0]);
 	}
+
+	void EventAnswerJoin (UIButtonMessage button)
+	{
+		JSONObject data = (JSONObject)button.inputParams [0];
+		if (button.name == "BtnAccept") SFSConnector.Self.AcceptJoinClanRequest (AccountManager.clanId, data.GetString ("senderId"), data.GetInt ("cL"), gameObject, "JoinRequestAnswered", "JoinRequestFailed");
+		else SFSConnector.Self.RejectJoinClanRequest (AccountManager.clanId, data.GetString ("senderId"), data.GetInt ("cL"), gameObject, "JoinRequestAnswered", "JoinRequestFailed");
+	}
+
+	// The answered request leaves the chat (the server's event row tells who joined).
+	void JoinRequestAnswered (ISFSObject answer)
+	{
+		clanMessages.RemoveAll (m => (ClanMessage.Type)m.GetInt ("type") == ClanMessage.Type.ASK_TO_JOIN_CLAN && m.GetString ("senderId") == answer.GetUtfString ("memberId"));
+		if (isOpen && currentChat == ChatType.CLAN_CHAT) Rebuild ();
+	}
+
+	void JoinRequestFailed (int error) { HUDRoot.Instance.AddFlyText (Vector3.zero, ServerError.ToString (error), Color.red, 0f, 2f); }
 
 	// Shows the rows of the current chat again.
 	void Rebuild ()

@@ -193,11 +193,12 @@ namespace GameServer {
 			m.Mail.Add(Mail(s.Account, ClanMessage.Type.CLAN_LEADER_INBOX, c.Id, q.GetUtfString("message")).ToJsonString());
 		}
 
-		// A join request answered by an elder or higher: the player comes in, or the request goes.
+		// A join request answered by an elder or higher: the player comes in, or the request goes (its chat row with it).
 		void Answer(Session s, ISFSObject q, ISFSObject r, bool accept) {
 			Clan c = ClanOf(s.Account);
 			Account m = Find(q.GetUtfString("memberId"));
-			if (c == null || m == null || !c.Requests.Remove(m.Id) || !Over(s.Account, Role.Member)) { r.PutInt("errorCode", ServerError.CLAN_INVITATION_NOT_FOUND); return; }
+			if (c == null || m == null || !Over(s.Account, Role.Member) || !c.Requests.Remove(m.Id)) { r.PutInt("errorCode", ServerError.CLAN_INVITATION_NOT_FOUND); return; }
+			c.Messages.RemoveAll(x => Request(x, m.Id, ClanMessage.Type.ASK_TO_JOIN_CLAN));
 			r.PutUtfString("memberId", m.Id);
 			if (accept && m.ClanId == "") Enter(m, c, Role.Member);
 			else Event(c, m, ClanMessage.EventType.REJECTED_TO_CLAN);
@@ -281,9 +282,9 @@ namespace GameServer {
 			Push(c, m, true);
 		}
 
-		static bool Request(string message, string userId) {
+		static bool Request(string message, string userId, ClanMessage.Type type = ClanMessage.Type.ASK_FOR_DONATE) {
 			JsonNode m = JsonNode.Parse(message);
-			return (int)m["type"] == (int)ClanMessage.Type.ASK_FOR_DONATE && (string)m["userId"] == userId;
+			return (int)m["type"] == (int)type && (string)m["userId"] == userId;
 		}
 
 		// A troop given to a clan mate's request where it fits: it goes into their castle (the kept village) and the
