@@ -245,8 +245,8 @@ public class ServiceJobTests
 		finally { server.Stop(); }
 	}
 
-	// Half an hour in the village, the game asks whether the player is still there; unanswered ten minutes more, the village
-	// is saved and the take-a-break alert's reload starts the game again.
+	// Half an hour in the village, the game asks whether the player is still there; answered, it asks again an hour on;
+	// unanswered ten minutes more, the village is saved and the take-a-break alert's reload starts the game again.
 	public static string PlayLong()
 	{
 		GameServer.Server server = Player.Village("reminders");
@@ -254,6 +254,8 @@ public class ServiceJobTests
 		{
 			Assert.False(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.SIGN_IN_REMINDER));   // not while the tutorial runs
 			Player.Wait(server, TimeSpan.FromMinutes(31));
+			Player.StillThere();
+			Player.Wait(server, TimeSpan.FromMinutes(61));
 			Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PLAY_LONG_TIME), 200));
 			Player.Wait(server, TimeSpan.FromSeconds(601));
 			Assert.True(Player.RunUntil(() => Player.Logged("Alert: " + Localization.instance.Get("TextTakeBreak")), 60), Player.Log.ToString());

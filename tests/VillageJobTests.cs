@@ -38,7 +38,8 @@ public class VillageJobTests
 			Player.Tap(mine);
 			Assert.Equal((950, 750), (hud.GetGold(), hud.GetWater()));
 
-			Player.Wait(server, TimeSpan.FromHours(4));   // both full: 500 each (the game asks once a visit of the screen)
+			Player.Wait(server, TimeSpan.FromHours(4));   // both full: 500 each
+			Player.StillThere();   // an hour after the answer, the game asks again
 			Player.Tap(mine);
 			Player.Tap(collector);
 			Assert.Equal((1000, 1000), (hud.GetGold(), hud.GetWater()));

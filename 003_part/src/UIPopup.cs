@@ -270,10 +270,11 @@ public class UIPopup : MonoBehaviour
 			Manager.gameData.SaveWithCallback (gameObject, "RestartInNewLanguage", "RestartInNewLanguage", false);
 			break;
 		case PopupType.HUMAN_CONFIRM:
-			// The player answered the check of a long session; the next save tells the server.
+			// The player answered the check of a long session; the next save tells the server, and the check goes on to its next threshold.
 			AccountManager.justAddPearlForPassedTest = true;
 			AccountManager.AUTOTAP_CLICK_PEARL_SUCCESS_NUMB++;
 			AccountManager.SetCheckOnlinePoint (SFSConnector.GetCurrentServerTime ());
+			UIManager.CONTINUE_AUTO_TAP_CHECK = true;
 			EnableDimFunction ();
 			break;
 		case PopupType.COMIC_CONFIRM: if (ChapterManager.Instance != null) ChapterManager.Instance.SendMessage ("CloseComic", SendMessageOptions.DontRequireReceiver); break;
