@@ -345,7 +345,7 @@ public class ServiceJobTests
 				Player.Click(update ? popup.btnUpdate : Player.Popup("PopupUpdateGame/Camera/BtnClose"));
 				Assert.True(Player.RunUntil(() => UIPopup.Instance.popupUpdateGame == null, 60));
 			}
-			Assert.True(Player.Logged("Open URL: " + ServerConfig.Instance.GetAppStoreUrl()));
+			Assert.True(Player.Logged("Open URL: https://play.google.com/store/apps/details?id=" + Application.bundleIdentifier));
 			Assert.Empty(server.Accounts[ann].Mail);
 			Assert.True(Director.Instance.currentScreen is GameScreen);
 		}

@@ -116,7 +116,8 @@ namespace GameServer {
 		string Balance(string path, NameValueCollection q) {
 			if (path != "/getServerId" && path != "/getResources") return null;
 			if (q["username"] != BalancerUser || q["password"] != BalancerPassword) return "{\"errorCode\":" + ServerError.UNKNOWN + "}";
-			return path == "/getServerId" ? "{\"errorCode\":0,\"host\":\"" + Host + "\",\"appUrl\":\"\"}" : "{\"errorCode\":0,\"resources\":" + System.Text.Json.JsonSerializer.Serialize(Resources) + "}";
+			// The store's address is the game's page on Google Play, by the app's bundle identifier.
+			return path == "/getServerId" ? "{\"errorCode\":0,\"host\":\"" + Host + "\",\"appUrl\":\"https://play.google.com/store/apps/details?id=" + UnityEngine.Application.bundleIdentifier + "\"}" : "{\"errorCode\":0,\"resources\":" + System.Text.Json.JsonSerializer.Serialize(Resources) + "}";
 		}
 
 		// The zone: SmartFox calls these on the game's thread; answers are queued on the client for its ProcessEvents.

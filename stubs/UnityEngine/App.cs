@@ -23,6 +23,7 @@ namespace UnityEngine
 		public static bool isPlaying { get { return true; } }
 		public static bool genuine { get { return true; } }
 		public static string version { get { return "1.0"; } }
+		public static string bundleIdentifier { get { return "com.Company.ProductName"; } }   // Unity's own for a project that sets none
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static int loadedLevel { get { return Engine.level; } }
