@@ -24,11 +24,26 @@ public class CampaignJobTests
 
 	static string Label(UICampaign map, string path) { return map.campaignPopup.transform.Find("Right/" + path).GetComponent<UILabel>().text; }
 
+	// The selected map's fight button: the fight screen with its village, four troops put down, the result popup's return home.
+	static PopupResultScript Fight(CampaignNode node)
+	{
+		Player.Click(node.btnFight);
+		Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+		Engine.Run(60);
+		var screen = (FightScreen)Director.Instance.currentScreen;
+		Assert.True(FightScreen.isCampaign);
+		PopupResultScript result = BattleJobTests.Fight(screen, 4);
+		Assert.Equal(3, screen.numStars);
+		Player.Click(result.btnReturn);
+		Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+		return result;
+	}
+
 	[Fact]
 	public void ACampaignMapWonOnTheFightScreenKeepsItsStarsAndLootAndOpensTheNextAcrossARestart()
 	{
 		if (Player.Elsewhere()) return;
-		GameServer.Server server = BattleJobTests.Attacker("campaign", 5);   // one left to open the map after the restart
+		GameServer.Server server = BattleJobTests.Attacker("campaign", 9);   // one left to open the map after the restart
 		try
 		{
 			int gold = HUDUser.Instance.GetGold();
@@ -37,22 +52,20 @@ public class CampaignJobTests
 			Assert.True(map.nodeList[1].unlockedView.activeSelf && map.nodeList[1].selectedView.activeSelf);
 			Assert.True(map.nodeList[2].lockedView.activeSelf);
 			Assert.Equal(1000.ToString("N0"), Label(map, "CampaignLoot/Wrapper/Gold/Label"));
-			Player.Click(map.nodeList[1].btnFight);
-			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
-			Engine.Run(60);
-			var screen = (FightScreen)Director.Instance.currentScreen;
-			Assert.True(FightScreen.isCampaign);
-			PopupResultScript result = BattleJobTests.Fight(screen, 4);
-			Assert.Equal(3, screen.numStars);
-			int loot = int.Parse(result.resultGoldLabel.text.Replace(",", ""));
+			int loot = int.Parse(Fight(map.nodeList[1]).resultGoldLabel.text.Replace(",", ""));
 			Assert.Equal(1000, loot);
-			Player.Click(result.btnReturn);
-			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
 			Assert.Equal(Math.Min(gold + loot, HUDUser.Instance.GetMaxGoldCapacity()), HUDUser.Instance.GetGold());
-			Assert.Equal(new[] { "1,500,500,0,True,0", "2,0,0,0,True,3", "3,1500,1500,0,True,0" }, KeptMaps(server));
+
+			// The map opened again: the goblin camp open and selected with its loot, and fought from there.
+			map = CampaignMap();
+			Assert.True(map.nodeList[2].unlockedView.activeSelf && map.nodeList[2].selectedView.activeSelf);
+			Assert.Equal(1500.ToString("N0"), Label(map, "CampaignLoot/Wrapper/Gold/Label"));
+			Fight(map.nodeList[2]);
+			Assert.Equal(new[] { "1,500,500,0,True,0", "2,0,0,0,True,3", "3,500,500,0,True,3" }, KeptMaps(server));
+			Assert.Equal(1, Player.Exceptions());   // the signature check's
 		}
 		finally { server.Stop(); }
-		Assert.Equal("3 stars, camp open with 1,500, outpost 0", Player.Again(typeof(CampaignJobTests), nameof(CampaignAgain)));
+		Assert.Equal("3 stars, camp 500, outpost 0", Player.Again(typeof(CampaignJobTests), nameof(CampaignAgain)));
 	}
 
 	public static string CampaignAgain()
@@ -62,7 +75,7 @@ public class CampaignJobTests
 		{
 			UICampaign map = CampaignMap();
 			Engine.Run(30);
-			string seen = map.nodeList[1].starIcons.Count(s => s.spriteName == "BattleLog_CresentMini") + " stars, camp " + (map.nodeList[2].unlockedView.activeSelf ? "open" : "locked") + " with " + Label(map, "CampaignLoot/Wrapper/Gold/Label");
+			string seen = map.nodeList[2].starIcons.Count(s => s.spriteName == "BattleLog_CresentMini") + " stars, camp " + Label(map, "CampaignLoot/Wrapper/Gold/Label");
 			Player.Click(map.nodeList[1].btnMessage);   // the outpost again: what loot is left
 			Engine.Run(30);
 			return seen + ", outpost " + Label(map, "CampaignLoot/Wrapper/Gold/Label");

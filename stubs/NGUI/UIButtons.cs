@@ -60,7 +60,7 @@ public class UIInput : MonoBehaviour
 {
 	public string defaultText = "";
 	public UILabel label;
-	string mValue = "";
+	[SerializeField] string mValue = "";
 	public string text { get { return mValue; } set { mValue = value ?? ""; if (label != null) label.text = mValue; } }
 }
 
@@ -74,7 +74,7 @@ public class UIButtonActivate : MonoBehaviour
 
 public class UIProgressBar : MonoBehaviour
 {
-	float mValue = 1f;
+	[SerializeField] float mValue = 1f;
 	public float value { get { return mValue; } set { mValue = Mathf.Clamp01(value); } }
 }
 

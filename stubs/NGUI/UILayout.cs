@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class UIPanel : MonoBehaviour
 {
-	internal float alpha = 1f;
+	[SerializeField] internal float alpha = 1f;
 
 	public float width { get { UIRoot r = NGUITools.FindInParents<UIRoot>(gameObject); return Screen.width * (r != null ? r.pixelSizeAdjustment : 1f); } }
 	// Draw calls are rebuilt here in NGUI; nothing is drawn headless.

@@ -7,7 +7,7 @@ public class UIWidget : MonoBehaviour
 	public Color color = Color.white;
 	public int depth;
 	public Pivot pivot = Pivot.Center;
-	protected int mWidth = 100, mHeight = 100;
+	[SerializeField] protected int mWidth = 100, mHeight = 100;
 	Material mMat;
 
 	public virtual int width { get { return mWidth; } set { mWidth = value; } }
@@ -45,7 +45,7 @@ public class UILabel : UIWidget
 	public int fontSize = 16;
 	public bool autoFontSize = true;
 	public bool alreadyPatch;
-	string mText = "";
+	[SerializeField] string mText = "";
 
 	public string text { get { return mText; } set { mText = value ?? ""; } }
 
@@ -79,7 +79,7 @@ public class UISprite : UIWidget
 {
 	public string spriteName;
 	public UIAtlas atlas;
-	float mFill = 1f;
+	[SerializeField] float mFill = 1f;
 
 	public float fillAmount { get { return mFill; } set { mFill = Mathf.Clamp01(value); } }
 	public override Material material { get { return atlas != null ? atlas.spriteMaterial : base.material; } }

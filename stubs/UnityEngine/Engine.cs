@@ -357,15 +357,25 @@ namespace UnityEngine
 			foreach (Transform k in src.tr.kids) CopyTree(k.go, g.tr, map);
 			return g;
 		}
+		// The fields that Unity serializes, which a copy takes over: public or [SerializeField] ones of a type it serializes;
+		// the others keep the new instance's own initial values.
 		static readonly Dictionary<Type, List<FieldInfo>> fields = new Dictionary<Type, List<FieldInfo>>();
-		static List<FieldInfo> Fields(Type type)
+		internal static List<FieldInfo> Fields(Type type)
 		{
 			if (fields.TryGetValue(type, out var l)) return l;
 			l = new List<FieldInfo>();
 			for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (!typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly) l.Add(f);
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly && Serializable(f.FieldType, true)) l.Add(f);
 			return fields[type] = l;
+		}
+		// Plain values, engine objects and structs, the game's own [Serializable] types, and a one-dimensional array or list of these.
+		static bool Serializable(Type t, bool collection)
+		{
+			Type e = Resources.Element(t);
+			if (e != null) return collection && (!t.IsArray || t.GetArrayRank() == 1) && Serializable(e, false);
+			return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.Assembly == typeof(Object).Assembly
+				&& !t.IsGenericType && !typeof(Delegate).IsAssignableFrom(t) && (t.IsSerializable || t.IsValueType && t.Namespace == "UnityEngine");
 		}
 		static object Remap(object v, Dictionary<object, object> map)
 		{

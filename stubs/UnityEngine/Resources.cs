@@ -122,14 +122,9 @@ namespace UnityEngine
 		static readonly Dictionary<Type, List<FieldInfo>> serialized = new Dictionary<Type, List<FieldInfo>>();
 		static List<FieldInfo> Serialized(Type type)
 		{
-			if (serialized.TryGetValue(type, out var l)) return l;
-			l = new List<FieldInfo>();
-			for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && Wired(f.FieldType)) l.Add(f);
-			return serialized[type] = l;
+			return serialized.TryGetValue(type, out var l) ? l : serialized[type] = Engine.Fields(type).FindAll(f => Wired(f.FieldType));
 		}
-		static Type Element(Type t) { return t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null; }
+		internal static Type Element(Type t) { return t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null; }
 		static bool Wired(Type t) { Type e = Element(t); return typeof(Object).IsAssignableFrom(e ?? t) && (e != null || !t.IsAbstract && t != typeof(Object)); }
 		static object Blank(Type t, string name, Transform parent)
 		{

@@ -11,7 +11,7 @@ public class tk2dBaseSprite : MonoBehaviour
 {
 	// The sprite collection: the art is not shipped, so each name asked for gets the next free id and keeps it.
 	static readonly List<tk2dSpriteDefinition> collection = new List<tk2dSpriteDefinition>();
-	int spriteId = -1;
+	[SerializeField] int spriteId = -1;
 
 	public Color color = Color.white;
 	public Vector3 scale = Vector3.one;
