@@ -52,6 +52,11 @@ public class CampaignJobTests
 			Assert.True(map.nodeList[1].unlockedView.activeSelf && map.nodeList[1].selectedView.activeSelf);
 			Assert.True(map.nodeList[2].lockedView.activeSelf);
 			Assert.Equal(1000.ToString("N0"), Label(map, "CampaignLoot/Wrapper/Gold/Label"));
+			// The locked camp tapped: selected with its loot, but no fight button.
+			Player.Click(map.nodeList[2].btnMessage);
+			Assert.True(Player.RunUntil(() => Label(map, "CampaignLoot/Wrapper/Gold/Label") == 1500.ToString("N0"), 30));
+			Assert.False(map.nodeList[2].btnFight.gameObject.activeInHierarchy);
+			Player.Click(map.nodeList[1].btnMessage);
 			int loot = int.Parse(Fight(map.nodeList[1]).resultGoldLabel.text.Replace(",", ""));
 			Assert.Equal(1000, loot);
 			Assert.Equal(Math.Min(gold + loot, HUDUser.Instance.GetMaxGoldCapacity()), HUDUser.Instance.GetGold());
