@@ -302,6 +302,12 @@ public class HUDUser : MonoBehaviour
 		return shieldActiveTime.HasValue ? shieldActiveTime.Value.ToString(TIME_FORMAT) : string.Empty;
 	}
 
+	// The save before a story comic (ChapterManager's SaveAndRestart) came back, or failed: the game starts again to play it.
+	public void SaveAndRestartCallback()
+	{
+		SFSConnector.Self.RestartGame(Localization.instance.Get("TextYes"));
+	}
+
 	public JSONObject SaveShield()
 	{
 		JSONObject obj = new JSONObject();
