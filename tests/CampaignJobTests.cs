@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -66,11 +67,11 @@ public class CampaignJobTests
 			Assert.True(map.nodeList[2].unlockedView.activeSelf && map.nodeList[2].selectedView.activeSelf);
 			Assert.Equal(1500.ToString("N0"), Label(map, "CampaignLoot/Wrapper/Gold/Label"));
 			Fight(map.nodeList[2]);
-			Assert.Equal(new[] { "1,500,500,0,True,0", "2,0,0,0,True,3", "3,500,500,0,True,3" }, KeptMaps(server));
+			Assert.Equal(new[] { "1,500,500,0,True,0", "2,0,0,0,True,3", "3,500,500,0,True,3", "4,2000,2000,0,True,0" }, KeptMaps(server));
 			Assert.Equal(1, Player.Exceptions());   // the signature check's
 		}
 		finally { server.Stop(); }
-		Assert.Equal("3 stars, camp 500, outpost 0", Player.Again(typeof(CampaignJobTests), nameof(CampaignAgain)));
+		Assert.Equal("3 stars, next open with 2,000, camp 500", Player.Again(typeof(CampaignJobTests), nameof(CampaignAgain)));
 	}
 
 	public static string CampaignAgain()
@@ -80,15 +81,16 @@ public class CampaignJobTests
 		{
 			UICampaign map = CampaignMap();
 			Engine.Run(30);
-			string seen = map.nodeList[2].starIcons.Count(s => s.spriteName == "BattleLog_CresentMini") + " stars, camp " + Label(map, "CampaignLoot/Wrapper/Gold/Label");
-			Player.Click(map.nodeList[1].btnMessage);   // the outpost again: what loot is left
+			string seen = map.nodeList[2].starIcons.Count(s => s.spriteName == "BattleLog_CresentMini") + " stars, next " + (map.nodeList[3].unlockedView.activeSelf ? "open" : "locked") + " with " + Label(map, "CampaignLoot/Wrapper/Gold/Label");
+			Player.Click(map.nodeList[2].btnMessage);   // the camp again: what loot is left
 			Engine.Run(30);
-			return seen + ", outpost " + Label(map, "CampaignLoot/Wrapper/Gold/Label");
+			return seen + ", camp " + Label(map, "CampaignLoot/Wrapper/Gold/Label");
 		}
 		finally { server.Stop(); }
 	}
 
-	const string Loading = "MiscObjects/Director/Container/SplashScreen/Loading/", GameUI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/";
+	const string Loading = "MiscObjects/Director/Container/SplashScreen/Loading/", GameUI = "MiscObjects/Director/Container/GameScreen/GameScreenUI/",
+		FightUI = "MiscObjects/Director/Container/FightScreen/FightScreenUI/FightScreenUI/";
 
 	static bool Shown(string path) { GameObject g = Player.Find(path); return g != null && g.activeInHierarchy; }
 
@@ -168,6 +170,73 @@ public class CampaignJobTests
 			string said = Said(GameUI + "Dialog/Text");
 			Player.Click(GameUI + "Dialog/BtnNext", "SkipAction");
 			return said + (Player.RunUntil(() => !ChapterManager.IsRunning, 60) ? ", done" : ", still running");
+		}
+		finally { server.Stop(); }
+	}
+
+	// The town hall's upgrade (the gold it lacks paid in gems), and its time waited.
+	static void UpgradeTownHall(GameServer.Server server, TimeSpan time)
+	{
+		VillageJobTests.Upgrade(Player.Building(TileObject.Type.TOWN_HALL), UIObjectInfo.ButtonType.UPGRADE_GOLD);
+		if (UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PURCHASE_RESOURCE)) Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
+		Player.Wait(server, time);
+	}
+
+	// The game started again (this many starts in all) for a comic: the login as the first time, the comic tapped, the village.
+	static void Restarted(int starts, string comic)
+	{
+		Assert.True(Player.RunUntil(() => Regex.Matches(Player.Log.ToString(), "at AdMob.ChiaKhoa.ChuKy").Count == starts, 600), "no restart:\n" + Player.Log);
+		Player.Login();
+		Assert.True(Player.RunUntil(() => Said(Loading + "Dialog/Text") == comic, 600), Player.Log.ToString());
+		Player.Click(Loading + "Dialog/BtnNext", "SkipAction");
+		Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+	}
+
+	[Fact]
+	public void ATownHallAtLevelThreeOpensTheColonialFortWhoseWinBringsItsChaptersAndAtLevelFourTheRevengeMap()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = BattleJobTests.Attacker("fort", 6);   // one left to open the map at the end
+		try
+		{
+			// The town hall at level 2, then 3: the game starts again for its comic, then its dialogue in the village.
+			UpgradeTownHall(server, TimeSpan.FromSeconds(6));
+			UpgradeTownHall(server, TimeSpan.FromHours(3));
+			Player.StillThere();
+			Restarted(2, "The goblins are gathering beyond the hills.");
+			Assert.True(Player.RunUntil(() => Said(GameUI + "Dialog/Text") == "Your town hall has grown: the goblins have noticed.", 60));
+			Player.Dialogues();
+
+			// The campaign's map: the fort open and selected with its loot; its fight begins with its chapter.
+			UICampaign map = CampaignMap();
+			CampaignNode fort = map.nodeList[10];
+			Assert.True(Player.RunUntil(() => fort.selectedView.activeInHierarchy, 60));
+			Assert.Equal(4000.ToString("N0"), Label(map, "CampaignLoot/Wrapper/Gold/Label"));
+			Player.Click(fort.btnFight);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(11, FightScreen.campType);
+			Assert.True(Player.RunUntil(() => Said(FightUI + "Dialog/Text") == "Take the fort: put your troops down.", 60));
+			Player.Click(FightUI + "Dialog/BtnNext", "SkipAction");
+			Assert.True(Player.RunUntil(() => !ChapterManager.IsRunning, 60));
+			Engine.Run(60);
+			var screen = (FightScreen)Director.Instance.currentScreen;
+			PopupResultScript result = BattleJobTests.Fight(screen, 5);
+			Assert.Equal(3, screen.numStars);
+
+			// Won: home, the game starts again for the fort's comic, then the village's next dialogue.
+			Player.Click(result.btnReturn);
+			Restarted(3, "The fort is ours: the goblins will come back for it.");
+			Assert.True(Player.RunUntil(() => Said(GameUI + "Dialog/Text") == "Rebuild the clan castle to call on your friends.", 60));
+			Player.Dialogues();
+
+			// The town hall at level 4: its dialogue, and the revenge map open and selected on the campaign's map.
+			UpgradeTownHall(server, TimeSpan.FromHours(4));
+			Assert.True(Player.RunUntil(() => Said(GameUI + "Dialog/Text") == "The goblins are back: ready your army.", 60));
+			Player.Dialogues();
+			map = CampaignMap();
+			Assert.True(Player.RunUntil(() => map.nodeList[19].selectedView.activeInHierarchy, 60));
+			Assert.Equal(6000.ToString("N0"), Label(map, "CampaignLoot/Wrapper/Gold/Label"));
+			Assert.Equal(3, Player.Exceptions());   // the signature check's, at each start
 		}
 		finally { server.Stop(); }
 	}
