@@ -25,14 +25,20 @@ public class CampaignJobTests
 
 	static string Label(UICampaign map, string path) { return map.campaignPopup.transform.Find("Right/" + path).GetComponent<UILabel>().text; }
 
-	// The selected map's fight button: the fight screen with its village, four troops put down, the result popup's return home.
-	static PopupResultScript Fight(CampaignNode node)
+	// The selected map's fight button: the fight screen with its village.
+	static FightScreen Open(CampaignNode node)
 	{
 		Player.Click(node.btnFight);
 		Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
 		Engine.Run(60);
-		var screen = (FightScreen)Director.Instance.currentScreen;
 		Assert.True(FightScreen.isCampaign);
+		return (FightScreen)Director.Instance.currentScreen;
+	}
+
+	// Its fight: four troops put down, the result popup's return home.
+	static PopupResultScript Fight(CampaignNode node)
+	{
+		FightScreen screen = Open(node);
 		PopupResultScript result = BattleJobTests.Fight(screen, 4);
 		Assert.Equal(3, screen.numStars);
 		Player.Click(result.btnReturn);
@@ -212,14 +218,10 @@ public class CampaignJobTests
 			CampaignNode fort = map.nodeList[10];
 			Assert.True(Player.RunUntil(() => fort.selectedView.activeInHierarchy, 60));
 			Assert.Equal(4000.ToString("N0"), Label(map, "CampaignLoot/Wrapper/Gold/Label"));
-			Player.Click(fort.btnFight);
-			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
-			Assert.Equal(11, FightScreen.campType);
-			Assert.True(Player.RunUntil(() => Said(FightUI + "Dialog/Text") == "Take the fort: put your troops down.", 60));
+			FightScreen screen = Open(fort);
+			Assert.Equal((11, "Take the fort: put your troops down."), (FightScreen.campType, Said(FightUI + "Dialog/Text")));
 			Player.Click(FightUI + "Dialog/BtnNext", "SkipAction");
 			Assert.True(Player.RunUntil(() => !ChapterManager.IsRunning, 60));
-			Engine.Run(60);
-			var screen = (FightScreen)Director.Instance.currentScreen;
 			PopupResultScript result = BattleJobTests.Fight(screen, 5);
 			Assert.Equal(3, screen.numStars);
 
