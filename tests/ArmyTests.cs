@@ -11,17 +11,16 @@ public class ArmyTests
 	static readonly string DataPath = Path.Combine(Path.GetTempPath(), "village-game-tests-r1");
 
 	// The tables as the balancer sends them, saved where the game keeps its copy: the shipped ones with the rows that these
-	// jobs read. Barbarians and archers (from the first barrack) go up to level 2, the archers' research needing a level 2
+	// jobs read. Archers (from the first barrack) go up to level 2, the archers' research needing a level 2
 	// laboratory; the laboratory has a level 2 (3 hours); the troops of the research list that have no rows get a level 1,
 	// their last; the sound of a finished research.
 	static void References()
 	{
 		string data = ((TextAsset)Resources.Load("Datafiles/References", typeof(TextAsset))).text;
 		string[] edits = {
-			"Barbarian,Ground,Other_Building,1,Melee,Ground,Single,0,1,20,16,1,1,0.4,0,7,0,0", "Barbarian,Ground,Other_Building,1,Melee,Ground,Single,0,1,20,16,1,1,0.4,0,2,0,0",
-			"Archer,Ground,Other_Building,1,Ranged,Total,Single,0,1,25,24,1,2,3.5,0,7,0,1", "Archer,Ground,Other_Building,1,Ranged,Total,Single,0,1,25,24,1,1,3.5,0,2,0,1",
+			"Archer,Ground,Other_Building,1,Ranged,Total,Single,0,1,25,24,1,2,3.5,0,1,0,1", "Archer,Ground,Other_Building,1,Ranged,Total,Single,0,1,25,24,1,1,3.5,0,2,0,1",
 			"Archer,1,1,7,20,0,50,0,1,0,0,0,0,0,0,0", "Archer,1,1,7,20,0,50,0,1,0,0,0,0,0,0,0\nArcher,1,2,9,23,0,60,0,2,100000,0,12,0,0,0,0",
-			"Laboratory,25,1,25000,0,1800,42,0,250,0,0,0,3,1,0,0,TeachersTent,LABORATORY,4,1", "Laboratory,25,1,25000,0,1800,42,0,250,0,0,0,3,2,0,0,TeachersTent,LABORATORY,4,1\nLaboratory,25,2,50000,0,10800,60,0,300,0,0,0,3,2,0,0,TeachersTent,LABORATORY,4,1",
+			"Laboratory,25,1,10000,0,1800,42,0,250,0,0,0,3,1,0,0,TeachersTent,LABORATORY,4,1", "Laboratory,25,1,10000,0,1800,42,0,250,0,0,0,3,2,0,0,TeachersTent,LABORATORY,4,1\nLaboratory,25,2,50000,0,10800,60,0,300,0,0,0,3,2,0,0,TeachersTent,LABORATORY,4,1",
 		};
 		for (int i = 0; i < edits.Length; i += 2) data = data.Replace(edits[i], edits[i + 1]);
 		int[] missing = { 4, 5, 6, 7, 8, 9, 10, 11, 12, 22, 23 };

@@ -30,7 +30,7 @@ public class BattleJobTests
 		VillageJobTests.Buy("Army", ARMY_CAMP);
 		Pay();
 		Player.Wait(server, TimeSpan.FromSeconds(301));
-		Player.Tap(barrack);
+		Player.Select(barrack);
 		Player.Click(VillageJobTests.Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
 		UIButtonMessage barbarian = Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/00_0");
 		for (int i = 0; i < barbarians; i++) { Player.Click(barbarian); Pay(); }
@@ -38,7 +38,8 @@ public class BattleJobTests
 		Player.Wait(server, TimeSpan.FromSeconds(20 * barbarians + 1));
 	}
 
-	static void Pay()
+	// What the storages lack for an action, bought for gems where the game offers it.
+	public static void Pay()
 	{
 		if (UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PURCHASE_RESOURCE)) Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
 	}
@@ -71,6 +72,7 @@ public class BattleJobTests
 		try
 		{
 			string[] others = { Player.Other(server), Player.Other(server) };
+			Player.Wait(server, TimeSpan.FromSeconds(31));   // the village saved: the search's gold is the only change
 			int gold = HUDUser.Instance.GetGold();
 			Search();
 			string first = FightScreen.opponentId;
@@ -79,6 +81,11 @@ public class BattleJobTests
 			Assert.Equal(others.OrderBy(o => o), new[] { first, FightScreen.opponentId }.OrderBy(o => o));
 			Assert.Equal(gold - 2 * UICampaign.matchCost, HUDUser.Instance.GetGold());
 			Assert.Equal(gold - 2 * UICampaign.matchCost, (int)JsonNode.Parse(Account(server, AccountManager.userId).GameState)["HUD"]["hInfo"][2]);   // the next one paid on the server
+
+			// Left without a fight: home, the village as the server keeps it, both searches paid.
+			Player.Click(UnityEngine.Object.FindObjectOfType<SetFightScript>().stopButtonMsg);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(gold - 2 * UICampaign.matchCost, HUDUser.Instance.GetGold());
 		}
 		finally { server.Stop(); }
 	}

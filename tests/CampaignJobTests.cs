@@ -181,7 +181,7 @@ public class CampaignJobTests
 	}
 
 	// The town hall's upgrade (the gold it lacks paid in gems), and its time waited.
-	static void UpgradeTownHall(GameServer.Server server, TimeSpan time)
+	public static void UpgradeTownHall(GameServer.Server server, TimeSpan time)
 	{
 		VillageJobTests.Upgrade(Player.Building(TileObject.Type.TOWN_HALL), UIObjectInfo.ButtonType.UPGRADE_GOLD);
 		if (UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PURCHASE_RESOURCE)) Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
@@ -189,7 +189,7 @@ public class CampaignJobTests
 	}
 
 	// The game started again (this many starts in all) for a comic: the login as the first time, the comic tapped, the village.
-	static void Restarted(int starts, string comic)
+	public static void Restarted(int starts, string comic)
 	{
 		Assert.True(Player.RunUntil(() => Regex.Matches(Player.Log.ToString(), "at AdMob.ChiaKhoa.ChuKy").Count == starts, 600), "no restart:\n" + Player.Log);
 		Player.Login();

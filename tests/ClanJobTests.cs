@@ -20,7 +20,7 @@ public class ClanJobTests
 	// A button of the clan castle (a tap on it shows them).
 	static void Castle(UIObjectInfo.ButtonType button)
 	{
-		Player.Tap(Player.Building(CLAN_CASTLE));
+		Player.Select(Player.Building(CLAN_CASTLE));
 		Player.Click(VillageJobTests.Action(button));
 	}
 

@@ -194,7 +194,7 @@ public class ServiceJobTests
 			Player.Click(setting.transform.Find("BtnClose").GetComponent<UIButtonMessage>());
 			Assert.Equal("", server.Accounts[AccountManager.userId].GameServiceId);
 
-			Player.Tap(Player.Building(TileObject.Type.SMALL_STONE1));
+			Player.Select(Player.Building(TileObject.Type.SMALL_STONE1));
 			Player.Click(VillageJobTests.Action(UIObjectInfo.ButtonType.REMOVE_GOLD));
 			Player.Wait(server, TimeSpan.FromSeconds(11));
 			int gems = HUDUser.Instance.GetGem();

@@ -32,6 +32,11 @@ public class VillageJobTests
 			HUDUser hud = HUDUser.Instance;
 			var mine = (BaseResourceBuilding)Player.Building(GOLD_MINE);
 			var collector = (BaseResourceBuilding)Player.Building(ELIXIR_COLLECTOR);
+			// With nothing to collect a tap selects the collector, and a tap on the ground puts it down.
+			Player.Tap(collector);
+			Assert.Equal((true, collector), (collector.IsSelected(), ObjectManager.Instance.currentObject));
+			Player.Tap(Director.Instance.currentScreen.floor.TileToWorld(25, 25));
+			Assert.Equal((false, null), (collector.IsSelected(), ObjectManager.Instance.currentObject));
 			Player.Wait(server, TimeSpan.FromHours(1));   // 200 of each made
 			Player.StillThere();   // half an hour on, the game asks
 			Assert.True(mine.PassCollectMarkPoint());
@@ -101,12 +106,22 @@ public class VillageJobTests
 			// The archer tower is finished at once for gems: a tap on it, its finish-now button, the price confirmed.
 			TileObject tower = Buy("Defenses", ARCHER_TOWER);
 			Assert.True(tower.IsInConstruction);
-			Player.Tap(tower);
+			Player.Select(tower);
 			Player.Click(Action(UIObjectInfo.ButtonType.FINISH_NOW));
 			Player.Click(Player.Popup("PopupFinishNow/FinishNowPanel/BtnFinishNow"));
 			Assert.Equal((false, 250, 249), (tower.IsInConstruction, hud.GetGold(), hud.GetGem()));
 			Player.Wait(server, TimeSpan.FromSeconds(31));
 			Assert.True(Player.RunUntil(() => KeptBuildings(server).EndsWith("CANNON:1 ARCHER_TOWER:1"), 30), KeptBuildings(server));
+
+			// The second builder's hut costs 500 gems: too few, the player is sent to the gems and leaves it unpaid; the
+			// village saved meanwhile and the hut cancelled, it is not there at the next start.
+			TileObject hut = Buy("Resources", BUILDERS_HUT);
+			Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.OPEN_SHOP_TREASURE));
+			Assert.Equal(249, hud.GetGem());
+			Player.Click(Player.Popup("PopupNotEnough/BtnClose"));
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Player.Click(hut.BtnCancel.buttonMessage);
+			Assert.Null(ObjectManager.Instance.tempTileObject);
 
 			// Short of gold, with the gems too few for what is missing: the treasure shop is offered.
 			hud.SetGem(0);
@@ -115,12 +130,21 @@ public class VillageJobTests
 			Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.OPEN_SHOP_TREASURE));
 		}
 		finally { server.Stop(); }
+		Assert.Equal(1, (int)Player.Again(typeof(VillageJobTests), nameof(Huts)));
+	}
+
+	// The next start: its builders' huts.
+	public static int Huts()
+	{
+		GameServer.Server server = Player.Returning("build");
+		try { return ObjectManager.Instance.tileObjects.Count(o => o.type == BUILDERS_HUT); }
+		finally { server.Stop(); }
 	}
 
 	// A tap on the building, its upgrade button, then the upgrade popup's button.
 	public static void Upgrade(TileObject building, UIObjectInfo.ButtonType button)
 	{
-		Player.Tap(building);
+		Player.Select(building);
 		Player.Click(Action(button));
 		Player.Click(Player.Popup("PopupInfo/UpgradeInfo/UpgradeBtn"));
 	}
@@ -163,7 +187,7 @@ public class VillageJobTests
 		{
 			BaseScreen screen = Director.Instance.currentScreen;
 			TileObject rock = Player.Building(SMALL_STONE1);
-			Player.Tap(rock);
+			Player.Select(rock);
 			Assert.False(Action(UIObjectInfo.ButtonType.REMOVE_ELIXIR).gameObject.activeSelf);   // a rock takes gold
 			Player.Click(Action(UIObjectInfo.ButtonType.REMOVE_GOLD));
 			Assert.Equal((250, true, 0), (HUDUser.Instance.GetGold(), rock.IsInConstruction, screen.NumFreeBuilder()));
@@ -171,17 +195,17 @@ public class VillageJobTests
 
 			// The only builder is busy: the bush (100 elixir) offers to finish the rock for gems instead, and costs nothing.
 			TileObject bush = Player.Building(BUSH);
-			Player.Tap(bush);
+			Player.Select(bush);
 			Player.Click(Action(UIObjectInfo.ButtonType.REMOVE_ELIXIR));
 			Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.FREE_BUILDER));
 			Assert.Equal((750, false), (HUDUser.Instance.GetWater(), bush.IsInConstruction));
 			Player.Click(Player.Popup("PopupFreeBuilder/BtnClose"));
 
 			// Cancelled, the gold comes back and the builder is free; removed again, it is gone after its 10 seconds.
-			Player.Tap(rock);
+			Player.Select(rock);
 			Player.Click(Action(UIObjectInfo.ButtonType.CANCEL));
 			Assert.Equal((750, false, 1), (HUDUser.Instance.GetGold(), rock.IsInConstruction, screen.NumFreeBuilder()));
-			Player.Tap(rock);
+			Player.Select(rock);
 			Player.Click(Action(UIObjectInfo.ButtonType.REMOVE_GOLD));
 			Player.Wait(server, TimeSpan.FromSeconds(11));
 			Assert.DoesNotContain(rock, ObjectManager.Instance.tileObjects);
@@ -190,6 +214,30 @@ public class VillageJobTests
 			Assert.InRange(HUDUser.Instance.GetGem(), 250, 253);   // and up to three gems found under it
 			Player.Wait(server, TimeSpan.FromSeconds(31));
 			Assert.True(Player.RunUntil(() => !KeptBuildings(server).Contains("SMALL_STONE1"), 30), KeptBuildings(server));
+
+			// The bush's removal under way when the village is saved (a shield bought), its end comes while the next start loads.
+			Player.Select(bush);
+			Player.Click(Action(UIObjectInfo.ButtonType.REMOVE_ELIXIR));
+			Player.Click(MainUI + "TopCenter/Shield/BtnAddShield", "OpenShopShield");
+			Player.Click(UIManager.Instance.uiShop.uiShopShield.table.children.Find(t => t.name.EndsWith("_SHIELD_1_DAY")).GetComponent<UIButtonMessage>());
+			Player.Click(UnityEngine.Object.FindObjectOfType<UIPopupPurchaseSheild>().transform.Find("FinishNowPanel/BtnFinishNow").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => KeptBuildings(server).Contains("BUSH"), 30), KeptBuildings(server));
+		}
+		finally { server.Stop(); }
+		Assert.Equal("BUILDERS_HUT:1 CLAN_CASTLE:1 ELIXIR_COLLECTOR:1 GOLD_MINE:1 TOWN_HALL:1, 1 free builder", Player.Again(typeof(VillageJobTests), nameof(WithoutObstacles)));
+	}
+
+	// The next start, an hour on: the village as it loads, then as the server keeps it.
+	public static string WithoutObstacles()
+	{
+		GameServer.Server server = Player.Returning("obstacle", TimeSpan.FromHours(1));
+		try
+		{
+			ShopTab("Defenses");   // a live village: the shop opens
+			string loaded = string.Join(" ", ObjectManager.Instance.tileObjects.Select(o => o.type + ":" + o.level).OrderBy(o => o));
+			Player.Wait(server, TimeSpan.FromSeconds(31));
+			Assert.True(Player.RunUntil(() => !KeptBuildings(server).Contains("BUSH"), 30), KeptBuildings(server));
+			return loaded + ", " + Director.Instance.currentScreen.NumFreeBuilder() + " free builder";
 		}
 		finally { server.Stop(); }
 	}
@@ -204,7 +252,7 @@ public class VillageJobTests
 			BaseScreen screen = Director.Instance.currentScreen;
 			TileObject mine = Player.Building(GOLD_MINE);
 			// Tapped to select it, then dragged five tiles back along x: it stands there, and its old tiles are free.
-			Player.Tap(mine);
+			Player.Select(mine);
 			Player.Drag(mine.GetCenterTilePos(), mine.GetCenterTilePos() + screen.floor.TileToWorld(0, 0) - screen.floor.TileToWorld(5, 0));
 			Assert.Equal((29, 39), (mine.startTile.xPos, mine.startTile.yPos));
 			Assert.True(screen.floor.IsEmptyTile(35, 40));
@@ -216,7 +264,7 @@ public class VillageJobTests
 			UIPopupEditVillage layouts = null;
 			Assert.True(Player.RunUntil(() => (layouts = UIPopupEditVillage.Instance) != null && layouts.gameObject.activeInHierarchy, 300), Player.Log.ToString());
 			Player.Click(layouts.btnEditLayout);
-			Player.Tap(collector);
+			Player.Select(collector);
 			Player.Drag(collector.GetCenterTilePos(), collector.GetCenterTilePos() + screen.floor.TileToWorld(0, 0) - screen.floor.TileToWorld(0, 6));
 			Assert.NotEqual((38, 35), (collector.startTile.xPos, collector.startTile.yPos));
 			Player.Click(UIManager.Instance.editVillageUI.btnSave);
@@ -244,19 +292,22 @@ public class VillageJobTests
 			Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
 			Assert.Equal(((42, 42), (43, 42)), ((first.startTile.xPos, first.startTile.yPos), (second.startTile.xPos, second.startTile.yPos)));
 			Assert.Equal(("lvl01_right", "lvl01_pillar"), (first.GetComponentInChildren<ShadowClient>().sprite.name, second.GetComponentInChildren<ShadowClient>().sprite.name));
+			// Dropped on the town hall it stays lifted; a tap on the ground sends it back where it stood.
+			Player.Select(mine);
+			Player.Drag(mine.GetCenterTilePos(), Player.Building(TOWN_HALL).GetCenterTilePos());
+			Assert.False(mine.IsInValidTile());
+			Player.Tap(screen.floor.TileToWorld(30, 36));
+			Assert.Equal((34, 39, false, true), (mine.startTile.xPos, mine.startTile.yPos, mine.IsSelected(), mine.IsInValidTile()));
+			Assert.False(screen.floor.IsEmptyTile(35, 40));
 		}
 		finally { server.Stop(); }
 	}
 
 	[Fact]
-	public void TroopsTrainedInTheBarrackFillTheCampOverTheirTrainingTimeAndSpellsAreBrewedInTheFactory()
+	public void TroopsTrainedInTheBarrackFillTheCampOverTheirTrainingTimeAndItsNextLevelTrainsArchers()
 	{
 		if (Player.Elsewhere()) return;
-		// The server's tables let a first town hall have a spell factory (100 elixir, a minute) and lightning (50 elixir).
-		string tables = Player.References(
-			"SpellFactory,26,1,200000,0,86400,293,1,250,5,0,16,5,", "SpellFactory,26,1,100,0,60,293,1,250,5,0,16,1,",
-			"T26,26,0,0,0,0", "T26,26,1,1,1,1", "Lightning,16,1,15000,", "Lightning,16,1,50,");
-		GameServer.Server server = Player.Village("army", tables);
+		GameServer.Server server = Player.Village("army");
 		try
 		{
 			BaseScreen screen = Director.Instance.currentScreen;
@@ -267,7 +318,7 @@ public class VillageJobTests
 			Assert.Equal((300, 20), (HUDUser.Instance.GetWater(), screen.FreeArmyCampSpace()));
 
 			// Four barbarians queued in the barrack's popup (25 elixir each) join the camp one every 20 seconds.
-			Player.Tap(barrack);
+			Player.Select(barrack);
 			Player.Click(Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
 			UIButtonMessage barbarian = Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/00_0");
 			for (int i = 0; i < 4; i++) Player.Click(barbarian);
@@ -278,70 +329,108 @@ public class VillageJobTests
 			Assert.Equal((0, 4, 4), (barrack.crtCapacity, camp.OcuppiedCapacity(), UnitTrainingManager.GetUnit(0)));
 			Player.Click(Player.Popup("PopupTraining/BtnClose"));
 			// The camp's info lists them against its room.
-			Player.Tap(camp);
+			Player.Select(camp);
 			Player.Click(Action(UIObjectInfo.ButtonType.INFO));
 			Transform troops = UIPopup.Instance.popupInfo.troopGrid.transform;
 			Assert.Equal("x4", troops.Find("0_BARBARIAN/NumLabel").GetComponent<UILabel>().text);
 			Player.Click(Player.Popup("PopupInfo/BtnClose"));
 
-			// The spell factory brews lightning in its hour; one queued and cancelled gives half its elixir back, and the
-			// next is finished at once for the gems of its hour.
-			var factory = (SpellFactory)Buy("Army", SPELL_FACTORY);
-			Player.Wait(server, TimeSpan.FromSeconds(61));
-			Player.Tap(factory);
+			// The barrack's level 2 (500 elixir, what the storages lack for gems) trains archers too: one, with the elixir
+			// collected meanwhile, in its 25 seconds.
+			Upgrade(barrack, UIObjectInfo.ButtonType.UPGRADE_ELIXIR);
+			BattleJobTests.Pay();
+			Pass(server, TimeSpan.FromMinutes(31));
+			Assert.Equal(2, barrack.level);
+			Player.Tap(Player.Building(ELIXIR_COLLECTOR));
+			Player.Select(barrack);
 			Player.Click(Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
-			UIButtonMessage lightning = Player.Popup("PopupCreateSpells/CreateSpellPanel/SpellList/A16_16");
-			Player.Click(lightning);
-			Assert.Equal((50, 1), (HUDUser.Instance.GetWater(), factory.CountCreatingSpell()));
-			Player.Click(Player.Popup("PopupCreateSpells/CreateSpellPanel/Top/AddSpellList").transform.GetChild(0).GetComponent<UIButtonMessage>());
-			Player.Click(Player.Popup("PopupConfirm/BtnOK"));
-			Assert.Equal((75, 0), (HUDUser.Instance.GetWater(), factory.CountCreatingSpell()));
-			Player.Click(lightning);
-			Player.Click(Player.Popup("PopupCreateSpells/CreateSpellPanel/Top/TopRight/BtnFinishNow"));
-			Assert.Equal((0, 1, 230), (factory.CountCreatingSpell(), UnitTrainingManager.GetUnit(16), HUDUser.Instance.GetGem()));
+			Player.Click(Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/01_1"));
+			Assert.Equal(1, barrack.crtCapacity);
+			Player.Wait(server, TimeSpan.FromSeconds(26));
+			Assert.Equal((0, 5, 1), (barrack.crtCapacity, camp.OcuppiedCapacity(), UnitTrainingManager.GetUnit(1)));
 			Player.Wait(server, TimeSpan.FromSeconds(31));
-			Assert.True(Player.RunUntil(() => (int)Units(server)[0] == 4 && (int)Units(server)[16] == 1, 30), Units(server).ToJsonString());
+			Assert.True(Player.RunUntil(() => (int)Units(server)[0] == 4 && (int)Units(server)[1] == 1, 30), Units(server).ToJsonString());
+			Assert.Equal(1, Player.Exceptions());   // the signature check's
 		}
 		finally { server.Stop(); }
 	}
 
+	// Time passes; the check of a long session, when it comes, is answered.
+	static void Pass(GameServer.Server server, TimeSpan time)
+	{
+		Player.Wait(server, time);
+		if (Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PLAY_LONG_TIME), 10)) Player.StillThere();
+	}
+
 	[Fact]
-	public void TheLaboratoryResearchesATroopsNextLevelPaidAndTimedOneAtATime()
+	public void TheTownHallsLevelsOpenTheLaboratoryWhereATroopIsResearchedAndTheSpellFactoryWhereSpellsAreBrewed()
 	{
 		if (Player.Elsewhere()) return;
-		// The server's tables let a first town hall have a laboratory (300 elixir) and barbarian level 2 (200 elixir, 6 hours).
-		string tables = Player.References(
-			"Laboratory,25,1,25000,0,1800,42,0,250,0,0,0,3,", "Laboratory,25,1,300,0,1800,42,0,250,0,0,0,1,",
-			"T25,25,0,0,1,1", "T25,25,1,1,1,1", "Barbarian,0,2,11,54,0,40,0,1,50000,", "Barbarian,0,2,11,54,0,40,0,1,200,");
-		GameServer.Server server = Player.Village("research", tables);
+		GameServer.Server server = Player.Village("research");
 		try
 		{
+			// The town hall at level 2, then 3 (the gold it lacks paid in gems): the game starts again for its comic.
+			CampaignJobTests.UpgradeTownHall(server, TimeSpan.FromSeconds(6));
+			CampaignJobTests.UpgradeTownHall(server, TimeSpan.FromHours(3));
+			Player.StillThere();
+			CampaignJobTests.Restarted(2, "The goblins are gathering beyond the hills.");
+			Player.Dialogues();
+
+			// The laboratory (10,000 elixir) researches the barbarians' level 2 for 5,000 in six hours, one research at a time.
 			Buy("Army", BARRACK);   // the barbarians' barrack
 			Player.Wait(server, TimeSpan.FromSeconds(61));
 			var lab = (Laboratory)Buy("Army", LABORATORY);
-			Player.Wait(server, TimeSpan.FromSeconds(1801));
-			Player.StillThere();   // half an hour on, the game asks
-			Player.Tap(lab);
+			BattleJobTests.Pay();
+			Pass(server, TimeSpan.FromSeconds(1801));
+			Player.Select(lab);
 			Player.Click(Action(UIObjectInfo.ButtonType.RESEARCH));
 			UIPopupResearch popup = UIPopupResearch.Instance;
 			UpgradeUnitIconScript barbarian = popup.upgradeGrid.transform.Find("0000_0").GetComponent<UpgradeUnitIconScript>();
-			Assert.Equal("200", barbarian.priceLabel.text);
+			Assert.Equal("5,000", barbarian.priceLabel.text);
 			Player.Click(barbarian.itemBtnMessage);
 			UnitInfoScript info = popup.GetComponentsInChildren<UnitInfoScript>().Single(u => u.name == "UnitInfo");
 			Player.Click(info.btnUpgradeMsg);
-			Assert.Equal((50, 0, 2), (HUDUser.Instance.GetWater(), lab.upgradingSoldier.type, lab.upgradingSoldier.level));
-
-			// Back on the list, a second research while one runs is refused and costs nothing.
-			Player.Click(barbarian.itemBtnMessage);
+			BattleJobTests.Pay();
+			Assert.Equal((0, 2), (lab.upgradingSoldier.type, lab.upgradingSoldier.level));
+			int water = HUDUser.Instance.GetWater();
+			Player.Click(barbarian.itemBtnMessage);   // back on the list, a second research is refused and costs nothing
 			Player.Click(info.btnUpgradeMsg);
-			Assert.Equal(50, HUDUser.Instance.GetWater());
-
-			// Its six hours up, the barbarians are level 2 and the laboratory is free.
-			Player.Wait(server, TimeSpan.FromHours(6));
+			Assert.Equal(water, HUDUser.Instance.GetWater());
+			Player.Click(popup.transform.Find("BtnClose").GetComponent<UIButtonMessage>());
+			Player.Select(lab);   // opened again: the list once
+			Player.Click(Action(UIObjectInfo.ButtonType.RESEARCH));
+			Assert.Equal(20, popup.upgradeGrid.GetChildList().Count);
+			Player.Click(popup.transform.Find("BtnClose").GetComponent<UIButtonMessage>());
+			Pass(server, TimeSpan.FromHours(6));
 			Assert.Equal(2, UnitTrainingManager.GetUnitLevel(0));
 			Assert.Null(lab.startTime);
+
+			// The town hall at level 4, then 5, the spell factory (20,000 elixir, a day): lightning brewed in its hour; one
+			// queued and cancelled gives half its elixir back, the next is finished at once for the gems of its hour.
+			CampaignJobTests.UpgradeTownHall(server, TimeSpan.FromHours(4));
+			Pass(server, TimeSpan.FromSeconds(1));   // the check of a long session that the wait brought, answered
+			CampaignJobTests.UpgradeTownHall(server, TimeSpan.FromSeconds(601));
+			var factory = (SpellFactory)Buy("Army", SPELL_FACTORY);
+			BattleJobTests.Pay();
+			Pass(server, TimeSpan.FromDays(1));
+			Player.Select(factory);
+			Player.Click(Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
+			UIButtonMessage lightning = Player.Popup("PopupCreateSpells/CreateSpellPanel/SpellList/A16_16");
+			Player.Click(lightning);
+			BattleJobTests.Pay();
+			Assert.Equal(1, factory.CountCreatingSpell());
+			water = HUDUser.Instance.GetWater();
+			Player.Click(Player.Popup("PopupCreateSpells/CreateSpellPanel/Top/AddSpellList").transform.GetChild(0).GetComponent<UIButtonMessage>());
+			Player.Click(Player.Popup("PopupConfirm/BtnOK"));
+			Assert.Equal((water + 7500, 0), (HUDUser.Instance.GetWater(), factory.CountCreatingSpell()));
+			Player.Click(lightning);
+			BattleJobTests.Pay();
+			int gems = HUDUser.Instance.GetGem();
+			Player.Click(Player.Popup("PopupCreateSpells/CreateSpellPanel/Top/TopRight/BtnFinishNow"));
+			Assert.Equal((0, 1, gems - 20), (factory.CountCreatingSpell(), UnitTrainingManager.GetUnit(16), HUDUser.Instance.GetGem()));
 			Player.Wait(server, TimeSpan.FromSeconds(31));
-			Assert.True(Player.RunUntil(() => (int)JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["Units"]["levels"][0] == 2, 30));
+			Assert.True(Player.RunUntil(() => (int)Units(server)[16] == 1 && (int)JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["Units"]["levels"][0] == 2, 30));
+			Assert.Equal(2, Player.Exceptions());   // the signature check's, at each start
 		}
 		finally { server.Stop(); }
 	}

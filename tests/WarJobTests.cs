@@ -288,7 +288,7 @@ public class WarJobTests
 			Assert.Equal(new[] { war.Clans[1] }, war.Closed);
 
 			// The clan castle's clan button, the my-clan tab's war log: the war, its stars and result; a tap opens its map.
-			Player.Tap(Player.Building(TileObject.Type.CLAN_CASTLE));
+			Player.Select(Player.Building(TileObject.Type.CLAN_CASTLE));
 			Player.Click(VillageJobTests.Action(UIObjectInfo.ButtonType.CLAN));
 			Transform title = null;
 			Assert.True(Player.RunUntil(() => (title = UIPopup.Instance.popupClan?.transform.Find("MyClanContent/DragContent"))?.childCount > 0, 300));

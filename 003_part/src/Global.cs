@@ -19,7 +19,9 @@ public class Global
 
 	public static bool isOnGameScreen, isOnFightScreen, isViewingOther, isEditMode, isScreenLoaded, backFromFight;
 	public static bool isAnimatingPopup, isClosingPopup, openingPopup, openingShopOrCampaign, isMovingToFightScreen, loadingOpponent;
-	public static bool isDraggingCamera, isDraggingInEditMode, canBackToPosition, isTakingScreenhot, isPurchasing;
+	public static bool isDraggingCamera, isDraggingInEditMode, isTakingScreenhot, isPurchasing;
+	// A building put down on a taken place goes back where it stood (the edit screen clears it to send one to its tray).
+	public static bool canBackToPosition = true;
 	public static bool isGemOnSale, isRedeemDecor, isWeakConnection, shouldCheckHack;
 	public static bool shouldUpdateTouch = true, loadPrefabInBackground = true;
 	public static float delayBetweenInitPrefab = 0.1f;
@@ -31,7 +33,8 @@ public class Global
 	{
 		isOnGameScreen = isOnFightScreen = isViewingOther = isEditMode = isScreenLoaded = backFromFight = false;
 		isAnimatingPopup = isClosingPopup = openingPopup = openingShopOrCampaign = isMovingToFightScreen = loadingOpponent = false;
-		isDraggingCamera = isDraggingInEditMode = canBackToPosition = isTakingScreenhot = isPurchasing = false;
+		isDraggingCamera = isDraggingInEditMode = isTakingScreenhot = isPurchasing = false;
+		canBackToPosition = true;
 		isGemOnSale = isRedeemDecor = isWeakConnection = shouldCheckHack = false;
 		shouldUpdateTouch = loadPrefabInBackground = true;
 		delayBetweenInitPrefab = 0.1f;

@@ -143,6 +143,8 @@ public class HUDUser : MonoBehaviour
 		int i = (int)type;
 		int old = amount[i];
 		amount[i] = type == UseResource.GEM ? Mathf.Max(0, amount[i] + value) : Mathf.Clamp(amount[i] + value, 0, Mathf.Max(maxCapacity[i], amount[i]));
+		if (amount[i] != old)
+			GameData.EnableSaveGame();
 		if (type == UseResource.GEM)
 		{
 			if (labels[3] != null)
@@ -184,7 +186,10 @@ public class HUDUser : MonoBehaviour
 	{
 		if (amount[(int)type] >= price)
 			return true;
-		if (popupContent != null)
+		// Short of gems, the player is sent to the gems; of another resource, offered it for gems.
+		if (popupContent != null && type == UseResource.GEM)
+			UIPopup.Instance.SetContent(UIPopup.PopupType.OPEN_SHOP_TREASURE, null, null);
+		else if (popupContent != null)
 			UIPopup.Instance.SetContent(UIPopup.PopupType.PURCHASE_RESOURCE, null, popupContent);
 		return false;
 	}

@@ -39,6 +39,7 @@ public class ObjectManager : MonoBehaviour {
 	private bool isShowingBlockPaths;
 	private bool isHighlightingBlock;
 	private Tile lastPurchaseTile;
+	private bool loading;
 
 	public List<TileObject> GetTileObjects {
 		get { return tileObjects; }
@@ -72,18 +73,22 @@ public class ObjectManager : MonoBehaviour {
 		canSave = true;
 		JSONArray bds = objects != null ? objects.GetArray("bds") : null;
 		// TileObject starts the screen's after-load step on the object whose index is totalObject - 1,
-		// so totalObject holds the whole count while the records load.
+		// so totalObject holds the whole count while the records load, each record's place its index
+		// (an obstacle whose removal ends meanwhile takes itself out), and the count of objects after.
 		totalObject = tileObjects.Count;
 		for (int i = 0; bds != null && i < bds.Length; i++) {
 			if (bds[i].Obj != null) {
 				totalObject++;
 			}
 		}
-		for (int i = 0; bds != null && i < bds.Length; i++) {
+		loading = true;
+		for (int i = 0, index = tileObjects.Count; bds != null && i < bds.Length; i++) {
 			if (bds[i].Obj != null) {
-				Add(bds[i].Obj, TileObject.State.PLACED, gameObject, false, tileObjects.Count);
+				Add(bds[i].Obj, TileObject.State.PLACED, gameObject, false, index++);
 			}
 		}
+		loading = false;
+		totalObject = tileObjects.Count;
 		loadError = !canSave;
 	}
 
@@ -120,13 +125,14 @@ public class ObjectManager : MonoBehaviour {
 		}
 		TileObject obj = CacheTileObject.Instance.GetTileObject(type);
 		obj.transform.parent = transform;
-		obj.Init(record, floor != null ? floor : Floor.Instance, state, handler, newBuilding, index);
+		// Listed and counted before its Init: an obstacle whose removal ended meanwhile takes itself out again (Remove).
 		tileObjects.Add(obj);
-		totalObject = Math.Max(totalObject, tileObjects.Count);
 		// A bought one counts once its purchase is confirmed (TileObject.Purchase).
 		if (!newBuilding) {
-			IncreaseBuildingNum((int)obj.type);
+			IncreaseBuildingNum((int)type);
 		}
+		obj.Init(record, floor != null ? floor : Floor.Instance, state, handler, newBuilding, index);
+		totalObject = Math.Max(totalObject, tileObjects.Count);
 		if (obj is ClanCastle) {
 			clanCastle = (ClanCastle)obj;
 		} else if (obj is SpellFactory) {
@@ -136,14 +142,24 @@ public class ObjectManager : MonoBehaviour {
 		}
 		if (newBuilding && state != TileObject.State.PLACED) {
 			tempTileObject = obj;
-			currentObject = obj;
+			Select(obj);
 		}
 		return index;
 	}
 
+	// The one a tap selects, or the one being bought, is the current object; the one selected before is put down.
+	private void Select(TileObject obj) {
+		if (currentObject != null && currentObject != obj) {
+			currentObject.UnSelect();
+		}
+		currentObject = obj;
+	}
+
 	public void Remove(TileObject obj, bool isReturnToCache = false) {
 		tileObjects.Remove(obj);
-		totalObject = tileObjects.Count;
+		if (!loading) {
+			totalObject = tileObjects.Count;
+		}
 		int i = (int)obj.type;
 		if (i >= 0 && i < buildingNums.Length && buildingNums[i] > 0) {
 			buildingNums[i]--;
@@ -178,7 +194,6 @@ public class ObjectManager : MonoBehaviour {
 			obj.Destroy();
 		}
 		tempTileObject = null;
-		currentObject = null;
 	}
 
 	// The bought building is paid for (its level's cost, as an upgrade is) and no longer the one being placed.
@@ -204,8 +219,20 @@ public class ObjectManager : MonoBehaviour {
 		return floor.FindNearestEmptyPlace(1);
 	}
 
+	// An object set down (moved, or bought): the ring of tiles around the buildings follows it.
+	public void HandleObjectEventPlaced(TileObject obj) {
+		if (Global.isEditMode) {
+			CalculateSurroundBlocksEditMode();
+		} else {
+			CalculateSurroundBlocks();
+		}
+	}
+
+	// An object was put down (TileObject.SetState): the current one no longer is once it is not selected.
 	public void ResetCurrentObject() {
-		currentObject = null;
+		if (currentObject != null && !currentObject.IsSelected()) {
+			currentObject = null;
+		}
 	}
 
 	public TileObject GetBuilding(TileObject.Type type) {
@@ -241,7 +268,11 @@ public class ObjectManager : MonoBehaviour {
 			if (obj == null || !obj.shouldUpdate) {
 				continue;
 			}
+			bool wasSelected = obj.IsSelected();
 			UniTouch used = obj.DoUpdate(elapsedSeconds, touches, numTouches, allowTouchMovement);
+			if (!wasSelected && obj.IsSelected() && tempTileObject == null) {
+				Select(obj);
+			}
 			if (used != null) {
 				int k = Array.IndexOf(touches, used, 0, numTouches);
 				if (k >= 0) {
@@ -443,7 +474,7 @@ public class ObjectManager : MonoBehaviour {
 		JSONArray bds = new JSONArray();
 		if (Instance != null) {
 			foreach (TileObject obj in Instance.tileObjects) {
-				if (obj.shouldSave) {
+				if (obj.shouldSave && obj != Instance.tempTileObject) {   // not one still being bought
 					bds.Add(obj.Save());
 				}
 			}

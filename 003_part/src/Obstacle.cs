@@ -369,6 +369,7 @@ public class Obstacle : TileObject {
 		// Every finished removal is queued here with its gem amount, including reloads, until
 		// SaveRemovedObstacles drains the list.
 		listRemovedObstacle.Add(new RemovedObstacle(currentObj.uId, currentObj.type, randomGem));
+		GameData.EnableSaveGame();
 
 		// Show exp
 		if(!Global.openingShopOrCampaign){

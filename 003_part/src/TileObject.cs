@@ -2642,13 +2642,14 @@ public class TileObject : TouchableObject, IPurchase {
 				EffectManager.Instance.Add(EffectReference.Type.AllBuildingsPlaceOnGround, GetCenterTilePos());
 			}
 
-			// If dropped on an invalid place, its original tiles are marked taken again.
+			// If dropped on an invalid place, its original tiles are marked taken again, and it stands there.
 			if (!isInValidTile) {
 				if (IsObstacle() || IsGrave()) {
 					floor.SetTiles(originalTile, numTilesOneSideOccupied, Tile.Type.OBSTACLE);
 				} else {
 					floor.SetTiles(originalTile, numTilesOneSideOccupied, Tile.Type.OCCUPIED);
 				}
+				isInValidTile = floor.IsValidTile(startTile);
 			}
 
 			if (!IsInConstruction && IsDefensiveBuilding()) {

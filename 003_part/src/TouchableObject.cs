@@ -22,12 +22,12 @@ public class TouchableObject : ClickableObject {
 	protected virtual void DoUpdate(float elapsedSeconds) {
 	}
 
-	// Returns the touch this object follows, or null.
+	// Returns the touch this object follows, or null. A finger lifted after a tap is the press; after a drag, the lift-off.
 	public virtual UniTouch DoUpdate(float elapsedTime, UniTouch[] touches, int numTouches, bool allowTouchMovement) {
 		DoUpdate(elapsedTime);
 		bool wasFollowing = activeTouch != null;
 		UniTouch touch = DoUpdate(touches, numTouches, allowTouchMovement);
-		if (wasFollowing && activeTouch == null) {
+		if (wasFollowing && activeTouch == null && !shouldFireEvent) {
 			HandleButtonLiftOff();
 		}
 		return touch;

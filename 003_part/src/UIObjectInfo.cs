@@ -21,6 +21,7 @@ public class UIObjectInfo : MonoBehaviour
 	UITable table;
 	Transform hintArrow;
 	bool isShowing;
+	List<ButtonType> shown = new List<ButtonType> ();
 
 	public void Init (GameObject panel)
 	{
@@ -38,10 +39,11 @@ public class UIObjectInfo : MonoBehaviour
 
 	public void Show (TileObject obj, bool refresh = false)
 	{
-		if (obj == null || (isShowing && currentObj == obj && !refresh)) return;
+		if (obj == null || IsShowing (obj) && !refresh) return;
 		currentObj = obj;
 		obj.ChangeButtonsInfo ();
 		List<ButtonType> types = obj.GetUIObjectInfo ();
+		shown = new List<ButtonType> (types);
 		List<UIButtonMessage> active = new List<UIButtonMessage> ();
 		foreach (ButtonType type in System.Enum.GetValues (typeof(ButtonType))) {
 			Transform t = Button (type);
@@ -107,6 +109,12 @@ public class UIObjectInfo : MonoBehaviour
 	}
 
 	public bool IsShowing (TileObject obj) { return isShowing && currentObj == obj; }
+
+	// The panel follows the buttons its building lists (they change when the building's build ends).
+	void Update ()
+	{
+		if (isShowing && currentObj != null && !System.Linq.Enumerable.SequenceEqual (shown, currentObj.GetUIObjectInfo ())) Show (currentObj, true);
+	}
 
 	public void Hide (TileObject obj, bool animate = true)
 	{
