@@ -89,8 +89,10 @@ public class BattleJobTests
 		Player.NewWorld(world);
 		GameServer.Server server = Player.Village("defender");
 		string defender = AccountManager.userId;
-		Player.Wait(server, TimeSpan.FromSeconds(31));   // the village, its tutorial done, is saved every 30 seconds
+		VillageJobTests.Buy("Defenses", CANNON);
+		Player.Wait(server, TimeSpan.FromSeconds(61));   // the cannon built; the village, its tutorial done, is saved every 30 seconds
 		Assert.True(Player.RunUntil(() => Account(server, defender).GameState.Contains("\"tutorial:completed\":true"), 30));
+		Assert.Equal(1, Player.Exceptions());
 		server.Stop();
 		return new[] { defender, (string)Player.Again(typeof(BattleJobTests), nameof(Attack)) };
 	}
@@ -104,7 +106,7 @@ public class BattleJobTests
 			int gold = HUDUser.Instance.GetGold();
 			FightScreen screen = Search();
 			Assert.Equal(defender.Id, FightScreen.opponentId);
-			Assert.Equal(7, ObjectManager.Instance.tileObjects.Count);   // the defender's starting village
+			Assert.Equal(8, ObjectManager.Instance.tileObjects.Count);   // the defender's starting village and its cannon
 			PopupResultScript result = Fight(screen, 4);
 			Assert.Equal(3, screen.numStars);
 			Assert.All(result.stars, star => Assert.True(star.gameObject.activeSelf));
@@ -121,6 +123,7 @@ public class BattleJobTests
 			Assert.True((int)JsonNode.Parse(defender.GameState)["HUD"]["hInfo"][2] < 750);
 			Assert.NotEqual("null", defender.ShieldActiveTime);
 			Assert.Equal(Assert.Single(me.Attacks).ReplayId, Assert.Single(defender.Defenses).ReplayId);
+			Assert.Equal(1, Player.Exceptions());   // the signature check's
 			return me.Id;
 		}
 		finally { server.Stop(); }
@@ -161,6 +164,7 @@ public class BattleJobTests
 			Assert.Equal((int)kept["numStars"], screen.numStars);
 			Assert.Equal(kept["percentDamage"] + "%", result.percentLabel.text);
 			Assert.Equal((int)kept["numStars"], result.stars.Count(s => s.activeSelf));
+			Assert.Equal(1, Player.Exceptions());
 			return "ok";
 		}
 		finally { server.Stop(); }
