@@ -107,9 +107,12 @@ public class BattleJobTests
 			FightScreen screen = Search();
 			Assert.Equal(defender.Id, FightScreen.opponentId);
 			Assert.Equal(8, ObjectManager.Instance.tileObjects.Count);   // the defender's starting village and its cannon
+			SetFightScript bar = FightUIManager.Instance.fightScript;
+			var lootable = (bar.lootableGold.text, bar.lootableWater.text);
 			PopupResultScript result = Fight(screen, 4);
 			Assert.Equal(3, screen.numStars);
 			Assert.All(result.stars, star => Assert.True(star.gameObject.activeSelf));
+			Assert.Equal(lootable, (result.resultGoldLabel.text, result.resultWaterLabel.text));   // all that the village held to loot, taken
 			int trophies = int.Parse(result.resultTrophyLabel.text), loot = int.Parse(result.resultGoldLabel.text.Replace(",", ""));
 			Assert.True(trophies > 0 && loot > 0);
 			Player.Click(result.btnReturn);

@@ -200,7 +200,7 @@ public class BuildTests
 		FightScreen.isCampaign = FightScreen.isWar = FightScreen.isReplay = false;
 		FightScreen.opponentGold = 4000;
 		FightScreen.goldDeductFromDefender = 0;
-		objects.CloneToFloorMap(screen.pathFinder.GetBaseMap(), new List<TileNode>(), 1f, 10, null);
+		objects.CloneToFloorMap(screen.pathFinder.GetBaseMap(), new List<TileNode>(), 1f, 10, new GameObject("FightScreen").AddComponent<FightScreen>());
 		Assert.Equal(150, first.lootableCapacity);
 		Assert.Equal(1000, townHall.lootableCapacity);
 		first.StealResource(100);

@@ -302,12 +302,17 @@ public class ObjectManager : MonoBehaviour {
 		}
 	}
 
-	// For a fight: the objects become targets on the map; returns how many walls join others.
+	// For a fight: the objects become targets on the map, and what they hold to loot makes the fight's lootable amounts;
+	// returns how many walls join others.
 	public int CloneToFloorMap(FloorMap baseMap, List<TileNode> targets, float multiplier, int defenderTownHallLevel, FightScreen fightScreen) {
 		int connected = 0, n;
+		fightScreen.lootableGold = fightScreen.lootableWater = fightScreen.lootableDarkWater = 0;
 		foreach (TileObject obj in tileObjects) {
 			obj.GetTilesCloseToObject(baseMap, targets, multiplier, defenderTownHallLevel, out n);
 			connected += n;
+			fightScreen.lootableGold += obj.GetLootableGoldAmount(defenderTownHallLevel);
+			fightScreen.lootableWater += obj.GetLootableWaterAmount(defenderTownHallLevel);
+			fightScreen.lootableDarkWater += obj.GetLootableDarkWaterAmount(defenderTownHallLevel);
 		}
 		return connected;
 	}
