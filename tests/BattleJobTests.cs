@@ -109,7 +109,9 @@ public class BattleJobTests
 			Assert.Equal(8, ObjectManager.Instance.tileObjects.Count);   // the defender's starting village and its cannon
 			SetFightScript bar = FightUIManager.Instance.fightScript;
 			var lootable = (bar.lootableGold.text, bar.lootableWater.text);
-			PopupResultScript result = Fight(screen, 4);
+			Player.Tap(screen.floor.TileToWorld(25, 25));
+			Assert.Equal("x3", bar.unitGrid.GetChild(0).Find("Unit/Label").GetComponent<UILabel>().text);   // a barbarian down
+			PopupResultScript result = Fight(screen, 3);
 			Assert.Equal(3, screen.numStars);
 			Assert.All(result.stars, star => Assert.True(star.gameObject.activeSelf));
 			Assert.Equal(lootable, (result.resultGoldLabel.text, result.resultWaterLabel.text));   // all that the village held to loot, taken
