@@ -240,12 +240,14 @@ public class BattleJobTests
 			Assert.True(Player.RunUntil(() => (profile = UIViewProfile.Instance) != null && profile.lblTrophyNum.text == attacker.Trophies.ToString("N0"), 300), Player.Log.ToString());
 			Assert.Equal((attacker.Name, attacker.Level.ToString()), (profile.lblUsername.text, profile.lblLevel.text));
 			Assert.Equal("1", profile.txtAttacksWonLabel.text);
+			Assert.Equal("1", profile.bottomUnits.transform.Find("00_unit").GetComponent<UsedUnitScript>().unitLevel.text);   // the barbarians' level
 			Player.Click(profile.btnVisit);
 			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is ViewOtherScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
 			Assert.Equal(attacker.Id, ViewOtherScreen.playerId);
 			Assert.Equal(JsonNode.Parse(attacker.GameState)["Objects"]["bds"].AsArray().Count, ObjectManager.Instance.tileObjects.Count);
 			Player.Click(UIManager.Instance.transform.Find("Camera/Anchor/Panel/ViewOtherMainUI/BottomLeft/BtnReturnHome").GetComponent<UIButtonMessage>());
 			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600));
+			Assert.Equal(1, Player.Exceptions());
 			return "ok";
 		}
 		finally { server.Stop(); }

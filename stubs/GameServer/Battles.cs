@@ -2,6 +2,7 @@
 // players, the battle logs with their replays, revenge, the defence notice and the players' profiles.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 using Sfs2X.Entities.Data;
 using Cmd = ClientUserRequestCommandId;
@@ -93,7 +94,7 @@ namespace GameServer {
 		}
 
 		// A player's profile: level, trophies, league, clan, the levels of the buildings that make troops (barrack, dark
-		// barrack, the two hero altars, spell factory) and of the troops, and the battles won.
+		// barrack, the two hero altars, spell factory) and of the troops and spells (by type, the first 24), and the battles won.
 		void Profile(Session s, ISFSObject q, ISFSObject r) {
 			Account a = Find(q.GetUtfString("profileId"));
 			if (a == null) { r.PutInt("errorCode", ServerError.USER_NOT_FOUND); return; }
@@ -116,7 +117,7 @@ namespace GameServer {
 			r.PutInt("troopsDonated", a.TroopsDonated);
 			r.PutInt("troopsReceived", a.TroopsReceived);
 			r.PutUtfString("blevel", System.Text.Json.JsonSerializer.Serialize(levels));
-			r.PutUtfString("ulevel", state["Units"]?["levels"]?.ToJsonString() ?? "[]");
+			r.PutUtfString("ulevel", "[" + string.Join(",", (state["Units"]?["levels"]?.AsArray() ?? new JsonArray()).Take(24)) + "]");
 			r.PutInt("attacksWon", a.Attacks.FindAll(b => JsonNode.Parse(b.Data)["numStars"].GetValue<int>() > 0).Count);
 			r.PutInt("defensesWon", a.Defenses.FindAll(b => JsonNode.Parse(b.Data)["numStars"].GetValue<int>() == 0).Count);
 			r.PutUtfString("achievements", a.Achievements == "" ? "[]" : a.Achievements);
