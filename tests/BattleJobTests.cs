@@ -203,6 +203,7 @@ public class BattleJobTests
 			Player.StillThere();
 			Player.Tap(Player.Building(ELIXIR_COLLECTOR));
 			Army(server, 1);
+			Player.Wait(server, TimeSpan.FromSeconds(31));   // the village saved, nothing left to save
 			BattleItemScript log = LogRow("TabDefenseLog");
 			Assert.Equal(attacker.Name, log.username.text);
 			Player.Click(log.btnRevenge);
@@ -212,6 +213,12 @@ public class BattleJobTests
 			Assert.True(FightScreen.isRevenge);
 			Assert.Equal(JsonNode.Parse(attacker.GameState)["Objects"]["bds"].AsArray().Count, ObjectManager.Instance.tileObjects.Count);   // the attacker's village
 			Assert.False(Assert.Single(me.Defenses).CanRevenge);   // once for each attack
+
+			// The fight, and home: the shield stays ended, on the HUD and on the server.
+			Player.Click(Fight((FightScreen)Director.Instance.currentScreen, 1).btnReturn);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(("MainScreen_None", ""), (UIManager.Instance.shieldLabel.text, me.ShieldActiveTime));
+			Assert.Equal(1, Player.Exceptions());
 			return "ok";
 		}
 		finally { server.Stop(); }

@@ -75,9 +75,11 @@ public class UIShopShield : Shop
 		UIManager.Instance.UpdateShieldTime ();
 	}
 
+	// The shield ends; the next save takes it to the server.
 	public static void DisableShield ()
 	{
 		HUDUser.Instance.SetShieldActiveTime (null);
+		GameData.EnableSaveGame ();
 		if (UIManager.Instance != null) UIManager.Instance.UpdateShieldTime ();
 	}
 
