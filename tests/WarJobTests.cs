@@ -233,6 +233,7 @@ public class WarJobTests
 			var screen = (FightScreen)Director.Instance.currentScreen;
 			Assert.True(FightScreen.isWar);
 			Assert.Equal(tigers[1].Id, FightScreen.opponentId);
+			Player.Click(FightUIManager.Instance.fightScript.unitGrid.GetChild(0).GetComponent<UIButtonMessage>());   // the troops are chosen in the fight's bar
 			PopupResultScript result = BattleJobTests.Fight(screen, 4);
 			Assert.Equal(3, screen.numStars);
 			Player.Click(result.btnReturn);
@@ -258,6 +259,7 @@ public class WarJobTests
 			Assert.True(Player.RunUntil(() => (replay = UnityEngine.Object.FindObjectOfType<PopupReplayScript>()) != null, 30 * 240), Player.Log.ToString());
 			Assert.Equal(3, ((FightScreen)Director.Instance.currentScreen).numStars);
 			Assert.Equal("100%", replay.percentLabel.text);
+			Assert.Equal(1, Player.Exceptions());
 		}
 		finally { server.Stop(); }
 	}
