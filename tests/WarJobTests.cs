@@ -275,14 +275,16 @@ public class WarJobTests
 			Tutorials();
 			GameServer.War war = War(server);
 
-			// Both days pass: the war is over; the map shows its end and its result.
-			Player.Wait(server, TimeSpan.FromHours(47));
+			// Both days pass (on battle day the other clan wins two stars): the war is over; the map shows its end and its
+			// result, whose close gives the map back: its other side opens.
+			Player.Wait(server, TimeSpan.FromHours(23));
+			Attack(tigers[1], AccountManager.userId, 2, 60);
+			Player.Wait(server, TimeSpan.FromHours(24));
 			Player.StillThere();
 			OpenWar();
 			Assert.True(Player.RunUntil(() => UITribeWarMap.Instance.IsOpen() && UITribeWarInfo.Instance.statusLabel.text == "War_End", 300), Player.Log.ToString());
-			Assert.True(UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.TRIBE_WAR_RESULT));
 			Assert.Equal(TribeWarStatus.OVERDUE, war.Announced);
-			Player.Click(Player.Popup("PopupConfirm/BtnOK"));
+			Result(("0", "2", "War_Lost"));
 			Player.Click(UITribeWarMap.Instance.bottomLeft.transform.Find("ButtonReturnHome").GetComponent<UIButtonMessage>());
 
 			// The other clan's leader takes the ended war off its map.
@@ -298,13 +300,28 @@ public class WarJobTests
 			Transform rows = UIClan.Instance.warLog.transform.Find("DragContent");
 			Assert.True(Player.RunUntil(() => rows.childCount == 1 && UIClan.Instance.warLog.gameObject.activeInHierarchy, 60), Player.Log.ToString());
 			Func<string, string> text = path => rows.Find("000/" + path).GetComponent<UILabel>().text;
-			Assert.Equal(("Tigers", "0", "0", "War_Lost"), (text("EnemyName"), text("HomeStars"), text("EnemyStars"), text("Result")));
+			Assert.Equal(("Tigers", "0", "2", "War_Lost"), (text("EnemyName"), text("HomeStars"), text("EnemyStars"), text("Result")));
 			Player.Click(rows.Find("000").GetComponent<UIButtonMessage>());
 			Assert.True(Player.RunUntil(() => UITribeWarMap.Instance.IsOpen() && TribeWarManager.Instance.isViewingOldWar && TribeWarManager.Instance.warId == war.Id, 300), Player.Log.ToString());
 			Engine.Run(10);
 			Assert.Equal(("Tigers", "War_End"), (UITribeWarInfo.Instance.enemyTribeName.text, UITribeWarInfo.Instance.statusLabel.text));
+			Result(("0", "2", "War_Lost"));
+			Assert.Equal(1, Player.Exceptions());
 		}
 		finally { server.Stop(); }
+	}
+
+	// The ended war's result popup on the map: both clans' stars and won or lost; its OK gives the map back (its info, the
+	// button that opens the enemy's side).
+	static void Result((string home, string enemy, string result) shown)
+	{
+		Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.TRIBE_WAR_RESULT), 60));
+		Func<string, string> text = path => Player.Popup("PopupTribeWarResult/" + path).GetComponent<UILabel>().text;
+		Assert.Equal(shown, (text("HomeStars"), text("EnemyStars"), text("Result")));
+		Player.Click(Player.Popup("PopupTribeWarResult/BtnOK"));
+		UITribeWarMap map = UITribeWarMap.Instance;
+		Player.Click(map.btnEnemy);
+		Assert.True(Player.RunUntil(() => !map.IsHome() && map.listTownHallEnemy.All(n => n.gameObject.activeInHierarchy) && map.tribeWarInfo.gameObject.activeInHierarchy, 60));
 	}
 
 	// A war fight of a player without a device, saved as the game saves it: its stars and damage.

@@ -19,7 +19,7 @@ public class UIPopup : MonoBehaviour
 		UPGRADE_UNIT, VIEW_PROFILE
 	}
 
-	// The types that open the plain confirm popup, whose OK runs Confirm.
+	// The types that open a confirm popup (the plain one; the war's result its own), whose OK runs Confirm.
 	static readonly PopupType[] CONFIRMS = {
 		PopupType.ADD_GAME_SERVICE_TO_VILLAGE, PopupType.CANCEL_BOOST_CONFIRM, PopupType.CANCEL_EDIT_LAYOUT, PopupType.CANCEL_SPELL, PopupType.CHANGE_LANGUAGE_CONFIRM,
 		PopupType.COMIC_CONFIRM, PopupType.CONFIRM_REMOVE_ALL, PopupType.DEMOTE_TO_CLAN_ELDER, PopupType.DEMOTE_TO_CLAN_MEMBER,
@@ -220,11 +220,17 @@ public class UIPopup : MonoBehaviour
 
 	void OpenConfirm (PopupType type, ISFSObject sfsData, object[] data)
 	{
-		Popup popup = Create<Popup> (type, "PopupConfirm");
+		Popup popup = Create<Popup> (type, type == PopupType.TRIBE_WAR_RESULT ? "PopupTribeWarResult" : "PopupConfirm");
 		if (type == PopupType.TRIBE_WAR_CONFIRM_ATTACK) popupConfirmWarAttack = popup;
 		if (type == PopupType.ADD_GAME_SERVICE_TO_VILLAGE) GoogleAchievement.isAddGameServiceToAccountPopupShowing = true;
 		SetText (popup, "Title", Localization.instance.Get ("Popup_" + type + "_Title"));
 		SetText (popup, "Content", Localization.instance.Get ("Popup_" + type + "_Content"));
+		if (type == PopupType.TRIBE_WAR_RESULT) {   // the stars of both clans as the map counted them, and won or lost
+			int home = TribeWarManager.Instance.warLogs.GetInt (AccountManager.clanId), enemy = TribeWarManager.Instance.warLogs.GetInt (TribeWarManager.Instance.matched_clan_id);
+			SetText (popup, "HomeStars", home.ToString ());
+			SetText (popup, "EnemyStars", enemy.ToString ());
+			SetText (popup, "Result", Localization.instance.Get (home > enemy ? "War_Won" : "War_Lost"));
+		}
 		foreach (string name in new[] { "BtnOK", "BtnCancel", "BtnClose" }) {
 			Transform t = popup.transform.Find (name);
 			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
@@ -243,6 +249,10 @@ public class UIPopup : MonoBehaviour
 		if (type == PopupType.TRIBE_WAR_CONFIRM_ATTACK) popupConfirmWarAttack = null;
 		((Popup)button.inputParams [1]).ClosePopup ();
 		if (type == PopupType.TRIBE_WAR_OVERVIEW && TribeWarTutorial.isRunning) TribeWarTutorial.Instance.ClosePopupInfo ();   // the war tutorial goes on to its last step
+		if (type == PopupType.TRIBE_WAR_RESULT && UITribeWarMap.Instance != null) {   // the map that the result hid: its info and the other side's button
+			NGUITools.SetActive (UITribeWarMap.Instance.tribeWarInfo.gameObject, true);
+			UITribeWarMap.Instance.ShowEnemyButton ();
+		}
 	}
 
 	// OK of a confirm popup: the popup closes and what it asked about is done.
