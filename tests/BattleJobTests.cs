@@ -96,8 +96,10 @@ public class BattleJobTests
 		Player.NewWorld(world);
 		GameServer.Server server = Player.Village("defender");
 		string defender = AccountManager.userId;
-		Player.Wait(server, TimeSpan.FromSeconds(31));   // the village, its tutorial done, is saved every 30 seconds
+		VillageJobTests.Buy("Defenses", CANNON);
+		Player.Wait(server, TimeSpan.FromSeconds(61));   // the cannon built; the village, its tutorial done, is saved every 30 seconds
 		Assert.True(Player.RunUntil(() => Account(server, defender).GameState.Contains("\"tutorial:completed\":true"), 30));
+		Assert.Equal(1, Player.Exceptions());
 		server.Stop();
 		return new[] { defender, (string)Player.Again(typeof(BattleJobTests), nameof(Attack)) };
 	}
@@ -111,10 +113,15 @@ public class BattleJobTests
 			int gold = HUDUser.Instance.GetGold();
 			FightScreen screen = Search();
 			Assert.Equal(defender.Id, FightScreen.opponentId);
-			Assert.Equal(7, ObjectManager.Instance.tileObjects.Count);   // the defender's starting village
-			PopupResultScript result = Fight(screen, 4);
+			Assert.Equal(8, ObjectManager.Instance.tileObjects.Count);   // the defender's starting village and its cannon
+			SetFightScript bar = FightUIManager.Instance.fightScript;
+			var lootable = (bar.lootableGold.text, bar.lootableWater.text);
+			Player.Tap(screen.floor.TileToWorld(25, 25));
+			Assert.Equal("x3", bar.unitGrid.GetChild(0).Find("Unit/Label").GetComponent<UILabel>().text);   // a barbarian down
+			PopupResultScript result = Fight(screen, 3);
 			Assert.Equal(3, screen.numStars);
 			Assert.All(result.stars, star => Assert.True(star.gameObject.activeSelf));
+			Assert.Equal(lootable, (result.resultGoldLabel.text, result.resultWaterLabel.text));   // all that the village held to loot, taken
 			int trophies = int.Parse(result.resultTrophyLabel.text), loot = int.Parse(result.resultGoldLabel.text.Replace(",", ""));
 			Assert.True(trophies > 0 && loot > 0);
 			Player.Click(result.btnReturn);
@@ -128,6 +135,7 @@ public class BattleJobTests
 			Assert.True((int)JsonNode.Parse(defender.GameState)["HUD"]["hInfo"][2] < 750);
 			Assert.NotEqual("null", defender.ShieldActiveTime);
 			Assert.Equal(Assert.Single(me.Attacks).ReplayId, Assert.Single(defender.Defenses).ReplayId);
+			Assert.Equal(1, Player.Exceptions());   // the signature check's
 			return me.Id;
 		}
 		finally { server.Stop(); }
@@ -168,6 +176,7 @@ public class BattleJobTests
 			Assert.Equal((int)kept["numStars"], screen.numStars);
 			Assert.Equal(kept["percentDamage"] + "%", result.percentLabel.text);
 			Assert.Equal((int)kept["numStars"], result.stars.Count(s => s.activeSelf));
+			Assert.Equal(1, Player.Exceptions());
 			return "ok";
 		}
 		finally { server.Stop(); }
@@ -201,6 +210,7 @@ public class BattleJobTests
 			Player.StillThere();
 			Player.Tap(Player.Building(ELIXIR_COLLECTOR));
 			Army(server, 1);
+			Player.Wait(server, TimeSpan.FromSeconds(31));   // the village saved, nothing left to save
 			BattleItemScript log = LogRow("TabDefenseLog");
 			Assert.Equal(attacker.Name, log.username.text);
 			Player.Click(log.btnRevenge);
@@ -210,6 +220,12 @@ public class BattleJobTests
 			Assert.True(FightScreen.isRevenge);
 			Assert.Equal(JsonNode.Parse(attacker.GameState)["Objects"]["bds"].AsArray().Count, ObjectManager.Instance.tileObjects.Count);   // the attacker's village
 			Assert.False(Assert.Single(me.Defenses).CanRevenge);   // once for each attack
+
+			// The fight, and home: the shield stays ended, on the HUD and on the server.
+			Player.Click(Fight((FightScreen)Director.Instance.currentScreen, 1).btnReturn);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(("MainScreen_None", ""), (UIManager.Instance.shieldLabel.text, me.ShieldActiveTime));
+			Assert.Equal(1, Player.Exceptions());
 			return "ok";
 		}
 		finally { server.Stop(); }
@@ -238,12 +254,14 @@ public class BattleJobTests
 			Assert.True(Player.RunUntil(() => (profile = UIViewProfile.Instance) != null && profile.lblTrophyNum.text == attacker.Trophies.ToString("N0"), 300), Player.Log.ToString());
 			Assert.Equal((attacker.Name, attacker.Level.ToString()), (profile.lblUsername.text, profile.lblLevel.text));
 			Assert.Equal("1", profile.txtAttacksWonLabel.text);
+			Assert.Equal("1", profile.bottomUnits.transform.Find("00_unit").GetComponent<UsedUnitScript>().unitLevel.text);   // the barbarians' level
 			Player.Click(profile.btnVisit);
 			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is ViewOtherScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
 			Assert.Equal(attacker.Id, ViewOtherScreen.playerId);
 			Assert.Equal(JsonNode.Parse(attacker.GameState)["Objects"]["bds"].AsArray().Count, ObjectManager.Instance.tileObjects.Count);
 			Player.Click(UIManager.Instance.transform.Find("Camera/Anchor/Panel/ViewOtherMainUI/BottomLeft/BtnReturnHome").GetComponent<UIButtonMessage>());
 			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600));
+			Assert.Equal(1, Player.Exceptions());
 			return "ok";
 		}
 		finally { server.Stop(); }
