@@ -220,8 +220,18 @@ public class WarJobTests
 		{
 			Other[] tigers = AtWar(server).tigers;
 			Tutorials();
+			var barrack = Player.Building(TileObject.Type.BARRACK);
+			VillageJobTests.Upgrade(barrack, UIObjectInfo.ButtonType.UPGRADE_ELIXIR);   // its level 2 trains archers
+			BattleJobTests.Pay();
 			Player.Wait(server, TimeSpan.FromHours(23));
 			Player.StillThere();
+			Player.Tap(Player.Building(TileObject.Type.ELIXIR_COLLECTOR));   // the elixir made meanwhile, for an archer
+			Player.Select(barrack);
+			Player.Click(VillageJobTests.Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
+			Player.Click(Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/01_1"));
+			Player.Click(Player.Popup("PopupTraining/BtnClose"));
+			Player.Wait(server, TimeSpan.FromSeconds(26));
+			Assert.Equal(1, UnitTrainingManager.GetUnit(1));
 			OpenWar();
 			Assert.True(Player.RunUntil(() => UITribeWarMap.Instance.IsOpen() && UITribeWarInfo.Instance.statusLabel.text == "Battle_Day", 300), Player.Log.ToString());
 
@@ -233,8 +243,11 @@ public class WarJobTests
 			var screen = (FightScreen)Director.Instance.currentScreen;
 			Assert.True(FightScreen.isWar);
 			Assert.Equal(tigers[1].Id, FightScreen.opponentId);
-			Player.Click(FightUIManager.Instance.fightScript.unitGrid.GetChild(0).GetComponent<UIButtonMessage>());   // the troops are chosen in the fight's bar
-			PopupResultScript result = BattleJobTests.Fight(screen, 4);
+			// The troops are chosen in the fight's bar: the barbarians put down, then the archer.
+			Player.Click(FightUIManager.Instance.fightScript.unitGrid.GetChild(0).GetComponent<UIButtonMessage>());
+			for (int i = 0; i < 4; i++) Player.Tap(screen.floor.TileToWorld(25, 25));
+			Player.Click(FightUIManager.Instance.fightScript.unitGrid.GetChild(1).GetComponent<UIButtonMessage>());
+			PopupResultScript result = BattleJobTests.Fight(screen, 1);
 			Assert.Equal(3, screen.numStars);
 			Player.Click(result.btnReturn);
 
@@ -246,7 +259,7 @@ public class WarJobTests
 			Assert.All(new[] { 0, 1, 2 }, i => Assert.True(Node(true, tigers[1].Id).transform.Find("Stars/" + i).gameObject.activeSelf));
 			UITribeWarInfo info = UITribeWarInfo.Instance;
 			Assert.Equal(("3", "0", "1/10"), (info.homeStarNumber.text, info.enemyStarNumber.text, info.homeBattleNumber.text));
-			Assert.Equal(0, UnitTrainingManager.GetUnit(0));   // the barbarians went into the fight
+			Assert.Equal((0, 0), (UnitTrainingManager.GetUnit(0), UnitTrainingManager.GetUnit(1)));   // the barbarians and the archer went into the fight
 			tigers[1].Read();
 			Assert.Contains(tigers[1].Public, m => m.Contains("\"eventType\":" + (int)ClanMessage.EventType.UPDATE_AFTER_BATTLE));
 
