@@ -39,7 +39,7 @@ public class UIObjectInfo : MonoBehaviour
 
 	public void Show (TileObject obj, bool refresh = false)
 	{
-		if (obj == null || IsShowing (obj) && !refresh) return;
+		if (obj == null || (isShowing && currentObj == obj && !refresh)) return;
 		currentObj = obj;
 		obj.ChangeButtonsInfo ();
 		List<ButtonType> types = obj.GetUIObjectInfo ();
