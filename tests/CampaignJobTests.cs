@@ -184,7 +184,7 @@ public class CampaignJobTests
 	public static void UpgradeTownHall(GameServer.Server server, TimeSpan time)
 	{
 		VillageJobTests.Upgrade(Player.Building(TileObject.Type.TOWN_HALL), UIObjectInfo.ButtonType.UPGRADE_GOLD);
-		if (UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PURCHASE_RESOURCE)) Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
+		BattleJobTests.Pay();
 		Player.Wait(server, time);
 	}
 
