@@ -90,6 +90,27 @@ public class BattleJobTests
 		finally { server.Stop(); }
 	}
 
+	[Fact]
+	public void ASearchWithNobodyToFightGivesItsGoldBackAndTheNextSearchFindsTheOneWhoCame()
+	{
+		if (Player.Elsewhere()) return;
+		GameServer.Server server = Attacker("alone", 1);
+		try
+		{
+			int gold = HUDUser.Instance.GetGold();
+			Player.Click(MainUI + "BottomLeft/BtnAttack", "OpenCampaign");
+			Player.Click(UIManager.Instance.uiCampaign.campaignPopup.transform.Find("Left/Multiplayer/BtnWrapper/BtnFindMatch").GetComponent<UIButtonMessage>());
+			Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.ERROR), 300), Player.Log.ToString());
+			Assert.Equal(gold, HUDUser.Instance.GetGold());
+			Player.Click(Player.Popup("PopupError/BtnClose"));
+			Engine.Run(60);
+			string other = Player.Other(server);
+			Search();
+			Assert.Equal(other, FightScreen.opponentId);
+		}
+		finally { server.Stop(); }
+	}
+
 	// The defender's village, then the attacker's fight against it (in a load context of its own): its ids.
 	static string[] Attacked(string world)
 	{

@@ -32,6 +32,8 @@ public class CampaignJobTests
 		Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
 		Engine.Run(60);
 		Assert.True(FightScreen.isCampaign);
+		// The stop button that the tutorial hides on the first maps is the one the fight uses.
+		Assert.Same(FightUIManager.Instance.fightScript.stopButtonMsg.transform, Director.Instance.currentScreen.transform.Find("FightScreenUI/FightScreenUI/Camera/Anchor/Panel/MainUI/SetFight/BtnStop"));
 		return (FightScreen)Director.Instance.currentScreen;
 	}
 

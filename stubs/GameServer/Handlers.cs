@@ -85,14 +85,14 @@ namespace GameServer {
 		}
 
 		// An opponent to attack: another player without a shield, one not loaded yet in this search (previousOpponentId lists
-		// those) when there is one; a next opponent is paid for (deductValue, in gold or gems).
+		// those) when there is one; a next opponent is paid for (deductValue, in gold or gems); with nobody to fight, no attack is available.
 		void FindOpponent(Session s, ISFSObject q, ISFSObject r) {
 			Account me = s.Account, o = null;
 			var loaded = new List<string>((q.GetUtfString("previousOpponentId") ?? "").Split(','));
 			foreach (var a in Accounts.Values) {
 				if (a != me && !Shielded(a) && (o == null || loaded.Contains(o.Id))) o = a;
 			}
-			if (o == null) { r.PutInt("errorCode", ServerError.USER_NOT_FOUND); return; }
+			if (o == null) { r.PutInt("errorCode", ServerError.ATTACK_NOT_AVAILABLE); return; }
 			if (q.GetInt("deductValue") > 0) {
 				var state = System.Text.Json.Nodes.JsonNode.Parse(me.GameState);
 				int i = q.GetBool("usingGem") ? 5 : 2;
