@@ -44,11 +44,13 @@ public class BattleJobTests
 		if (UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PURCHASE_RESOURCE)) Player.Click(Player.Popup("PopupPurchaseResource/BtnOK"));
 	}
 
-	// The HUD's attack button, the campaign's multiplayer search: the fight screen with an opponent's village.
-	public static FightScreen Search()
+	// The HUD's attack button, the campaign's multiplayer search (confirmed by a shielded player): the fight screen with an opponent's village.
+	public static FightScreen Search(bool shielded = false)
 	{
 		Player.Click(MainUI + "BottomLeft/BtnAttack", "OpenCampaign");
+		Engine.Run(30);   // the map opens
 		Player.Click(UIManager.Instance.uiCampaign.campaignPopup.transform.Find("Left/Multiplayer/BtnWrapper/BtnFindMatch").GetComponent<UIButtonMessage>());
+		if (shielded) ClanJobTests.Confirm(UIPopup.PopupType.ENTER_FIGHT_SCREEN);   // the shield goes
 		Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is FightScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
 		Engine.Run(60);   // the clouds open and the scouting time starts
 		return (FightScreen)Director.Instance.currentScreen;

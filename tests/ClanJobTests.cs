@@ -428,7 +428,7 @@ public class ClanJobTests
 	{
 		if (Player.Elsewhere()) return;
 		Player.NewWorld("clan-troops");
-		GameServer.Server server = Player.Village("clan-requester");
+		GameServer.Server server = BattleJobTests.Attacker("clan-requester", 4);
 		try
 		{
 			Rich();
@@ -456,6 +456,8 @@ public class ClanJobTests
 		finally { server.Stop(); }
 		Player.Again(typeof(ClanJobTests), nameof(Donor));
 		Player.Again(typeof(ClanJobTests), nameof(Requester));
+		Player.Again(typeof(ClanJobTests), nameof(CastleDefends));
+		Player.Again(typeof(ClanJobTests), nameof(CastleAttacks));
 	}
 
 	// A player with two barbarians joins the clan and gives one from the request's row of the clan chat.
@@ -497,6 +499,62 @@ public class ClanJobTests
 			Assert.Equal(0, online.Send(GameServer.Server.CLAN, Cmd.DONATE_CLAN_TROOP, "memberId", AccountManager.userId, "unitType", 0, "unitLevel", 1, "unitSpace", 1, "clanId", AccountManager.clanId));
 			Assert.True(Player.RunUntil(() => ClanCastle.units.Sum(u => u.quantity) == 2, 60));
 			Assert.True(Player.Logged("FlyText: FlyText_GetTroop"));
+
+			// An attack shows the castle's slot; left alone, the castle keeps its troops.
+			FightScreen screen = BattleJobTests.Search();
+			Assert.Equal(UnitTrainingManager.CLAN_TROOP, UnitTrainingManager.fightUnits.Last());
+			Player.Click(BattleJobTests.Fight(screen, 2).btnReturn);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal((2, 2), (ClanCastle.units.Sum(u => u.quantity), Castle(server.Accounts[AccountManager.userId])));
+			Assert.Equal(1, Player.Exceptions());
+		}
+		finally { server.Stop(); }
+	}
+
+	static int Castle(GameServer.Account a) { return CastleKept(a)["units"].AsArray().Sum(u => (int)u["num"]); }
+
+	// The donor attacks the requester: the castle's troops come out against its barbarians; those that fall are gone from it.
+	public static void CastleDefends()
+	{
+		GameServer.Server server = Player.Returning("clan-donor");
+		try
+		{
+			GameServer.Account requester = server.Accounts.Values.First(a => a.TroopsReceived > 0);
+			Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.DEFENSE_NOTICE), 300));   // the requester's attack
+			Player.Click(Player.Popup("PopupDefenseNotice/BtnOK"));
+			FightScreen screen = BattleJobTests.Search(true);
+			Assert.Equal(requester.Id, FightScreen.opponentId);
+			for (int i = 0; i < 2; i++) Player.Tap(screen.floor.TileToWorld(25, 25));
+			DefendUnit[] defenders = null;
+			Assert.True(Player.RunUntil(() => (defenders = UnityEngine.Object.FindObjectsOfType<DefendUnit>()).Length == 2, 30 * 60), Player.Log.ToString());
+			PopupResultScript result = BattleJobTests.Fight(screen, 0);
+			int fallen = defenders.Count(d => d.IsDie());
+			Player.Click(result.btnReturn);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal(2 - fallen, Castle(requester));
+			Assert.Equal(1, Player.Exceptions());
+		}
+		finally { server.Stop(); }
+	}
+
+	// The requester's next start: the castle holds what the defence left; put down in an attack, its troops come out, and
+	// afterwards it is empty.
+	public static void CastleAttacks()
+	{
+		GameServer.Server server = Player.Returning("clan-requester");
+		try
+		{
+			int kept = Castle(server.Accounts[AccountManager.userId]);
+			Assert.Equal(kept, ClanCastle.units.Sum(u => u.quantity));
+			FightScreen screen = BattleJobTests.Search();
+			Player.Click(FightUIManager.Instance.fightScript.unitGrid.GetChild(1).GetComponent<UIButtonMessage>());
+			Player.Tap(screen.floor.TileToWorld(25, 25));
+			Assert.True(Player.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Soldier>().Length == kept, 150), Player.Log.ToString());
+			Player.Click(FightUIManager.Instance.fightScript.unitGrid.GetChild(0).GetComponent<UIButtonMessage>());
+			Player.Click(BattleJobTests.Fight(screen, 2).btnReturn);
+			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
+			Assert.Equal((0, 0), (ClanCastle.units.Sum(u => u.quantity), Castle(server.Accounts[AccountManager.userId])));
+			Assert.Equal(1, Player.Exceptions());
 		}
 		finally { server.Stop(); }
 	}

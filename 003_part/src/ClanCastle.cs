@@ -20,6 +20,8 @@ public class ClanCastle : BuildingAnimation {
 
 	// Seconds between two troop requests.
 	public const int REQUEST_TROOP_COOLDOWN = 1200;
+	// Tiles from the castle within which an attacker brings its troops out.
+	const float TROOP_RELEASE_RANGE = 12f;
 
 	public static List<Unit> units = new List<Unit>();
 	public static int clanCapacity;
@@ -43,6 +45,9 @@ public class ClanCastle : BuildingAnimation {
 			occupied += SoldierReference.GetUnitHouseSpace(u.GetInt("type")) * u.GetInt("num");
 		}
 		occupiedCapacity = data.ContainsKey("occupied") ? data.GetInt("occupied") : occupied;
+		if (!isOpponent && !Global.isViewingOther) {
+			MapTemporaryUnit();   // the player's own castle is the fight's clan troop slot
+		}
 	}
 
 	public static void LoadDonateUnitData(JSONObject data) {
@@ -88,6 +93,7 @@ public class ClanCastle : BuildingAnimation {
 			unit.quantity++;
 		}
 		occupiedCapacity += SoldierReference.GetUnitHouseSpace(type);
+		MapTemporaryUnit();
 	}
 
 	public static void RemoveUnit(int type, int level) {
@@ -97,6 +103,24 @@ public class ClanCastle : BuildingAnimation {
 				occupiedCapacity = Mathf.Max(0, occupiedCapacity - SoldierReference.GetUnitHouseSpace(type));
 				return;
 			}
+		}
+	}
+
+	// In a fight the castle's troops come out against the first attacker that comes within range.
+	public override void AfterInitForDefensiveBuilding() {
+		if (Director.Instance.IsFightScreen() && !FightScreen.isReplay) {
+			InvokeRepeating("ReleaseTroops", 0.1f, 0.3f);
+		}
+	}
+
+	void ReleaseTroops() {
+		SoldierBaseObject attacker = Director.Instance.CurrentScreen.GetSoldierManager().SearchSoldierByTile(GetCenterTilePos(), 0, TROOP_RELEASE_RANGE, (int)SoldierReference.Unit.BOTH, false, false, false);
+		if (attacker == null) {
+			return;
+		}
+		CancelInvoke("ReleaseTroops");
+		foreach (Unit u in units) {
+			Director.Instance.CurrentScreen.GetDefendUnitManager().AddBatchUnit(GetCenterTilePos(), u.unitType, u.unitLevel, u.quantity, attacker);
 		}
 	}
 

@@ -58,6 +58,16 @@ public class DefendUnit : Soldier
 		}
 	}
 
+	// A castle troop that falls is gone from the castle; a golem once both of its golemites have fallen.
+	public override void DieEvent()
+	{
+		base.DieEvent();
+		if (unitType == (int)SoldierReference.Type.FLYING_MOP)
+			unitManager.GolemiteDie(unitLevel);
+		else if (unitType != (int)SoldierReference.Type.GOLEM)
+			ClanCastle.RemoveUnit(unitType, unitLevel);
+	}
+
 	// Its opponent is gone: it stands until the next search finds another.
 	public virtual void KillEnemyEvent()
 	{

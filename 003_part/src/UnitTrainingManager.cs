@@ -159,10 +159,6 @@ public class UnitTrainingManager : MonoBehaviour {
 		units = UnitsLeft();
 		fightUnits = new int[0];
 		fightUnitCounts = new int[0];
-		if (isCastleReleased) {
-			ClanCastle.units.Clear();
-			ClanCastle.occupiedCapacity = 0;
-		}
 	}
 
 	// The army as a fight leaves it (its slots' unused counts), the army itself outside a fight.
@@ -177,10 +173,11 @@ public class UnitTrainingManager : MonoBehaviour {
 		return left;
 	}
 
+	// The player's castle as the fight leaves it: all of it when its slot was not put down, empty when it was.
 	public static JSONObject SaveUsedClanUnit() {
 		JSONObject data = new JSONObject();
 		JSONArray arr = new JSONArray();
-		if (isCastleReleased) {
+		if (!isCastleReleased) {
 			foreach (ClanCastle.Unit u in clanUnits) {
 				JSONObject o = new JSONObject();
 				o.Add("type", u.unitType);

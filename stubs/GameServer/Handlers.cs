@@ -93,6 +93,7 @@ namespace GameServer {
 				if (a != me && !Shielded(a) && (o == null || loaded.Contains(o.Id))) o = a;
 			}
 			if (o == null) { r.PutInt("errorCode", ServerError.ATTACK_NOT_AVAILABLE); return; }
+			me.ShieldActiveTime = "null";   // a search ends the searcher's shield, as the game does on its side
 			if (q.GetInt("deductValue") > 0) {
 				var state = System.Text.Json.Nodes.JsonNode.Parse(me.GameState);
 				int i = q.GetBool("usingGem") ? 5 : 2;
