@@ -59,10 +59,11 @@ public class CampaignJobTests
 			Assert.True(map.nodeList[1].unlockedView.activeSelf && map.nodeList[1].selectedView.activeSelf);
 			Assert.True(map.nodeList[2].lockedView.activeSelf);
 			Assert.Equal(1000.ToString("N0"), Label(map, "CampaignLoot/Wrapper/Gold/Label"));
-			// The locked camp tapped: selected with its loot, but no fight button.
+			// Once the screen has settled, the locked camp tapped: selected with its loot, but no fight button; then the outpost's own.
+			Engine.Run(60);
 			Player.Click(map.nodeList[2].btnMessage);
 			Assert.True(Player.RunUntil(() => Label(map, "CampaignLoot/Wrapper/Gold/Label") == 1500.ToString("N0"), 30));
-			Assert.False(map.nodeList[2].btnFight.gameObject.activeInHierarchy);
+			Assert.False(map.nodeList[2].btnFight.gameObject.activeInHierarchy || map.nodeList[1].btnFight.gameObject.activeInHierarchy);
 			Player.Click(map.nodeList[1].btnMessage);
 			int loot = int.Parse(Fight(map.nodeList[1]).resultGoldLabel.text.Replace(",", ""));
 			Assert.Equal(1000, loot);

@@ -232,6 +232,14 @@ public class ClanJobTests
 			Assert.True(Player.RunUntil(() => !AccountManager.HasJoinedClan(), 60));
 			Assert.Equal("", me.ClanId);
 			Assert.Single(server.Accounts.Values, a => a.ClanId == lions.Id);
+
+			// The request's clan takes the player in while online: a member, whose chat has no answer to a join request.
+			Assert.Equal(0, bob.Send(GameServer.Server.CLAN, Cmd.ACCEPT_JOIN_CLAN_REQUEST, "memberId", me.Id));
+			Assert.True(Player.RunUntil(() => AccountManager.clanId == lionesses.Id, 300), Player.Log.ToString());
+			Assert.Equal(0, new Other(server).Send(GameServer.Server.CLAN, Cmd.JOIN_CLAN, "clanId", lionesses.Id, "message", "Me too"));
+			ToggleChat();
+			Assert.True(Player.RunUntil(() => Asked().Any(), 60));
+			Assert.DoesNotContain(Asked().SelectMany(r => r.GetComponentsInChildren<UIButtonMessage>()), b => b.functionName == "EventAnswerJoin");
 		}
 		finally { server.Stop(); }
 	}

@@ -256,6 +256,8 @@ public class ServiceJobTests
 			Player.Wait(server, TimeSpan.FromMinutes(31));
 			Player.StillThere();
 			Player.Wait(server, TimeSpan.FromMinutes(61));
+			Player.StillThere("BtnClose");   // closed, not confirmed: the check goes on all the same
+			Player.Wait(server, TimeSpan.FromMinutes(121));
 			Assert.True(Player.RunUntil(() => UIPopup.Instance.IsPopupOpen(UIPopup.PopupType.PLAY_LONG_TIME), 200));
 			Player.Wait(server, TimeSpan.FromSeconds(601));
 			Assert.True(Player.RunUntil(() => Player.Logged("Alert: " + Localization.instance.Get("TextTakeBreak")), 60), Player.Log.ToString());

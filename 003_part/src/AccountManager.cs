@@ -174,7 +174,7 @@ public class AccountManager : MonoBehaviour
 		if (serverClanId == string.Empty) {
 			if (clanId != string.Empty) ResetClan ();
 		} else if (serverClanId != clanId) {
-			SetClanInfo (serverClanId, 0, true);
+			SetClanInfo (serverClanId, (int)JSONClanRole.Member, true);
 		}
 		LoginClan ();
 	}

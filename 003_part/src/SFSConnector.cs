@@ -1349,7 +1349,7 @@ public class SFSConnector : MonoBehaviour
                 // The clan id is the room name without its first four characters, so clan room
                 // names must be at least four characters long. A room named "abcd1234" gives clan
                 // id "1234".
-                AccountManager.SetClanId (room.Name.Substring(4, room.Name.Length-4));
+                AccountManager.SetClanInfo (room.Name.Substring(4, room.Name.Length-4), (int)JSONClanRole.Member);
                 AccountManager.SaveClanId();
                 AccountManager.Self.showFlyingText = true;
                 AccountManager.Self.LoginClan();

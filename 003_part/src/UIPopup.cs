@@ -236,7 +236,7 @@ public class UIPopup : MonoBehaviour
 			UIButtonMessage btn = t != null ? t.GetComponent<UIButtonMessage> () : null;
 			if (btn == null) continue;
 			btn.target = gameObject;
-			btn.functionName = name == "BtnOK" ? "EventConfirm" : "EventCancel";
+			btn.functionName = name == "BtnOK" || type == PopupType.HUMAN_CONFIRM ? "EventConfirm" : "EventCancel";   // the still-playing confirm ends as its OK does, however closed
 			btn.inputParams = new object[] { type, popup, sfsData, data };
 		}
 		Show (popup, null);
