@@ -26,7 +26,7 @@ namespace GameServer {
 			On(USER, Cmd.GET_PROFILE, Profile);
 		}
 
-		// The fight's save: the attacker keeps the HUD (the loot, the trophies), troops and clan troops as they came out;
+		// The fight's save: the attacker keeps the HUD (the loot, the trophies), the troops and the clan castle as the fight left them;
 		// the defender loses the storages' loot and the trophies, keeps the village as the fight left it (the collectors'
 		// loot taken) and gets the shield when beaten; the battle goes in both logs and the defender's notice. The answer
 		// is the attacker's village, as a load of it.
@@ -54,7 +54,7 @@ namespace GameServer {
 			Reload(s, q, r);
 		}
 
-		// What the attacker keeps of a fight: the HUD (the loot, the trophies), troops and clan troops as they came out.
+		// What the attacker keeps of a fight: the HUD (the loot, the trophies), the troops and the clan castle as the fight left them.
 		void Fought(Account a, ISFSObject q) {
 			JsonNode me = JsonNode.Parse(a.GameState), hud = JsonNode.Parse(Text(q.GetByteArray("hud")));
 			me["HUD"]["hInfo"] = hud["hInfo"].DeepClone();
