@@ -114,13 +114,15 @@ public class ClanCastle : BuildingAnimation {
 	}
 
 	void ReleaseTroops() {
-		SoldierBaseObject attacker = Director.Instance.CurrentScreen.GetSoldierManager().SearchSoldierByTile(GetCenterTilePos(), 0, TROOP_RELEASE_RANGE, (int)SoldierReference.Unit.BOTH, false, false, false);
+		Vector3 castle = GetCenterTilePos();
+		SoldierBaseObject attacker = Director.Instance.CurrentScreen.GetSoldierManager().SearchSoldierByTile(castle, 0, TROOP_RELEASE_RANGE, (int)SoldierReference.Unit.BOTH, false, false, false);
 		if (attacker == null) {
 			return;
 		}
 		CancelInvoke("ReleaseTroops");
+		DefendUnitManager defenders = Director.Instance.CurrentScreen.GetDefendUnitManager();
 		foreach (Unit u in units) {
-			Director.Instance.CurrentScreen.GetDefendUnitManager().AddBatchUnit(GetCenterTilePos(), u.unitType, u.unitLevel, u.quantity, attacker);
+			defenders.AddBatchUnit(castle, u.unitType, u.unitLevel, u.quantity, attacker);
 		}
 	}
 
