@@ -430,6 +430,25 @@ public class VillageJobTests
 			Assert.Equal((0, 1, gems - 20), (factory.CountCreatingSpell(), UnitTrainingManager.GetUnit(16), HUDUser.Instance.GetGem()));
 			Player.Wait(server, TimeSpan.FromSeconds(31));
 			Assert.True(Player.RunUntil(() => (int)Units(server)[16] == 1 && (int)JsonNode.Parse(Assert.Single(server.Accounts.Values).GameState)["Units"]["levels"][0] == 2, 30));
+
+			// An army camp, a barbarian and a search, from the collectors' elixir and gold; in a fight the lightning chosen in the bar
+			// and tapped on the defender's town hall strikes there, and the hall is not selected.
+			Buy("Army", ARMY_CAMP);
+			BattleJobTests.Pay();
+			Player.Wait(server, TimeSpan.FromSeconds(301));
+			Player.Tap(Player.Building(ELIXIR_COLLECTOR));
+			Player.Tap(Player.Building(GOLD_MINE));
+			Player.Select(Player.Building(BARRACK));
+			Player.Click(Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
+			Player.Click(Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/00_0"));
+			Player.Click(Player.Popup("PopupTraining/BtnClose"));
+			Player.Wait(server, TimeSpan.FromSeconds(21));
+			Player.Other(server);
+			BattleJobTests.Search();
+			Player.Click(FightUIManager.Instance.fightScript.unitGrid.GetComponentsInChildren<SpawnUnitScript>().Single(u => u.unitType == 16).GetComponent<UIButtonMessage>());
+			TileObject hall = Player.Building(TileObject.Type.TOWN_HALL);
+			Player.Tap(hall);
+			Assert.Equal((1, false), (BattleEvent.spellEvents.Count, hall.IsSelected()));
 			Assert.Equal(2, Player.Exceptions());   // the signature check's, at each start
 		}
 		finally { server.Stop(); }
