@@ -511,7 +511,10 @@ public class ClanJobTests
 			// An attack shows the castle's slot; left alone, the castle keeps its troops.
 			FightScreen screen = BattleJobTests.Search();
 			Assert.Equal(UnitTrainingManager.CLAN_TROOP, UnitTrainingManager.fightUnits.Last());
-			Player.Click(BattleJobTests.Fight(screen, 2).btnReturn);
+			PopupResultScript result = BattleJobTests.Fight(screen, 2);
+			Assert.True(Player.RunUntil(() => server.Accounts[AccountManager.userId].TotalBattles == 1, 300));   // the fight's save
+			Assert.Equal(2, (int)CastleKept(server.Accounts[AccountManager.userId])["occupied"]);   // what a donation before the next save adds to
+			Player.Click(result.btnReturn);
 			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
 			Assert.Equal((2, 2), (ClanCastle.units.Sum(u => u.quantity), Castle(server.Accounts[AccountManager.userId])));
 			Assert.Equal(1, Player.Exceptions());
@@ -562,6 +565,13 @@ public class ClanJobTests
 			Player.Click(BattleJobTests.Fight(screen, 2).btnReturn);
 			Assert.True(Player.RunUntil(() => Director.Instance.currentScreen is GameScreen && Global.isScreenLoaded, 600), Player.Log.ToString());
 			Assert.Equal((0, 0), (ClanCastle.units.Sum(u => u.quantity), Castle(server.Accounts[AccountManager.userId])));
+
+			// A troop given on the request that outlived the fight: the castle and the request's row count the one troop it holds.
+			GameServer.Account donor = server.Accounts.Values.First(a => a.TroopsDonated > 0);
+			Assert.Equal(0, new Other(server, "", donor.Id).Send(GameServer.Server.CLAN, Cmd.DONATE_CLAN_TROOP, "memberId", AccountManager.userId, "unitType", 0, "unitLevel", 1, "unitSpace", 1, "clanId", AccountManager.clanId));
+			Assert.True(Player.RunUntil(() => ClanCastle.units.Sum(u => u.quantity) == 1, 60));
+			Assert.Equal((1, 1), ((int)CastleKept(server.Accounts[AccountManager.userId])["occupied"], ClanCastle.occupiedCapacity));
+			Assert.Contains(server.ClanList[0].Messages, m => m.Contains("\"clanSpace\":1,"));
 			Assert.Equal(1, Player.Exceptions());
 		}
 		finally { server.Stop(); }

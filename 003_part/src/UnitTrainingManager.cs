@@ -177,6 +177,7 @@ public class UnitTrainingManager : MonoBehaviour {
 	public static JSONObject SaveUsedClanUnit() {
 		JSONObject data = new JSONObject();
 		JSONArray arr = new JSONArray();
+		int occupied = 0;
 		if (!isCastleReleased) {
 			foreach (ClanCastle.Unit u in clanUnits) {
 				JSONObject o = new JSONObject();
@@ -184,8 +185,10 @@ public class UnitTrainingManager : MonoBehaviour {
 				o.Add("level", u.unitLevel);
 				o.Add("num", u.quantity);
 				arr.Add(o);
+				occupied += SoldierReference.GetUnitHouseSpace(u.unitType) * u.quantity;
 			}
 		}
+		data.Add("occupied", occupied);   // the space its troops take, which a later donation adds to
 		data.Add("units", arr);
 		return data;
 	}

@@ -296,21 +296,22 @@ namespace GameServer {
 			JsonNode request = i < 0 ? null : JsonNode.Parse(c.Messages[i]);
 			int space = q.GetInt("unitSpace"), type = q.GetInt("unitType"), level = q.GetInt("unitLevel");
 			if (request == null) { r.PutInt("errorCode", ServerError.CLAN_MESSAGE_NOT_FOUND); return; }
-			if ((int)request["clanSpace"] + space > (int)request["clanCapacity"]) { r.PutInt("errorCode", ServerError.CLAN_CASTLE_NOT_ENOUGH_SPACE); return; }
-			request["clanSpace"] = (int)request["clanSpace"] + space;
+			JsonNode state = JsonNode.Parse(m.GameState);
+			JsonObject castle = state["clanUnits"] as JsonObject ?? new JsonObject();
+			int held = (int?)castle["occupied"] ?? 0;   // the castle's own count, not the request's: its troops may have fallen since
+			if (held + space > (int)request["clanCapacity"]) { r.PutInt("errorCode", ServerError.CLAN_CASTLE_NOT_ENOUGH_SPACE); return; }
+			request["clanSpace"] = held + space;
 			JsonArray donators = request["donators"].AsArray();
 			JsonNode mine = donators.FirstOrDefault(d => (string)d["donatorId"] == a.Id);
 			if (mine == null) donators.Add(mine = new JsonObject { ["donatorId"] = a.Id, ["unitTypes"] = new JsonArray() });
 			mine["unitTypes"].AsArray().Add(type);
 			c.Messages[i] = request.ToJsonString();
-			JsonNode state = JsonNode.Parse(m.GameState);
-			JsonObject castle = state["clanUnits"] as JsonObject ?? new JsonObject();
 			if (castle["units"] == null) castle["units"] = new JsonArray();
 			JsonNode unit = castle["units"].AsArray().FirstOrDefault(u => (int)u["type"] == type && (int)u["level"] == level);
 			if (unit == null) castle["units"].AsArray().Add(new JsonObject { ["type"] = type, ["level"] = level, ["num"] = 1 });
 			else unit["num"] = (int)unit["num"] + 1;
 			castle["cap"] = (int)request["clanCapacity"];
-			castle["occupied"] = (int)request["clanSpace"];
+			castle["occupied"] = held + space;
 			state["clanUnits"] = castle;
 			m.GameState = state.ToJsonString();
 			a.TroopsDonated++;
