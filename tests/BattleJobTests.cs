@@ -24,12 +24,18 @@ public class BattleJobTests
 	// A barrack and an army camp bought (what the storages lack paid in gems), this many barbarians trained.
 	static void Army(GameServer.Server server, int barbarians)
 	{
-		var barrack = (BaseBarrack)VillageJobTests.Buy("Army", BARRACK);
+		TileObject barrack = VillageJobTests.Buy("Army", BARRACK);
 		Pay();
 		Player.Wait(server, TimeSpan.FromSeconds(61));
 		VillageJobTests.Buy("Army", ARMY_CAMP);
 		Pay();
 		Player.Wait(server, TimeSpan.FromSeconds(301));
+		Train(server, barrack, barbarians);
+	}
+
+	// This many barbarians trained in the barrack, through its popup.
+	public static void Train(GameServer.Server server, TileObject barrack, int barbarians)
+	{
 		Player.Select(barrack);
 		Player.Click(VillageJobTests.Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
 		UIButtonMessage barbarian = Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/00_0");

@@ -438,11 +438,7 @@ public class VillageJobTests
 			Player.Wait(server, TimeSpan.FromSeconds(301));
 			Player.Tap(Player.Building(ELIXIR_COLLECTOR));
 			Player.Tap(Player.Building(GOLD_MINE));
-			Player.Select(Player.Building(BARRACK));
-			Player.Click(Action(UIObjectInfo.ButtonType.TRAIN_TROOPS));
-			Player.Click(Player.Popup("PopupTraining/CreateUnitPanel/BarrackUnitList/00_0"));
-			Player.Click(Player.Popup("PopupTraining/BtnClose"));
-			Player.Wait(server, TimeSpan.FromSeconds(21));
+			BattleJobTests.Train(server, Player.Building(BARRACK), 1);
 			Player.Other(server);
 			BattleJobTests.Search();
 			Player.Click(FightUIManager.Instance.fightScript.unitGrid.GetComponentsInChildren<SpawnUnitScript>().Single(u => u.unitType == 16).GetComponent<UIButtonMessage>());
