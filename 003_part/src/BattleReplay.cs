@@ -32,7 +32,7 @@ public class BattleReplay : MonoBehaviour
     EffectReference.Type[] spellType = new EffectReference.Type[5];
 
     float bufferTime=3f;
-    float startTime = Time.realtimeSinceStartup + 10;
+    float startTime;
     public static bool isBattleEnd;
     static int mPlaySpeed =1;
     public static int playSpeed {
@@ -274,10 +274,9 @@ public class BattleReplay : MonoBehaviour
             for (iVar = 0; iVar < buildingEvents.Count; iVar++) {
                 if (buildingEvents [iVar].startTime - FightScreen.GetPassTime () < 0.02) {
 
-                    // Because && binds tighter than ||, the negative-index test applies only to
-                    // non-stop events. An index at or above numBuildings is always dropped,
+                    // An index that is negative or at or above numBuildings is always dropped,
                     // whatever its action type.
-                    if (buildingEvents [iVar].objectIndex >= numBuildings || buildingEvents [iVar].objectIndex < 0 && buildingEvents [iVar].actionType != 1) {
+                    if (buildingEvents [iVar].objectIndex >= numBuildings || buildingEvents [iVar].objectIndex < 0) {
                         // Even when its event is dropped, a trap whose index is still inside
                         // tileObjects is triggered with no target.
                         if(buildingEvents [iVar].objectIndex>=0 && buildingEvents [iVar].objectIndex<tileObjects.Count && tileObjects[buildingEvents [iVar].objectIndex] != null && tileObjects [buildingEvents [iVar].objectIndex].IsTrap ()){
