@@ -56,6 +56,7 @@ public class BattleUnit : UnitBaseObject
 
 	private float freezeEffectTime;
 	private bool isFreeze;
+	private bool isQuickSandEnd;
 
 	public DortefenCharacter CharacterControl { get { return characterControl; } }
 
@@ -195,6 +196,7 @@ public class BattleUnit : UnitBaseObject
 
 		isDespawn = false;
 		isFreeze = false;
+		isQuickSandEnd = false;
 
 		movePath = new List<Vector3>();
 		wallPath = new List<Vector3>();
@@ -862,8 +864,12 @@ public class BattleUnit : UnitBaseObject
 			{
 				// Quicksand defers death. The coroutine calls back with type 4 after the
 				// animation, and that call skips the death effect.
-				StartCoroutine(PlayQuickSand());
-				return;
+				if (!isQuickSandEnd)
+				{
+					StartCoroutine(PlayQuickSand());
+					return;
+				}
+				currentDamage = Mathf.Max(currentDamage, hitPoints);
 			}
 				
 			if (currentDamage >= hitPoints)
@@ -967,8 +973,9 @@ public class BattleUnit : UnitBaseObject
 
 		characterControl.PlayQuickSand();
 		yield return new WaitForSeconds(0.75f);
-		// Unlike the first type 4 call, this one starts no coroutine; it also returns before the
-		// lethal check, so no damage threshold is applied.
+		// Unlike the first type 4 call, this one starts no coroutine; it reaches the lethal
+		// check with the damage raised to the unit's hit points.
+		isQuickSandEnd = true;
 		GetHit(-1, 4, true);
 	}
 
