@@ -300,8 +300,9 @@ public class BundleManager : MonoBehaviour
             OnError += delegate(object sender, System.EventArgs e)
             {
                 EventProgressArg ea = e as EventProgressArg;
-                if (Director.Instance.IsSplashScreen() && !ea.ErrorMessage.Contains("A file of the same name is already loaded from another AssetBundle")
-                    && !ea.ErrorMessage.Contains("loaded because another AssetBundle with the same files is already loaded")
+                string errorMessage = ea.ErrorMessage ?? string.Empty;
+                if (Director.Instance.IsSplashScreen() && !errorMessage.Contains("A file of the same name is already loaded from another AssetBundle")
+                    && !errorMessage.Contains("loaded because another AssetBundle with the same files is already loaded")
                     && Application.platform == RuntimePlatform.Android)
                 {
                     CustomAlertManager.alertButtonClickedEvent += delegate(string button)
