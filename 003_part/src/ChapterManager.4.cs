@@ -170,7 +170,7 @@ public sealed partial class ChapterManager : MonoBehaviour
 						break;
 					case "show-revenge":
 						// Looks up campaign node Level_20 under the map root passed by the caller.
-						tmp = goparent.transform.Find("Right/MapPosition/SingleMap/MapNodes/Level_20/CampaignNode");
+						tmp = goparent != null ? goparent.transform.Find("Right/MapPosition/SingleMap/MapNodes/Level_20/CampaignNode") : null;
 						if(tmp != null)
 						{
 							obj.transform.parent = tmp;
