@@ -6,8 +6,8 @@ public class ChildSpriteAnimator : MonoBehaviour {
 	SpriteAnimator[] childrenWithAnimator;
 
 	void Awake () {
-		// An inspector-assigned array is kept; children are gathered only when the field is null.
-		if( childrenWithAnimator == null ) {
+		// An inspector-assigned array is kept; children are gathered only when the field is null or empty.
+		if( childrenWithAnimator == null || childrenWithAnimator.Length == 0 ) {
 			childrenWithAnimator = GetComponentsInChildren<SpriteAnimator>();
 		}
 	}
