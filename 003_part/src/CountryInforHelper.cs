@@ -36,8 +36,8 @@ public class CountryInforHelper : MonoBehaviour
 
     IEnumerator WebRequestCoroutine()
     {
-        // webRequest is never cleared after completion, so later GetCountryInfor calls do nothing
-        // and lastRequestResult keeps the first answer.
+        // webRequest is disposed and cleared once the request completes or times out, so a later
+        // GetCountryInfor call starts a new request.
         if (webRequest != null)
         {
             //Wait for the request to finish or reach the timeout
@@ -53,6 +53,9 @@ public class CountryInforHelper : MonoBehaviour
                 webRequest.isDone && webRequest.error == null ?
                     JSONObject.Parse(webRequest.text) :
                     null;
+
+            webRequest.Dispose();
+            webRequest = null;
 
             //Send request complete event to target, if any
             if (eventTarget != null)
