@@ -617,6 +617,16 @@ public class ClanJobTests
 			Assert.Equal("1 Owls 950 2/50, 2 Eagles 900 1/50", string.Join(", ", ranked.Select(r => r.lblRank.text + " " + r.lblClan.text + " " + r.trophyNumb.text + " " + r.lblMemberValue.text)));
 			Player.Click(ranked[0].rowBtnMessage);
 			Assert.True(Player.RunUntil(() => global::Clan.current?.name == "Owls" && global::Clan.current.users.Count == 2, 60));
+
+			// The league again, twice, as players leave it: only those still in it are listed.
+			foreach (var (gone, left) in new[] { (ann, "1.Bob 2.Cid 3."), (bob, "1.Cid 2.") })
+			{
+				server.Accounts[gone.Id].LeagueLevel = 1;
+				Player.Click(Player.Popup("PopupLeaderboard/Tabs/2"));
+				Player.Click(Player.Popup("PopupLeaderboard/Tabs/0"));
+				Assert.True(Player.RunUntil(() => league.listRowScripts.Length == left.Count(c => c == '.'), 60));
+				Assert.Equal(left + AccountManager.username, string.Join(" ", league.listRowScripts.Select(r => r.child.GetComponent<ViewClanRowScript>()).Select(r => r.lblIndex.text + r.lblUsername.text)));
+			}
 		}
 		finally { server.Stop(); }
 	}

@@ -118,7 +118,7 @@ public class DraggableCameraLeagueExtend : DraggableCameraExtend
 					{
 						if(i < cachedRowNum)
 						{
-							child = NGUITools.AddChild(row,rowPrefab);
+							child = NGUITools.AddChild(listRowScripts[i].transform.parent.gameObject,rowPrefab);
 							child.name = "child";
 							child.GetComponent<UIDragCamera>().draggableCamera = draggableCamera;
 							
@@ -149,15 +149,20 @@ public class DraggableCameraLeagueExtend : DraggableCameraExtend
 				for(int i=1; i<=(-newRowNum); i++)
 				{
 					
-					cacheRows.RemoveAt(cacheRows.Count-1);
+					if(listRowScripts.Length - i < cacheRows.Count)
+						cacheRows.RemoveAt(cacheRows.Count-1);
 					listRowScripts[listRowScripts.Length-i].RemoveChild();
 					UnityEngine.Object.Destroy(listRowScripts[listRowScripts.Length - i].transform.parent.gameObject);
 					listRowScripts[listRowScripts.Length-i] = null;
 				}
+				Array.Resize(ref listRowScripts,numRow);
 			}		
 			
 		}
 		boundTop = 0;
+
+		if(listRowScripts.Length > 0)
+			draggableCamera.widgetsToCalculate[1] = listRowScripts[listRowScripts.Length-1].GetComponent<UIWidget>();
 
 		// Stored as the baseline for the next call's row-count difference.
 		prevNumRow = rowDatas.Count;
