@@ -113,7 +113,7 @@ public class DraggableCameraTopClanExtend : DraggableCameraExtend
 					{
 						if(i < cachedRowNum)
 						{
-							child = NGUITools.AddChild(row,rowPrefab);
+							child = NGUITools.AddChild(listRowScripts[i].transform.parent.gameObject,rowPrefab);
 							child.name = "child";
 							child.GetComponent<UIDragCamera>().draggableCamera = draggableCamera;
 							
@@ -143,15 +143,20 @@ public class DraggableCameraTopClanExtend : DraggableCameraExtend
 				for(int i=1; i<=(-newRowNum); i++)
 				{
 					
-					cacheRows.RemoveAt(cacheRows.Count-1);
+					if(cacheRows.Count > numRow)
+						cacheRows.RemoveAt(cacheRows.Count-1);
 					listRowScripts[listRowScripts.Length-i].RemoveChild();
 					UnityEngine.Object.Destroy(listRowScripts[listRowScripts.Length - i].transform.parent.gameObject);
 					listRowScripts[listRowScripts.Length-i] = null;
 				}
+				Array.Resize(ref listRowScripts,numRow);
 			}		
 			
 		}
 		boundTop = 0;
+
+		if(listRowScripts.Length > 0)
+			draggableCamera.widgetsToCalculate[1] = listRowScripts[listRowScripts.Length-1].GetComponent<UIWidget>();
 
 		// Baseline for the next refresh's row-count difference.
 		prevNumRow = rowDatas.Count;
