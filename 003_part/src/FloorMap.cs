@@ -63,7 +63,7 @@ public class FloorMap {
 	/// </summary>
 	public void BuildNodes()
 	{
-		// Every lookup in this class computes the index as x * numRows + y, so any change to this
+		// Every lookup in this class computes the index as x * numColumns + y, so any change to this
 		// formula must be made in all methods together.
 		tiles = new TileNode[numRows*numColumns];
 
@@ -74,7 +74,7 @@ public class FloorMap {
 			{
 				// The node stores the same index it occupies, so visited lists can later reset it
 				// through ReInit by index alone.
-				tiles[i*numRows+j] = new TileNode(i, j, i*numRows+j);
+				tiles[i*numColumns+j] = new TileNode(i, j, i*numColumns+j);
 			}
 		}
 	}
@@ -95,7 +95,7 @@ public class FloorMap {
             for (int j = 0; j < numColumns; ++j) {
                 // Each node is cloned rather than shared, so path state written during a search on
                 // this map does not touch the source map.
-                tiles[i * numRows + j] = cloneNodes[i * numRows + j].Clone();
+                tiles[i * numColumns + j] = cloneNodes[i * numColumns + j].Clone();
             }
         }
     }
@@ -114,7 +114,7 @@ public class FloorMap {
         // as "no node".
         if (!IsValid(x, y))
             return null;
-        return tiles[x * numRows + y];
+        return tiles[x * numColumns + y];
     }
 
     /// <summary>
@@ -141,7 +141,7 @@ public class FloorMap {
             return false;
         // A move is refused if the target tile is blocked, or if either tile records a path block
         // against the other, so the check holds in both directions.
-        return !tiles[x * numRows + y].blocked && !tiles[startX * numRows + startY].IsBlock(x,y) && !tiles[x * numRows + y].IsBlock(startX, startY);
+        return !tiles[x * numColumns + y].blocked && !tiles[startX * numColumns + startY].IsBlock(x,y) && !tiles[x * numColumns + y].IsBlock(startX, startY);
     }
 
     public bool IsPointWalkable(int x, int y) {
@@ -149,7 +149,7 @@ public class FloorMap {
             return false;
         // Unlike IsWalkable, this treats wall tiles as not walkable and ignores path blocks
         // between tiles.
-        return !tiles[x * numRows + y].blocked && !tiles[x * numRows + y].IsWall();
+        return !tiles[x * numColumns + y].blocked && !tiles[x * numColumns + y].IsWall();
     }
 
     /// <summary>
@@ -159,7 +159,7 @@ public class FloorMap {
     public void SetWallArea(int startX, int startY, int numTiles, float weight, bool isUpdate = false) {
         for (int xPos = startX; xPos < (startX + numTiles); xPos++) {
             for (int yPos = startY; yPos < (startY + numTiles); yPos++) {
-                tiles[xPos * numRows + yPos].SetEdge(weight, isUpdate);
+                tiles[xPos * numColumns + yPos].SetEdge(weight, isUpdate);
             }
         }
     }
@@ -169,7 +169,7 @@ public class FloorMap {
             for (int yPos = startY; yPos < (startY + numTiles); yPos++) {
                 // Weight 0 with isUpdate false is the reset value used for a square that no longer
                 // holds a wall.
-                tiles[xPos * numRows + yPos].SetEdge(0, false);
+                tiles[xPos * numColumns + yPos].SetEdge(0, false);
             }
         }
     }
@@ -180,7 +180,7 @@ public class FloorMap {
                // Out-of-range tiles are skipped, so a footprint overlapping the grid edge is
                // clipped instead of throwing.
                if (IsValid(xPos, yPos))
-                    tiles[xPos * numRows + yPos].blocked = true;
+                    tiles[xPos * numColumns + yPos].blocked = true;
             }
         }
     }
@@ -189,31 +189,31 @@ public class FloorMap {
        for (int xPos = startX; xPos < (startX + numTiles); xPos++) {
            for (int yPos = startY; yPos < (startY + numTiles); yPos++) {
                if (IsValid(xPos, yPos))
-                    tiles[xPos * numRows + yPos].blocked = false;
+                    tiles[xPos * numColumns + yPos].blocked = false;
             }
         }
     }
 
     public void MarkTileAsBlocked(int x, int y) {
         // No validity check, unlike the area version; coordinates must be on the grid.
-        tiles[x * numRows + y].blocked = true;
+        tiles[x * numColumns + y].blocked = true;
     }
 
     public void MarkPathBlock(int x, int y, int blockedX, int blockedY) {
         // Only one blocked neighbour is stored per tile; a second call replaces the first.
-        tiles[x * numRows + y].blockedTile = new TileNode(blockedX, blockedY, x * numRows + y);
+        tiles[x * numColumns + y].blockedTile = new TileNode(blockedX, blockedY, x * numColumns + y);
     }
 
     public void MarkPathUnblock(int x, int y) {
         if (!IsValid(x, y))
             return;
-        tiles[x * numRows + y].blockedTile = null;
+        tiles[x * numColumns + y].blockedTile = null;
     }
 
     public float GetNodeWeight(int x, int y) {
         if (!IsValid(x, y))
             return 0f;
         // Off-grid tiles report weight 0.
-        return tiles[x * numRows + y].originalWeight;
+        return tiles[x * numColumns + y].originalWeight;
     }
 }
