@@ -254,9 +254,9 @@ public class LayoutScreenShotScrip : MonoBehaviour
 		else {
 			isEmpty = false;
 		}
-		if(EditVillageUI.IsWarLayout(index))
+		if(!EditVillageUI.IsWarLayout(index))
 		{
-			// Only war layouts recompute the obstacle-blocked flag, from LoadLayoutFromString's
+			// Only non-war layouts recompute the obstacle-blocked flag, from LoadLayoutFromString's
 			// result.
 			hasBuildingBlockedByObstacle = UIPopupEditVillage.LoadLayoutFromString(index, tempLayout);
 		}
