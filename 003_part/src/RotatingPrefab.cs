@@ -401,7 +401,7 @@ public class RotatingPrefab : BuildingPrefab
 
 		// Only the fire tower uses the queued targets; each call removes exactly one entry even
 		// when the bullet is destroyed.
-		if (defensiveType == DefensiveType.FIRE_TOWER && isMultipleShooting) {
+		if (defensiveType == DefensiveType.FIRE_TOWER && isMultipleShooting && (FightScreen.isReplay ? listSoldiersReplay.Count > 0 : listSoldiers.Count > 0)) {
 			if (FightScreen.isReplay) {
 				bUnit = listSoldiersReplay [0];
 
