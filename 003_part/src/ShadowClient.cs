@@ -171,9 +171,9 @@ public class ShadowClient : MonoBehaviour
 
     public void OnDisable()
     {
-        // Runs even when the manager is absent if CacheTileObject.preloaded is false; that path
-        // dereferences ShadowManager.Instance without a null check.
-        if ((!applicationIsQuitting && ShadowManager.Instance != null) || !CacheTileObject.preloaded)
+        // Runs when the manager exists, and also during teardown if CacheTileObject.preloaded is
+        // false.
+        if (ShadowManager.Instance != null && (!applicationIsQuitting || !CacheTileObject.preloaded))
         {
             ShadowManager.Instance.RemoveShadow(type, this);
             ShadowManager.Instance.RemoveSubLayer(type, this);
