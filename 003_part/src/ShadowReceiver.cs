@@ -172,6 +172,7 @@ public class ShadowReceiver:MonoBehaviour
         uvList = new Vector2[nCount * 4];
         colors = new Color[verticeList.Length];
 		
+        tmpColors = new Color[4];
         // Sorting by height gives back-to-front draw order for the transparent overlay.
         shadowReceivers = shadowReceivers.OrderBy(s => s.yPos).ToList();
 
