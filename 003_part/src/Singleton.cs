@@ -49,9 +49,15 @@ public class Singleton<T> : MonoBehaviour where T : Singleton<T>
     }
 
     /// <summary>
-    /// The flag is set when any instance is destroyed. From then on Instance returns null.
+    /// The cached instance is cleared when it is destroyed. The flag is set when the application
+    /// quits. From then on Instance returns null.
     /// </summary>
     public void OnDestroy()
+    {
+        if (_instance == this) _instance = null;
+    }
+
+    private void OnApplicationQuit()
     {
         applicationIsQuitting = true;
     }
