@@ -53,8 +53,9 @@ public class SoldierFalconer : SoldierBaseObject {
         }
         if (unitEventId < 0)
             UnitStartEvent();
-        // Releases the falcon every time a target is set, even when the target is null or gone.
-        StartFalcon();
+        // Releases the falcon once, when the first valid target is set.
+        if (targetObj != null && targetObj.IsExist() && unitType != (int)SoldierReference.Type.FALCON)
+            StartFalcon();
     }
 
     public override bool IsFlyUnit() {
