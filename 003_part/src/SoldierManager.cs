@@ -196,8 +196,8 @@ public class SoldierManager : UnitManager
 				return;
 			}
 			
-			// Blocks further sends until the server confirms; only the success callback clears it,
-			// so after an error no more batches are sent.
+			// Blocks further sends until the server answers; the success and error callbacks
+			// both clear it.
 			canSendBattleRequest = false;
 			lastSendTroopTime = currentTime;
 			
@@ -217,6 +217,7 @@ public class SoldierManager : UnitManager
 	private void SendBattleRequestError(int errorCode)
 	{
 		Utils.Log(ServerError.ToString(errorCode));
+		canSendBattleRequest = true;
 	}
 
 	private void StartAttackOpponentCallBack()
