@@ -1406,8 +1406,8 @@ public class SoldierReference
 	/// </summary>
 	public static int GetPrefabLevel(int unitType, int unitLevel)
 	{
-		// Types 16 and above return 1 here before the switch runs.
-		if (unitType >= 16)
+		// Types 16 and above return 1 here before the switch runs, except those with their own case.
+		if (unitType >= 16 && unitType != 21 && unitType != 22 && unitType != 34)
 		{
 			return 1;
 		}
