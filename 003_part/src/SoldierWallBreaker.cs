@@ -107,15 +107,15 @@ public class SoldierWallBreaker : SoldierGround
             {
                 if (wallPath.Count > 0)
                 {
+                    // Default to the target itself until an existing wall is found on the path.
+                    if (targetObj != null)
+                        attackPos = targetObj.GetCenterTilePos();
                     // Find path as usual
                     for (int ii = 0; ii < pathCount; ii++)
                     {
                         // Is wall on the way?
                         if (movePath[ii] == wallPath[0])
                         {
-							// Set even if the wall turns out missing, so attackPos can point at a
-							// removed wall.
-							attackPos = wallPath[0];
                             tileObject = TileMap.GetBuilding(wallPath[0]);
                             if (tileObject == null)
                             {
@@ -129,6 +129,8 @@ public class SoldierWallBreaker : SoldierGround
                             else
                             {
                                 targetObj = tileObject;
+                                // Only an existing wall becomes the attack position.
+                                attackPos = wallPath[0];
                                 
                                 // Remove the following path
                                 movePath.RemoveRange(ii, movePath.Count - ii);
