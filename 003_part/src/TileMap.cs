@@ -1,6 +1,6 @@
 /// <summary>
 /// Static grid shared by every caller. Buildings, obstacles and hidden objects each have their own
-/// flat array, indexed as tileX * numRows + tileY.
+/// flat array, indexed as tileX * numColumns + tileY.
 /// </summary>
 public class TileMap
 {
@@ -48,10 +48,10 @@ public class TileMap
 		{
 			for(int j = 0; j < numColumns; j++)
 			{
-				tiles[i * numRows + j] = null;
-				obstacleTiles[i * numRows + j] = null;
-				hiddenTiles[i * numRows + j] = null;
-				buildingOffset[i * numRows + j] = UnityEngine.Vector3.zero;
+				tiles[i * numColumns + j] = null;
+				obstacleTiles[i * numColumns + j] = null;
+				hiddenTiles[i * numColumns + j] = null;
+				buildingOffset[i * numColumns + j] = UnityEngine.Vector3.zero;
 			}
 		}
 	}
@@ -70,8 +70,8 @@ public class TileMap
 		{
 			for(int j = 0; j < numColumns; j++)
 			{
-				tiles[i * numRows + j] = null;
-				buildingOffset[i * numRows + j] = UnityEngine.Vector3.zero;	
+				tiles[i * numColumns + j] = null;
+				buildingOffset[i * numColumns + j] = UnityEngine.Vector3.zero;	
 			}
 		}
 	}
@@ -103,7 +103,7 @@ public class TileMap
 		}
 			
 		if(obstacleTiles != null)
-			obstacleTiles[tileX * numRows + tileY] = building;
+			obstacleTiles[tileX * numColumns + tileY] = building;
 	}
 	
 	/// <summary>
@@ -120,7 +120,7 @@ public class TileMap
 			return null;	
 		}
 			
-		return obstacleTiles[tileX * numRows + tileY];
+		return obstacleTiles[tileX * numColumns + tileY];
 	}
 	
 	/// <summary>
@@ -129,7 +129,7 @@ public class TileMap
 	public static void SetHiddenTiles(int tileX, int tileY, TileObject building)
 	{
 		if(hiddenTiles != null)
-			hiddenTiles[tileX * numRows + tileY] = building;	
+			hiddenTiles[tileX * numColumns + tileY] = building;	
 	}
 	
 	public static TileObject GetHiddenTiles(int tileX, int tileY)
@@ -145,7 +145,7 @@ public class TileMap
 			return null;	
 		}
 			
-		return hiddenTiles[tileX * numRows + tileY];
+		return hiddenTiles[tileX * numColumns + tileY];
 	}
 	
 	public static void SetBuilding(int tileX, int tileY, TileObject building)
@@ -155,7 +155,7 @@ public class TileMap
 			return;	
 		}
 			
-		tiles[tileX * numRows + tileY] = building;
+		tiles[tileX * numColumns + tileY] = building;
 	}
 	
 	public static void ResetBuilding(int tileX, int tileY)
@@ -165,7 +165,7 @@ public class TileMap
 			return;	
 		}
 		
-		tiles[tileX * numRows + tileY] = null;
+		tiles[tileX * numColumns + tileY] = null;
 	}
 	
 	public static TileObject GetBuilding(int tileX, int tileY)
@@ -175,7 +175,7 @@ public class TileMap
 			return null;	
 		}
 		
-		return tiles[tileX * numRows + tileY];
+		return tiles[tileX * numColumns + tileY];
 	}
 	
 	/// <summary>
@@ -196,7 +196,7 @@ public class TileMap
 	{
 		if(tileX >= 0 && tileX < numRows && tileY >= 0 && tileY < numColumns) 
 		{
-			buildingOffset[tileX * numRows + tileY] += offset;
+			buildingOffset[tileX * numColumns + tileY] += offset;
 		}
 	}
 	
@@ -207,7 +207,7 @@ public class TileMap
 			return;	
 		}
 		
-		buildingOffset[tileX * numRows + tileY] = UnityEngine.Vector3.zero;
+		buildingOffset[tileX * numColumns + tileY] = UnityEngine.Vector3.zero;
 	}
 	
 	public static UnityEngine.Vector3 GetBuildingOffset(int tileX, int tileY)
@@ -217,7 +217,7 @@ public class TileMap
 			return UnityEngine.Vector3.zero;
 		}
 		
-		return buildingOffset[tileX * numRows + tileY];
+		return buildingOffset[tileX * numColumns + tileY];
 	}
 	
 	public static void AreaDamageBuildingFromUnit(UnityEngine.Vector3 originPos, float damage, int preferredTarget = -1, float preferredDamage = 0f)
@@ -266,18 +266,18 @@ public class TileMap
 	/// </summary>
 	private static void DamageTile(int tileX, int tileY, float damage, int preferredTarget, float preferredDamage)
 	{
-		if(tileX < 0 || tileX > numRows || tileY < 0 || tileY > numColumns) 
+		if(tileX < 0 || tileX >= numRows || tileY < 0 || tileY >= numColumns) 
 		{
 			return;	
 		}
 		
-		if(tiles[tileX * numRows + tileY] != null && !affectBuilding.Contains(tiles[tileX * numRows + tileY].gameObject))
+		if(tiles[tileX * numColumns + tileY] != null && !affectBuilding.Contains(tiles[tileX * numColumns + tileY].gameObject))
 		{
-			affectBuilding.Add(tiles[tileX * numRows + tileY].gameObject);
-			if(tiles[tileX * numRows + tileY].IsPreferredTarget(preferredTarget))
-				tiles[tileX * numRows + tileY].SendMessage("GetHit", preferredDamage, UnityEngine.SendMessageOptions.DontRequireReceiver);
+			affectBuilding.Add(tiles[tileX * numColumns + tileY].gameObject);
+			if(tiles[tileX * numColumns + tileY].IsPreferredTarget(preferredTarget))
+				tiles[tileX * numColumns + tileY].SendMessage("GetHit", preferredDamage, UnityEngine.SendMessageOptions.DontRequireReceiver);
 			else
-				tiles[tileX * numRows + tileY].SendMessage("GetHit", damage, UnityEngine.SendMessageOptions.DontRequireReceiver);
+				tiles[tileX * numColumns + tileY].SendMessage("GetHit", damage, UnityEngine.SendMessageOptions.DontRequireReceiver);
 		}
 	}
 
@@ -313,15 +313,15 @@ public class TileMap
 	
 	private static void JumpEffectTile(int tileX, int tileY, int eTime, int turnCount)
 	{
-		if(tileX < 0 || tileX > numRows || tileY < 0 || tileY > numColumns) 
+		if(tileX < 0 || tileX >= numRows || tileY < 0 || tileY >= numColumns) 
 		{
 			return;	
 		}
 		
-		if(tiles[tileX * numRows + tileY] != null && !affectBuilding.Contains(tiles[tileX * numRows + tileY].gameObject))
+		if(tiles[tileX * numColumns + tileY] != null && !affectBuilding.Contains(tiles[tileX * numColumns + tileY].gameObject))
 		{
-			affectBuilding.Add(tiles[tileX * numRows + tileY].gameObject);
-			tiles[tileX * numRows + tileY].SendMessage("GetJumpEffect", eTime, UnityEngine.SendMessageOptions.DontRequireReceiver);
+			affectBuilding.Add(tiles[tileX * numColumns + tileY].gameObject);
+			tiles[tileX * numColumns + tileY].SendMessage("GetJumpEffect", eTime, UnityEngine.SendMessageOptions.DontRequireReceiver);
 		}
 		
 		if(turnCount > 0)
@@ -338,12 +338,12 @@ public class TileMap
 		tileX -= Floor.DROP_EXTEND_AREA;
 		tileY -= Floor.DROP_EXTEND_AREA;
 		
-		if(tileX < 0 || tileX > numRows || tileY < 0 || tileY > numColumns || tiles[tileX * numRows + tileY] == null) 
+		if(tileX < 0 || tileX >= numRows || tileY < 0 || tileY >= numColumns || tiles[tileX * numColumns + tileY] == null) 
 		{
 			return false;	
 		}
 		
-		return tiles[tileX * numRows + tileY].IsJumpEffect();
+		return tiles[tileX * numColumns + tileY].IsJumpEffect();
 	}
 	
 	/// <summary>
@@ -377,27 +377,27 @@ public class TileMap
 	
 	private static void FreezeTile(int tileX, int tileY, int eTime, int turnCount)
 	{
-		if(tileX < 0 || tileX > numRows || tileY < 0 || tileY > numColumns) 
+		if(tileX < 0 || tileX >= numRows || tileY < 0 || tileY >= numColumns) 
 		{
 			return;	
 		}
 		
-		if(tiles[tileX * numRows + tileY] != null && !affectBuilding.Contains(tiles[tileX * numRows + tileY].gameObject))
+		if(tiles[tileX * numColumns + tileY] != null && !affectBuilding.Contains(tiles[tileX * numColumns + tileY].gameObject))
 		{
-			affectBuilding.Add(tiles[tileX * numRows + tileY].gameObject);
-			tiles[tileX * numRows + tileY].SendMessage("GetFreeze", eTime, UnityEngine.SendMessageOptions.DontRequireReceiver);
+			affectBuilding.Add(tiles[tileX * numColumns + tileY].gameObject);
+			tiles[tileX * numColumns + tileY].SendMessage("GetFreeze", eTime, UnityEngine.SendMessageOptions.DontRequireReceiver);
 		}
 		
-		if(obstacleTiles[tileX * numRows + tileY] != null && !affectBuilding.Contains(obstacleTiles[tileX * numRows + tileY].gameObject))
+		if(obstacleTiles[tileX * numColumns + tileY] != null && !affectBuilding.Contains(obstacleTiles[tileX * numColumns + tileY].gameObject))
 		{
-			affectBuilding.Add(obstacleTiles[tileX * numRows + tileY].gameObject);
-			obstacleTiles[tileX * numRows + tileY].SendMessage("GetFreeze", eTime, UnityEngine.SendMessageOptions.DontRequireReceiver);
+			affectBuilding.Add(obstacleTiles[tileX * numColumns + tileY].gameObject);
+			obstacleTiles[tileX * numColumns + tileY].SendMessage("GetFreeze", eTime, UnityEngine.SendMessageOptions.DontRequireReceiver);
 		}
 		
-		if(hiddenTiles[tileX * numRows + tileY] != null && !affectBuilding.Contains(hiddenTiles[tileX * numRows + tileY].gameObject))
+		if(hiddenTiles[tileX * numColumns + tileY] != null && !affectBuilding.Contains(hiddenTiles[tileX * numColumns + tileY].gameObject))
 		{
-			affectBuilding.Add(hiddenTiles[tileX * numRows + tileY].gameObject);
-			hiddenTiles[tileX * numRows + tileY].SendMessage("GetFreeze", eTime, UnityEngine.SendMessageOptions.DontRequireReceiver);
+			affectBuilding.Add(hiddenTiles[tileX * numColumns + tileY].gameObject);
+			hiddenTiles[tileX * numColumns + tileY].SendMessage("GetFreeze", eTime, UnityEngine.SendMessageOptions.DontRequireReceiver);
 		}
 		
 		if(turnCount > 0)
