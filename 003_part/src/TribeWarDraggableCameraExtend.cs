@@ -199,7 +199,7 @@ public class TribeWarDraggableCameraExtend : DraggableCameraExtend{
                         {
                             if (i < cachedRowNum)
                             {
-                                GameObject child = NGUITools.AddChild(row, rowPrefab);
+                                GameObject child = NGUITools.AddChild(listRowScripts[i].transform.parent.gameObject, rowPrefab);
                                 child.name = "child";
                                 child.GetComponent<UIDragCamera>().draggableCamera = draggableCamera;
                                 listRowScripts[i].AddChild(child);
@@ -226,14 +226,18 @@ public class TribeWarDraggableCameraExtend : DraggableCameraExtend{
                 {
                     for (int i = 1; i <= -initRowNum; i++)
                     {
-                        cacheRows.RemoveAt(cacheRows.Count - 1);
+                        if (cacheRows.Count > numRow)
+                            cacheRows.RemoveAt(cacheRows.Count - 1);
                         listRowScripts[listRowScripts.Length - i].RemoveChild();
                         Destroy(listRowScripts[listRowScripts.Length - i].transform.parent.gameObject);
                         listRowScripts[listRowScripts.Length - i] = null;
                     }
+                    System.Array.Resize(ref listRowScripts, numRow);
                 }
             }
             boundTop = 0;
+            if (listRowScripts.Length > 0)
+                draggableCamera.widgetsToCalculate[1] = listRowScripts[listRowScripts.Length - 1].GetComponent<UIWidget>();
             // This is saved here, not in Init, so the next refresh measures its difference against
             // the rows actually built.
             prevNumRow = targets.Length;
@@ -252,5 +256,6 @@ public class TribeWarDraggableCameraExtend : DraggableCameraExtend{
         }
 
         HUDRoot.Instance.AddFlyText(Vector3.zero, ServerError.ToString(errorCode), Color.red, 0.0f, 2.0f, false, 1.0f, 0.0f, 0.5f, 0, true);
+        UIManager.Instance.HideLoadingIndicator();
     }
 }
