@@ -136,8 +136,8 @@ public class UIBlockMemberList : MonoBehaviour
 		viewClanRowScript = child.GetComponent<ViewClanRowScript>();
 		viewClanRowScript.lblClan.text = blockMember.GetString("userName");
 		viewClanRowScript.nameTable.Reposition();
-		// First parameter is the row index EventClickRow reads; every row gets 0 here.
-		viewClanRowScript.btnRow.inputParams = new object[]{0 ,blockMember.GetString("userName")};
+		// First parameter is the row index EventClickRow reads; each row gets its own.
+		viewClanRowScript.btnRow.inputParams = new object[]{listRowObjects.Count ,blockMember.GetString("userName")};
 
 		viewClanRowScript.btnRow.functionName = "EventClickRow";
 
