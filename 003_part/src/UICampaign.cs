@@ -261,12 +261,14 @@ public class UICampaign : MonoBehaviour
 	{
 
 		// Setting this flag makes ClosePopup and ClosePopupImmediately ignore close requests until
-		// HandleErrorParse clears it.
+		// it is cleared again.
 		Global.loadingOpponent = true;
 		CampaignData c = CampaignManager.Get (crtLoadingCampaign);
 		Boomlagoon.JSON.JSONObject map = CampaignReference.GetMap(crtLoadingCampaign);
 		// With no map for this type, the fade is undone and the screen is not changed.
 		if (map == null) {
+			Global.loadingOpponent = false;
+			isLoadingCampaign = false;
 			LoadingTransition.Instance.FadeIn();
 			return;
 		}
