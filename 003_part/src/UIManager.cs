@@ -3239,6 +3239,10 @@ public class UIManager : MonoBehaviour
     private void EventScoutCallbackError(ISFSObject error)
     {
         Debug.Log("EventScoutCallbackError== " + error.GetInt("errorCode"));
+        isSendingRequest = false;
+        LoadingTransition.Instance.FadeIn();
+
+        HUDRoot.Instance.AddFlyText(Vector3.zero, ServerError.ToString(error.GetInt("errorCode")), Color.red, 0, 2.0f);
     }
 
     /// <summary>
