@@ -243,13 +243,14 @@ public class UIMyClanContent : MonoBehaviour
 		NGUITools.SetActive(tipBox.gameObject, false);
 		
 		int count = Clan.current.users.Count;
+		Clan.you = null;
 		for (int i=0; i<count; i++) {
 			ClanUserInfo users = Clan.current.users[i];
 			if(users.IsOwner()) {
 				clanOwner = Clan.current.users[i];
 			}
 			// Clan.you is set only when your id is found in this clan. When viewing a clan you are
-			// not in, it keeps whatever value it had before.
+			// not in, it stays null.
 			if(users.GetUserId() == AccountManager.userId) {
 				Clan.you = users;
 			}
