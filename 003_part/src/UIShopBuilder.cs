@@ -155,7 +155,7 @@ public class UIShopBuilder : Shop
 		UIManager.Instance.uiShop.uiShopBuilder = null;
 	}
 	
-	public void Destroy()
+	public override void Destroy()
 	{
 		if(shopPopup != null)
 		{
