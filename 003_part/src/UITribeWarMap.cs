@@ -669,7 +669,7 @@ public class UITribeWarMap : MonoBehaviour
                 {
                     UIPopup.Instance.SetContent(UIPopup.PopupType.SPECTATOR_MODE);
                 }
-                else if (!TribeWarTutorial.isTutorialCompleted)
+                else if (!IsSpectator() && !TribeWarTutorial.isTutorialCompleted)
                 {
                     TribeWarTutorial.Instance.Init();
                 }
