@@ -260,21 +260,22 @@ public class UIViewProfile : Popup
 		}
 		else
 		{
-			// The tribe-war camera set just below is overwritten right after, so in this branch
-			// only hiding Visit takes effect.
+			// When embedded in the tribe-war panel, its camera is used and Visit is hidden.
 			if(isUITribeWar)
 			{
 				viewport.sourceCamera = UITribeWar.Instance.camera;
 				btnVisit.gameObject.SetActive(false);
 			}
+			else
+			{
+				viewport.sourceCamera = UIManager.Instance.gameScreenCamera;
 
-			viewport.sourceCamera = UIManager.Instance.gameScreenCamera;
-
-			// Standalone mode only. Embedded modes keep the host panel's position and own Back
-			// button.
-			transform.localPosition = new Vector3(0, -30, 0);
-			btnBack.target = gameObject;
-			btnBack.functionName = "EventBack";
+				// Standalone mode only. Embedded modes keep the host panel's position and own Back
+				// button.
+				transform.localPosition = new Vector3(0, -30, 0);
+				btnBack.target = gameObject;
+				btnBack.functionName = "EventBack";
+			}
 
 			NGUITools.SetActive(uiWarLogContent.gameObject, false);
 			NGUITools.SetActive(uiWarLogContent.lblNoWarLog.gameObject, false);
