@@ -255,7 +255,9 @@ public class UnitHero : UnitBasic {
 		// Re-targets when the hero's own building finished moving or when the current path is no
 		// longer valid.
 		if (((targetObj != null && gameObj == targetObj.gameObject) || !pathFinder.IsPathCorrect(movePath))) {
-			standPos = targetObj.GetRunTile();
+			if (targetObj != null) {
+				standPos = targetObj.GetRunTile();
+			}
 			this.SetRandomIndex();
 			this.ResearchTarget();
 		}			
