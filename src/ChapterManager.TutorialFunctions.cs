@@ -137,8 +137,8 @@ public sealed partial class ChapterManager : MonoBehaviour
                         }
                         return;
                     case "buy-water-jug":
-                        var listJuch = GetTileObjectByType(TileObject.Type.ELIXIR_STORAGE);
-                        if (listJuch.Count > 0)
+                        var listJug = GetTileObjectByType(TileObject.Type.ELIXIR_STORAGE);
+                        if (listJug.Count > 0)
                         {
                             break;
                         }
@@ -149,10 +149,10 @@ public sealed partial class ChapterManager : MonoBehaviour
                         return;
 
                     case "finish-water-jug":
-                        List<TileObject> listJuch1 = GetTileObjectByType(TileObject.Type.ELIXIR_STORAGE);
-                        if (listJuch1.Count > 0)
+                        List<TileObject> listJug1 = GetTileObjectByType(TileObject.Type.ELIXIR_STORAGE);
+                        if (listJug1.Count > 0)
                         {
-                            int numBuilding = listJuch1.Where(obj => obj.isInConstruction).Count();
+                            int numBuilding = listJug1.Where(obj => obj.isInConstruction).Count();
                             if (numBuilding == 0)
                             {
                                 break;
@@ -160,10 +160,10 @@ public sealed partial class ChapterManager : MonoBehaviour
                         }
                         buttonFilter = UIObjectInfo.ButtonType.FINISH_NOW;
 
-                        if (listJuch1 != null && listJuch1.Count > 0)
+                        if (listJug1 != null && listJug1.Count > 0)
                         {
-                            listJuch1[0].SetState(TileObject.State.SELECTING);
-                            tileFilter = listJuch1[0];
+                            listJug1[0].SetState(TileObject.State.SELECTING);
+                            tileFilter = listJug1[0];
                         }
                         return;
 

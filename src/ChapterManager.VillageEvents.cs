@@ -48,15 +48,15 @@ public sealed partial class ChapterManager : MonoBehaviour
     {
       // Outside the tutorial, the buttons are restored through paths relative to the sender. That
       // works only when the sender is the shop's Transform; anything else restores nothing.
-      Transform Stucture = sender as Transform;
-      if (Stucture != null)
+      Transform shopTransform = sender as Transform;
+      if (shopTransform != null)
       {
-        Transform obj = Stucture.Find("UICamera/Anchor/Panel/TopPanel/BtnBack");
+        Transform obj = shopTransform.Find("UICamera/Anchor/Panel/TopPanel/BtnBack");
         if (obj != null)
         {
           UISetActive(obj.gameObject, true);
         }
-        obj = Stucture.Find("UICamera/Anchor/Panel/TopPanel/BtnClose");
+        obj = shopTransform.Find("UICamera/Anchor/Panel/TopPanel/BtnClose");
         if (obj != null)
         {
           UISetActive(obj.gameObject, true);
@@ -87,15 +87,15 @@ public sealed partial class ChapterManager : MonoBehaviour
     }
     else
     {
-      Transform Stucture = sender as Transform;
-      if (Stucture != null)
+      Transform shopTransform = sender as Transform;
+      if (shopTransform != null)
       {
-        Transform obj = Stucture.Find("UICamera/Anchor/Panel/TopPanel/BtnBack");
+        Transform obj = shopTransform.Find("UICamera/Anchor/Panel/TopPanel/BtnBack");
         if (obj != null)
         {
           UISetActive(obj.gameObject, true);
         }
-        obj = Stucture.Find("UICamera/Anchor/Panel/TopPanel/BtnClose");
+        obj = shopTransform.Find("UICamera/Anchor/Panel/TopPanel/BtnClose");
         if (obj != null)
         {
           UISetActive(obj.gameObject, true);

@@ -38,7 +38,7 @@ public class DefensiveBuilding : BuildingAnimation
 	protected SoldierManager soldierManager;
 	/** The current unit being targeted (When attacked). This is NULL when no current target.*/
 	protected SoldierBaseObject targetSoldier;
-	protected BattleUnit aty;
+	protected BattleUnit replayTarget;
 	public bool isAttack = false;
 	protected Vector3 buildingPos = new Vector3 (0, 0, 0);
 	private Transform endRangeCircle;
@@ -86,7 +86,7 @@ public class DefensiveBuilding : BuildingAnimation
 		explodeTime = 0;
 		soldierManager = null;
 		targetSoldier = null;
-		aty = null;
+		replayTarget = null;
 		isAttack = false;
 		buildingPos = new Vector3 (0, 0, 0);
 		endRangeCircle = null;
@@ -365,7 +365,7 @@ public class DefensiveBuilding : BuildingAnimation
 					if(IsTargetDie() || IsStopFire()){
 						isAttack = false;
 						targetSoldier = null;
-						aty = null;
+						replayTarget = null;
                         // The 0.3 s pause after losing a target keeps the building from snapping
                         // straight onto a new one.
                         lastShotFired = Time.time + 0.3f;
@@ -449,8 +449,8 @@ public class DefensiveBuilding : BuildingAnimation
 
 	public Vector3 GetUnitSoldierPos(){
 		if (FightScreen.isReplay) {
-			// In a replay the target is the recorded unit aty, and targetSoldier is not used.
-			return aty.GetTargetUnitPos();
+			// In a replay the target is replayTarget, the recorded unit; targetSoldier is not used.
+			return replayTarget.GetTargetUnitPos();
 		}
 
 		if(reference.type == TileObject.Type.INFERNO_TOWER){
@@ -464,7 +464,7 @@ public class DefensiveBuilding : BuildingAnimation
 		if (FightScreen.isReplay) {
 			// Bombs measure to the target position and other buildings to the current position,
 			// which matches the value the search was given.
-			return IsBomb()? aty.GetTargetUnitPos() : aty.GetCurrentPos();
+			return IsBomb()? replayTarget.GetTargetUnitPos() : replayTarget.GetCurrentPos();
 		}
 		
 		return IsBomb()? targetSoldier.GetTargetUnitPos() : targetSoldier.GetCurrentPos();
@@ -484,7 +484,7 @@ public class DefensiveBuilding : BuildingAnimation
 
 	private bool IsTargetDie(){
 		if(FightScreen.isReplay){
-			return isKill || aty == null || aty.IsDie() || aty.IsSkillVisible();
+			return isKill || replayTarget == null || replayTarget.IsDie() || replayTarget.IsSkillVisible();
 		}
 
 		return isKill || targetSoldier == null || targetSoldier.IsDie() || targetSoldier.IsSkillVisible();
@@ -702,7 +702,7 @@ public class DefensiveBuilding : BuildingAnimation
 	public override void StopAttackReplay (){
 		if (!IsBomb ()) {
 			isAttack = false;
-			aty = null;
+			replayTarget = null;
 			lastShotFired = Time.time + 0.3f;
 			buildingPrefab.StopFightEvent ();
 		}
@@ -715,8 +715,8 @@ public class DefensiveBuilding : BuildingAnimation
 					ReplayAttack(tUnit);
 				}else{
 					isAttack = true;
-					aty = tUnit;
-					buildingPrefab.SetReplayTarget (aty);
+					replayTarget = tUnit;
+					buildingPrefab.SetReplayTarget (replayTarget);
 				}
 			}
 		} else {

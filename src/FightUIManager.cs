@@ -1166,7 +1166,7 @@ public class FightUIManager : MonoBehaviour {
     public void SaveFightDataToServer(int[] fightUnits)
     {
         JSONObject obj = new JSONObject();
-        JSONObject v3ConvCode = new JSONObject();
+        JSONObject battleReplay = new JSONObject();
         if (!FightScreen.isCampaign && !FightScreen.isReplay)
         {
             //game result
@@ -1234,7 +1234,7 @@ public class FightUIManager : MonoBehaviour {
         }
 
         //in any case, finishes
-        fightScreen.SaveData(obj, v3ConvCode);
+        fightScreen.SaveData(obj, battleReplay);
         FightScreen.revengeMatchIndex = -1;
     }
 

@@ -363,7 +363,7 @@ public class ObjectManager : MonoBehaviour {
 		return n >= MAX_GRAVES;
 	}
 
-	public Tile CanAddGrave(Tile tile) {
+	public Tile GetGraveTile(Tile tile) {
 		if (IsMaxGrave() || !floor.IsValidTile(tile) || !floor.IsEmptyTile(tile.xPos, tile.yPos)) {
 			return null;
 		}

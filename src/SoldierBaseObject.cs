@@ -582,9 +582,9 @@ public class SoldierBaseObject : UnitBaseObject {
         if (!floor.IsValidTile(tile))
             return;
 
-        // CanAddGrave may return null or a different tile than the death tile. The later null
+        // GetGraveTile may return null or a different tile than the death tile. The later null
         // checks depend on that.
-        var gravePosTile = ObjectManager.Instance.CanAddGrave(tile);
+        var gravePosTile = ObjectManager.Instance.GetGraveTile(tile);
         if (unitManager != null && unitManager.IsMajilisTile(gravePosTile))
             return;
         

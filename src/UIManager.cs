@@ -1582,8 +1582,8 @@ public class UIManager : MonoBehaviour
             playerTroops.Add("units", units);
         }
 
-        JSONObject migacle = JSONObject.Parse(Utils.FromByteArray(dataCallback.GetByteArray("gameState")));
-        JSONObject obj = migacle.GetObject("Objects");
+        JSONObject opponentGameState = JSONObject.Parse(Utils.FromByteArray(dataCallback.GetByteArray("gameState")));
+        JSONObject obj = opponentGameState.GetObject("Objects");
         bool hasDataVersion = obj.ContainsKey("ver");
 
         VillageLayout.LayoutMap warLayoutMap = null;
@@ -1596,7 +1596,7 @@ public class UIManager : MonoBehaviour
         // data is used as it is.
         if (hasDataVersion)
         {
-            obj.Add("bds", TribeWarManager.Instance.MergeWarLayoutToData(warLayoutMap, migacle.GetObject("Objects").GetArray("bds")));
+            obj.Add("bds", TribeWarManager.Instance.MergeWarLayoutToData(warLayoutMap, opponentGameState.GetObject("Objects").GetArray("bds")));
             if (warLayoutMap != null)
             {
                 obj.Add("wallReferences", new JSONArray(warLayoutMap.walls));
@@ -1621,7 +1621,7 @@ public class UIManager : MonoBehaviour
                                                dataCallback.GetInt("warWater"),
                                                dataCallback.GetInt("warOil"));
 
-        FightScreen.SetOpponent(migacle.GetObject("Objects"),
+        FightScreen.SetOpponent(opponentGameState.GetObject("Objects"),
                                 dataCallback.GetUtfString("userId"),
                                 dataCallback.GetUtfString("name"),
                                 0,
@@ -1642,7 +1642,7 @@ public class UIManager : MonoBehaviour
                                 null,
                                 true);
 
-        migacle = null;
+        opponentGameState = null;
 
         // After scouting, the player's own units and HUD data cached by CacheDataForWarFight are
         // loaded back, so they are correct when the fight ends.
@@ -3170,8 +3170,8 @@ public class UIManager : MonoBehaviour
     /// </summary>
     void EventScoutCallback(ISFSObject dataCallback)
     {
-        JSONObject migacle = JSONObject.Parse(Utils.FromByteArray(dataCallback.GetByteArray("gameState")));
-        JSONObject obj = migacle.GetObject("Objects");
+        JSONObject opponentGameState = JSONObject.Parse(Utils.FromByteArray(dataCallback.GetByteArray("gameState")));
+        JSONObject obj = opponentGameState.GetObject("Objects");
         bool hasDataVersion = obj.ContainsKey("ver");
 
         VillageLayout.LayoutMap warLayoutMap = null;
@@ -3182,7 +3182,7 @@ public class UIManager : MonoBehaviour
 
         if (hasDataVersion)
         {
-            obj.Add("bds", TribeWarManager.Instance.MergeWarLayoutToData(warLayoutMap, migacle.GetObject("Objects").GetArray("bds")));
+            obj.Add("bds", TribeWarManager.Instance.MergeWarLayoutToData(warLayoutMap, opponentGameState.GetObject("Objects").GetArray("bds")));
             if (warLayoutMap != null)
             {
                 obj.Add("wallReferences", new JSONArray(warLayoutMap.walls));
@@ -3209,13 +3209,13 @@ public class UIManager : MonoBehaviour
             ViewOtherScreen.userTrophy = HUDUser.Instance.GetTrophies();
         }
 
-        JSONObject clanUntisObject = migacle.GetObject("clanUnits");
+        JSONObject clanUntisObject = opponentGameState.GetObject("clanUnits");
         if (clanUntisObject != null)
         {
             // The garrison is emptied, so the scouted village shows no clan units.
             clanUntisObject.Add("occupied", 0);
             clanUntisObject.Add("units", new JSONArray());
-            migacle.Add("clanUnits", clanUntisObject);
+            opponentGameState.Add("clanUnits", clanUntisObject);
         }
 
         isSendingRequest = false;
@@ -3229,7 +3229,7 @@ public class UIManager : MonoBehaviour
         ViewOtherScreen.SetPlayerData(userScoutDetail.GetString("playerName"),
                                       userScoutDetail.GetString("clanId"), userScoutDetail.GetString("clanName"), userScoutDetail.GetInt("clanSymbol"));
 
-        Manager.gameData.LoadPlayerData(migacle);
+        Manager.gameData.LoadPlayerData(opponentGameState);
 
         ClanCastle.UpdateWarTroops(JSONObject.Parse(dataCallback.GetUtfString("warTroops")));
 

@@ -423,14 +423,14 @@ public class UIMyClanContent : MonoBehaviour
 		
 		aValue = Mathf.Abs(aValue);
 		
-		Transform wentUp = row.Find("Child/RankStatus/Change");
+		Transform rankChange = row.Find("Child/RankStatus/Change");
 		Transform keep = row.Find("Child/RankStatus/Equal");
-		UILabel lbl = wentUp.Find("Label").GetComponent<UILabel>();
+		UILabel lbl = rankChange.Find("Label").GetComponent<UILabel>();
 		
 		lbl.text = string.Empty;
 		
 		if(!showRank) {
-			NGUITools.SetActive(wentUp.gameObject, false);
+			NGUITools.SetActive(rankChange.gameObject, false);
 			NGUITools.SetActive(keep.gameObject, false);
 			return;
 		}
@@ -438,21 +438,21 @@ public class UIMyClanContent : MonoBehaviour
 		switch(rankStatus) {
 		case UITopClansContent.RankStatus.KEEP:
 			NGUITools.SetActive(keep.gameObject, true);
-			NGUITools.SetActive(wentUp.gameObject, false);
+			NGUITools.SetActive(rankChange.gameObject, false);
 			break;
 			
 		case UITopClansContent.RankStatus.UP:
 			NGUITools.SetActive(keep.gameObject, false);
-			NGUITools.SetActive(wentUp.gameObject, true);
-			wentUp.Find("Icon").GetComponent<UISprite>().spriteName = "WentUpSymbol";
+			NGUITools.SetActive(rankChange.gameObject, true);
+			rankChange.Find("Icon").GetComponent<UISprite>().spriteName = "WentUpSymbol";
 			lbl.text = aValue.ToString();
 			lbl.color = Color.green;
 			break;
 			
 		case UITopClansContent.RankStatus.DOWN:
 			NGUITools.SetActive(keep.gameObject, false);
-			NGUITools.SetActive(wentUp.gameObject, true);
-			wentUp.Find("Icon").GetComponent<UISprite>().spriteName = "WentDownSymbol";
+			NGUITools.SetActive(rankChange.gameObject, true);
+			rankChange.Find("Icon").GetComponent<UISprite>().spriteName = "WentDownSymbol";
 			lbl.text = aValue.ToString();
 			lbl.color = Color.red;
 			break;

@@ -172,19 +172,19 @@ public class UIPopupEditVillage : MonoBehaviour {
 							{
 
 								int tileIndex = WallManager.GetTileIndex(a.Value.xPos , a.Value.yPos);
-								int refform = (int)WallManager.references[tileIndex].Number;
+								int wallJoin = (int)WallManager.references[tileIndex].Number;
 
 								// Join codes map to sprite suffixes: 8 is "_both", 4 is "_right",
 								// 2 is "_left", and any other value is "_pillar".
-								if(refform == 8)
+								if(wallJoin == 8)
 								{
 									texturePostfix = "_both";
 								}
-								else if(refform == 4)
+								else if(wallJoin == 4)
 								{
 									texturePostfix = "_right";
 								}
-								else if(refform == 2)
+								else if(wallJoin == 2)
 								{
 									texturePostfix = "_left";
 								}
@@ -212,17 +212,17 @@ public class UIPopupEditVillage : MonoBehaviour {
 								if(wallsRef != null)
 								{
 									int tileIndex = WallManager.GetTileIndex(a.Value.xPos , a.Value.yPos);
-									int refform = wallsRef[tileIndex];
+									int wallJoin = wallsRef[tileIndex];
 
-									if(refform == 8)
+									if(wallJoin == 8)
 									{
 										texturePostfix = "_both";
 									}
-									else if(refform == 4)
+									else if(wallJoin == 4)
 									{
 										texturePostfix = "_right";
 									}
-									else if(refform == 2)
+									else if(wallJoin == 2)
 									{
 										texturePostfix = "_left";
 									}

@@ -268,7 +268,7 @@ public class UIPopupResearch : Popup
 		int resourceNeed = 0;
 		int itemCost = 0;
 		bool isInDarkElixir = false;
-		object[] stuff;
+		object[] purchaseArgs;
 		if(selectedSpell != null) {
 			// Upgrades always target the unit's current level + 1. Opening the panel at max level
 			// is refused in OpenInfoPanel, so that level exists here.
@@ -309,19 +309,19 @@ public class UIPopupResearch : Popup
 			resourceNeed = itemCost - HUDUser.Instance.GetWater();
 			// This array is handed to CanPurchase. Its order (type, null, resource, gem price,
 			// amount, soldier, spell) has to match what the resource-purchase popup reads.
-			stuff = new object[]{UIPopupPurchaseResource.Type.UPGRADE_ITEM, null, HUDUser.UseResource.WATER, UIShop.CalcResourceToGem(HUDUser.UseResource.WATER, resourceNeed), resourceNeed, selectedSoldier, selectedSpell};
+			purchaseArgs = new object[]{UIPopupPurchaseResource.Type.UPGRADE_ITEM, null, HUDUser.UseResource.WATER, UIShop.CalcResourceToGem(HUDUser.UseResource.WATER, resourceNeed), resourceNeed, selectedSoldier, selectedSpell};
 		}
 		else {
 			resourceNeed = itemCost - HUDUser.Instance.GetDarkWater();
-			stuff = new object[]{UIPopupPurchaseResource.Type.UPGRADE_ITEM, null, HUDUser.UseResource.DARK_WATER, UIShop.CalcResourceToGem(HUDUser.UseResource.DARK_WATER, resourceNeed), resourceNeed, selectedSoldier, selectedSpell};
+			purchaseArgs = new object[]{UIPopupPurchaseResource.Type.UPGRADE_ITEM, null, HUDUser.UseResource.DARK_WATER, UIShop.CalcResourceToGem(HUDUser.UseResource.DARK_WATER, resourceNeed), resourceNeed, selectedSoldier, selectedSpell};
 		}
 		
 		if(!isInDarkElixir) {
-			if(HUDUser.Instance.CanPurchase(HUDUser.UseResource.WATER, itemCost, stuff)) {
+			if(HUDUser.Instance.CanPurchase(HUDUser.UseResource.WATER, itemCost, purchaseArgs)) {
 				DoUpgradeItem(selectedSoldier, selectedSpell);
 			}
 		}else {
-			if (HUDUser.Instance.CanPurchase(HUDUser.UseResource.DARK_WATER, itemCost, stuff))
+			if (HUDUser.Instance.CanPurchase(HUDUser.UseResource.DARK_WATER, itemCost, purchaseArgs))
 			{
 				DoUpgradeItem(selectedSoldier, selectedSpell);
 			}

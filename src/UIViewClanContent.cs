@@ -437,27 +437,27 @@ public class UIViewClanContent : MonoBehaviour
 		}
 		aValue = Mathf.Abs(aValue);
 
-		Transform unchange = row.Find("Child/RankStatus/Change");
+		Transform rankChange = row.Find("Child/RankStatus/Change");
 		Transform equal = row.Find("Child/RankStatus/Equal");
 
 		switch (anUserRank) {
 		case UITopClansContent.RankStatus.KEEP:
 			NGUITools.SetActive(equal.gameObject, true);
-			NGUITools.SetActive(unchange.gameObject, false);
+			NGUITools.SetActive(rankChange.gameObject, false);
 			break;
 		case UITopClansContent.RankStatus.UP:
 			NGUITools.SetActive(equal.gameObject, false);
-			NGUITools.SetActive(unchange.gameObject, true);
-			unchange.Find("Icon").GetComponent<UISprite>().spriteName = "WentUpSymbol";
-			UILabel label = unchange.Find("Label").GetComponent<UILabel>();
+			NGUITools.SetActive(rankChange.gameObject, true);
+			rankChange.Find("Icon").GetComponent<UISprite>().spriteName = "WentUpSymbol";
+			UILabel label = rankChange.Find("Label").GetComponent<UILabel>();
 			label.text = aValue.ToString();
 			label.color = Color.green;
 			break;
 		case UITopClansContent.RankStatus.DOWN:
 			NGUITools.SetActive(equal.gameObject, false);
-			NGUITools.SetActive(unchange.gameObject, true);
-			unchange.Find("Icon").GetComponent<UISprite>().spriteName = "WentDownSymbol";
-			label = unchange.Find("Label").GetComponent<UILabel>();
+			NGUITools.SetActive(rankChange.gameObject, true);
+			rankChange.Find("Icon").GetComponent<UISprite>().spriteName = "WentDownSymbol";
+			label = rankChange.Find("Label").GetComponent<UILabel>();
 			label.text = aValue.ToString();
 			label.color = Color.red;
 			break;
