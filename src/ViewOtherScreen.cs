@@ -229,9 +229,10 @@ public class ViewOtherScreen : BaseScreen {
             
             UniTouch passToGameCameraTouch = null;
 			floorFace.DoUpdate(elapsedSeconds, touches, numTouches, true);
-            // ObjectManager may consume touches and pass one to the camera. The floor handles
-            // touches only when none was passed, and the passed touch is added back afterwards.
+            // ObjectManager may consume touches and pass one to the camera. The passed touch is
+            // added back for the camera; the floor handles touches only when none was passed.
             numTouches = objectManager.DoUpdate(elapsedSeconds, touches, numTouches, true, ref passToGameCameraTouch);
+            numTouches = UniTouch.AddTouch(touches, numTouches, passToGameCameraTouch);
             gameCamera.DoUpdate(elapsedSeconds, touches, numTouches);
 			builderManager.DoUpdate();
 
@@ -239,8 +240,6 @@ public class ViewOtherScreen : BaseScreen {
 			if (passToGameCameraTouch == null) {
 				floor.DoUpdate(elapsedSeconds, touches, numTouches, true);
 			}
-			
-			numTouches = UniTouch.AddTouch(touches, numTouches, passToGameCameraTouch);
 			break;
 		case (int)State.STATE_PAUSING:
 			break;
